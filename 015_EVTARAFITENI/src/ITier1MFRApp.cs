@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+
+namespace EVTARA.FIT.ENI
+{
+    /// <summary>
+    /// Defines message types for the Tier 1 MFR app.
+    /// </summary>
+    public static class Tier1MFRAppMessageTypes
+    {
+        /// <summary>
+        /// Get wavelength result
+        /// </summary>
+        public const string GetWavelengthResult = "GetWavelengthResult";
+    }
+
+    /// <summary>
+    /// Defines API to communicate with the Tier 1 MFR app on Tier 2 ENI devices.
+    /// </summary>    
+    public interface ITier1MFRApp : IStorageApp
+    {
+        /// <summary>
+        /// Gets the measurement for the specified storage name.
+        /// </summary>
+        /// <param name="name">The name.</param>
+        /// <returns></returns>
+        MPOOpmResult GetWavelengthResult( StorageName name );
+
+        /// <summary>
+        /// Gets all the measurement results in the specified project.
+        /// </summary>
+        /// <param name="projectName">Name of the project.</param>
+        /// <returns></returns>
+        IList<Tier1MFRMeasurement> GetMeasurements( string projectName );
+    }
+}

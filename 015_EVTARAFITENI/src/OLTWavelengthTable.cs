@@ -1,0 +1,12 @@
+namespace EVTARA.FIT.ENI
+{
+    /// <summary>
+    /// Holds no data yet.
+    /// </summary>
+    public class OLTWavelengthTable
+    {
+        public OLTWavelengthTable()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EVTARA.FIT.ENI
+{
+    /// <summary>
+    /// Has no members or behaviour.
+    /// </summary>
+    public class ORLWavelengthTable
+    {
+        public ORLWavelengthTable()
+        { }
+    }
+}

@@ -1,0 +1,94 @@
+using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.FiberChek.Microscopes;
+using MDS = EVTARA.FIT.FiberChek.NEW.Settings.Microscope.Detail.ScratchOptions;
+using EVTARA.FIT.FiberChek.Automation;
+using EVTARA.FIT.SSTLibrary;
+using EVTARA.FIT.FiberChek.Automation.Control;
+using L = EVTARA.FIT.Logging.ILogger;
+using EVTARA.FIT.FiberChek.Services.Download;
+using System.Windows.Threading;
+using GI = EVTARA.FIT.Graphix;
+using EVTARA.FIT.FiberChek.CalibrationEditor;
+using EVTARA.FIT.Applications;
+using MAV = EVTARA.FIT.FiberChek.Automation.MicroscopeAutovalidation;
+using ICM = EVTARA.FIT.FiberChek.Services.Integrity.IConditionMonitor;
+using AFP = EVTARA.FIT.FiberChek.Automation.Autovalidation.AutofocusParams;
+using Tod = EVTARA.FIT.FiberChek.Services.Calibration.ToastOptionDictionary;
+using EVTARA.FIT.FiberChek.Services.Calibration;
+using EVTARA.FIT.Settings;
+using PFA = EVTARA.FIT.FiberChek.NEW.Settings.Microscope.Detail.AutofocusParams;
+using EVTARAAnalytics = EVTARA.FIT.Analytics;
+using EVTARA.FIT.FiberChek.ENIOperators;
+
+namespace EVTARA.FIT.FiberChek.Application.Inspection
+{
+    /// <summary>
+    /// Treats ExposureType as two independent flag halves, magnification and live/still. Every Make
+    /// and Set helper returns one of the four combined values, never a bare half.
+    /// </summary>
+    public static class ExposureTypeExtensions
+    {
+        public static bool IsLive(this ExposureType e)
+        {
+            // Any overlap with the Live bit counts, so a combined value that carries Live also
+            // reports live.
+            return (e & ExposureType.Live) > 0;
+        }
+
+        public static bool IsHighMag(this ExposureType e)
+        {
+            return (e & ExposureType.HighMag) > 0;
+        }
+
+        public static ExposureType MakeHigh(this ExposureType e)
+        {
+            // Keeps the live/still half of e and replaces its magnification.
+            return e.IsLive() ? ExposureType.HighMagLive : ExposureType.HighMagStill;
+        }
+
+        public static ExposureType MakeLow(this ExposureType e)
+        {
+            return e.IsLive() ? ExposureType.LowMagLive : ExposureType.LowMagStill;
+        }
+
+        public static ExposureType MakeLive(this ExposureType e)
+        {
+            return e.IsHighMag() ? ExposureType.HighMagLive : ExposureType.LowMagLive;
+        }
+
+        public static ExposureType MakeStill(this ExposureType e)
+        {
+            return e.IsHighMag() ? ExposureType.HighMagStill : ExposureType.LowMagStill;
+        }
+
+        /// <summary>
+        /// Returns only the magnification half, dropping live/still.
+        /// </summary>
+        public static ExposureType GetMag(this ExposureType e)
+        {
+            return e.IsHighMag() ? ExposureType.HighMag : ExposureType.LowMag;
+        }
+
+        public static ExposureType GetVideo(this ExposureType e)
+        {
+            return e.IsLive() ? ExposureType.Live : ExposureType.Still;
+        }
+
+        /// <summary>
+        /// Only the magnification half of mag is read. Example: LowMagLive.SetMag(HighMagStill)
+        /// gives HighMagLive.
+        /// </summary>
+        public static ExposureType SetMag(this ExposureType e, ExposureType mag)
+        {
+            return mag.IsHighMag() ? e.MakeHigh() : e.MakeLow();
+        }
+
+        /// <summary>
+        /// Only the live/still half of video is read. Its magnification bits are ignored.
+        /// </summary>
+        public static ExposureType SetVideo(this ExposureType e, ExposureType video)
+        {
+            return video.IsLive() ? e.MakeLive() : e.MakeStill();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EVTARA.FIT.FiberChek.Application.Setup
+{
+	/// <summary>
+	/// What an empty numeric setting falls back to.
+	/// </summary>
+	public enum DefaultValueType
+	{
+		Zero,
+		Infinity,
+	}
+}

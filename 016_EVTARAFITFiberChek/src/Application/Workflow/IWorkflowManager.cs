@@ -1,0 +1,20 @@
+using System.Collections.ObjectModel;
+
+namespace EVTARA.FIT.FiberChek.Application.Workflow
+{
+    /// <summary>
+    /// Provides services for managing a set of workflows.
+    /// </summary>
+    public interface IWorkflowManager<T> : IWorkflowManager where T : IWorkflow
+    {
+        /// <summary>
+        /// Workflows available in this instance.
+        /// </summary>
+        ReadOnlyObservableCollection<T> AvailableWorkflows { get; }
+
+        /// <summary>
+        /// Get the selected workflow.
+        /// </summary>
+        T SelectedWorkflow { get; }
+    }
+}

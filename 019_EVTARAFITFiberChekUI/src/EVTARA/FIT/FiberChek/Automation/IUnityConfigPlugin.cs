@@ -1,0 +1,11 @@
+using Microsoft.Practices.Unity;
+namespace EVTARA.FIT.FiberChek.Automation
+{
+    public interface IUnityConfigPlugin
+    {
+        /// <summary>
+        /// Called with the root container so a plugin can register its own types.
+        /// </summary>
+        void Configure(IUnityContainer rootContainer);
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using Xceed.Wpf.Toolkit;
+using System.Windows;
+using System.Windows.Input;
+using System.Globalization;
+
+namespace EVTARA.FIT.FiberChek.UI
+{
+    public class FCProDoubleUpDown : DoubleUpDown
+    {
+        public bool AllowNullValue
+        {
+            get { return (bool)GetValue(AllowNullValueProperty); }
+            set { SetValue(AllowNullValueProperty, value); }
+        }
+
+        public static readonly DependencyProperty AllowNullValueProperty =
+            DependencyProperty.Register("AllowNullValue", typeof(bool), typeof(FCProDoubleUpDown),
+            new FrameworkPropertyMetadata(false));
+
+        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
+        {
+            // Only single characters are filtered; longer compositions such as pasted text pass
+            // straight through to the base.
+            if (TextBox != null && e.Text.Length == 1)
+            {
+                string currentTextBoxText = TextBox.Text;
+                // Typing over a full selection replaces everything, so the existing text does not
+                // count against the new character.
+                if (TextBox.SelectedText == TextBox.Text || TextBox.Text == null) // if we are replacing all, clear textbox
+                    currentTextBoxText = "";
+
+                if (e.Text == NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)
+                    e.Handled = currentTextBoxText.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
+                else if (e.Text == NumberFormatInfo.CurrentInfo.NegativeSign)
+                    e.Handled = !(TextBox.CaretIndex == 0 && !currentTextBoxText.Contains(NumberFormatInfo.CurrentInfo.NegativeSign)) || Minimum >= 0;
+                else
+                    e.Handled = !NumberFormatInfo.CurrentInfo.NativeDigits.Contains(e.Text);
+            }
+
+            base.OnPreviewTextInput(e);
+        }
+
+        protected override double? ConvertTextToValue(string text)
+        {
+            // Blank text becomes 0 unless AllowNullValue is true, in which case it becomes null.
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                if (!this.AllowNullValue)
+                    return 0;
+                return null;
+            }
+            else
+                return base.ConvertTextToValue(text);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using EVTARA.FIT.FiberChek.Application.Model;
+using System.Windows;
+
+namespace EVTARA.FIT.FiberChek.UI.ORCA
+{
+    public partial class DeviceInfoView : UserControl
+    {
+        #region constructor
+        /// <summary>
+        /// Holds no logic; content comes from XAML.
+        /// </summary>
+        public DeviceInfoView()
+        {
+            InitializeComponent();
+        }
+        #endregion
+    }
+}

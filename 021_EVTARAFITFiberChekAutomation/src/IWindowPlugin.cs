@@ -1,0 +1,7 @@
+namespace EVTARA.FIT.FiberChek.Automation
+{
+	public interface IWindowPlugin
+	{
+		void Initialize( IWindow window );
+	}
+}

@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.FiberChek.Inspection
+{
+    public enum DefectType
+    {
+        Dirt,
+        Chip
+    }
+}

@@ -1,0 +1,16 @@
+namespace EVTARA.FIT.FiberChek.Inspection.Reports
+{
+    /// <summary>
+    /// Steps in order from start to finish, with Error as a separate end state.
+    /// </summary>
+    public enum ConsolidatedReportStatus
+    {
+        NotStarted,
+        Started,
+        PrimaryReportGenerating,
+        PrimaryReportCompleted,
+        SecondaryReportsGenerating,
+        SecondaryReportsCompleted,
+        Error
+    }
+}

@@ -1,0 +1,20 @@
+namespace EVTARA.FIT.FiberChek.Measurement
+{
+    public static class ExtensionMethods
+    {
+        /// <summary>
+        /// Reports whether or not a RibbonConnectorCellState value represents a cell that 
+        /// is viewable within the FCPro ribbon.
+        /// </summary>
+        /// <param name="state"></param>
+        /// <returns></returns>
+        public static bool IsViewable(this RibbonConnectorCellState state)
+        {
+            return
+                state == RibbonConnectorCellState.Passed ||
+                state == RibbonConnectorCellState.Failed ||
+                state == RibbonConnectorCellState.Captured;
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace EVTARA.FIT.FiberChek.Microscopes
+{
+    /// <summary>
+    /// Decides whether the capture button runs a test or freezes the image.
+    /// </summary>
+    public enum CaptureButtonBehavior
+    {
+        Test,
+        Freeze
+    }
+}

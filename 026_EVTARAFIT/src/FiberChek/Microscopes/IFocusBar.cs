@@ -1,0 +1,10 @@
+namespace EVTARA.FIT.FiberChek.Microscopes
+{
+    public interface IFocusBar
+    {
+        /// <summary>
+        /// Returns the most recent focus reading.
+        /// </summary>
+        FocusValue Last();
+    }
+}
