@@ -49,7 +49,7 @@ namespace FiberLib{[System.Runtime.InteropServices.TypeLibType(System.Runtime.In
     /// Every handler added gets its own sink object and cookie, and all access is serialized by
     /// locking on this instance.
     /// </summary>
-    internal sealed class IImageViewEventsDisp_EventProvider : IImageViewEventsDisp_Event, System.IDisposable
+    internal sealed partial class IImageViewEventsDisp_EventProvider : IImageViewEventsDisp_Event, System.IDisposable
     {
         private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
         private System.Collections.ArrayList m_aEventSinkHelpers;
@@ -302,7 +302,7 @@ namespace FiberLib{[System.Runtime.InteropServices.TypeLibType(System.Runtime.In
     /// Same subscription scheme as the viewer provider: lazy Init, one sink per handler, and
     /// teardown when the last handler is removed.
     /// </summary>
-    internal sealed class IPictureExEvents_EventProvider : IPictureExEvents_Event, System.IDisposable
+    internal sealed partial class IPictureExEvents_EventProvider : IPictureExEvents_Event, System.IDisposable
     {
         private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
         private System.Collections.ArrayList m_aEventSinkHelpers;
@@ -469,7 +469,7 @@ namespace FiberLib{[System.Runtime.InteropServices.TypeLibType(System.Runtime.In
     /// Provider for the three histogram dialog events. All three share one connection point and one
     /// sink list.
     /// </summary>
-    internal sealed class IHistogramDialogEvents_EventProvider : IHistogramDialogEvents_Event, System.IDisposable
+    internal sealed partial class IHistogramDialogEvents_EventProvider : IHistogramDialogEvents_Event, System.IDisposable
     {
         private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
         private System.Collections.ArrayList m_aEventSinkHelpers;
@@ -822,6 +822,7 @@ namespace FiberLib{[System.Runtime.InteropServices.TypeLibType(System.Runtime.In
     [System.Runtime.InteropServices.ComImport(), System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None), System.Runtime.InteropServices.Guid("BC38C191-D432-4762-B996-3D15755DA2FD"), System.Runtime.InteropServices.TypeLibType(System.Runtime.InteropServices.TypeLibTypeFlags.FCanCreate), System.Runtime.InteropServices.ComSourceInterfaces("FiberLib.IPictureExEvents\0\0")]
     public class FiberBufferClass : FiberLib.IDIBImage, FiberBuffer, FiberLib.IPictureExEvents_Event
     {
+        public virtual extern event FiberLib.IPictureExEvents_OnRenderEventHandler OnRender;
 
         /// <summary>
         /// The header is passed by reference for reading only. Bits points at caller-owned pixel

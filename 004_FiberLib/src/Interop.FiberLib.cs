@@ -149,6 +149,10 @@ namespace FiberLib
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class FiberHistogramDialogClass : IHistogramDialog, FiberHistogramDialog, IHistogramDialogEvents_Event
     {
+        public virtual extern event IHistogramDialogEvents_OnAdjustThresholdEventHandler OnAdjustThreshold;
+        public virtual extern event IHistogramDialogEvents_OnAdjustThresholdAndParameterEventHandler OnAdjustThresholdAndParameter;
+        public virtual extern event IHistogramDialogEvents_OnCloseEventHandler OnClose;
+
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void EnableAdjustThreshold(double InitialThreshold, int bTrack);
         
@@ -185,6 +189,8 @@ namespace FiberLib
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class FiberImageClass : IImageVPAEx, FiberImage, IPictureExEvents_Event
     {
+        public virtual extern event IPictureExEvents_OnRenderEventHandler OnRender;
+
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void Dimensions(ref int Bands, ref int Width, ref int Height);
         
@@ -213,6 +219,9 @@ namespace FiberLib
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class FiberImageViewClass : IImageViewDisp, FiberImageView, IImageViewEventsDisp_Event
     {
+        public virtual extern event IImageViewEventsDisp_OnMouseMoveEventHandler OnMouseMove;
+        public virtual extern event IImageViewEventsDisp_OnToolTipEventHandler OnToolTip;
+
         /// <summary>
         /// DispId 4 must match the dispatch id in the type library, because calls through IDispatch
         /// are bound by this number and not by name.

@@ -41,7 +41,7 @@ namespace DirectFiberLib
     /// Turns the OnReceiveImage event into connection-point Advise and Unadvise calls, one sink and
     /// cookie per handler.
     /// </summary>
-    internal sealed class ICameraEvents_EventProvider : ICameraEvents_Event, IDisposable
+    internal sealed partial class ICameraEvents_EventProvider : ICameraEvents_Event, IDisposable
     {
         // Fields
         private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
@@ -198,6 +198,8 @@ namespace DirectFiberLib
     [ClassInterface(ClassInterfaceType.None)]
     public class DirectFiberCameraClass : ICamera, DirectFiberCamera, ICameraEvents_Event
     {
+        public virtual extern event ICameraEvents_OnReceiveImageEventHandler OnReceiveImage;
+
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         public virtual extern void SetAcquirePosition(int DestX, int DestY, int DestWidth, int DestHeight);
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]

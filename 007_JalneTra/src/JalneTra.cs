@@ -315,6 +315,8 @@ namespace JalneTra
     [ComSourceInterfaces("JalneTra.IInspectFiberAdviseSink\0\0")]
     public class InspectFiberClass : IInspectFiber, InspectFiber, IInspectFiberAdviseSink_Event
     {
+        public virtual extern event IInspectFiberAdviseSink_OnContinueInspectionEventHandler OnContinueInspection;
+
         /// <summary>
         /// The arguments are the high-magnification scale and radius, then the low-magnification
         /// pair. GetDualMagnification reports them back in this same order.
@@ -387,6 +389,8 @@ namespace JalneTra
     [ComSourceInterfaces("JalneTra.IInspectFiberAdviseSink\0\0")]
     public class InspectRibbonFiberClass : IInspectFiber, InspectRibbonFiber, IInspectFiberAdviseSink_Event
     {
+        public virtual extern event IInspectFiberAdviseSink_OnContinueInspectionEventHandler OnContinueInspection;
+
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public extern virtual void EnableDualMagnification([In] double UMPerPixelHigh, [In] double RadiusHigh, [In] double UMPerPixelLow, [In] double RadiusLow);
 
@@ -576,6 +580,15 @@ namespace JalneTra
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public extern virtual void Render([In, MarshalAs(UnmanagedType.Interface)] FiberLib.IPictureEx Picture, [In] int hdcDest);
+
+        [DispId(0x60010001), ComAliasName("stdole.OLE_COLOR")]
+        public extern virtual uint Color { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: ComAliasName("stdole.OLE_COLOR")] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [param: In, ComAliasName("stdole.OLE_COLOR")] set; }
+
+        [DispId(0x60010003)]
+        public extern virtual string Description { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
+        [DispId(0x60020000)]
+        public extern virtual FiberLib.tagRECT BoundingBox { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get; }
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.BStr)]

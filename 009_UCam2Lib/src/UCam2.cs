@@ -445,6 +445,8 @@ namespace UCam2Lib
     [ComSourceInterfaces("UCam2Lib.ICameraEvents\0\0")]
     public class UCam2USB2CameraClass : ICamera, UCam2USB2Camera, ICameraEvents_Event
     {
+        public virtual extern event ICameraEvents_OnReceiveImageEventHandler OnReceiveImage;
+
         public virtual extern void SetAcquirePosition(int DestX, int DestY, int DestWidth, int DestHeight);
         public virtual extern void GetAcquirePosition(ref int DestX, ref int DestY, ref int DestWidth, ref int DestHeight);
         public virtual extern void StartAcquire();
@@ -464,6 +466,8 @@ namespace UCam2Lib
     [ComSourceInterfaces("UCam2Lib.ICameraEvents\0\0")]
     public class UCam2USB2ColorCameraClass : IColorCamera, UCam2USB2ColorCamera, ICameraEvents_Event
     {
+        public virtual extern event ICameraEvents_OnReceiveImageEventHandler OnReceiveImage;
+
         public virtual extern void SetAcquirePosition(int DestX, int DestY, int DestWidth, int DestHeight);
         public virtual extern void GetAcquirePosition(ref int DestX, ref int DestY, ref int DestWidth, ref int DestHeight);
         public virtual extern void StartAcquire();

@@ -16,6 +16,8 @@ namespace DirectFiber2Lib
 	[ComImport]
 	public class DirectFiber2CameraClass : IColorCamera, DirectFiber2Camera, ICameraEvents_Event
 	{
+		public virtual extern event ICameraEvents_OnReceiveImageEventHandler OnReceiveImage;
+
 		/// <summary>
 		/// Every member is an external runtime call. Its arguments go to the COM object without any
 		/// checks made here.

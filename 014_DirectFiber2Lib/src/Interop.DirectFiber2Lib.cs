@@ -89,7 +89,7 @@ namespace DirectFiber2Lib {
         /// keep it unchanged for as long as the sink stays registered.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] FiberLib.ICameraEvents CameraEvents);
+        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] DirectFiber2Lib.ICameraEvents CameraEvents);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void UnadviseCameraEvents(int Cookie);
@@ -182,7 +182,7 @@ namespace DirectFiber2Lib {
         /// value is a named member, so an out-of-range cast reaches the native side as is.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(1610743823)]
-        FiberLib.FrameRateType FrameRate {
+        DirectFiber2Lib.FrameRateType FrameRate {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             get;
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -211,11 +211,11 @@ namespace DirectFiber2Lib {
         }
         
         /// <summary>
-        /// This property is typed with FiberLib.ExtendedResolutionType, not with this namespace's
+        /// This property is typed with ExtendedResolutionType, not with
         /// ResolutionType. Moving between the two needs an explicit cast through the integer value.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(1610809344)]
-        FiberLib.ExtendedResolutionType Resolution {
+        DirectFiber2Lib.ExtendedResolutionType Resolution {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             get;
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -291,14 +291,14 @@ namespace DirectFiber2Lib {
 namespace DirectFiber2Lib {
     
     /// <summary>
-    /// This is the base camera interface of this library. It derives from FiberLib.ICamera, yet it
+    /// This is the base camera interface of this library. It derives from ICamera, yet it
     /// declares its own members in full, and those declarations set its vtable order. The
     /// same-named members in the derived interfaces must repeat that order exactly.
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("839C1B4A-40AB-4F0D-A8C8-AC5BB4BD89C9")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IOVCamera : FiberLib.ICamera {
+    public interface IOVCamera : DirectFiber2Lib.ICamera {
         
         /// <summary>
         /// The dispatch ids here must stay equal to those of the same members in IOVHighResCamera
@@ -358,7 +358,7 @@ namespace DirectFiber2Lib {
         /// registration.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] FiberLib.ICameraEvents CameraEvents);
+        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] DirectFiber2Lib.ICameraEvents CameraEvents);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void UnadviseCameraEvents(int Cookie);
@@ -431,7 +431,7 @@ namespace DirectFiber2Lib {
         }
         
         [System.Runtime.InteropServices.DispIdAttribute(1610743823)]
-        FiberLib.FrameRateType FrameRate {
+        DirectFiber2Lib.FrameRateType FrameRate {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             get;
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -523,7 +523,7 @@ namespace DirectFiber2Lib {
         object Grab();
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
-        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] FiberLib.ICameraEvents CameraEvents);
+        int AdviseCameraEvents([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Interface)] DirectFiber2Lib.ICameraEvents CameraEvents);
         
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         void UnadviseCameraEvents(int Cookie);
@@ -593,7 +593,7 @@ namespace DirectFiber2Lib {
         }
         
         [System.Runtime.InteropServices.DispIdAttribute(1610743823)]
-        FiberLib.FrameRateType FrameRate {
+        DirectFiber2Lib.FrameRateType FrameRate {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             get;
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -622,7 +622,7 @@ namespace DirectFiber2Lib {
         /// color interface.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(1610809344)]
-        FiberLib.ExtendedResolutionType Resolution {
+        DirectFiber2Lib.ExtendedResolutionType Resolution {
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             get;
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]

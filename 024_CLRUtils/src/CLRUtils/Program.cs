@@ -69,9 +69,8 @@ namespace CLRUtils {
             using (DataTarget dataTarget = DataTarget.AttachToProcess(pid, 5000, AttachFlag.Passive)) {
                 // Only the first CLR loaded in the target is inspected; a process with no CLR
                 // fails here and the exception reaches Main.
-                string dacLocation = dataTarget.ClrVersions[0].TryGetDacLocation();
-
-                ClrRuntime runtime = dataTarget.CreateRuntime(dacLocation);
+                // ClrMD 1.1: the ClrInfo locates the matching DAC itself.
+                ClrRuntime runtime = dataTarget.ClrVersions[0].CreateRuntime();
                 foreach (ClrThread thread in runtime.Threads) {
                     IList<ClrStackFrame> stackFrames = thread.StackTrace;
                     // Threads with no frames get no header, so every thread block in the file has
