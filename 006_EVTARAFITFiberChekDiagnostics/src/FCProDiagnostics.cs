@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using EVTARA.FIT.Analytics;
 
 namespace EVTARA.FIT.FiberChek.Diagnostics
 {
@@ -18,14 +19,44 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 		[System.Runtime.InteropServices.DllImport("Zip.dll", EntryPoint = "AddFolderA", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
 		private static extern int AddFolder(int archive, string destfolder, string srcFolder);
 
-		[System.Runtime.InteropServices.DllImport("Zip.dll", EntryPoint = "CreateZipA", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-		private static extern int CreateZip(string fileName);
+		// The native Zip.dll is not shipped (AddFolder above is never called): the three calls used keep its
+		// signatures and do the work with DotNetZip (Ionic.Zip). The int handle names an archive opened by CreateZip,
+		// which CloseZip writes to its file.
+		private static readonly System.Collections.Generic.Dictionary<int, Ionic.Zip.ZipFile> _zipArchives = new System.Collections.Generic.Dictionary<int, Ionic.Zip.ZipFile>();
+		private static int _lastZipHandle;
 
-		[System.Runtime.InteropServices.DllImport("Zip.dll", EntryPoint = "CloseZipA", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-		private static extern int CloseZip(int archive);
+		private static int CreateZip(string fileName)
+		{
+			lock (_zipArchives)
+			{
+				_zipArchives[++_lastZipHandle] = new Ionic.Zip.ZipFile { Name = fileName };
+				return _lastZipHandle;
+			}
+		}
 
-		[System.Runtime.InteropServices.DllImport("Zip.dll", EntryPoint = "ZipAddA", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-		private static extern int ZipAdd(int archive, string destinationName, string fileName);
+		private static int CloseZip(int archive)
+		{
+			Ionic.Zip.ZipFile zip;
+			lock (_zipArchives)
+			{
+				zip = _zipArchives[archive];
+				_zipArchives.Remove(archive);
+			}
+			using (zip)
+			{
+				zip.Save();
+			}
+			return 0;
+		}
+
+		private static int ZipAdd(int archive, string destinationName, string fileName)
+		{
+			lock (_zipArchives)
+			{
+				_zipArchives[archive].AddFile(fileName, "").FileName = destinationName;
+			}
+			return 0;
+		}
 
 		public static FCProDiagnostics Create(string installDirectory, bool isDebugBuild = false)
 		{

@@ -10,6 +10,7 @@ using EVTARA.FIT.Logging;
 using System.Reflection;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
+using ResolveEventArgs = EVTARA.FIT.Applications.Unity.ResolveEventArgs;
 
 namespace EVTARA.FIT.Applications
 {

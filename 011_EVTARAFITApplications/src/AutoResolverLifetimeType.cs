@@ -16,6 +16,8 @@ namespace EVTARA.FIT.Applications
         /// <summary>
         /// External lifetime - the resolver holds a weak ref to the resolved instance. Intended for views.
         /// </summary>
-        ExternallyControlled
+        ExternallyControlled,
+        Transient = None,
+        SingleOnAppBootstrapper = ContainterControlled
     }
 }

@@ -8,6 +8,7 @@ using EVTARA.FIT.DotNetCommons.Collections;
 using System.Reflection;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
+using ResolveEventArgs = EVTARA.FIT.Applications.Unity.ResolveEventArgs;
 
 namespace EVTARA.FIT.Applications
 {
@@ -73,6 +74,11 @@ namespace EVTARA.FIT.Applications
             {
                 Container = value;
             }
+        }
+
+        public static int GetContainerIndex(this IUnityContainer container)
+        {
+            return CATContainerExtension.GetContainerIndex(container);
         }
 
         public static void AddInstance<T>(this IUnityContainer container, T instance)

@@ -74,6 +74,13 @@ namespace EVTARA.FIT.Applications
             _errorStack.PostItem(item);
         }
 
+        /// <summary>
+        /// The base keeps no toasts; a service that shows them overrides this.
+        /// </summary>
+        public virtual void PostToast(ToastNotification item)
+        {
+        }
+
         public void DismissAllBusyItems()
         {
             // IsBusy is cleared directly because DismissAll raises no change when TopMessage was

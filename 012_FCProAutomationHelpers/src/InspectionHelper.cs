@@ -174,12 +174,12 @@ namespace FCPro.Automation.Helpers
                     return SetLastResultCode(CANNOT_TEST_FIBER);
                 }
                 // Auto-focus runs only when no focus region is set yet. Its status comes from the
-                // focus-motor event handler, so RunAutoFocus is expected to raise EndCommandEvent
+                // focus-motor event handler, so RunAutoFocus is expected to raise AutoFocusFinished
                 // before it returns; otherwise the status from an earlier run is read.
                 if (LiveImageControls.CurrentFocusRegion == FocusRegion.Undefined && LiveImageControls.CanRunAutoFocus)
                 {
                     LiveImageControls.RunAutoFocus();
-                    if (this._lastAFErrorCode != AutoFocusStatus.Succeeded)
+                    if (this._lastAFErrorCode != AutoFocusStatus.afsSucceeded)
                     {
                         return SetLastResultCode(AUTO_FOCUS_FAILED);
                     }
@@ -360,9 +360,9 @@ namespace FCPro.Automation.Helpers
                     return NotConnected();
                 }
 
-                // ReportSaved is checked first to give a clearer code than NOT_INSPECTED for the
+                // Archived (report saved) is checked first to give a clearer code than NOT_INSPECTED for the
                 // same non-Inspected state.
-                if (TestWorkflow.State == TestWorkflowState.ReportSaved)
+                if (TestWorkflow.State == TestWorkflowState.Archived)
                 {
                     return SetLastResultCode(REPORT_ALREADY_SAVED);
                 }
@@ -501,14 +501,14 @@ namespace FCPro.Automation.Helpers
 
                 // A frozen image can be saved without a selected microscope; every other state
                 // needs one.
-                if (state != TestWorkflowState.FrozenImage && InspectionModule.SelectedMicroscope == null)
+                if (state != TestWorkflowState.Frozen && InspectionModule.SelectedMicroscope == null)
                 {
                     return SetLastResultCode(NO_MICROSCOPE);
                 }
 
                 // After an inspection the workflow goes back to live before an image is saved; in
                 // other states the image is saved as it is.
-                if (state == TestWorkflowState.Inspected || state == TestWorkflowState.ReportSaved)
+                if (state == TestWorkflowState.Inspected || state == TestWorkflowState.Archived)
                 {
                     if (!TestWorkflow.CanGoLive)
                     {
@@ -666,7 +666,7 @@ namespace FCPro.Automation.Helpers
         {
             // Only the end-of-command event carries the final auto-focus status that TestFiber
             // checks.
-            if (e.EventType == FocusMotorEventType.EndCommandEvent)
+            if (e.EventType == FocusMotorEventType.AutoFocusFinished)
             {
                 _lastAFErrorCode = e.ErrorCode;
             }

@@ -738,10 +738,10 @@ namespace FCPro.Automation.Helpers
                 shouldCommitConfig = true;
             }
 
-            // Ensure that the Report method is set to CreateReport
-            if (ropts.Method != EVTARA.FIT.FiberChek.Automation.Inspection.ReportingMethod.CreateReport)
+            // Ensure that the Report method is set to Manual (reports are created by SaveReport)
+            if (ropts.Method != EVTARA.FIT.FiberChek.Automation.Inspection.ReportingMethod.Manual)
             {
-                ropts.Method = EVTARA.FIT.FiberChek.Automation.Inspection.ReportingMethod.CreateReport;
+                ropts.Method = EVTARA.FIT.FiberChek.Automation.Inspection.ReportingMethod.Manual;
                 shouldCommitConfig = true;
             }
 

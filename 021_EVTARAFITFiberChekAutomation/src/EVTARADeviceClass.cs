@@ -5,8 +5,8 @@ namespace EVTARA.FIT.FiberChek.Automation
 	/// </summary>
 	public enum EVTARADeviceClass
 	{
-		Microscope,
-		OpticalPowerMeter,
+		jdC_Microscope,
+		OPM,
 		OLP_82
 	}
 }

@@ -404,7 +404,8 @@ namespace EVTARA.FIT.FiberChek.Automation
                 provider.TypeFilterLevel = TypeFilterLevel.Full;
                 BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                 _Channel = new IpcChannel(properties, clientProvider, provider);
-                ChannelServices.RegisterChannel(_Channel, true);
+                // Mono's IpcChannel is not securable: RegisterChannel with ensureSecurity throws there.
+                ChannelServices.RegisterChannel(_Channel, Type.GetType("Mono.Runtime") == null);
             }
         }
 

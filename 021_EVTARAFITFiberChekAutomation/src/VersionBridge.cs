@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Windows;
+using EVTARA.FIT.FiberChek.Automation.Remoting;
 
 namespace EVTARA.FIT.FiberChek.Automation
 {

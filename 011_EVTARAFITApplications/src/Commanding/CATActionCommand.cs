@@ -25,7 +25,7 @@ namespace EVTARA.FIT.Applications.Commanding
         /// <summary>
         /// Same as passing null to the base, which also creates a default CanExecuteStrategy.
         /// </summary>
-        public CATActionCommand(object owner, string name, Action action, ILogger logger)
+        public CATActionCommand(object owner, string name, Action action, ILogger logger = null)
             : this(owner, name, action, new CanExecuteStrategy(), logger)
         {
         }
@@ -94,7 +94,7 @@ namespace EVTARA.FIT.Applications.Commanding
     {
         private Action<T> _action;
 
-        public CATActionCommand(object owner, string name, Action<T> action, ILogger logger)
+        public CATActionCommand(object owner, string name, Action<T> action, ILogger logger = null)
             : base(owner, name, null, logger)
         {
             _action = action;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Utils;
-using EVTARA.FIT.DotNetCommons.Extensions;
 using System.ComponentModel;
 using System.Windows.Threading;
 using EVTARA.FIT.DotNetCommons.Collections;

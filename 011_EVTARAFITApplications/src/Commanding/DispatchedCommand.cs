@@ -2,11 +2,9 @@ using System;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using System.Windows.Threading;
-using EVTARA.FIT.DotNetCommons.Extensions;
 using System.Diagnostics;
 using System.Globalization;
 using System.Windows;
-using EVTARA.FIT.DotNetCommons.Utils;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.Applications.Events;
 

@@ -78,7 +78,7 @@ namespace EVTARA.FIT.Applications.Events
 
         public override void Publish(TEventArgs payload)
         {
-            base.InternalPublish(payload);
+            InternalPublish(payload);
         }        
 
         /// <summary>

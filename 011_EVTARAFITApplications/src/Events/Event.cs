@@ -1,5 +1,6 @@
 using System;
 using EVTARA.FIT.Logging;
+using Microsoft.Practices.Prism.Events;
 using EVTARA.FIT.Applications.Utils;
 using EVTARA.FIT.DotNetCommons;
 
@@ -40,13 +41,13 @@ namespace EVTARA.FIT.Applications.Events
 
         public IAddHandlerToken AddHandler(Action<CATEventArgs> handler)
         {
-            CATSubscription<CATEventArgs> sub = Subscribe(handler);
+            SubscriptionToken sub = Subscribe(handler);
             return AddHandlerToken.Create(sub, handler);
         }
 
         public IAddHandlerToken AddHandler(Action<CATEventArgs> handler, SubscriptionPrecedence precedence)
         {
-            CATSubscription<CATEventArgs> sub = Subscribe(handler, precedence);
+            SubscriptionToken sub = Subscribe(handler, precedence);
             return AddHandlerToken.Create(sub, handler);
         }
 
@@ -147,13 +148,13 @@ namespace EVTARA.FIT.Applications.Events
 
         public IAddHandlerToken AddHandler(Action<CATEventArgs<T>> handler)
         {
-            CATSubscription<CATEventArgs<T>> sub = Subscribe(handler);
+            SubscriptionToken sub = Subscribe(handler);
             return AddHandlerToken.Create(sub, handler);
         }
 
         public IAddHandlerToken AddHandler(Action<CATEventArgs<T>> handler, SubscriptionPrecedence precedence)
         {
-            CATSubscription<CATEventArgs<T>> sub = Subscribe(handler, precedence);
+            SubscriptionToken sub = Subscribe(handler, precedence);
             return AddHandlerToken.Create(sub, handler);
         }
 

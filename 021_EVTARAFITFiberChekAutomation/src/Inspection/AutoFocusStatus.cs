@@ -3,15 +3,15 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 	public enum AutoFocusStatus
 	{
 		/// <summary>
-		/// Running means autofocus is in progress. The other values are final outcomes.
+		/// The outcome of an autofocus run. afsSucceeded is success; the others are the reasons it
+		/// stopped.
 		/// </summary>
-		Running,
-		Pass,
-		MotorPower,
-		NoFocus,
-		NoContrast,
-		NoMotorDefined,
-		ConnectionProblems,
-		NoFiber
+		afsSucceeded,
+		afsStalled,
+		afsCanceled,
+		afsCanceledOutOfRange,
+		afsCanceledUncalibratedFM,
+		afsBlurryCertificate,
+		afsImageAcquisitionFailed
 	}
 }

@@ -6,9 +6,9 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 	public enum CaptureButtonBehavior
 	{
 		/// <summary>
-		/// Test runs an inspection, while Freeze only freezes the live image.
+		/// CaptureAnalyze runs an inspection, while CaptureOnly only freezes the live image.
 		/// </summary>
-		Test,
-		Freeze
+		CaptureAnalyze,
+		CaptureOnly
 	}
 }

@@ -1,0 +1,10 @@
+namespace EVTARA.FIT.Applications.Events
+{
+    /// <summary>
+    /// Returned by AddHandler; removes that handler again.
+    /// </summary>
+    public interface IAddHandlerToken
+    {
+        void RemoveHandler();
+    }
+}

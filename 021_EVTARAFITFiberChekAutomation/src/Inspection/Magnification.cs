@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.FiberChek.Automation.Inspection
+{
+	public enum Magnification
+	{
+		Low,
+		High
+	}
+}

@@ -1,0 +1,8 @@
+namespace EVTARA.FIT.FiberChek.Automation.Inspection
+{
+	public enum ReportFileFormat
+	{
+		HTML,
+		PDF
+	}
+}

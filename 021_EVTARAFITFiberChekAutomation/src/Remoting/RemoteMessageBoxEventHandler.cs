@@ -1,0 +1,4 @@
+namespace EVTARA.FIT.FiberChek.Automation.Remoting
+{
+	public delegate void RemoteMessageBoxEventHandler( object sender, RemoteMessageBoxEventArgs e );
+}
