@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using EVTARA.FIT.DotNetCommons;
+using EVTARA.FIT.Devices.Legacy;
 
 namespace EVTARA.FIT.Devices
 {

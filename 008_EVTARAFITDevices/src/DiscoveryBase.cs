@@ -4,7 +4,7 @@ using System.Linq;
 
 using EVTARA.FIT.DotNetCommons;
 
-namespace EVTARA.FIT.Devices
+namespace EVTARA.FIT.Devices.Legacy
 {
 	/// <summary>
 	/// Abstract implementation of <see cref="IDiscoveryBase{T}"/>.
@@ -99,7 +99,7 @@ namespace EVTARA.FIT.Devices
 			// Events are raised outside the lock so that handlers can call back into this object
 			// without deadlocking.
 			if (added && !SuppressEvents)
-				this._arrivedEvent(this, this.NewDiscoveryEventArgs(item, DiscoveryEventType.ItemArrived));
+				this._arrivedEvent.Invoke(this, this.NewDiscoveryEventArgs(item, DiscoveryEventType.ItemArrived));
 			return added;
 		}
 		/// <summary>
@@ -121,7 +121,7 @@ namespace EVTARA.FIT.Devices
 				}
 			}
 			if (removed && !SuppressEvents)
-				this._removedEvent(this, NewDiscoveryEventArgs(item, DiscoveryEventType.ItemRemoved));
+				this._removedEvent.Invoke(this, NewDiscoveryEventArgs(item, DiscoveryEventType.ItemRemoved));
 			return removed;
 		}
 		/// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-namespace EVTARA.FIT.Devices
+namespace EVTARA.FIT.Devices.Legacy
 {
 	/// <summary>
 	/// A test/sample device interface discovery mechanism that exposes methods manipulating the set

@@ -21,6 +21,29 @@ namespace EVTARA.FIT.DotNetCommons
             _dispatcher = dispatcher;
         }
 
+        /// <summary>Raised on the dispatcher's thread each time it has no more work queued.</summary>
+        public event Action Idle
+        {
+            add
+            {
+                if (_idle == null) _dispatcher.Hooks.DispatcherInactive += Dispatcher_Inactive;
+                _idle += value;
+            }
+            remove
+            {
+                _idle -= value;
+                if (_idle == null) _dispatcher.Hooks.DispatcherInactive -= Dispatcher_Inactive;
+            }
+        }
+
+        private Action _idle;
+
+        private void Dispatcher_Inactive(object sender, EventArgs e)
+        {
+            Action idle = _idle;
+            if (idle != null) idle();
+        }
+
         public Dispatcher Dispatcher
         {
             get { return _dispatcher; }

@@ -25,6 +25,12 @@ namespace EVTARA.FIT.SST.FFOS
             if (value != null) base.Write(value);
         }
 
+        /// <summary>The raw bytes, as BinaryWriter writes them (keeps Write&lt;T&gt;(IList&lt;T&gt;) from taking byte arrays).</summary>
+        public override void Write(byte[] buffer)
+        {
+            base.Write(buffer);
+        }
+
         /// <summary>The DateTime.ToBinary value, which keeps the kind.</summary>
         public void Write(DateTime value)
         {
