@@ -38,7 +38,7 @@ namespace EVTARA.FIT.Logging.Viewer {
 
         private void Test1() {
             int i = 32;
-            var context = new Ciloci.Flee.ExpressionContext();
+            var context = new Flee.PublicTypes.ExpressionContext();
             context.Variables.Add("i", i);
             context.Imports.AddType(typeof(QueryBuilder));
             // Flee uses a single = for equality, so this compares the string form of i with "32".
@@ -59,7 +59,7 @@ namespace EVTARA.FIT.Logging.Viewer {
 
         private void Test1A() {
             string is32 = "Hello";
-            var context = new Ciloci.Flee.ExpressionContext();
+            var context = new Flee.PublicTypes.ExpressionContext();
             context.Imports.ImportBuiltinTypes();
             context.Variables.Add("s", is32);
             var expression = context.CompileDynamic("s.GetType().Name.Length");
@@ -67,7 +67,7 @@ namespace EVTARA.FIT.Logging.Viewer {
         }
 
         private void Test1B() {
-            var context = new Ciloci.Flee.ExpressionContext();
+            var context = new Flee.PublicTypes.ExpressionContext();
             context.Imports.AddType(typeof(log4net.Core.Level));
             var expression = context.CompileDynamic("debug > trace");
             Console.WriteLine(expression.Evaluate());

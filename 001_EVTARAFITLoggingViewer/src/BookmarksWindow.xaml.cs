@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Collections.Specialized;
-using Ciloci.Flee;
+using Flee.PublicTypes;
 
 namespace EVTARA.FIT.Logging.Viewer
 {

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.ComponentModel;
 using EVTARA.FIT.SST;
 using EVTARA.FIT.SST.MCOSST;
-using Ciloci.Flee;
+using Flee.PublicTypes;
 using log4net.Core;
 
 namespace EVTARA.FIT.Logging.Viewer

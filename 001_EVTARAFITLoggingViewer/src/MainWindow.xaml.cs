@@ -147,7 +147,7 @@ namespace EVTARA.FIT.Logging.Viewer
 			var items = _fileSrcBox.Items as INotifyCollectionChanged;
 			if (items != null)
 				items.CollectionChanged += fileItems_CollectionChanged;
-			_model.Bookmarks.CollectionChanged += bookmarks_CollectionChanged;
+			((INotifyCollectionChanged)_model.Bookmarks).CollectionChanged += bookmarks_CollectionChanged;
 		}
 
 		#endregion constructors

@@ -15,10 +15,6 @@ using log4net.Core;
 using log4net.Layout;
 
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Linq;
-using EVTARA.FIT.DotNetCommons.Logic;
-using EVTARA.FIT.DotNetCommons.Logic.ExpressionParser;
-using EVTARA.FIT.DotNetCommons.Net;
 using EVTARA.FIT.DotNetCommons.Threading;
 
 using EVTARA.FIT.SST;
@@ -317,6 +313,7 @@ namespace EVTARA.FIT.Logging.Viewer {
                                 // indexes outside it are dropped.
                                 if (0 <= index && index < lst.Count) {
                                     var b = new Bookmark();
+                                    b.Text = kvp.Value;
                                     var e = lst[index];
                                     b.LoggingEvent = e;
                                     e.Bookmark = b;
@@ -911,7 +908,7 @@ namespace EVTARA.FIT.Logging.Viewer {
             // This projection is lazy, so the view filter runs again when the file is written.
             var realLogs = logs.Select(log => log.Source);                
 
-            if (format == SaveLogsFormat.Original) {
+            if (format == SaveLogsFormat.Binary) {
                 Dictionary<string, object> additionalProperties = null;
                 if (includeBookmarks) {
                     additionalProperties = new Dictionary<string, object>();

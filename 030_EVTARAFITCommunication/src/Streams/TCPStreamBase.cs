@@ -134,7 +134,7 @@ namespace EVTARA.FIT.Communication.Streams
 
 		public void Start()
 		{
-			_listener = new TcpListener(System.Net.IPAddress.Parse(IPAddress), Port);
+			_listener = new TcpListener(string.IsNullOrEmpty(IPAddress) ? System.Net.IPAddress.Any : System.Net.IPAddress.Parse(IPAddress), Port);
 			_listener.Start();
 			_listener.BeginAcceptTcpClient(OnAccept, _listener);
 		}
