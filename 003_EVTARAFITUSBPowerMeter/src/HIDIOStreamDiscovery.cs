@@ -12,8 +12,6 @@ using EVTARA.FIT.Devices;
 using LibUsbDotNet;
 using LibUsbDotNet.DeviceNotify.Info;
 using LibUsbDotNet.DeviceNotify;
-using LibUsbDotNet.Main;
-using LibUsbDotNet.LibUsb;
 
 namespace EVTARA.FIT.USBPowerMeter
 {

@@ -11,8 +11,6 @@ using InTheHand.Net;
 using LibUsbDotNet;
 using LibUsbDotNet.DeviceNotify.Info;
 using LibUsbDotNet.DeviceNotify;
-using LibUsbDotNet.Main;
-using LibUsbDotNet.LibUsb;
 
 namespace EVTARA.FIT.USBPowerMeter
 {

@@ -98,8 +98,9 @@ namespace EVTARA.FIT.Communication.Discovery
 
 		private bool IsWanted(HardwareID id)
 		{
-			// An id without interface number matches every interface of the device.
-			return _hardwareIDs.Contains(id) || _hardwareIDs.Contains(new HardwareID(id.VID, id.PID));
+			// An id without interface number matches every interface of the device; (0, 0) matches every port.
+			return _hardwareIDs.Contains(id) || _hardwareIDs.Contains(new HardwareID(id.VID, id.PID))
+				|| _hardwareIDs.Contains(new HardwareID(0, 0));
 		}
 
 		private void Poll(object state)

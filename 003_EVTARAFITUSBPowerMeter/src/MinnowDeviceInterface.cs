@@ -1,0 +1,15 @@
+using EVTARA.FIT.Devices;
+
+namespace EVTARA.FIT.USBPowerMeter
+{
+    /// <summary>
+    /// The device interface of a Minnow meter on its HID stream.
+    /// </summary>
+    public class MinnowDeviceInterface : DefaultDeviceInterface
+    {
+        public MinnowDeviceInterface(IDeviceIOStream stream, object discoverer)
+            : base(stream, discoverer, "Minnow")
+        {
+        }
+    }
+}
