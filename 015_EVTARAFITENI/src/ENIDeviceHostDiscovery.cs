@@ -38,14 +38,14 @@ namespace EVTARA.FIT.ENI
       _serialStreamDisco.ItemRemoved += serialStreamDisco_ItemRemoved;
     }
 
-    private void serialStreamDisco_ItemArrived(object sender, COMPortStream e)
+    private void serialStreamDisco_ItemArrived(object sender, DiscoveryEventArgs<COMPortStream> e)
     {
-      AddSerialStream(e);
+      AddSerialStream(e.Item);
     }
 
-    private void serialStreamDisco_ItemRemoved(object sender, COMPortStream e)
+    private void serialStreamDisco_ItemRemoved(object sender, DiscoveryEventArgs<COMPortStream> e)
     {
-      RemoveSerialStream(e);
+      RemoveSerialStream(e.Item);
     }
 
     /// <summary>

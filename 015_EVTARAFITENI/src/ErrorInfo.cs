@@ -40,6 +40,17 @@ namespace EVTARA.FIT.ENI
             return errInfo;
         }
 
+        /// <summary>
+        /// Error levels the device reports besides the negative SCPI error codes.
+        /// </summary>
+        public static class Levels
+        {
+            /// <summary>
+            /// An information the device shows without blocking its screen (e.g. after a screen shot).
+            /// </summary>
+            public const int NON_MODAL_INFO = 1;
+        }
+
         public static readonly ErrorInfo NoError = new ErrorInfo(0, "No error");
         public static readonly ErrorInfo Unknown = new ErrorInfo(int.MinValue, "Unknown");
 

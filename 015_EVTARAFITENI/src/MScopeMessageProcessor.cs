@@ -75,7 +75,7 @@ namespace EVTARA.FIT.ENI
 
                             // An unknown image type leaves the string null, so nothing is sent.
                             default:
-                                AppLogger.WarnFormat("Unexpected MScopeImageType: {0}", pair.Item2);
+                                Logger.WarnFormat("Unexpected MScopeImageType: {0}", pair.Item2);
                                 return;
                         }
 
@@ -155,7 +155,7 @@ namespace EVTARA.FIT.ENI
                         payload = MScopeImageInfo.FromFields(fields);
                         if (payload == null)
                         {
-                            AppLogger.WarnFormat("Failed to create MScopeImageInfo from device message string: {0}", deviceMsgString);
+                            Logger.WarnFormat("Failed to create MScopeImageInfo from device message string: {0}", deviceMsgString);
                         }
                     }
                     break;

@@ -57,6 +57,14 @@ namespace EVTARA.FIT.ENI
 
         protected ILog _loggerLog4net;
 
+        /// <summary>
+        /// The logger of this processor, named by <see cref="GetLoggerName"/>.
+        /// </summary>
+        protected ILog Logger
+        {
+            get { return _loggerLog4net; }
+        }
+
         #endregion
 
         #region Helper Methods

@@ -7,9 +7,7 @@ using EVTARA.FIT.Devices;
 using System.Collections.ObjectModel;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Reflection;
 
-using EVTARA.FIT.Productions.DeviceInterface;
 namespace EVTARA.FIT.ENI {
     /// <summary>
     /// Wraps the PON power test of one device: wavelengths, their power ranges, named threshold

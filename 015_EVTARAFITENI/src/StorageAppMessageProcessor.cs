@@ -134,7 +134,7 @@ namespace EVTARA.FIT.ENI
                                 projectNames.Add(names[i].Trim(' ', '\"'));
                         }
                         else if (deviceMsgString.Length > 0) {
-                            logger.WarnFormat("Expected CSV string with even number of elements, but got \"{0}\"", deviceMsgString);
+                            Logger.WarnFormat("Expected CSV string with even number of elements, but got \"{0}\"", deviceMsgString);
                         }
                         payload = projectNames;
                     } break;
@@ -159,7 +159,7 @@ namespace EVTARA.FIT.ENI
                             } else if (nameParts.Length > 2) {
                                 storageNames.Add(new StorageName(string.Join(".", nameParts.Take(nameParts.Length - 1)), nameParts[nameParts.Length - 1]));
                             } else if (fullName.Length > 0) {
-                                logger.WarnFormat("Storage name does not have the expected format: \"{0}\"", name);
+                                Logger.WarnFormat("Storage name does not have the expected format: \"{0}\"", name);
                             }
                         }
                         payload = storageNames;

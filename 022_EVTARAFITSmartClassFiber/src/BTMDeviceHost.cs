@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using EVTARA.FIT.Devices;
-using EVTARA.FIT.Communication.MessageHandler;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Logging;
 using System.Threading;
 using EVTARA.FIT.Communication;
@@ -543,6 +543,10 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
                 // Null when the device answered the read with an error.
                 return _showCenteringLimit.ReturnedError ? null : _showCenteringLimit.Value;
+            }
+            set
+            {
+                _showCenteringLimit.SetValue(WaitTimeOut.Default, value);
             }
         }
 

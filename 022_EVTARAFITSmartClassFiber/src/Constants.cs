@@ -1,4 +1,3 @@
-using EVTARA.FIT.Graphix.Geometry;
 
 namespace EVTARA.FIT.SmartClassFiber
 {
@@ -19,7 +18,19 @@ namespace EVTARA.FIT.SmartClassFiber
       Failed_Cam_Init=-7,
       Failed_Cam_Exit=-8,
       Failed_FineRange=-9,
-      Out_Of_Bounds_Travel=-10
+      Out_Of_Bounds_Travel=-10,
+      // Status codes of newer firmware's autofocus reply.
+      SCF_CMDRSP_OK = Success,
+      SCF_RSPSTAT_NO_POWER = NoPower,
+      SCF_RSPSTAT_NO_FIBER = -11,
+      SCF_RSPSTAT_SCRATCH_FAIL = -12,
+      SCF_RSPSTAT_SCRATCH_DETECTION_FAILED = -13,
+      SCF_RSPSTAT_JIGGLE_DETECTION_FAILED = -14,
+      SCF_RSPSTAT_SCRATCH_NO_FIBER = -15,
+      SCF_RSPSTAT_LIVE_VID_WITH_HIGH_MAG_OFF = -16,
+      SCF_RSPSTAT_SIGNAL_LED_OFF = -17,
+      SCF_RSPSTAT_BAD_IOTP = -18,
+      SCF_RSPSTAT_NOT_SUPPORTED = -19
    }
    public enum AutoOffTime
    {
@@ -71,7 +82,14 @@ namespace EVTARA.FIT.SmartClassFiber
    {
       CAPTURE,
       TEST,
-      NOOP
+      NOOP,
+      VIDEO,
+      Host,
+      Always,
+      Run,
+      NotifySave,
+      Focus,
+      Capture = CAPTURE
    }
 
 
@@ -87,7 +105,9 @@ namespace EVTARA.FIT.SmartClassFiber
       NA,
       Charging,
       Discharging,
-      Complete
+      Complete,
+      CompleteCharge,
+      ChargeComplete
    }
    public enum BatteryHealth
    {
@@ -96,7 +116,13 @@ namespace EVTARA.FIT.SmartClassFiber
       NoBatteryDetected,
       UnderTemp,
       OverTemp,
-      UnspecificFailure
+      UnspecificFailure,
+      NoData,
+      NotDetected,
+      Error,
+      NoBattery,
+      Fault,
+      Fail
    }
 
    /// <summary>
@@ -110,7 +136,13 @@ namespace EVTARA.FIT.SmartClassFiber
       Boto = 3,         // codename fake        
       OrcaPCM = 4,      // codename fake, aka PCM
       OrcaBTM = 5,      // codename fake, aka BTM
-      FiberChek = 6
+      FiberChek = 6,
+      BTM = OrcaBTM,
+      BTM8xx = 7,
+      DMxI = 8,
+      MicroInspector = 9,
+      SCB1 = 10,
+      PortWalker = 11
    }
 
 

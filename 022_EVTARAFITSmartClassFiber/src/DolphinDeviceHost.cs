@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.DotNetCommons.Utilities;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Logging;
 using FEHelpers;
-using EVTARA.FIT.SmartClassFiber.Resources;
 using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.SmartClassFiber
@@ -1597,6 +1595,9 @@ namespace EVTARA.FIT.SmartClassFiber
 
         DolphinHardwareType _hardwareType;
         public DolphinHardwareType HardwareType { get { return _hardwareType; } }
+
+        /// <summary>The SCF device type of the model the device reports.</summary>
+        public SCFDeviceType DeviceType { get { return SCFUtils.GetDeviceType(Model ?? string.Empty); } }
 
         #endregion // DeviceProperties
 

@@ -73,7 +73,7 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         static FirmwareResources()
         {
-            _MyAssembly = typeof (Resources).Assembly;
+            _MyAssembly = typeof (FirmwareResources).Assembly;
         }
 
         /// <summary>

@@ -45,6 +45,6 @@ namespace EVTARA.FIT.SmartClassFiber
         /// must be added here as well to be recognised.
         /// </summary>
         public static readonly ReadOnlyArray<HardwareID> All = new ReadOnlyArray<HardwareID>(
-            Dolphin.Concat(Orca.Concat(Sturgeon.Concat(Tantor.Concat(Pacu)))), true);
+            Dolphin.Concat(Orca.Concat(Sturgeon.Concat(Tantor.Concat(Pacu)))).ToArray(), true);
     }
 }

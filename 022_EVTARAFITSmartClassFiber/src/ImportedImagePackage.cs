@@ -1,8 +1,4 @@
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.SmartClassFiber.Enums;
-using EVTARA.FIT.SmartClassFiber.Imaging.FocusQualityMetrics;
-using EVTARA.FIT.SmartClassFiber.Models;
-using EVTARA.FIT.SmartClassFiber.StorageData;
 using System.Text;
 
 namespace EVTARA.FIT.SmartClassFiber

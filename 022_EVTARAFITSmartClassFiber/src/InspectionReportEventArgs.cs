@@ -1,5 +1,4 @@
 using System;
-using EVTARA.FIT.Graphix.Overlays;
 
 namespace EVTARA.FIT.SmartClassFiber
 {

@@ -32,7 +32,7 @@ namespace EVTARA.FIT.SmartClassFiber {
             this._micHelper = new DiscoveryHelper<IMicroscopeDevInterface, object>(mic => mic.ConnectionPathID);
             // Lists are created on first access for a new port name, which AddMsgStream and the
             // property handler rely on.
-            this._portNameToDeviceMap = new AutoAddDictionary<string, List<object>>(new object[0]);
+            this._portNameToDeviceMap = new AutoAddDictionary<string, List<object>>(() => new List<object>());
             this._orcaDevHostMap = new Dictionary<string, OrcaHandsetDevHost>();
             // COM ports are watched for the Orca, Sturgeon and Tantor hardware IDs together.
             this._comPortStreamDisco = new COMPortStreamDiscovery(HardwareIDs.Orca.Concat<HardwareID>(HardwareIDs.Sturgeon.Concat<HardwareID>(HardwareIDs.Tantor)));
@@ -57,7 +57,7 @@ namespace EVTARA.FIT.SmartClassFiber {
         {
             this._opmHelper = new DiscoveryHelper<IOPMDeviceInterface, object>(opm => opm.ConnectionPathID);
             this._micHelper = new DiscoveryHelper<IMicroscopeDevInterface, object>(mic => mic.ConnectionPathID);
-            this._portNameToDeviceMap = new AutoAddDictionary<string, List<object>>(new object[0]);
+            this._portNameToDeviceMap = new AutoAddDictionary<string, List<object>>(() => new List<object>());
             this._orcaDevHostMap = new Dictionary<string, OrcaHandsetDevHost>();
             this._msgStreamDisco = msgStreamDisco;
             foreach (ISCFBinaryMsgStream stream in msgStreamDisco.GetAvailableItems())

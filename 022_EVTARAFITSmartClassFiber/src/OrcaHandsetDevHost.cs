@@ -7,13 +7,8 @@ using System.Globalization;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Communication.Messages;
-using EVTARA.FIT.Communication.Messages.Parsers;
-using EVTARA.FIT.Graphix.Messages;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.Applications;
 using System.Threading;
-using EVTARA.FIT.SmartClassFiber.Resources;
 using System.ComponentModel;
 
 
@@ -1287,7 +1282,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 int timeout = IMPORT_PACKAGE_TIMEOUT;
 
                 // FiberChek connections get ten times the wait: 20000 ms becomes 200000 ms.
-                if (this.ConnectionType == EVTARA.FIT.Communication.ConnectionType.FiberChek)
+                if (this.ConnectionType == (EVTARA.FIT.Communication.ConnectionType)0x100 /*DEVTEMP*/)
                     timeout *= 10;
 
                 bool retval = _EchoLoadImportFileComplete.ExecuteAndWait(timeout, out package, "IMPORT_FILE_COMPLETE");

@@ -19,9 +19,21 @@ namespace EVTARA.FIT.SmartClassFiber
 		private IDiscovery<ISCFBinaryMsgStream> _msgStreamDisco;
 		private WifiIPAddressWatcher _ipAddressWatcher;
         
+		private int _bufferSize;
+		private bool _useByteArrayPool;
+
 		public PacuDevHostDiscovery(IDiscovery<ISCFBinaryMsgStream> msgStreamDisco, WifiIPAddressWatcher ipAddressWatcher = null)
-			: base((PacuDeviceHost d) => d.ConnectionPathID)
+			: this(msgStreamDisco, ipAddressWatcher, 0, TCPDeviceStreamDiscovery.UseByteArrayPool)
 		{
+		}
+
+		/// <param name="bufferSize">Receive and send buffer size of the module streams (0 keeps the default).</param>
+		/// <param name="useByteArrayPool">Whether the module streams read into pooled arrays.</param>
+		public PacuDevHostDiscovery(IDiscovery<ISCFBinaryMsgStream> msgStreamDisco, WifiIPAddressWatcher ipAddressWatcher, int bufferSize, bool useByteArrayPool)
+			: base((PacuDeviceHost d) => (string)d.ConnectionPathID)
+		{
+			_bufferSize = bufferSize;
+			_useByteArrayPool = useByteArrayPool;
 			_msgStreamDisco = msgStreamDisco;
 			_ipAddressWatcher = ipAddressWatcher;
 
@@ -51,6 +63,7 @@ namespace EVTARA.FIT.SmartClassFiber
 				// GetIPAddress is passed as a delegate, so the host reads the current address each
 				// time it asks.
 				var devHost = new PacuDeviceHost(new SCFDeviceInterfaceBase(msgStream), GetIPAddress);
+				devHost.SetModuleStreamOptions(_bufferSize, _useByteArrayPool);
 				devHost.TryUnlock();
 				devHost.ItemArrived += new EventHandler45<TCPDeviceStream>(devHost_ItemArrived);
 				devHost.ItemRemoved += new EventHandler45<TCPDeviceStream>(devHost_ItemRemoved);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using EVTARA.FIT.Devices;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Communication.Discovery;
 using System.Net.Sockets;
 using EVTARA.FIT.Communication;
@@ -123,6 +124,18 @@ namespace EVTARA.FIT.SmartClassFiber
         #region public interface
 
         // Separated out from constructor so it can run in the device ctor threadpool thread
+        /// <summary>
+        /// Buffer size (0 keeps the default) and array pooling of the two module streams.
+        /// </summary>
+        public void SetModuleStreamOptions(int bufferSize, bool useByteArrayPool)
+        {
+            foreach (var disco in new[] { _portADisco, _portBDisco })
+            {
+                disco.ReceiveBufferSize = disco.SendBufferSize = bufferSize;
+                disco.UseByteArrayPoolForStreams = useByteArrayPool;
+            }
+        }
+
         public void InitConnections()
         {
             // Unlocks before the requests below, which are sent straight after it.

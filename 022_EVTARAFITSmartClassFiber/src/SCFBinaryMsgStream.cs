@@ -191,7 +191,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
             _lastMsgReceivedTime = Environment.TickCount;
 
-            ByteArrayPool.Release(msg.Payload);
+            EVTARA.FIT.Communication.ByteArrayPool.Release(msg.Payload);
         }
 
         public override void Send(SCFBinaryMessage msg)
@@ -616,6 +616,21 @@ namespace EVTARA.FIT.SmartClassFiber
         public event EventHandler ConnectionTypeChanged;
 
         public HardwareID HardwareID { get { return _hardwareID; } }
+
+        /// <summary>
+        /// The family the byte stream was found for (a TCP port per family), else the family of its
+        /// USB hardware ID.
+        /// </summary>
+        public DeviceFamily DeviceFamily
+        {
+            get
+            {
+                object family;
+                if (_innerByteStream.Properties.TryGetValue("DeviceFamily", out family) && family is DeviceFamily)
+                    return (DeviceFamily)family;
+                return SCFUtils.GetDeviceFamily(HardwareID);
+            }
+        }
     }
 
     public class SCFBinaryMsgStreamDiscovery : DiscoveryBase<SCFBinaryMsgStream, string>, IDetachable, IDiscovery<ISCFBinaryMsgStream>

@@ -108,6 +108,13 @@ namespace EVTARA.FIT.SmartClassFiber
             }
         }
 
+        /// <summary>Detaches every link (and, if recursive, the streams below them).</summary>
+        public void Detach(bool recursive = true)
+        {
+            foreach (var stream in StreamMap.Values.OfType<IDetachable>())
+                stream.Detach(recursive);
+        }
+
         public void ShowDiagWindow(bool show)
         {
             foreach (var stream in StreamMap.Values.OfType<ISCFBinaryMsgStream>())
@@ -176,6 +183,12 @@ namespace EVTARA.FIT.SmartClassFiber
         {
             // This member of IDeviceInfo always throws; callers must not rely on it here.
             get { throw new NotSupportedException(); }
+        }
+
+        /// <summary>The device family of the first link (Unknown when there is none).</summary>
+        public EVTARA.FIT.Devices.DeviceFamily DeviceFamily
+        {
+            get { return StreamMap.Values.OfType<ISCFBinaryMsgStream>().Select(s => s.DeviceFamily).FirstOrDefault(); }
         }
 
         public EVTARA.FIT.Devices.HardwareID HardwareID

@@ -57,6 +57,19 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         /// <summary>
+        /// Joins only the streams of one device family.
+        /// </summary>
+        public SCFCompositeStreamDiscovery(IDiscovery<SCFBinaryMsgStream> msgStreamDisco, DeviceFamily deviceFamily, EventHandler unresponsiveDeviceHandler = null)
+            : this(FilterByFamily(msgStreamDisco, deviceFamily), (HardwareID?)null, unresponsiveDeviceHandler)
+        {
+        }
+
+        private static IDiscovery<SCFBinaryMsgStream> FilterByFamily(IDiscovery<SCFBinaryMsgStream> msgStreamDisco, DeviceFamily deviceFamily)
+        {
+            return new DiscoveryFilter<SCFBinaryMsgStream>(msgStreamDisco, s => s.DeviceFamily == deviceFamily);
+        }
+
+        /// <summary>
         /// Creates a composite stream discovery around existing com port, TCP, and BT IDiscovery instances. 
         /// </summary>
         /// <param name="comPortDisco">Original serial port based discovery.</param>
@@ -74,8 +87,8 @@ namespace EVTARA.FIT.SmartClassFiber
                 UnresponsiveDeviceArrived += unresponsiveDeviceHandler;
             }
 
-            _comPortDisco = new SCFBinaryMsgStreamDiscovery(comPortDisco, connectHandshakeDone: true);
-            _tcpDisco = new SCFBinaryMsgStreamDiscovery(tcpDisco, connectHandshakeDone: true);
+            _comPortDisco = new SCFBinaryMsgStreamDiscovery(comPortDisco, populateDeviceInfo: true);
+            _tcpDisco = new SCFBinaryMsgStreamDiscovery(tcpDisco, populateDeviceInfo: true);
 
             foreach(var st in _comPortDisco.GetAvailableItems())
             {
@@ -95,7 +108,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
             if (btDisco != null)
             {
-                _btDisco = new SCFBinaryMsgStreamDiscovery(btDisco, connectHandshakeDone: true);
+                _btDisco = new SCFBinaryMsgStreamDiscovery(btDisco, populateDeviceInfo: true);
                 foreach (var st in _btDisco.GetAvailableItems())
                 {
                     OnBTStreamAdded(st);
@@ -158,7 +171,7 @@ namespace EVTARA.FIT.SmartClassFiber
             {
                 OnComPortStreamAdded(msgStream);
             }
-            else if (msgStream.ConnectionType == ConnectionType.Wifi)
+            else if (msgStream.ConnectionType == ConnectionType.Wifi || msgStream.ConnectionType == ConnectionType.TCP)
             {
                 OnTCPStreamAdded(msgStream);
             }
@@ -176,7 +189,7 @@ namespace EVTARA.FIT.SmartClassFiber
             {
                 OnComPortStreamRemoved(msgStream);
             }
-            else if (msgStream.ConnectionType == ConnectionType.Wifi)
+            else if (msgStream.ConnectionType == ConnectionType.Wifi || msgStream.ConnectionType == ConnectionType.TCP)
             {
                 OnTCPStreamRemoved(msgStream);
             }

@@ -11,7 +11,7 @@ using EVTARA.FIT.Devices;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.DotNetCommons.Collections;
-using InterfaceMessage = EVTARA.FIT.Communication.ObjectProxies.InterfaceMessage;
+using InterfaceMessage = EVTARA.FIT.Devices.InterfaceMessage;
 
 namespace EVTARA.FIT.SmartClassFiber
 {
@@ -30,7 +30,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private ISCFBinaryMsgStream _binaryMsgStream = null;
 		private SCFMessageProcessor _msgProcessor2 = null;
 
-        private HardwareID _hardwareID = null;
+        private HardwareID _hardwareID = default(HardwareID);
 
         private InterfaceMessageSynchronizer _synchronizer = null;
 
@@ -197,6 +197,17 @@ namespace EVTARA.FIT.SmartClassFiber
 		#endregion
 
 		public string ModelInfo { get; internal set; }
+
+		internal ISCFBinaryMsgStream BinaryMsgStream
+		{
+			get { return _binaryMsgStream; }
+		}
+
+		/// <summary>The device family of the stream (see SCFBinaryMsgStream.DeviceFamily).</summary>
+		public DeviceFamily DeviceFamily
+		{
+			get { return _binaryMsgStream.DeviceFamily; }
+		}
 
         public object Discoverer { get; protected set; }
 

@@ -3,20 +3,12 @@ using System.Linq;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.DotNetCommons.Validation;
 using System.Runtime.InteropServices;
 using System.IO;
-using EVTARA.FIT.MeasurementModel;
 using EVTARA.FIT.DotNetCommons.Threading;
 using System.Threading;
-using EVTARA.FIT.DotNetCommons.Profiler;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.SmartClassFiber.Properties;
-using EVTARA.FIT.Hardware;
-using EVTARA.FIT.Instruments;
 using EVTARA.FIT.Communication.ObjectProxies;
-using EVTARA.FIT.Communication.Protocol;
-using EVTARA.FIT.Communication.Helpers;
 
 namespace EVTARA.FIT.SmartClassFiber
 {
@@ -438,6 +430,64 @@ namespace EVTARA.FIT.SmartClassFiber
     /// </summary>
     public bool ResettingUSB { get; private set; }
 
+    private SCFStringMsgSynchronizer _cmdSynchronizer;
+    private readonly object _cmdSynchronizerLock = new object();
+
+    /// <summary>
+    /// Sends a raw device command and waits up to timeout ms for its reply, on this host's
+    /// connection (as the engineering console does).
+    /// </summary>
+    public SCFCmdResponse SendAndReceive(string cmd, string arg, int timeout = -1)
+    {
+      return CommandSynchronizer.SendAndReceive(cmd, arg, timeout);
+    }
+
+    public SCFCmdResponse SendAndReceive(string cmd, int timeout = -1)
+    {
+      return CommandSynchronizer.SendAndReceive(cmd, timeout);
+    }
+
+    /// <summary>
+    /// Waits up to timeout ms for the device's reply to a command, sending nothing.
+    /// </summary>
+    public SCFCmdResponse Receive(string cmd, int timeout = -1)
+    {
+      return CommandSynchronizer.Receive(cmd, timeout);
+    }
+
+    private SCFStringMsgSynchronizer CommandSynchronizer
+    {
+      get
+      {
+        lock (_cmdSynchronizerLock)
+        {
+          if (_cmdSynchronizer == null)
+          {
+            IMessageStream<SCFBinaryMessage> stream = _deviceInterface is SCFDeviceInterfaceBase
+              ? (IMessageStream<SCFBinaryMessage>)((SCFDeviceInterfaceBase)_deviceInterface).BinaryMsgStream
+              : ((SCFDeviceInterfaceBase2)_deviceInterface).BinaryMsgStream;
+            _cmdSynchronizer = new SCFStringMsgSynchronizer(new SCFStringMsgStream(stream));
+          }
+          return _cmdSynchronizer;
+        }
+      }
+    }
+
+    /// <summary>
+    /// The device family of the connection (Unknown for an interface that is not an SCF one).
+    /// </summary>
+    public DeviceFamily DeviceFamily
+    {
+      get
+      {
+        if (_deviceInterface is SCFDeviceInterfaceBase)
+          return ((SCFDeviceInterfaceBase)_deviceInterface).DeviceFamily;
+        if (_deviceInterface is SCFDeviceInterfaceBase2)
+          return ((SCFDeviceInterfaceBase2)_deviceInterface).DeviceFamily;
+        return DeviceFamily.Unknown;
+      }
+    }
+
     /// <summary>
     /// Flag indicating if the host has failed a callback attempt
     /// </summary>
@@ -643,7 +693,7 @@ namespace EVTARA.FIT.SmartClassFiber
       return status;
     }
 
-    protected bool UploadPayload(SmartFiberFile file)
+    public bool UploadPayload(SmartFiberFile file)
     {
       try
       {

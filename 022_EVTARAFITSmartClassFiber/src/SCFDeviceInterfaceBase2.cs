@@ -10,7 +10,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek;
 using ObjectProxies = EVTARA.FIT.Communication.ObjectProxies;
-using InterfaceMessage = EVTARA.FIT.Communication.ObjectProxies.InterfaceMessage;
+using InterfaceMessage = EVTARA.FIT.Devices.InterfaceMessage;
 using LegacyInterfaceMessage = EVTARA.FIT.Devices.InterfaceMessage;
 
 namespace EVTARA.FIT.SmartClassFiber
@@ -200,6 +200,17 @@ namespace EVTARA.FIT.SmartClassFiber
 
         public String ModelInfo { get; internal set; }
 
+        internal SCFBinaryMsgStream BinaryMsgStream
+        {
+            get { return _binaryMsgStream; }
+        }
+
+        /// <summary>The device family of the stream (see SCFBinaryMsgStream.DeviceFamily).</summary>
+        public DeviceFamily DeviceFamily
+        {
+            get { return _binaryMsgStream.DeviceFamily; }
+        }
+
         public object Discoverer { get; protected set; }
 
         public void Detach(bool recursive = true)
@@ -215,7 +226,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
         #region conversions and adapters to/from IDeviceInterface
 
-        private static LegacyInterfaceMessage ToLegacyMessage(ObjectProxies.InterfaceMessage msg)
+        private static LegacyInterfaceMessage ToLegacyMessage(InterfaceMessage msg)
         {
             if (msg.Header == "VideoFrame")
             {
@@ -231,14 +242,14 @@ namespace EVTARA.FIT.SmartClassFiber
             return null;
         }
 
-        private static ObjectProxies.InterfaceMessage FromLegacyMessage(LegacyInterfaceMessage msg)
+        private static InterfaceMessage FromLegacyMessage(LegacyInterfaceMessage msg)
         {
             if (msg.MessageType is MessageType)
             {
                 string messageName = SCFMessageTypes.LegacyNamesMap.Get((MessageType)msg.MessageType);
                 if (messageName != null)
                 {
-                    return new ObjectProxies.InterfaceMessage(messageName, msg.Data);
+                    return new InterfaceMessage(messageName, msg.Data);
                 }
 
             }

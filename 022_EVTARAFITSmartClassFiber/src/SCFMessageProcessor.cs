@@ -41,7 +41,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private ISCFBinaryMsgStream _binaryMsgStream;
         private SCFStringMsgStream _stringMsgStream;
         private SCFStringMsgSynchronizer _stringMsgSynchronizer;
-        private EventHandler<InterfaceMessage> cb;
+        private EventHandler45<InterfaceMessage> cb;
 
         private Dictionary<int, StoredCalibration> _deviceCalibrations = new Dictionary<int, StoredCalibration>();
         private Dictionary<int, StoredWavelength> _deviceWavelengths = new Dictionary<int, StoredWavelength>();
@@ -436,36 +436,36 @@ namespace EVTARA.FIT.SmartClassFiber
 
             switch (msgHeader)
             {
-                case SCFMessageTypes.VideoFrame:
+                case DeviceMessageTypes.VideoFrame:
                     ProcessVideoFrame(msg.Payload);
                     break;
 
-                case SCFMessageTypes.StillImageCapture:
+                case DeviceMessageTypes.StillImage:
                     ProcessStillImage(msg.Payload);
                     break;
 
-                case SCFMessageTypes.PowerMeterData:
+                case DeviceMessageTypes.PowerMeterData:
                     ProcessPowerMeterData(msg.Payload);
                     break;
 
-                case SCFMessageTypes.FileMessage:
+                case DeviceMessageTypes.FileMessage:
                     ProcessFileMessage(msg.Payload);
                     break;
 
-                case SCFMessageTypes.Text:
+                case DeviceMessageTypes.TextMessage:
                     ProcessTextMessage(msg.Payload);
                     break;
 
-                case SCFMessageTypes.InspectionReport:
+                case DeviceMessageTypes.InspectionReport:
                     ProcessInspectionReport(msg.Payload);
                     break;
 
-                case SCFMessageTypes.FeatureMap:
+                case DeviceMessageTypes.FeatureMap:
                     ProcessFeatureMap(msg.Payload);
                     break;
 
                 default:
-                    if ((msgHeader >> 8) == SCFMessageTypes.ProgressMask)
+                    if ((msgHeader >> 8) == DeviceMessageTypes.ProgressMask)
                     {
                         ProcessProgressMessage((byte)msgHeader, msg.Payload);
                     }
@@ -531,7 +531,7 @@ namespace EVTARA.FIT.SmartClassFiber
                             case "EPOCH":
                                 if (int.TryParse(response, out intResult))
                                 {
-                                    DateTime epoch = MiscUtils.EpochTime;
+                                    DateTime epoch = MiscUtils.EpochTime.UtcDateTime;
                                     DateTime dt = epoch.AddSeconds(intResult);
                                     return new InterfaceMessage(SCFMessageTypes.DateTime, dt);
                                 }
@@ -1019,8 +1019,8 @@ namespace EVTARA.FIT.SmartClassFiber
                     HardwareID[] instanceIDs = new HardwareID[2];
                     if (responseParts.Length >= 2)
                     {
-                        HardwareID.TryParse(responseParts[0], ref instanceIDs[0]);
-                        HardwareID.TryParse(responseParts[1], ref instanceIDs[1]);
+                        HardwareID.TryParse(responseParts[0], out instanceIDs[0]);
+                        HardwareID.TryParse(responseParts[1], out instanceIDs[1]);
                     }
                     return new InterfaceMessage(SCFMessageTypes.USBStatus, instanceIDs);
 					
@@ -1662,6 +1662,7 @@ namespace EVTARA.FIT.SmartClassFiber
                     vid.FiberCenterX = FiberCenterX;
                     vid.FiberCenterY = FiberCenterY;
                     vid.OriginalMessageLength = bytes.Length;
+                    vid.OriginalBytes = (byte[])bytes.Clone();
 
                     // Width isn't exactly the real scan line stride.  We need to
                     // compute the actual value.
@@ -1848,19 +1849,19 @@ namespace EVTARA.FIT.SmartClassFiber
             string rawMsgType = null;
             switch(msgType)
             {
-                case SCFMessageTypes.StillImageCapture:
+                case DeviceMessageTypes.StillImage:
                     rawMsgType = SCFMessageTypes.StillImageCaptureProgress;
                     break;
 
-                case SCFMessageTypes.InspectionReport:
+                case DeviceMessageTypes.InspectionReport:
                     rawMsgType = SCFMessageTypes.InspectionResultProgress;
                     break;
 
-                case SCFMessageTypes.FeatureMap:
+                case DeviceMessageTypes.FeatureMap:
                     rawMsgType = SCFMessageTypes.FeatureMapProgress;
                     break;
 
-                case SCFMessageTypes.FileMessage:
+                case DeviceMessageTypes.FileMessage:
                     rawMsgType = SCFMessageTypes.FileGetProgress;
                     break;
 
@@ -1880,27 +1881,27 @@ namespace EVTARA.FIT.SmartClassFiber
         /// Lock-free add and remove. Each combine is retried with CompareExchange until no other
         /// thread has changed cb in between.
         /// </summary>
-        public event EventHandler<InterfaceMessage> MessageReceived
+        public event EventHandler45<InterfaceMessage> MessageReceived
         {
             add
             {
-                EventHandler<InterfaceMessage> previous;
-                EventHandler<InterfaceMessage> current = cb;
+                EventHandler45<InterfaceMessage> previous;
+                EventHandler45<InterfaceMessage> current = cb;
                 do
                 {
                     previous = current;
-                    var combined = (EventHandler<InterfaceMessage>)Delegate.Combine(previous, value);
+                    var combined = (EventHandler45<InterfaceMessage>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref cb, combined, previous);
                 } while (current != previous);
             }
             remove
             {
-                EventHandler<InterfaceMessage> previous;
-                EventHandler<InterfaceMessage> current = cb;
+                EventHandler45<InterfaceMessage> previous;
+                EventHandler45<InterfaceMessage> current = cb;
                 do
                 {
                     previous = current;
-                    var removed = (EventHandler<InterfaceMessage>)Delegate.Remove(previous, value);
+                    var removed = (EventHandler45<InterfaceMessage>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref cb, removed, previous);
                 } while (current != previous);
             }
@@ -1914,7 +1915,7 @@ namespace EVTARA.FIT.SmartClassFiber
             {
                 foreach (var item in cb.GetInvocationList())
                 {
-                    var subscriber = (EventHandler<InterfaceMessage>)item;
+                    var subscriber = (EventHandler45<InterfaceMessage>)item;
                     // Handlers run synchronously on the receiving thread. An exception in one of
                     // them stops delivery to the rest and propagates to the stream.
                     subscriber(this, msg);
@@ -2445,6 +2446,15 @@ namespace EVTARA.FIT.SmartClassFiber
                         break;
                     case "NOMINALFOCUS":
                         retCalibration.NominalFocus = MiscUtils.TryParseDouble(response, 0);
+                        break;
+                    case "GAIN":
+                        retCalibration.Gain = MiscUtils.TryParseDouble(response, 0);
+                        break;
+                    case "DYNAMICMPP":
+                        retCalibration.DynamicMPP = (response == "ON");
+                        break;
+                    case "AUTOFOCUSOFFSET":
+                        retCalibration.AutoFocusOffset = MiscUtils.TryParseInt(response, 0);
                         break;
                 }
             }

@@ -20,7 +20,7 @@ namespace EVTARA.FIT.SmartClassFiber
     * - Because it's a class based on strings, it's easier to serialize
     * - Allows us to do fun reflection tricks like create the reverse backward dictionary below
     */
-   public class SCFMessageTypes
+   public class SCFMessageTypes : OPMMessageTypes
    {
       public const string EchoLoadProfileMapComplete = "EchoLoadProfileMapComplete";
       public const string EchoLoadCalibrationsComplete = "EchoLoadCalibrationsComplete";

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using EVTARA.FIT.Communication;
+using EVTARA.FIT.Devices;
+using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.SmartClassFiber
@@ -132,6 +134,99 @@ namespace EVTARA.FIT.SmartClassFiber
             // Detaches the command helper without closing the stream, so the stream remains usable
             // by the device interface.
             cmd.Detach(false);
+        }
+
+        /// <summary>
+        /// The device family of a USB hardware ID (Unknown for IDs of no listed family).
+        /// </summary>
+        public static DeviceFamily GetDeviceFamily(HardwareID hardwareID)
+        {
+            if (HardwareIDs.Dolphin.Contains(hardwareID))
+                return DeviceFamily.Dolphin;
+            if (HardwareIDs.Tantor.Contains(hardwareID))
+                return DeviceFamily.Tantor;
+            return DeviceFamily.Unknown;
+        }
+
+        /// <summary>
+        /// The USB hardware IDs of a device family (none for a family without listed IDs).
+        /// </summary>
+        public static IEnumerable<HardwareID> GetHardwareIDs(DeviceFamily family)
+        {
+            switch (family)
+            {
+                case DeviceFamily.Dolphin: return HardwareIDs.Dolphin;
+                case DeviceFamily.Tantor: return HardwareIDs.Tantor;
+                default: return Enumerable.Empty<HardwareID>();
+            }
+        }
+
+        /// <summary>
+        /// The device types of a device family (none for a family of no SCF type).
+        /// </summary>
+        public static IEnumerable<SCFDeviceType> GetDeviceTypes(DeviceFamily family)
+        {
+            switch (family)
+            {
+                case DeviceFamily.Dolphin: return new[] { SCFDeviceType.Dolphin, SCFDeviceType.Bufeo, SCFDeviceType.Boto };
+                case DeviceFamily.Tantor: return new[] { SCFDeviceType.FiberChek };
+                default: return Enumerable.Empty<SCFDeviceType>();
+            }
+        }
+
+        public static string GetDisplayName(DeviceFamily family)
+        {
+            return family.ToString();
+        }
+
+        /// <summary>
+        /// The firmware family a device type takes: P5000i microscopes IP5000i, Orca handhelds ORCA,
+        /// the FiberChek handheld FiberChek, the Pacu hub FBPPWiFi; None for any other.
+        /// </summary>
+        public static FirmwareFamily GetFirmwareFamily(this SCFDeviceType deviceType)
+        {
+            switch (deviceType)
+            {
+                case SCFDeviceType.Dolphin:
+                case SCFDeviceType.Bufeo:
+                case SCFDeviceType.Boto:
+                    return FirmwareFamily.IP5000i;
+                case SCFDeviceType.FiberChek:
+                    return FirmwareFamily.FiberChek;
+                case SCFDeviceType.Pacu:
+                    return FirmwareFamily.FBPPWiFi;
+                default:
+                    return IsOrca(deviceType) ? FirmwareFamily.ORCA : FirmwareFamily.None;
+            }
+        }
+
+        /// <summary>
+        /// The model name shown for a device type: "FBP-P5000i" for the P5000i microscopes, else the
+        /// type's name with '-' for '_' (for example "OLP-82P", "FVAi-2400-L").
+        /// </summary>
+        public static string GetDisplayModel(this SCFDeviceType deviceType)
+        {
+            switch (deviceType)
+            {
+                case SCFDeviceType.Dolphin:
+                case SCFDeviceType.Bufeo:
+                    return "FBP-P5000i";
+                default:
+                    return deviceType.ToString().Replace('_', '-');
+            }
+        }
+
+        /// <summary>True for the Sturgeon handhelds (FVAi and FVDi).</summary>
+        public static bool IsSturgeon(this SCFDeviceType deviceType)
+        {
+            return deviceType.ToString().StartsWith("FVAi_") || deviceType.ToString().StartsWith("FVDi_");
+        }
+
+        /// <summary>True for the Orca handhelds (HD4i and OLP-82, with or without the P option).</summary>
+        public static bool IsOrca(SCFDeviceType deviceType)
+        {
+            return deviceType == SCFDeviceType.HD4i || deviceType == SCFDeviceType.HD4iP
+                || deviceType == SCFDeviceType.OLP_82 || deviceType == SCFDeviceType.OLP_82P;
         }
 
         public static string FormatConnectionType(ConnectionType cxnType)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using EVTARA.FIT.Common;
 using System.Collections.Specialized;
 using EVTARA.FIT.Communication.Wifi;
 using EVTARA.FIT.Logging;

@@ -25,5 +25,8 @@ namespace EVTARA.FIT.SmartClassFiber
         public int SupportedFibers { get; set; }
         public double MinFocus { get; set; }
         public double NominalFocus { get; set; }
+        public double Gain { get; set; }
+        public bool DynamicMPP { get; set; }
+        public int AutoFocusOffset { get; set; }
     }
 }

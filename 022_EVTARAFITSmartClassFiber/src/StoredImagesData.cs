@@ -124,6 +124,12 @@ namespace EVTARA.FIT.SmartClassFiber
         public StoredImageType ImageType { get; set; }
 
         /// <summary>
+        /// Gets/Sets the index of the fiber within its connector (the optional fifth field); -1
+        /// when the image is not part of a connector.
+        /// </summary>
+        public int ConnectorIndex { get; set; } = -1;
+
+        /// <summary>
         /// Parses the fileContents and returns the stored image entries. 
         /// </summary>
         /// <param name="fileContents">a byte array of characters to be parsed for image entries</param>
@@ -193,6 +199,8 @@ namespace EVTARA.FIT.SmartClassFiber
                                         Logger.Error(string.Format("Unable to parse date time {0} {1}, using current/date time instead",otherParams[2].Trim(), otherParams[3]),err);
                                         newStoredImageInfo.TimeStamp=DateTime.Now;
                                     }
+                                    if (otherParams.Length >= 5)
+                                        newStoredImageInfo.ConnectorIndex = otherParams[4].TryParseInt(-1);
                                 }
                             }
                             

@@ -4,11 +4,7 @@ using System.Linq;
 using System.ComponentModel.Design;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Communication.Streams;
-using EVTARA.FIT.Devices.Images;
-using EVTARA.FIT.Graphix.Bitmaps;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Common;
-using EVTARA.FIT.Devices.Messages;
 using System.Net.Sockets;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -71,6 +67,23 @@ namespace EVTARA.FIT.SmartClassFiber
       }
 
 
+      /// <summary>
+      /// Get/set the family of the devices this stream's port is for (Unknown when not set).
+      /// </summary>
+      public DeviceFamily DeviceFamily
+      {
+         get
+         {
+            object family;
+            return Properties.TryGetValue("DeviceFamily", out family) && family is DeviceFamily ? (DeviceFamily)family : DeviceFamily.Unknown;
+         }
+
+         internal set
+         {
+            Properties["DeviceFamily"] = value;
+         }
+      }
+
       public String StreamFormat
       {
          get
@@ -118,6 +131,7 @@ namespace EVTARA.FIT.SmartClassFiber
       private TCPDeviceStream _tcpServer;
       private bool _isDisposed = false;
       private WifiIPAddressWatcher _ipAddressWatcher;
+      private bool? _useByteArrayPool;
 
       /// <summary>
       /// A collection of event handler associated with devices/streams arriving
@@ -184,6 +198,28 @@ namespace EVTARA.FIT.SmartClassFiber
       public string StreamFormat { get; set; }
 
       /// <summary>
+      /// The family of the devices that connect on this port (the streams carry it).
+      /// </summary>
+      public DeviceFamily DeviceFamily { get; set; }
+
+      /// <summary>
+      /// Receive and send buffer sizes of the streams; 0 keeps the stream's default.
+      /// </summary>
+      public int ReceiveBufferSize { get; set; }
+
+      public int SendBufferSize { get; set; }
+
+      /// <summary>
+      /// Whether this instance's streams read into pooled arrays (the static UseByteArrayPool when
+      /// not set).
+      /// </summary>
+      public bool UseByteArrayPoolForStreams
+      {
+         get { return _useByteArrayPool ?? UseByteArrayPool; }
+         set { _useByteArrayPool = value; }
+      }
+
+      /// <summary>
       /// The delay in milliseconds before the server is restarted after it closes.
       /// A value of 0 indicates that the server should be restarted immediately.
       /// </summary>
@@ -220,6 +256,29 @@ namespace EVTARA.FIT.SmartClassFiber
          {
             // The current address can start the server here; Refresh then sets it again, and that
             // only matters if the address has changed.
+            IPAddress = _ipAddressWatcher.IPAddress;
+
+            _ipAddressWatcher.IPAddressChanged += ipAddressWatcher_IPAddressChanged;
+            _ipAddressWatcher.Refresh();
+         }
+      }
+
+      /// <summary>
+      /// Listens on the port for one device family, at the address the watcher reports.
+      /// </summary>
+      public TCPDeviceStreamDiscovery(int port, WifiIPAddressWatcher ipAddressWatcher, DeviceFamily deviceFamily,
+          String streamFormat, int receiveBufferSize, int sendBufferSize, bool useByteArrayPool)
+         : base(s => ((IMessageStream)s).ConnectionString)
+      {
+         _port = port;
+         _ipAddressWatcher = ipAddressWatcher;
+         DeviceFamily = deviceFamily;
+         StreamFormat = streamFormat;
+         ReceiveBufferSize = receiveBufferSize;
+         SendBufferSize = sendBufferSize;
+         _useByteArrayPool = useByteArrayPool;
+         if (_ipAddressWatcher != null)
+         {
             IPAddress = _ipAddressWatcher.IPAddress;
 
             _ipAddressWatcher.IPAddressChanged += ipAddressWatcher_IPAddressChanged;
@@ -264,7 +323,10 @@ namespace EVTARA.FIT.SmartClassFiber
             Logger.Debug("Starting TCP server on port {0}...", _port);
 
             _tcpServer = new TCPDeviceStream(_ipAddress, _port);
-            _tcpServer.UseByteArrayPool = UseByteArrayPool;
+            _tcpServer.UseByteArrayPool = _useByteArrayPool ?? UseByteArrayPool;
+            if (ReceiveBufferSize > 0) _tcpServer.ReceiveBufferSize = ReceiveBufferSize;
+            if (SendBufferSize > 0) _tcpServer.SendBufferSize = SendBufferSize;
+            _tcpServer.DeviceFamily = DeviceFamily;
             _tcpServer.Connected += new EventHandler(tcpServer_Connected);
             _tcpServer.Disposed += new EventHandler(tcpServer_Disposed);
             _tcpServer.HardwareID = HardwareID;

@@ -145,6 +145,20 @@ namespace EVTARA.FIT.SmartClassFiber
 		
 		public event EventHandler RegainedHeartbeat;
 		
+		public event EventHandler ConnectionTypeChanged;
+		
+		/// <summary>The device family of the first link (Unknown when there is none).</summary>
+		public EVTARA.FIT.Devices.DeviceFamily DeviceFamily
+		{
+			get { return StreamMap.Values.OfType<ISCFBinaryMsgStream>().Select(s => s.DeviceFamily).FirstOrDefault(); }
+		}
+		
+		/// <summary>The hardware ID of the first link (default when there is none).</summary>
+		public EVTARA.FIT.Devices.HardwareID HardwareID
+		{
+			get { var stream = StreamMap.Values.OfType<ISCFBinaryMsgStream>().FirstOrDefault(); return stream != null ? stream.HardwareID : default(EVTARA.FIT.Devices.HardwareID); }
+		}
+		
 		/// <summary>
 		/// Subscribers may set Cancel on the shared CancelEventArgs, and the child stream sees that
 		/// value when the handler returns.
@@ -166,6 +180,13 @@ namespace EVTARA.FIT.SmartClassFiber
 		}
 		
 		#endregion
+		
+		/// <summary>Detaches every link (and, if recursive, the streams below them).</summary>
+		public void Detach(bool recursive = true)
+		{
+			foreach (var binaryStream in StreamMap.Values.OfType<IDetachable>())
+				binaryStream.Detach(recursive);
+		}
 		
 		public void ShowDiagWindow(bool show)
 		{

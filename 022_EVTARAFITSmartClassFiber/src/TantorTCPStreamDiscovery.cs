@@ -7,7 +7,6 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.Communication.Streams;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Common;
 
 
 namespace EVTARA.FIT.SmartClassFiber

@@ -193,6 +193,12 @@ namespace EVTARA.FIT.SmartClassFiber
       /// <returns></returns>
       protected virtual string GetWifiIPAddress()
       {
+         // The environment setting SCFHostIPAddress names the address to listen on instead of the
+         // Wi-Fi adapter's (for example 127.0.0.1 to reach a device or stand-in on this machine).
+         var hostIPAddress = Environment.GetEnvironmentVariable("SCFHostIPAddress");
+         if (!string.IsNullOrEmpty(hostIPAddress))
+            return hostIPAddress;
+
          foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
          {
             // Only wireless adapters that are up are checked; the first matching IPv4 address

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using EVTARA.FIT.DotNetCommons;
+using EVTARA.FIT.DotNetCommons.Collections;
 
 namespace EVTARA.FIT.ENI.MockObjects
 {

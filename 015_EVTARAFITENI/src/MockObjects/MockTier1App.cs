@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.File;
 using EVTARA.FIT.ENI.TIER1;
 
 namespace EVTARA.FIT.ENI.MockObjects

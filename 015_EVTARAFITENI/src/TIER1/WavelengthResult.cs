@@ -416,7 +416,7 @@ namespace EVTARA.FIT.ENI.TIER1
             foreach (Match match in MatchedBracesRegex.Matches(value))
             {
                 var fields = ENIUtils.ParseFields(match.Value.Replace("{", "").Replace("}", ""),
-                    ",");
+                    new string[] { "," });
                 if (fields.Count == 2)
                 {
                     // A key that shows up twice makes Add throw.
