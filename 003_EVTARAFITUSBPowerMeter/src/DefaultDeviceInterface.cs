@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Logging;
 
@@ -35,6 +36,15 @@ namespace EVTARA.FIT.USBPowerMeter
             _discoverer = discoverer;
             ModelInfo = modelInfo;
             Attach(stream);
+        }
+
+        /// <summary>
+        /// A meter reached through a byte message stream; its connection path is the stream's
+        /// connection string.
+        /// </summary>
+        public DefaultDeviceInterface(IMessageStream<byte[]> stream, object discoverer, string modelInfo)
+            : this(new MessageStreamIOAdapter(stream), discoverer, modelInfo)
+        {
         }
 
         private void Attach(IDeviceIOStream stream)
@@ -223,6 +233,86 @@ namespace EVTARA.FIT.USBPowerMeter
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0} {1}", ModelInfo, ConnectionPathID);
+        }
+    }
+
+    /// <summary>
+    /// Presents a byte message stream as the device IO stream a <see cref="DefaultDeviceInterface"/> reads.
+    /// </summary>
+    internal class MessageStreamIOAdapter : IDeviceIOStream
+    {
+        private readonly IMessageStream<byte[]> _stream;
+
+        public MessageStreamIOAdapter(IMessageStream<byte[]> stream)
+        {
+            _stream = stream;
+            _stream.MessageReceived += stream_MessageReceived;
+            _stream.Disposed += stream_Disposed;
+        }
+
+        public IMessageStream<byte[]> Stream
+        {
+            get { return _stream; }
+        }
+
+        private void stream_MessageReceived(object sender, byte[] msg)
+        {
+            var eh = DataRead;
+            if (eh != null) { eh(this, new DataEventArgs(msg)); }
+        }
+
+        private void stream_Disposed(object sender, EventArgs e)
+        {
+            var eh = Closed;
+            if (eh != null) { eh(this, EventArgs.Empty); }
+        }
+
+        public event EventHandler<DataEventArgs> DataRead;
+        public event EventHandler Closed;
+
+        public void Write(byte[] bytes, int startIndex, int length)
+        {
+            var msg = new byte[length];
+            Array.Copy(bytes, startIndex, msg, 0, length);
+            _stream.Send(msg);
+        }
+
+        public void FlushBuffers()
+        {
+        }
+
+        public void Open()
+        {
+            _stream.Open();
+        }
+
+        /// <summary>
+        /// The stream stays open: it belongs to the discovery that found it.
+        /// </summary>
+        public void Close()
+        {
+        }
+
+        public bool IsOpen
+        {
+            get { return _stream.IsOpen; }
+        }
+
+        public bool IsDisposed
+        {
+            get { return _stream.IsDisposed; }
+        }
+
+        public object ConnectionPathID
+        {
+            get { return _stream.ConnectionString; }
+        }
+
+        public void Dispose()
+        {
+            _stream.MessageReceived -= stream_MessageReceived;
+            _stream.Disposed -= stream_Disposed;
+            _stream.Dispose();
         }
     }
 }

@@ -5,6 +5,10 @@ namespace EVTARA.FIT.USBPowerMeter
     /// </summary>
     public enum DeviceType
     {
+        /// <summary>
+        /// Not asked yet: the host has not had the type from the meter.
+        /// </summary>
+        _UNDEFINED = -1,
         NoDevice = 0,
         USBPowerMeter8,
         AdvancedOPM,
@@ -15,6 +19,16 @@ namespace EVTARA.FIT.USBPowerMeter
         LVTESPower,
         PowerMaster,
         USB_P5000i,
-        Virtual_Powermeter
+        Virtual_Powermeter,
+        PowerChek,
+        MasterORCA,
+        OLPsx,
+        POWERPRO,
+        EADAPTER,
+        TEST,
+        /// <summary>
+        /// The meter answered with a type this library does not know.
+        /// </summary>
+        UNKNOWN
     }
 }

@@ -1,3 +1,4 @@
+using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices;
 
 namespace EVTARA.FIT.USBPowerMeter
@@ -8,6 +9,11 @@ namespace EVTARA.FIT.USBPowerMeter
     public class MinnowDeviceInterface : DefaultDeviceInterface
     {
         public MinnowDeviceInterface(IDeviceIOStream stream, object discoverer)
+            : base(stream, discoverer, "Minnow")
+        {
+        }
+
+        public MinnowDeviceInterface(IMessageStream<byte[]> stream, object discoverer)
             : base(stream, discoverer, "Minnow")
         {
         }

@@ -52,7 +52,11 @@ namespace EVTARA.FIT.USBPowerMeter
                     return;
             }
             devInterface.Connect();
-            AddItem(new OPMDeviceHost(devInterface));
+            // PowerChek meters get their own host, with tips, units and links.
+            if (devInterface is PowerChekDeviceInterface)
+                AddItem(new PowerChekDeviceHost(devInterface));
+            else
+                AddItem(new OPMDeviceHost(devInterface));
         }
     }
 }

@@ -31,6 +31,33 @@ namespace EVTARA.FIT.USBPowerMeter
         public const string SendUpperCalComplete = "SendUpperCalComplete";
         public const string SendWaveCalCommand = "SendWaveCalCommand";
         public const string SendWaveCalComplete = "SendWaveCalComplete";
+        public const string HardwareVersion = "HardwareVersion";
+        public const string FirmwareVersion = "FirmwareVersion";
+        public const string Unlock = "Unlock";
+        public const string IsUnlocked = "IsUnlocked";
+        public const string RefMode = "RefMode";
+        public const string ButtonPressed = "ButtonPressed";
+        public const string ButtonReleased = "ButtonReleased";
+        public const string StoredValueCount = "StoredValueCount";
+        public const string StoredValues = "StoredValues";
+        public const string ClearStoredValues = "ClearStoredValues";
+        public const string PermPowerMode = "PermPowerMode";
+        public const string WattsMode = "WattsMode";
+        public const string PowerUnits = "PowerUnits";
+        public const string ReadingsFrozen = "ReadingsFrozen";
+        public const string ReadingsUnfrozen = "ReadingsUnfrozen";
+        public const string ValueStored = "ValueStored";
+        public const string ValueDeleted = "ValueDeleted";
+        public const string ProductInfo = "ProductInfo";
+        public const string SelectedTipIndex = "SelectedTipIndex";
+        public const string StoredTips = "StoredTips";
+        public const string AddTip = "AddTip";
+        public const string DeleteTips = "DeleteTips";
+        public const string ScreenCalibration = "ScreenCalibration";
+        public const string Reset = "Reset";
+        public const string BluetoothStatus = "BluetoothStatus";
+        public const string BTModuleInfo = "BTModuleInfo";
+        public const string V2SerialNumber = "V2SerialNumber";
 
         private static readonly ReadOnlyCollection<string> _AllMessageTypes = new ReadOnlyCollection<string>(
             typeof(OPMMessageTypes).GetFields(BindingFlags.Public | BindingFlags.Static)

@@ -8,16 +8,15 @@ using EVTARA.FIT.DotNetCommons;
 namespace EVTARA.FIT.USBPowerMeter
 {
     /// <summary>
-    /// Represents a Bluetooth device manager.
+    /// Discovers the Bluetooth streams of paired devices and pairs or unpairs devices.
     /// </summary>
-    public interface IBluetoothDeviceManager : IDiscovery<BluetoothStream>
+    public interface IBluetoothDiscovery : IDiscovery<EVTARA.FIT.Communication.Streams.BluetoothStream>
     {
         IEnumerable<BluetoothDeviceInfo> GetAvailablePairedDevices();
         IEnumerable<BluetoothDeviceInfo> GetAvailableUnpairedDevices();
         IEnumerable<BluetoothDeviceInfo> GetAllPairedDevices();
         Boolean PairAndConnect(BluetoothDeviceInfo deviceInfo);
         void UnpairDevice(BluetoothDeviceInfo deviceInfo);
-        event EventHandler45<String> TantorArrived;
     }
 
     /// <summary>

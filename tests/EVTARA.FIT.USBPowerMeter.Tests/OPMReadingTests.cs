@@ -68,8 +68,14 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
             var host = HostOn(meter);
             IReadingValues received = null;
             host.ReadingReceived += r => received = r;
+            var changed = new System.Collections.Generic.List<string>();
+            host.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             Assert.True(host.RequestReadingValues());
+            // The host's modes follow the reading, so the device models can switch units.
+            Assert.True(host.IsInRefMode);
+            Assert.Contains("IsInRefMode", changed);
+            Assert.Equal(1310, host.Wavelength);
             var record = Assert.IsType<OPMRecord>(received);
             Assert.Equal(-3.25, record.Reading, 6);
             Assert.Equal("dB", record.Units);

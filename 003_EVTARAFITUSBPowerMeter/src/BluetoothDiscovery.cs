@@ -12,18 +12,21 @@ using EVTARA.FIT.Logging;
 using System.Threading;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.Devices;
+using BluetoothStream = EVTARA.FIT.Communication.Streams.BluetoothStream;
 
 namespace EVTARA.FIT.USBPowerMeter
 {
     /// <summary>
-    /// Tracks PowerChek Bluetooth streams keyed by device address; arrivals and removals run one at
-    /// a time on a single queue thread, while a timer polls for new or dropped devices.
+    /// Tracks the Bluetooth streams of the devices of the given classes (e.g. PowerChek, 0x800114),
+    /// keyed by device address; each stream is made by the given factory and opened. Arrivals and
+    /// removals run one at a time on a single queue thread, while a timer polls for new or dropped
+    /// devices.
     /// </summary>
-    public class BluetoothDeviceManager : DiscoveryBase<BluetoothStream, BluetoothAddress>, IBluetoothDeviceManager
+    public class BluetoothDiscovery : DiscoveryBase<BluetoothStream, BluetoothAddress>, IBluetoothDiscovery
     {
         #region Member Variables
 
-        private static ILogger Logger = LoggingService.GetLogger("BluetoothDeviceManager");
+        private static ILogger Logger = LoggingService.GetLogger("BluetoothDiscovery");
         private readonly object _collectionsLock = new object();
         private readonly object _inRangeLock = new object();
 
@@ -34,16 +37,21 @@ namespace EVTARA.FIT.USBPowerMeter
         private bool _connecting;
         private Set<BluetoothDeviceInfo> _inRangeEventSet;
         private bool _machineSupportsBluetooth;
+        private readonly int[] _classOfDevice;
+        private readonly Func<BluetoothDeviceInfo, BluetoothStream> _streamFactory;
 
         #endregion
 
         #region Instantiation
 
-        public BluetoothDeviceManager()
+        public BluetoothDiscovery(int[] classOfDevice, Func<BluetoothDeviceInfo, BluetoothStream> streamFactory)
             : base(
                 d => d.DeviceInfo.DeviceAddress
             )
         {
+            _classOfDevice = classOfDevice;
+            _streamFactory = streamFactory;
+
             // The base class and this manager's own locks use one object, so Items is guarded by
             // the same lock in both.
             _lock = _collectionsLock;
@@ -109,7 +117,7 @@ namespace EVTARA.FIT.USBPowerMeter
                     // A device is only queued once: _pendingConnections holds it until it
                     // connects, so later polls skip it. A failed connect leaves it in the set, so
                     // it is not retried by polling.
-                    if (0x800114 == item.ClassOfDevice.ValueAsInt32 && !item.Connected && !_pendingConnections.Contains(item) && IsInRange(item)) {
+                    if (IsListedClass(item) && !item.Connected && !_pendingConnections.Contains(item) && IsInRange(item)) {
                         Logger.Debug("Queueing added device {0}", item.DeviceAddress);
 						
                         // start connecting the device
@@ -121,6 +129,10 @@ namespace EVTARA.FIT.USBPowerMeter
 			
 			_scanning = false;
 			_inRangePollTimer.Start();
+        }
+
+        private bool IsListedClass(BluetoothDeviceInfo deviceInfo) {
+            return _classOfDevice.Contains(deviceInfo.ClassOfDevice.ValueAsInt32);
         }
 
         /// <summary>
@@ -141,28 +153,18 @@ namespace EVTARA.FIT.USBPowerMeter
             if ( item.IsArrival ) {
                 lock ( _collectionsLock ) {
                     if ( !Items.ContainsKey(deviceAddress) ) {
-                        // Devices whose names start with "FiberChek" are not connected here; they
-                        // are only announced through TantorArrived on a pool thread, so the
-                        // handler cannot block the queue thread.
-                        if (item.DeviceInfo.DeviceName != null && item.DeviceInfo.DeviceName.StartsWith("FiberChek"))
-                        {
-                            System.Threading.ThreadPool.QueueUserWorkItem((o) => {
-                                if (TantorArrived != null)
-                                {
-                                    TantorArrived(this, item.DeviceInfo.DeviceName);
-                                }
-                            });
-                            // Every arrival path sets the wait handle, so PairAndConnect does not
-                            // sit out its full minute.
-                            if (item.ConnectWaitHandle != null) { item.ConnectWaitHandle.Set(); }
-                            return;
-                        }
                         // The flag keeps the poll timer from scanning while this connect blocks
                         // inside the collections lock.
                         _connecting = true;
-						PowerChekBTStream btStream = new PowerChekBTStream(item.DeviceInfo, this);
-                        if (!btStream.IsConnected) {
-                            btStream.Dispose();
+                        BluetoothStream btStream = _streamFactory(item.DeviceInfo);
+                        bool connected = false;
+                        try {
+                            connected = btStream != null && btStream.Open();
+                        } catch (Exception ex) {
+                            Logger.Debug("Connecting {0} failed: {1}", deviceAddress, ex.Message);
+                        }
+                        if (!connected) {
+                            if (btStream != null) { btStream.Dispose(); }
                             Logger.Warn("Failed to connect BT stream " + deviceAddress);
                             item.Successful = false;
                             if (item.ConnectWaitHandle != null) { item.ConnectWaitHandle.Set(); }
@@ -171,7 +173,7 @@ namespace EVTARA.FIT.USBPowerMeter
                             // marked as pending.
                             _pendingConnections.Remove(item.DeviceInfo);
 
-                            btStream.Closed += btStream_Closed;
+                            btStream.Disposed += btStream_Closed;
                             Logger.Debug("Successfully connected BT stream " + deviceAddress);
                                 
                             Logger.Trace("Adding BT stream {0}...", deviceAddress);
@@ -191,7 +193,7 @@ namespace EVTARA.FIT.USBPowerMeter
                         BluetoothStream btStream = Items[deviceAddress];
                         // The handler is detached before Dispose, so closing this stream does not
                         // queue a second removal.
-                        btStream.Closed -= btStream_Closed;
+                        btStream.Disposed -= btStream_Closed;
 
                         Logger.Trace("Removing BT stream {0}...", deviceAddress);
                         RemoveItem(btStream);
@@ -210,7 +212,7 @@ namespace EVTARA.FIT.USBPowerMeter
             BluetoothStream bluetoothStream = sender as BluetoothStream;
             if (bluetoothStream != null)
             {
-                Logger.Trace("Bluetooth stream closed {0}", bluetoothStream.ConnectionPathID);
+                Logger.Trace("Bluetooth stream closed {0}", bluetoothStream.ConnectionString);
                 // The removal is queued rather than done inline, because Closed may fire on the
                 // stream's own thread while the lock is held elsewhere.
                 _threadProcQueue.Enqueue(new DiscoveryItem(bluetoothStream.DeviceInfo, false));
@@ -221,7 +223,7 @@ namespace EVTARA.FIT.USBPowerMeter
 			lock ( _inRangeLock ) {
 				// Events are only gathered between a call to GetAvailableUnpairedDevices and the
 				// empty fallback that clears the set; while the set is null, events are dropped.
-				if ( _inRangeEventSet != null && e.Device != null && 0x800114 == e.Device.ClassOfDevice.ValueAsInt32 ) {
+				if ( _inRangeEventSet != null && e.Device != null && IsListedClass(e.Device) ) {
 					_inRangeEventSet.Add(e.Device);
 				}
 			}
@@ -229,9 +231,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
         #endregion
 
-        #region IBluetoothDeviceManager Members
-
-        public event EventHandler45<string> TantorArrived;
+        #region IBluetoothDiscovery Members
 
         public IEnumerable<BluetoothDeviceInfo> GetAvailablePairedDevices() {
             List<BluetoothDeviceInfo> infos = new List<BluetoothDeviceInfo>();
@@ -267,7 +267,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
 				using (var client = new BluetoothClient()) {
 					// discover devices that are unauthenticated and in range
-					var discoBtDev = from bdi in client.DiscoverDevicesInRange() where (0x800114 == bdi.ClassOfDevice.ValueAsInt32 && !bdi.Authenticated) select bdi;
+					var discoBtDev = from bdi in client.DiscoverDevicesInRange() where (IsListedClass(bdi) && !bdi.Authenticated) select bdi;
 					items.AddRange(discoBtDev);
 				}
 
@@ -296,7 +296,7 @@ namespace EVTARA.FIT.USBPowerMeter
 
 					// add the authenticated devices
 					foreach (var info in discoveryDevices) {
-						if (0x800114 == info.ClassOfDevice.ValueAsInt32 && info.Authenticated) {
+						if (IsListedClass(info) && info.Authenticated) {
 							infos.Add(info);
 						}
 					}
