@@ -463,6 +463,19 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         /// <summary>
+        /// Reads the selected calibration index from the device, waiting up to timeoutMS; index is
+        /// left as it was when the device does not answer.
+        /// </summary>
+        public bool GetSelectedCalibrationIndex(ref int index, int timeoutMS)
+        {
+            int value;
+            if (!_selectedCalIndex.GetValue(timeoutMS, out value))
+                return false;
+            index = value;
+            return true;
+        }
+
+        /// <summary>
         /// Zero-based index of the selected calibration
         /// </summary>
         public int SelectedCalibrationIndex

@@ -142,7 +142,8 @@ namespace EVTARA.FIT.SmartClassFiber
       DMxI = 8,
       MicroInspector = 9,
       SCB1 = 10,
-      PortWalker = 11
+      PortWalker = 11,
+      DolphinMicroHD = 12
    }
 
 

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
 
 #endregion
 

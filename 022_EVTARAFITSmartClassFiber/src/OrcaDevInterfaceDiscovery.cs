@@ -12,6 +12,7 @@ namespace EVTARA.FIT.SmartClassFiber {
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
 
     public class OrcaDevInterfaceDiscovery : IDiscovery<IOPMDeviceInterface>, IDiscovery<IMicroscopeDevInterface>, IOrcaHandsetDevHostDiscovery, IDiscovery<OrcaHandsetDevHost>
     {

@@ -10,6 +10,7 @@ using EVTARA.FIT.Communication;
 using EVTARA.FIT.DotNetCommons;
 using System.Threading;
 using System.ComponentModel;
+using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
 
 
 namespace EVTARA.FIT.SmartClassFiber
@@ -615,7 +616,7 @@ namespace EVTARA.FIT.SmartClassFiber
         /// culture name. Entries without a slash are skipped, and unknown culture names are logged
         /// and skipped, so the method can succeed with an empty list.
         /// </summary>
-        public bool GetSupporedLanguages(out List<CultureInfo> languages)
+        public bool GetEnabledLanguages(out IList<CultureInfo> languages)
         {
             const int GetLanguagesTimeout = 5000;
 
@@ -647,12 +648,12 @@ namespace EVTARA.FIT.SmartClassFiber
             return requestSucceeded;
         }
 
-        public bool GetLanguage(out CultureInfo language)
+        public bool GetSelectedLanguage(out CultureInfo language)
         {
             return _Language.GetValue(500, out language);
         }
 
-        public bool SetLanguage(CultureInfo locale)
+        public bool SetSelectedLanguage(CultureInfo locale)
         {
             const int SetLanguageTimeout = 5000;
 
@@ -1070,7 +1071,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
                 Logger.Debug("Setting the language to en-US...");
                 // The unit is reset to en-US after every language is replaced.
-                SetLanguage(new CultureInfo("en-US"));
+                SetSelectedLanguage(new CultureInfo("en-US"));
 
                 if (currentSoftwareVersion.Build < 870 && IsOrca(DeviceType))
                 {
@@ -1282,7 +1283,8 @@ namespace EVTARA.FIT.SmartClassFiber
                 int timeout = IMPORT_PACKAGE_TIMEOUT;
 
                 // FiberChek connections get ten times the wait: 20000 ms becomes 200000 ms.
-                if (this.ConnectionType == (EVTARA.FIT.Communication.ConnectionType)0x100 /*DEVTEMP*/)
+                // ConnectionType.FiberChek is not in EVTARA.FIT.Communication yet; 0x100 stands in for it.
+                if (this.ConnectionType == (EVTARA.FIT.Communication.ConnectionType)0x100)
                     timeout *= 10;
 
                 bool retval = _EchoLoadImportFileComplete.ExecuteAndWait(timeout, out package, "IMPORT_FILE_COMPLETE");

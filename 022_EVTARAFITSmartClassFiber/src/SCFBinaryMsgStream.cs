@@ -236,6 +236,16 @@ namespace EVTARA.FIT.SmartClassFiber
             set { _IsDiagWindowEnabled = value; }
         }
 
+        /// <summary>
+        /// When set, heartbeat messages are logged while the Shift key is held down.
+        /// </summary>
+        public static bool LogHeartbeatOnShift { get; set; }
+
+        private static bool IsHeartbeatLogged
+        {
+            get { return LogHeartbeatOnShift && (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) == System.Windows.Forms.Keys.Shift; }
+        }
+
         public static bool IsTraceLoggingEnabled_Global
         {
             get { return _IsTraceLoggingEnabled_Global; }
@@ -270,7 +280,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 // Responses and logs are plain ASCII text, so they are shown as trimmed text
                 // rather than summarized by size.
                 longMsgDescr = Encoding.ASCII.GetString(msg.Payload).Trim();
-                bool handled = true;
+                bool handled = !IsHeartbeatLogged;
 
                 if (longMsgDescr == "ECH = HB")
                 {
@@ -356,7 +366,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 longMsgDescr = Encoding.ASCII.GetString(msg.Payload).Trim();
             }
 
-            bool handled = true;
+            bool handled = !IsHeartbeatLogged;
             if (longMsgDescr == "ECH HB")
             {
                 //Don't echo heartbeat commands to the diagnostics window nor output
@@ -636,11 +646,11 @@ namespace EVTARA.FIT.SmartClassFiber
     public class SCFBinaryMsgStreamDiscovery : DiscoveryBase<SCFBinaryMsgStream, string>, IDetachable, IDiscovery<ISCFBinaryMsgStream>
     {
         private IDiscovery<IMessageStream<byte[]>> _byteStreamDisco;
-        public event EventHandler45<HardwareID> UnresponsiveDeviceConnected;
+        public event EventHandler45<SCFBinaryMsgStream> UnresponsiveDeviceConnected;
 
         public SCFBinaryMsgStreamDiscovery(
             IDiscovery<IMessageStream<byte[]>> byteStreamDisco,
-            EventHandler45<HardwareID> unresponsiveDeviceHandler = null,
+            EventHandler45<SCFBinaryMsgStream> unresponsiveDeviceHandler = null,
             bool populateDeviceInfo = true)
             : base(s => s.ConnectionString)
         {
@@ -683,8 +693,7 @@ namespace EVTARA.FIT.SmartClassFiber
             // If nobody subscribes to the event, it is added anyway.
             if (msgStream.IsNotResponding && UnresponsiveDeviceConnected != null)
             {
-                var hwID = GetHardwareID(byteStream);
-                UnresponsiveDeviceConnected(this, hwID);
+                UnresponsiveDeviceConnected(this, msgStream);
                 msgStream.Dispose();
             }
             else

@@ -19,6 +19,7 @@ namespace EVTARA.FIT.SmartClassFiber
         public string FiberType { get; set; }
         public double CladdingDiameter { get; set; }
         public double CoreDiameter { get; set; }
+        public double FerruleDiameter { get; set; }
         public double CladdingChipSensitivity { get; set; }
         public double CladdingDirtSensitivity { get; set; }
         public double FerruleDirtSensitivity { get; set; }
@@ -26,6 +27,7 @@ namespace EVTARA.FIT.SmartClassFiber
         public bool FindScratches { get; set; }
         public bool FindDarkScratches { get; set; }
         public int MaximumNumScratches { get; set; }
+        public bool EnableEndfaceDetection { get; set; }
         public SCFInspectionCriteria Criteria { get; private set; }
     }
 	public class SCFInspectionCriteria

@@ -12,6 +12,7 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.DotNetCommons.Collections;
 using InterfaceMessage = EVTARA.FIT.Devices.InterfaceMessage;
+using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
 
 namespace EVTARA.FIT.SmartClassFiber
 {

@@ -2,6 +2,7 @@ using System;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.ObjectProxies;
 using EVTARA.FIT.Devices;
+using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
 
 namespace EVTARA.FIT.SmartClassFiber
 {

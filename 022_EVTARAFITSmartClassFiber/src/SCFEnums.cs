@@ -30,17 +30,6 @@ namespace EVTARA.FIT.SmartClassFiber
    }
 
    /// <summary>
-   /// The handheld (Orca family) models; the names match SCFDeviceType's.
-   /// </summary>
-   public enum OrcaDeviceType
-   {
-      Unknown,
-      HD4i, HD4iP, OLP_82, OLP_82P,
-      FVAi_2080, FVAi_2200, FVAi_2400, FVAi_2400_L, FVDi_2080, FVDi_2200, FVDi_2400, FVDi_2400_L,
-      FiberChek
-   }
-
-   /// <summary>
    /// The configuration (branding) a handheld's config and parameter files are written for.
    /// </summary>
    public enum OrcaConfiguration { EVTARA, ATT }

@@ -1622,6 +1622,12 @@ namespace EVTARA.FIT.SmartClassFiber
         public static bool EnableFrameFlicker { get; set; }
 
         /// <summary>
+        /// When set (by the dig files generator), each decoded frame keeps a copy of its message in
+        /// VideoImage.OriginalBytes.
+        /// </summary>
+        public static bool IsDFGEnabled { get; set; }
+
+        /// <summary>
         /// Interprets a SCF video image message.
         /// </summary>
         internal static VideoImage CreateVideoFrame(byte[] message)
@@ -1662,7 +1668,8 @@ namespace EVTARA.FIT.SmartClassFiber
                     vid.FiberCenterX = FiberCenterX;
                     vid.FiberCenterY = FiberCenterY;
                     vid.OriginalMessageLength = bytes.Length;
-                    vid.OriginalBytes = (byte[])bytes.Clone();
+                    if (IsDFGEnabled)
+                        vid.OriginalBytes = (byte[])bytes.Clone();
 
                     // Width isn't exactly the real scan line stride.  We need to
                     // compute the actual value.

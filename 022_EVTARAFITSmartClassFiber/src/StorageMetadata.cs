@@ -16,6 +16,12 @@ namespace EVTARA.FIT.SmartClassFiber
         public StoredInspectionFormat InspectionFormat { get; private set; }
         public double FocusValue { get; private set; }
         public int FocusRegion { get; private set; }
+        public string OpticalSetting { get; private set; }
+        public string Connector { get; private set; }
+        public int NumFibers { get; private set; }
+        public int NumCols { get; private set; }
+        public int NumRows { get; private set; }
+        public int Result { get; private set; }
 
         /// <summary>
         /// Parses a block of carriage-return separated lines, each a keyword, a space, then a
@@ -68,6 +74,25 @@ namespace EVTARA.FIT.SmartClassFiber
                             break;
                         case "FOCUSREGION":
                             storageMetadata.FocusRegion = int.Parse(value, CultureInfo.InvariantCulture);
+                            break;
+                        // The connector test keywords of a connector (multi-fiber) inspection.
+                        case "OPTICALSETTING":
+                            storageMetadata.OpticalSetting = value;
+                            break;
+                        case "CONNECTOR":
+                            storageMetadata.Connector = value.Replace("\"", string.Empty);
+                            break;
+                        case "NUMFIBERS":
+                            storageMetadata.NumFibers = value.TryParseInt(0);
+                            break;
+                        case "NUMCOLS":
+                            storageMetadata.NumCols = value.TryParseInt(0);
+                            break;
+                        case "NUMROWS":
+                            storageMetadata.NumRows = value.TryParseInt(0);
+                            break;
+                        case "RESULT":
+                            storageMetadata.Result = value.TryParseInt(0);
                             break;
                     }
                 }

@@ -25,7 +25,10 @@ namespace EVTARA.FIT.SmartClassFiber
 		// this is only used by BufeoVideoReader to pass back info needed to calculate bandwidth for mobile interface used.
 		public int OriginalMessageLength; 
 
-		/// <summary>A copy of the frame message the image was decoded from (saved as the raw image file).</summary>
+		/// <summary>
+		/// A copy of the frame message the image was decoded from (kept only while
+		/// SCFMessageProcessor.IsDFGEnabled is set).
+		/// </summary>
 		public byte[] OriginalBytes;
 		
       public VideoImage(int width, int height, int bytesPerPixel)

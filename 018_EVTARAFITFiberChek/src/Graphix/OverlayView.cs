@@ -178,7 +178,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         {
             Pen penToDraw = new Pen();
             penToDraw.Brush = new SolidColorBrush(
-                Color.FromRgb(line.PenColor.R, line.PenColor.G, line.PenColor.B));
+                System.Windows.Media.Color.FromRgb(line.PenColor.R, line.PenColor.G, line.PenColor.B));
             
             penToDraw.Thickness = line.PenWidthPx / this.zoom;
 
@@ -192,7 +192,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         {
             Pen penToDraw = new Pen();
             penToDraw.Brush = new SolidColorBrush(
-                Color.FromRgb(circle.PenColor.R, circle.PenColor.G, circle.PenColor.B));
+                System.Windows.Media.Color.FromRgb(circle.PenColor.R, circle.PenColor.G, circle.PenColor.B));
             penToDraw.Thickness = circle.PenWidthPx / this.zoom;
             if (circle.StrokeDashArray != null)
             {

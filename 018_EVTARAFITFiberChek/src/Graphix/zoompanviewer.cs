@@ -373,7 +373,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             this.ClipToBounds = true;
             // A transparent brush rather than null, so empty areas still receive mouse and touch
             // hit-tests.
-            this.Background = new SolidColorBrush(Color.FromArgb(0, 255, 255, 255));
+            this.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0, 255, 255, 255));
 
             MouseWheelDeltaFactor = 1.1;
             MouseClickDeltaFactor = 1.2;

@@ -96,7 +96,7 @@ namespace EVTARA.FIT.FiberChek.UI
                 if (value != null && value.Length > 0)
                 {
                     var conv = new System.Drawing.ColorConverter();
-                    this.BackColor = (Color)conv.ConvertFromString(value);
+                    this.BackColor = (System.Drawing.Color)conv.ConvertFromString(value);
                 }
             }
         }

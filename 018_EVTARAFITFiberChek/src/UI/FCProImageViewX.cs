@@ -766,7 +766,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			{
 				return null;
 			}
-			PixelFormat fmt;
+			System.Windows.Media.PixelFormat fmt;
 			byte[] buffer = null;
 			int perPixel = 1;
 			if(image.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
