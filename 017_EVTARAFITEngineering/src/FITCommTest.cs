@@ -23,12 +23,12 @@ using log4net.Repository.Hierarchy;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Streams;
 using EVTARA.FIT.Communication.Discovery;
-using EVTARA.FIT.Communication.Connections;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SST;
+using BluetoothStream = EVTARA.FIT.Communication.Streams.BluetoothStream;
 
 namespace EVTARA.FIT.Engineering
 {
@@ -318,10 +318,12 @@ namespace EVTARA.FIT.Engineering
                 hardwareIDs.AddRange(HardwareIDs.Tantor);
             if (DiscoverPacus)
                 hardwareIDs.AddRange(HardwareIDs.Pacu);
+#if SCF_ENGINEERING_API // 022 has no HardwareIDs.Sidewinder/Viper yet (see FITCommTestLite.csproj)
             if (DiscoverSidewinders)
                 hardwareIDs.AddRange(HardwareIDs.Sidewinder);
             if (DiscoverVipers)
                 hardwareIDs.AddRange(HardwareIDs.Viper);
+#endif
             if (DiscoverRavens)
             {
                 hardwareIDs.Add(new HardwareID(0x158E, 0x2020, "MI_00"));
@@ -368,14 +370,14 @@ namespace EVTARA.FIT.Engineering
             }
         }
 
-        void usbComPortDisco_ItemArrived(object sender, COMPortInfo e)
+        void usbComPortDisco_ItemArrived(object sender, DiscoveryEventArgs<COMPortInfo> e)
         {
-            AddComPort(e.PortName);
+            AddComPort(e.Item.PortName);
         }
 
-        void usbComPortDisco_ItemRemoved(object sender, COMPortInfo e)
+        void usbComPortDisco_ItemRemoved(object sender, DiscoveryEventArgs<COMPortInfo> e)
         {
-            RemoveComPort(e.PortName);
+            RemoveComPort(e.Item.PortName);
         }
 
         /// <summary>
@@ -569,7 +571,7 @@ namespace EVTARA.FIT.Engineering
                 return null;
             }
 
-            var btStream = new BluetoothStream(device, 1024);
+            var btStream = new BluetoothStream(device, new[] { device.ClassOfDevice.ValueAsInt32 }, 1024);
             btStream.Connect();
             btStream.Open();
             if (!btStream.IsOpen)
@@ -652,7 +654,11 @@ namespace EVTARA.FIT.Engineering
 
             Logger.Debug("TCP server waiting for client connection on {0}...", ipAddressAndPort);
 
-            if (tcpStream.Start() == false)
+            try
+            {
+                tcpStream.Start();
+            }
+            catch (System.Net.Sockets.SocketException)
             {
                 Logger.Debug("TCP port {0} alread in use.", port);
                 return null;

@@ -28,5 +28,11 @@ namespace EVTARA.FIT.Engineering
         FlashFailed = 3,
         InvalidHexFile = 4,
         Unknown = 5,
+        // The names the 020 shell uses.
+        Succeeded = Success,
+        FailedUpload = UploadHexFailed,
+        TimedOutFlashing = FlashTimedOut,
+        BadHex = InvalidHexFile,
+        UnknownError = Unknown,
     }
 }

@@ -67,7 +67,7 @@ namespace EVTARA.FIT.Engineering
                 // Kick off an automatic connection
                 if (_model.PersistentSettings.CanGetBool("OutputEnabled") && _model.PersistentSettings.GetBool("OutputEnabled"))
                 {
-                    _model.ConnectRealTime(ConnectionType.Tcp, "FITCommTest", false);
+                    _model.ConnectRealTime(Logging.Viewer.ConnectionType.DotNetIPC, "FITCommTest", false);
                 }
 
                 var window = Window.GetWindow(this);

@@ -24,7 +24,6 @@ using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Logging.Viewer;
 using EVTARA.FIT.SmartClassFiber;
-using EVTARA.FIT.SmartClassFiber.Firmware;
 using WinForms = System.Windows.Forms;
 using EVTARA.FIT.Engineering.IP;
 
@@ -659,6 +658,15 @@ namespace EVTARA.FIT.Engineering
 
 		}
 
+		/// <summary>
+		/// Opens the older main window (023), whose Aux Controls, Batch Commands and Wifi Discovery
+		/// tools are not in this shell.
+		/// </summary>
+		private void classicWindowMI_Click(object sender, RoutedEventArgs e)
+		{
+			new MainWindow().Show();
+		}
+
 		private void parseFWMI_Click(object sender, RoutedEventArgs e)
 		{
 			var pickFileDlg = new WinForms.OpenFileDialog();
@@ -666,7 +674,7 @@ namespace EVTARA.FIT.Engineering
 			if (pickFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
 				var data = File.ReadAllBytes(pickFileDlg.FileName);
-				var ver = SCFHexFile.GetVersion(data);
+				var ver = FirmwareResources.ParseFirmwareVersion(data);
 				if (ver != null)
 				{
 					MessageBox.Show(ver.ToString());
@@ -756,7 +764,7 @@ namespace EVTARA.FIT.Engineering
 						// unchanged. Other formats save a copy of the pixel data.
 						if (format == ImageFormat.Unknown)
 						{
-							File.WriteAllBytes(dlg.FileName, e.OriginalBytes);
+							File.WriteAllBytes(dlg.FileName, e.Image.OriginalBytes);
 						}
 						else
 						{
@@ -819,7 +827,7 @@ namespace EVTARA.FIT.Engineering
 					dlg.Title = "Save Feature Map";
 					if (dlg.ShowDialog() == WinForms.DialogResult.OK)
 					{
-						File.WriteAllBytes(dlg.FileName, e.OriginalBytes);
+						File.WriteAllBytes(dlg.FileName, e.Image.OriginalBytes);
 					}
 				}
 			}));
@@ -895,8 +903,8 @@ namespace EVTARA.FIT.Engineering
 		{
 			if (_menuItemOutputEnabled.IsChecked)
 			{
-				// Live output is received over UDP under the name "FITCommTest".
-				this._outputView.Table.Model.ConnectRealTime(ConnectionType.Udp, "FITCommTest", false);
+				// Live output is received from the IPC node "FITCommTest" (the IPCAppender of Log4NetConfig_FITCommTest.xml).
+				this._outputView.Table.Model.ConnectRealTime(Logging.Viewer.ConnectionType.DotNetIPC, "FITCommTest", false);
 			}
 			else
 			{

@@ -31,6 +31,7 @@ namespace EVTARA.FIT.Engineering
             PluginManager2.Instance.DiscoverPlugins();
 
             ShellWindow window = new ShellWindow();
+            window.CLArgs = CommandLineParser.CommandLineArgs.Parse(e.Args);
             window.Show();
         }
 

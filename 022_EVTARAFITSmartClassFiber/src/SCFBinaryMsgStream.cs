@@ -191,7 +191,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
             _lastMsgReceivedTime = Environment.TickCount;
 
-            EVTARA.FIT.Communication.ByteArrayPool.Release(msg.Payload);
+            ByteArrayPool.Release(msg.Payload);
         }
 
         public override void Send(SCFBinaryMessage msg)

@@ -32,23 +32,7 @@ using System.Net.Sockets;
 
 namespace EVTARA.FIT.Engineering
 {
-	public enum ConnectionType
-	{
-		USB,
-		BTh,
-		TCP,
-		UDP
-	}
-
-	public enum UpdateFirmwareResult
-	{
-		Success,
-		UploadHexFailed,
-        FlashTimedOut,
-		FlashFailed,
-		InvalidHexFile,
-		Unknown
-	}
+	// ConnectionType and UpdateFirmwareResult (same members) are built from 017's FITDeviceFactory.cs.
 
 	/// <summary>
 	///    Interaction logic for MainWindow.xaml
@@ -219,7 +203,7 @@ namespace EVTARA.FIT.Engineering
 				ThreadPool.QueueUserWorkItem(o =>
 				{
 					// Unlock runs on a pool thread. Its result is only logged.
-					var retval = Model.Unlock();
+					var retval = Model.Unlock(1000);
 					FITCommTest.Logger.Debug("Unlocked = " + retval);
 				});
 			}
@@ -290,7 +274,7 @@ namespace EVTARA.FIT.Engineering
 			// The setting is set to true here and back to false in micViewWindow_Closed, so it
 			// records whether the view was open.
 			Model.Settings.SetBool("ShowMicroscopeView", true);
-			_micViewWindow = new MicroscopeView(this);
+			_micViewWindow = new MicroscopeView();
 			_micViewWindow.Model = Model;
 			_micViewWindow.Closed += micViewWindow_Closed;
 			_micViewWindow.Loaded += micViewWindow_Loaded;
@@ -525,11 +509,11 @@ namespace EVTARA.FIT.Engineering
             {
                 // The port text is parsed by MiscUtils.TryParseInt. It is not checked before the
                 // call.
-                Model.StartRebroadcastOverIP(_IPTextBox.Text, MiscUtils.TryParseInt(_TCPTextBox.Text));
+                Model.StartTCPBridge(_IPTextBox.Text, MiscUtils.TryParseInt(_TCPTextBox.Text));
             }
             else
             {
-                Model.StopRebroadcastOverIP();
+                Model.StopTCPBridge();
             }
             return;
         }

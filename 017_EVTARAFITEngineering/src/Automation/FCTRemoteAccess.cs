@@ -62,7 +62,8 @@ namespace EVTARA.FIT.Engineering.Automation
                 channelProp,
                 null,
                 serverProvider);
-            ChannelServices.RegisterChannel(channel, true);
+            // Mono's IpcChannel is not securable: RegisterChannel with ensureSecurity throws there.
+            ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
 
             RemotingConfiguration.RegisterWellKnownServiceType(
                 typeof(FCTRemoteAccess),
@@ -89,7 +90,7 @@ namespace EVTARA.FIT.Engineering.Automation
                     clientProvider,
                     serverProvider);
 
-                ChannelServices.RegisterChannel(_Channel, true);
+                ChannelServices.RegisterChannel(_Channel, Type.GetType("Mono.Runtime") == null);
             }
         }
     }
@@ -219,9 +220,13 @@ namespace EVTARA.FIT.Engineering.Automation
 
         public MultiPartResponse SendAndReceiveMultiPart(string sendCmd, string receiveCmd, string completionEcho, int timeout)
         {
+#if SCF_ENGINEERING_API // 022 has no SCFGenericDevice2.SendAndReceiveMultiPart yet (see FITCommTestLite.csproj)
             return _fct.Device != null ?
                 new MultiPartResponse(_fct.Device.SendAndReceiveMultiPart(sendCmd, receiveCmd, completionEcho, timeout)) :
                 new MultiPartResponse(sendCmd, receiveCmd, completionEcho, timeout, true);
+#else
+            throw new NotSupportedException("SCFGenericDevice2.SendAndReceiveMultiPart is not built.");
+#endif
         }
 
         public event EventHandler45<string> DeviceMessageLogged
@@ -303,6 +308,7 @@ namespace EVTARA.FIT.Engineering.Automation
     [Serializable]
     public class MultiPartResponse
     {
+#if SCF_ENGINEERING_API
         public MultiPartResponse(EVTARA.FIT.SmartClassFiber.SCFMultiPartResponse source)
         {
             SendCmd = source.SendCmd;
@@ -312,6 +318,7 @@ namespace EVTARA.FIT.Engineering.Automation
             TimeOut = source.TimeOut;
             Responses = source.Responses.Select(r => r.OriginalString).ToList();
         }
+#endif
 
         public MultiPartResponse(string sendCmd, string receiveCmd, string completionEcho, int timeout, bool timedOut)
         {

@@ -1,5 +1,5 @@
+using System;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Communication.DeviceCommandEngine;
 
 namespace EVTARA.FIT.Engineering.Automation
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using EVTARA.FIT.Communication.Streams;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.SSTLibrary;
 
 namespace EVTARA.FIT.Engineering.IP
 {
@@ -23,8 +22,12 @@ namespace EVTARA.FIT.Engineering.IP
                 SendBufferSize = MiscUtils.TryParseInt(sendSize.Text, 1024),
             };
 
-            // Start returning false is reported as a port conflict, whatever the cause.
-            if (!tcpServer.Start())
+            // A socket error from Start is reported as a port conflict, whatever the cause.
+            try
+            {
+                tcpServer.Start();
+            }
+            catch (System.Net.Sockets.SocketException)
             {
                 MessageBox.Show(string.Format("Port {0} already in use!", tcpServer.Port));
                 return;

@@ -9,7 +9,7 @@ namespace EVTARA.FIT.Engineering.IP
 {
     public partial class TcpSendWindow : Window
     {
-        private SystemIOStreamWrapper _stream;
+        private TCPStreamBase _stream;
         private System.Timers.Timer _dataRateTimer;
         private long _rxByteCount;
         private Thread _sendDataThread;
@@ -19,7 +19,7 @@ namespace EVTARA.FIT.Engineering.IP
         private Random _random;
         private bool _isSendLoopRunning;
 
-        public TcpSendWindow(SystemIOStreamWrapper stream)
+        public TcpSendWindow(TCPStreamBase stream)
         {
             InitializeComponent();
 

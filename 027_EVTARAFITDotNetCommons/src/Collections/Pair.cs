@@ -11,22 +11,22 @@ namespace EVTARA.FIT.DotNetCommons.Collections
     {
         public Pair(TFirst first, TSecond second)
         {
-            First = first;
-            Second = second;
+            Item1 = first;
+            Item2 = second;
         }
 
-        public TFirst First { get; set; }
-        public TSecond Second { get; set; }
+        public TFirst Item1 { get; set; }
+        public TSecond Item2 { get; set; }
 
         public override bool Equals(object obj)
         {
             var other = obj as Pair<TFirst, TSecond>;
-            return other != null && EqualityComparer<TFirst>.Default.Equals(First, other.First) && EqualityComparer<TSecond>.Default.Equals(Second, other.Second);
+            return other != null && EqualityComparer<TFirst>.Default.Equals(Item1, other.Item1) && EqualityComparer<TSecond>.Default.Equals(Item2, other.Item2);
         }
 
         public override int GetHashCode()
         {
-            return (First == null ? 0 : First.GetHashCode()) * 397 ^ (Second == null ? 0 : Second.GetHashCode());
+            return (Item1 == null ? 0 : Item1.GetHashCode()) * 397 ^ (Item2 == null ? 0 : Item2.GetHashCode());
         }
     }
 }

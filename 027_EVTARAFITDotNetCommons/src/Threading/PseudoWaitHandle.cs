@@ -57,17 +57,26 @@ namespace EVTARA.FIT.DotNetCommons.Threading
         /// </summary>
         public static Exception RunAndWait(Action action)
         {
+            return RunAndWait(action, Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// As <see cref="RunAndWait(Action)"/>, but waits at most the given time; when the action has not finished by
+        /// then, it keeps running and a <see cref="TimeoutException"/> is returned.
+        /// </summary>
+        public static Exception RunAndWait(Action action, int millisecondsTimeout)
+        {
             Exception error = null;
-            using (var handle = new PseudoWaitHandle())
+            var handle = new PseudoWaitHandle();
+            ThreadPool.QueueUserWorkItem(o =>
             {
-                ThreadPool.QueueUserWorkItem(o =>
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { handle.Set(); }
-                });
-                handle.WaitOne();
-            }
+                try { action(); }
+                catch (Exception e) { error = e; }
+                finally { handle.Set(); }
+            });
+            if (!handle.WaitOne(millisecondsTimeout))
+                return new TimeoutException("The action did not finish within " + millisecondsTimeout + " ms.");
+            handle.Dispose();
             return error;
         }
 
