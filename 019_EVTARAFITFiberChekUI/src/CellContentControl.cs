@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using EVTARA.FIT.DotNetCommons.BindingUtils;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using Syncfusion.Windows.Controls.Grid;
 using MC = System.Windows.Controls;

@@ -25,5 +25,10 @@ namespace EVTARA.FIT.FiberChek.UI
             get { return colorPicker.Color; }
             set { colorPicker.Color = value; }
         }
+
+        private void okayBtn_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

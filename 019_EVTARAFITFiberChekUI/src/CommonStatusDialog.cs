@@ -7,6 +7,7 @@ using System.Windows.Media;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.Logging;
+using EVTARA.FIT.DotNetCommons.WPFUtils.UI;
 
 namespace EVTARA.FIT.FiberChek.UI
 {

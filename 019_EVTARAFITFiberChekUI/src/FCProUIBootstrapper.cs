@@ -76,6 +76,8 @@ using EVTARA.FIT.FiberChek.UI.SoftwareUpdate;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.SST;
+using Window = System.Windows.Window;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
 
 #endregion // Using Directives
 
@@ -868,6 +870,11 @@ namespace EVTARA.FIT.FiberChek.UI
 			Container.RegisterType<IOPMWavelengthTableEditorView, OPMWavelengthTableEditorDialog>(new TransientLifetimeManager());
 
 			Container.RegisterType<INotificationService, NotificationServiceImpl>(new HierarchicalLifetimeManager());
+
+			Container.RegisterType<IFileDialogService, FileDialogServiceImpl>(new ContainerControlledLifetimeManager());
+			Container.RegisterType<IJobChooserView, ChooseJobDialog>(new TransientLifetimeManager());
+			Container.RegisterType<IStrataSyncLoginView, StrataSync.StrataSyncLoginViewImpl>(new TransientLifetimeManager());
+			Container.RegisterType<IQuoteRequestView, StrataSync.QuoteRequestDialog>(new TransientLifetimeManager());
 			#endregion // Other stuff	
 
 			
@@ -1240,7 +1247,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			CATLogger = new Log4NetLogWrapper(log4net.Core.LoggerManager.GetLogger(typeof(App).Assembly, typeof(App)));
 
 			bool logThreading = FCProAppInfo.IsInternalMachine;
-			logThreading &= FCProAppInfo.GetMyInfo().BuildType != FCProAppInfo.BuildType.Release;
+			logThreading &= FCProAppInfo.GetMyInfo().BuildType != BuildType.Release;
 			if (logThreading)
 			{
 				if (!FCProEnvironment.IsVariableSet("EnableThreadingServiceLogging"))

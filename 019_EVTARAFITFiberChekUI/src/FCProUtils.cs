@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using EVTARA.FIT.DotNetCommons.LocalizationUtils;
 using System.Windows.Automation;
 using System.Resources;
 

@@ -1,5 +1,4 @@
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Module;
 using System.Windows;
 using System.Windows.Controls;
 using EVTARA.FIT.FiberChek.Application;

@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Threading;
 using EVTARA.FIT.Applications;
 using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism.UnityExtensions;
@@ -55,6 +57,28 @@ namespace EVTARA.FIT.FiberChek.UI
         }
         protected override void OnTopErrorTypeCodeChanged()
         {
+        }
+
+        /// <summary>
+        /// Shows the toast's message on the active shell window's toast control for a few seconds.
+        /// </summary>
+        public override void PostToast(ToastNotification item)
+        {
+            var shell = App.Instance == null ? null : App.Instance.ActiveWindow;
+            if (shell == null || item == null)
+                return;
+            shell.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                shell.ToastControl.Text = item.Message;
+                var timer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(3) };
+                timer.Tick += (o, e) =>
+                {
+                    timer.Stop();
+                    if (shell.ToastControl.Text == item.Message)
+                        shell.ToastControl.Text = "";
+                };
+                timer.Start();
+            }));
         }
         #endregion Protected Methods
     }

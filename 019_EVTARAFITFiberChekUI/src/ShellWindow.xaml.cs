@@ -40,7 +40,6 @@ using EVTARA.FIT.FiberChek.UI.Analytics;
 using EVTARA.FIT.FiberChek.UI.FiberView;
 using EVTARA.FIT.FiberChek.UI.Inspection;
 using EVTARA.FIT.FiberChek.UI.OPM;
-using EVTARA.FIT.FiberChek.UI.ReportViews;
 using EVTARA.FIT.FiberChek.UI.Setup;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
@@ -51,6 +50,10 @@ using Microsoft.VisualBasic.FileIO;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
+using IWindow = EVTARA.FIT.FiberChek.NEW.Settings.IWindow;
+using Window = System.Windows.Window;
+using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
 
 namespace EVTARA.FIT.FiberChek.UI
 {

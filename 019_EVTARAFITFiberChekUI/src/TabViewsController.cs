@@ -8,7 +8,6 @@ using EVTARA.FIT.FiberChek.Application.ENI;
 using EVTARA.FIT.FiberChek.Application.Import;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.ORCA;
-using EVTARA.FIT.FiberChek.Application.Project;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.UI.Import;
@@ -686,7 +685,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			OPMDeviceMgr = MiscUtils.Cast<OPMLargeView>(OPMTab).Model;
             // This is a one-way binding with NOT conversion, so the tab's IsHidden is always the
             // inverse of ShouldShowOPMTab.
-            KeepAliveRefs.Add(this, new PropertyBinder(this, "ShouldShowOPMTab", OPMTab, "IsHidden", PropertyBinderMode.OneWay, NOT, NOT));
+            KeepAliveRefs.Add(this, new PropertyBinder(this, "ShouldShowOPMTab", OPMTab, "IsHidden", PropertyBinderMode.LeftToRight, NOT, NOT));
             AutoSelectTab();
 		}
 
@@ -731,7 +730,7 @@ namespace EVTARA.FIT.FiberChek.UI
 		void OnImportTabArrived()
 		{
 			ImportWorkflowMgr = MiscUtils.Cast<ImportView>(ImportTab).Model;
-            KeepAliveRefs.Add(this, new PropertyBinder(this, "ShouldShowImportTab", ImportTab, "IsHidden", PropertyBinderMode.OneWay, NOT, NOT));
+            KeepAliveRefs.Add(this, new PropertyBinder(this, "ShouldShowImportTab", ImportTab, "IsHidden", PropertyBinderMode.LeftToRight, NOT, NOT));
             AutoSelectTab();
 		}
 

@@ -1,6 +1,5 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.ENI;
-using EVTARA.FIT.FiberChek.UI.Core;
 using System;
 using System.Windows;
 using System.Windows.Controls;

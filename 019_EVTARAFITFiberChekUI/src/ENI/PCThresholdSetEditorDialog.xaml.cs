@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using EVTARA.FIT.FiberChek.Application.ENI;
-using EVTARA.FIT.FiberChek.UI.Core;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 
 namespace EVTARA.FIT.FiberChek.UI.ENI

@@ -10,6 +10,7 @@ using Syncfusion.Windows.Controls.Grid;
 using System.Windows.Media;
 using System.ComponentModel;
 using EVTARA.FIT.Logging;
+using Color = System.Windows.Media.Color;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView
 {

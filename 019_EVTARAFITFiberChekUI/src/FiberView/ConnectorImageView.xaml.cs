@@ -9,6 +9,7 @@ using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using System.Linq;
+using Color = System.Windows.Media.Color;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView
 {

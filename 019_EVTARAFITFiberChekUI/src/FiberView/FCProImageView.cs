@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.Graphix;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Inspection;
@@ -19,6 +18,7 @@ using EVTARA.FIT.FiberChek.UI.CustomControls;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
+using Color = System.Windows.Media.Color;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView
 {
@@ -118,8 +118,8 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
 
             // The document bindings and notifiers are built before the flash timer is attached, so
             // the label text is set by the time the first flash makes it visible.
-            _showOverlaysBinder = new PropertyBinder(this, "CurrentDocument.ShowOverlays", this, "ShowOverlays", PropertyBinderMode.OneWay);
-            _currentImageBinder = new PropertyBinder(this, "CurrentDocument.SelectedImage", this, "CurrentImage", PropertyBinderMode.OneWay);
+            _showOverlaysBinder = new PropertyBinder(this, "CurrentDocument.ShowOverlays", this, "ShowOverlays", PropertyBinderMode.LeftToRight);
+            _currentImageBinder = new PropertyBinder(this, "CurrentDocument.SelectedImage", this, "CurrentImage", PropertyBinderMode.LeftToRight);
 
             _magChangeNotifier = new PropertyChangeNotifier(this, "CurrentDocument.SelectedMagnification");
             // A change of magnification gives a different image, so the zoom is reset to 1.
@@ -149,8 +149,8 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
 
             // Second set of bindings for the endface document path. Both sets write to the same
             // targets, so whichever document changed last wins.
-            _showOverlaysBinder2 = new PropertyBinder(this, "CurrentEndfaceDocument.ShowOverlays", this, "ShowOverlays", PropertyBinderMode.OneWay);
-            _currentImageBinder2 = new PropertyBinder(this, "CurrentEndfaceDocument.SelectedImage", this, "CurrentImage", PropertyBinderMode.OneWay);
+            _showOverlaysBinder2 = new PropertyBinder(this, "CurrentEndfaceDocument.ShowOverlays", this, "ShowOverlays", PropertyBinderMode.LeftToRight);
+            _currentImageBinder2 = new PropertyBinder(this, "CurrentEndfaceDocument.SelectedImage", this, "CurrentImage", PropertyBinderMode.LeftToRight);
 
             _magChangeNotifier2 = new PropertyChangeNotifier(this, "CurrentEndfaceDocument.Magnification");
             _magChangeNotifier2.PropertyChanged += (a, b) => SetZoomToOne();

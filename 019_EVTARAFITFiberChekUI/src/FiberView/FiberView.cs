@@ -11,6 +11,7 @@ using System.Windows.Automation;
 using System.ComponentModel;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Inspection;
+using EVTARA.FIT.Applications;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView
 {

@@ -15,7 +15,6 @@ using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.UI.Controls;
 using System.Windows.Shapes;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;

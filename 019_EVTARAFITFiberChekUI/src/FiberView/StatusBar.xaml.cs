@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
-using EVTARA.FIT.FiberChek.IO;
 using System.Windows.Threading;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView

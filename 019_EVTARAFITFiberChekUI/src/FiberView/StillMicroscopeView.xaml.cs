@@ -8,6 +8,8 @@ using System.Windows.Data;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Utils;
+using ZoomPanViewer = EVTARA.FIT.FiberChek.Graphix.ZoomPanViewer;
+using Image = System.Windows.Controls.Image;
 
 namespace EVTARA.FIT.FiberChek.UI.FiberView
 {

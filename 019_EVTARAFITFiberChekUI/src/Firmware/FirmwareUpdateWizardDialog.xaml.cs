@@ -13,7 +13,7 @@ namespace EVTARA.FIT.FiberChek.UI.Firmware
     /// <summary>
     /// Interaction logic for FirmwareUpdateWizardDialog.xaml
     /// </summary>
-    public partial class FirmwareUpdateWizardDialog : EVTARA.FIT.DotNetCommons.WPFUtils.CustomWindow
+    public partial class FirmwareUpdateWizardDialog : CustomWindow
     {
         private FirmwareUpdateWizard _model;
         private bool _closing;

@@ -9,7 +9,7 @@ namespace EVTARA.FIT.FiberChek.UI.Firmware
     /// <summary>
     /// Interaction logic for NewFirmwareDownloadDialog.xaml
     /// </summary>
-    public partial class NewFirmwareDownloadDialog : EVTARA.FIT.DotNetCommons.WPFUtils.CustomWindow
+    public partial class NewFirmwareDownloadDialog : CustomWindow
     {
         public static readonly object DesignerData;
 

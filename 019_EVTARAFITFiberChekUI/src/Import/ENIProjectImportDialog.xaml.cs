@@ -10,6 +10,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application.ENI;
+using EVTARA.FIT.FiberChek.Application;
 
 namespace EVTARA.FIT.FiberChek.UI.Import
 {

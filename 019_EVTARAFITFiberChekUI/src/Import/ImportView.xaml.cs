@@ -11,7 +11,6 @@ using Microsoft.Practices.Prism.Regions;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Import;
-using EVTARA.FIT.FiberChek.Application.Events;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Utils;

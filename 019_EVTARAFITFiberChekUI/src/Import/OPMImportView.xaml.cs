@@ -6,14 +6,11 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using EVTARA.FIT.FiberChek.Application.OPM;
-using EVTARA.FIT.FiberChekPROCore;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application.Import;
-using EVTARA.FIT.FiberChek.Application.View;
-using EVTARA.FIT.FiberChek.Application.Document;
 using EVTARA.FIT.Applications.Utils;
 
 namespace EVTARA.FIT.FiberChek.UI.Import

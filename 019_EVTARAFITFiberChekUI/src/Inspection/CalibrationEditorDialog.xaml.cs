@@ -15,7 +15,6 @@ using EVTARA.FIT.Analytics;
 using EVTARA.FIT.FiberChek.UI.Analytics;
 using System.Windows;
 using System.Windows.Controls;
-using EVTARA.FIT.FiberChek.Apps;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using Microsoft.Practices.Unity;
@@ -23,6 +22,8 @@ using LocalizationExtensions = EVTARA.FIT.DotNetCommons.LocalizationExtensions;
 using ExtensionMethods = EVTARA.FIT.DotNetCommons.WPFUtils.ExtensionMethods;
 using TranslationTables = EVTARA.FIT.DotNetCommons.TranslationTables;
 using System.ComponentModel;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
+using ZoomPanViewer = EVTARA.FIT.FiberChek.Graphix.ZoomPanViewer;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

@@ -13,6 +13,8 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.UI.FiberView;
 using EVTARA.FIT.Logging;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
+using ZoomPanViewer = EVTARA.FIT.FiberChek.Graphix.ZoomPanViewer;
 using Color = EVTARA.FIT.FiberChek.Graphix.Color;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection

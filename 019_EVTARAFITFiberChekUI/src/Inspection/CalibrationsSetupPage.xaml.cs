@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using EVTARA.FIT.FiberChek.Application.Inspection;
-using EVTARA.FIT.FiberChek.Data.Datasources;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Properties;

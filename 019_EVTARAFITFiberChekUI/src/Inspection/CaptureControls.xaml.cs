@@ -10,6 +10,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
     using System.Windows;
     using System;
     using System.Linq;
+    using Window = System.Windows.Window;
 
 	public partial class CaptureControls : UserControl
 	{

@@ -2,7 +2,6 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 {
 	using System;
 	using EVTARA.FIT.FiberChek.Application;
-	using EVTARA.FIT.DotNetCommons.WPFUtils.Controls;
 	using EVTARA.FIT.FiberChek.Graphix;
 	using EVTARA.FIT.FiberChek.Microscopes;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Utility;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Application.Workflow;

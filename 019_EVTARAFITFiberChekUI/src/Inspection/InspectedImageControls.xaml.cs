@@ -7,6 +7,7 @@ using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using System.ComponentModel;
 using Microsoft.Practices.Unity;
+using Window = System.Windows.Window;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

@@ -8,6 +8,7 @@ using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism;using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Application.Inspection;
+using Window = System.Windows.Window;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

@@ -6,7 +6,6 @@ using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Utils;
-using EVTARA.FIT.DotNetCommons.NoticeModel;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application;
@@ -22,8 +21,6 @@ using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.DotNetCommons;
 using System.Diagnostics;
 using System.Windows.Interactivity;
-using EVTARA.FIT.FiberChek.Reporting.Model;
-using EVTARA.FIT.FiberChek.Reporting.Data;
 using EVTARA.FIT.FiberChek.UI.FiberView;
 using EVTARA.FIT.Logging;
 

@@ -19,7 +19,6 @@ using Microsoft.Practices.Unity;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Utils;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Timing;
 using EVTARA.FIT.Applications.Events;
 using CommonEvents = EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Logging;
@@ -31,40 +30,19 @@ using EVTARA.FIT.Analytics;
 
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Setup;
-using EVTARA.FIT.FiberChek.Application.Threading;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using Inspection = EVTARA.FIT.FiberChek.Application.Inspection;
-using EVTARA.FIT.FiberChek.UI.Threading;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EventIDs = EVTARA.FIT.FiberChek.Application.EventIDs;
-using Calibrations = EVTARA.FIT.FiberChek.Application.Calibrations;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters;
-using EVTARA.FIT.FiberChek.Algorithms;
-using EVTARA.FIT.FiberChek.Imaging;
-using EVTARA.FIT.FiberChek.ImageMgmt;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters.Library.UniversalLoss;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters.Base;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters.ReflectanceEvent;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters.Library.UniversalLoss.UseModeCore;
-using EVTARA.FIT.FiberChek.Algorithms.Parameters.ReflectanceEvent.UseModeCore;
-using GridSpace;
 using AutomationProperties = System.Windows.Automation.AutomationProperties;
 using EVTARA.FIT.FiberChek.UI.FiberView;
-using EVTARA.FIT.FiberChek.UI.NotesPanel.NotesImageContainer;
-using EVTARA.FIT.SSTLibrary.Algorithms;
-using EVTARA.FIT.SSTLibrary.Algorithms.Inspection;
-using EVTARA.FIT.SSTLibrary.Algorithms.Inspection.UseModeAlgorithms;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {
     using System.Collections.Specialized;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Unity.Utility;
-    using SigmaDispersion;
-    using EVTARA.FIT.FiberChek.Devices;
-    using UI.Utils.ReportViewer;
-    using Imaging.Enhanced;
-    using Abstract = EVTARA.FIT.FiberChek.DevicesAbstractions;
+    using EVTARA.FIT.FiberChek.Services;
+    using Window = System.Windows.Window;
 
 	/// <summary>
 	/// Interaction logic for InspectionModuleView
@@ -773,6 +751,27 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             // The wheel event is marked handled, so the mouse wheel does nothing over these combo
             // boxes.
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// The combo boxes show the model's selection one way; the user's choice goes to the model
+        /// through its selection commands.
+        /// </summary>
+        void cmbBx_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var cmbBx = (ComboBox)sender;
+            var model = DataContext as IMPCSelector;
+            if (model == null || cmbBx.SelectedItem == null)
+                return;
+            var profile = cmbBx.SelectedItem as EVTARA.FIT.FiberChek.Profiles.InspectionProfile;
+            var calibration = cmbBx.SelectedItem as EVTARA.FIT.FiberChek.Calibrations.Calibration;
+            var connector = cmbBx.SelectedItem as EVTARA.FIT.FiberChek.Connectors.IConnectorDefinition;
+            if (profile != null && profile != model.SelectedProfile)
+                model.SetSelectedProfile.Execute(profile);
+            else if (calibration != null && calibration != model.SelectedCalibration)
+                model.SetSelectedCalibration.Execute(calibration);
+            else if (connector != null && connector != model.SelectedConnector)
+                model.SetSelectedConnector.Execute(connector);
         }
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Applications.Protocol;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
@@ -13,12 +12,10 @@ using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.Graphix.Document;
-using EVTARA.FIT.FiberChek.Application.Announcements;
-using Announcements = EVTARA.FIT.FiberChek.UI.Announcements;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
 
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection

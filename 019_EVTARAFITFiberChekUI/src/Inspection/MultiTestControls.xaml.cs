@@ -17,21 +17,19 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Utils;
 
-using EVTARA.FIT.MPM;
-using EVTARA.FIT.EDI;
 
 using EVTARA.FIT.FiberChek;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Jobs;
 using EVTARA.FIT.FiberChek.Application.Workflow;
-using EVTARA.FIT.FiberChek.UI.Capture;
 using EVTARA.FIT.FiberChek.NEW;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.UI.Jobs;
-using EVTARA.FIT.FiberChek.UI.Reporting;
 
 using EVTARA.FIT.Logging;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
+using Window = System.Windows.Window;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

@@ -5,7 +5,6 @@ using Microsoft.Practices.Prism.Regions;using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Graphix;using EVTARA.FIT.Applications;
-using EVTARA.FIT.Inspection.IView;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Measurement;

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Workflow;
-using EVTARA.FIT.FiberChek.Utility;
 using Key = System.Windows.Input.Key;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection

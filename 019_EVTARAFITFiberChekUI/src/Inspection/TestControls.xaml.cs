@@ -13,17 +13,14 @@ using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.FiberChek.DataService;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Logic;
-using EVTARA.FIT.FiberChek.NEW.Fiber;
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.FiberChek.UI.Common;
 using EVTARA.FIT.Logging;
 using Microsoft.Practices.Unity;
 using ImageButton = EVTARA.FIT.DotNetCommons.WPFUtils.ImageButton;
 using System.Linq;
 using Microsoft.Practices.Prism.Regions;
+using Window = System.Windows.Window;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

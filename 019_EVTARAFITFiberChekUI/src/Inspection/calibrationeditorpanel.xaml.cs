@@ -7,27 +7,21 @@ using System.ComponentModel;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.FiberChek.UI.FiberView;
-using EVTARA.FIT.FiberChek.Data.Datasources;
 using EVTARA.FIT.FiberChek.Application;
-using EVTARA.FIT.FiberChek.Data;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Application.Settings;
 using System.Windows.Data;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Newton;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Graphix;
 using System.Windows.Controls.Primitives;
-using EVTARA.FIT.FiberChek.Application.ViewModels;
 using System.Windows.Input;
 using EVTARA.FIT.FiberChek.Properties;
-using EVTARA.FIT.FiberChek.SmartClass;
 using EVTARA.FIT.SmartClassFiber;
-using EVTARA.FIT.FiberChek.Newton.Data;
-using EVTARA.FIT.FiberChek.Application.Logic;
-using EVTARA.FIT.FiberChek.Calibrations.Calibrator.LightingCalibrator;
 using System.Windows.Threading;
+using EVTARA.FIT.FiberChek.Calibrations.Calibrator;
+using ZoomPanViewer = EVTARA.FIT.FiberChek.Graphix.ZoomPanViewer;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {

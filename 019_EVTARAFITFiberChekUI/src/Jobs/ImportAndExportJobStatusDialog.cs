@@ -1,7 +1,6 @@
 using System;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Workflow;
-using EVTARA.FIT.FiberChek.UI.Utils;
 
 namespace EVTARA.FIT.FiberChek.UI.Jobs
 {

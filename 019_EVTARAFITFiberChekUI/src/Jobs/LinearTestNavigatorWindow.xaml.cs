@@ -9,6 +9,7 @@ using EVTARA.FIT.FiberChek.Application.Jobs;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using Microsoft.Practices.Unity;
 using Syncfusion.Windows.Controls.Grid;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
 
 namespace EVTARA.FIT.FiberChek.UI.Jobs
 {

@@ -16,7 +16,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
 	using System.Windows.Threading;
 	
 	using Syncfusion.Windows.Controls.Grid;
-	using Syncfusion.Windows.Tools.Controls;
+	using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
 
 	public partial class TestGridNavigatorWindow : CustomWindow
 	{

@@ -1,5 +1,4 @@
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Unity;
 using System.ComponentModel;
 using System.Windows;

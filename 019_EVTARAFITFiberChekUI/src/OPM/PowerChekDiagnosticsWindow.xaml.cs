@@ -11,7 +11,6 @@ using System.Windows.Input;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons; 
 using EVTARA.FIT.DotNetCommons.WPFUtils;
-using EVTARA.FIT.DotNetCommons.WPFUtils.Binding;
 using EVTARA.FIT.FiberChek.Application.OPM.Diagnostics;
 using EVTARA.FIT.USBPowerMeter;
 

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using EVTARA.FIT.FiberChek.Application.Model;
 using System.Windows;
 
 namespace EVTARA.FIT.FiberChek.UI.ORCA

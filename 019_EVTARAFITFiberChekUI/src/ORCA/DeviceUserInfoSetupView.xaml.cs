@@ -1,7 +1,5 @@
 using System.Windows.Controls;
-using EVTARA.FIT.FiberChek.Application.Model;
 using System.Windows;
-using EVTARA.FIT.Applications.ORCA;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.UI.Setup;
 using EVTARA.FIT.DotNetCommons;

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using EVTARA.FIT.Applications.ORCA;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.UI.Setup;
 using EVTARA.FIT.DotNetCommons;

@@ -19,6 +19,7 @@ namespace EVTARA.FIT.FiberChek.UI.ORCA
   using EVTARA.FIT.USBPowerMeter;
 
   using Xceed.Wpf.Toolkit;
+  using EVTARA.FIT.FiberChek.Application.OPM;
 
   /// <summary>
   /// Interaction logic for StoredWavelengthEditor.xaml

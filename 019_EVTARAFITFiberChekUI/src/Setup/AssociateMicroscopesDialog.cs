@@ -54,6 +54,11 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
 
         #endregion
 
+        private void okayBtn_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         private void this_Loaded(object sender, RoutedEventArgs e)
         {
             // Deferred at Background priority so the content-sized first layout finishes before

@@ -9,6 +9,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using Microsoft.Practices.Unity;
+using EVTARA.FIT.FiberChek.Application.Settings;
 
 namespace EVTARA.FIT.FiberChek.UI.Setup
 {

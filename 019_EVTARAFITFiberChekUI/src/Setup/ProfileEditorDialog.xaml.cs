@@ -20,7 +20,6 @@ using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.UI.Analytics;
-using EVTARA.FIT.FiberChekPro.Core;
 using Microsoft.Practices.Unity;
 using Windows = System.Windows;
 

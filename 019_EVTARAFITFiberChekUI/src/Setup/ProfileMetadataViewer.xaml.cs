@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using EVTARA.FIT.FiberChek.Application;
-using EVTARA.FIT.FiberChek.Application.DomainModel;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.DotNetCommons.WPFUtils;

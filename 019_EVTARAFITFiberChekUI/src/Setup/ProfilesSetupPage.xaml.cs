@@ -7,7 +7,6 @@ using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.UI.CustomContols;
 
 namespace EVTARA.FIT.FiberChek.UI.Setup
 {

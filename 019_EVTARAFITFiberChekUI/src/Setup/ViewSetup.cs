@@ -3,7 +3,6 @@ using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Graphix;
 using EVTARA.FIT.Applications.Utils;
 using System.Collections.Generic;
 using EVTARA.FIT.Logging;

@@ -22,7 +22,7 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
 
 		private void chooseColorBtn_Click(object sender, RoutedEventArgs e)
 		{
-			var ui = new EVTARA.FIT.FiberChek.UI.Setup.ColorPickerDialog();
+			var ui = new EVTARA.FIT.FiberChek.UI.ColorPickerDialog();
 			// Button style is injected so the dialog picks up the host's ColorPickerButtonStyle.
 			ui.Resources.Add(typeof(Button), this.TryFindResource("ColorPickerButtonStyle"));
 			ui.Title = EVTARA.FIT.DotNetCommons.TranslationTables.Lookup("Color Picker");

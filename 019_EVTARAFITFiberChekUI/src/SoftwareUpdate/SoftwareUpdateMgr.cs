@@ -8,40 +8,25 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
     using Application.Firmware;
     using Application.Setup;
     using Applications;
-    using Applications.Communication;
     using Applications.Events;
     using Applications.Setup;
-    using Applications.Setup.DataAccess;
     using Automation;
     using Communication;
-    using Collections;
     using DotNetCommons;
     using Diagnostics;
-    using FCProApp;
-    using FIT.Diagnostics;
     using Graphix;
-    using EVTARAUtilities;
     using Logging;
     using Microsoft.Practices.Unity;
-    using Models;
-    using NET.Settings;
-    using OTDR;
-    using Results;
-    using Settings;
-    using SOR;
-    using SSTLibrary;
-    using Storage;
-    using Test;
     using UI.Setup;
-    using Workbooks;
     using Firmware;
     using Utils;
-    using WPFUtils;
 
     using System.Net;
     using System.ServiceModel;
     using System.IO;
     using System.Threading;
+    using EVTARA.FIT.Analytics;
+    using EVTARA.FIT.FiberChek.NEW.Settings;
 
     class SoftwareUpdateMgr
     {

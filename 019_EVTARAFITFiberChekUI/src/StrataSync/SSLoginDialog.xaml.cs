@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Navigation;
-using Mono.Web;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.StrataSync;

@@ -772,7 +772,19 @@ namespace EVTARA.FIT.FiberChek.Automation
 
         #region MessageBoxService implementation
 
-        MessageBoxResponse IMessageBoxService.Show(string message, string caption, MessageBoxResponse possibleResponses, MessageBoxType messageBoxType)
+        // The service interfaces (EVTARA.FIT.Applications) and the automation API (this namespace) each have
+        // their own MessageBoxResponse and MessageBoxType with the same values.
+        Applications.MessageBoxResponse IMessageBoxService.Show(string message, string caption, Applications.MessageBoxResponse possibleResponses, Applications.MessageBoxType messageBoxType)
+        {
+            return (Applications.MessageBoxResponse)ShowMessageBox(message, caption, (MessageBoxResponse)possibleResponses, (MessageBoxType)messageBoxType);
+        }
+
+        Applications.MessageBoxResponse IMessageBoxServiceEx.Show(string message, string caption, string doNotShowAgainText, ref bool doNotShowAgain, Applications.MessageBoxResponse possibleResponses)
+        {
+            return (Applications.MessageBoxResponse)ShowMessageBox(message, caption, doNotShowAgainText, ref doNotShowAgain, (MessageBoxResponse)possibleResponses);
+        }
+
+        private MessageBoxResponse ShowMessageBox(string message, string caption, MessageBoxResponse possibleResponses, MessageBoxType messageBoxType)
         {
             MessageBoxEventArgs eventArgs = new MessageBoxEventArgs(message, possibleResponses, messageBoxType);
             if (PreviewMessageBoxShown != null)
@@ -818,10 +830,10 @@ namespace EVTARA.FIT.FiberChek.Automation
                 }
             }
 
-            return ((IMessageBoxService)_uiApp).Show(message, caption, possibleResponses, messageBoxType);
+            return (MessageBoxResponse)((IMessageBoxService)_uiApp).Show(message, caption, (Applications.MessageBoxResponse)possibleResponses, (Applications.MessageBoxType)messageBoxType);
         }
 
-        MessageBoxResponse IMessageBoxServiceEx.Show(string message, string caption, string doNotShowAgainText, ref bool doNotShowAgain, MessageBoxResponse possibleResponses)
+        private MessageBoxResponse ShowMessageBox(string message, string caption, string doNotShowAgainText, ref bool doNotShowAgain, MessageBoxResponse possibleResponses)
         {
             MessageBoxEventArgs eventArgs = new MessageBoxEventArgs(message, possibleResponses, MessageBoxType.Warning);
             if (PreviewMessageBoxShown != null)
@@ -856,7 +868,7 @@ namespace EVTARA.FIT.FiberChek.Automation
                     return MessageBoxResponse.Cancel;
                 }
             }
-            return ((IMessageBoxServiceEx)_uiApp).Show(message, caption, doNotShowAgainText, ref doNotShowAgain, possibleResponses);
+            return (MessageBoxResponse)((IMessageBoxServiceEx)_uiApp).Show(message, caption, doNotShowAgainText, ref doNotShowAgain, (Applications.MessageBoxResponse)possibleResponses);
         }
 
         #endregion MessageBoxService implementation
