@@ -318,7 +318,7 @@ namespace EVTARA.FIT.Engineering
                 hardwareIDs.AddRange(HardwareIDs.Tantor);
             if (DiscoverPacus)
                 hardwareIDs.AddRange(HardwareIDs.Pacu);
-#if SCF_ENGINEERING_API // 022 has no HardwareIDs.Sidewinder/Viper yet (see FITCommTestLite.csproj)
+#if SCF_ENGINEERING_API // the USB ids of Sidewinder and Viper are nowhere in the code (see FITCommTestLite.csproj)
             if (DiscoverSidewinders)
                 hardwareIDs.AddRange(HardwareIDs.Sidewinder);
             if (DiscoverVipers)

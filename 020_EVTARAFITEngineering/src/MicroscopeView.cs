@@ -88,18 +88,14 @@ namespace EVTARA.FIT.Engineering
                     {
                         _device.NewVideoFrame -= device_NewVideoFrame;
                         _device.NewStillImage -= device_NewVideoFrame;
-#if SCF_ENGINEERING_API // 022 has no SCFGenericDevice2.NewLCDFrame yet (see FITCommTestLite.csproj)
                         _device.NewLCDFrame -= device_NewLCDFrame;
-#endif
                     }
                     _device = value;
                     if (_device != null)
                     {
                         _device.NewVideoFrame += device_NewVideoFrame;
                         _device.NewStillImage += device_NewVideoFrame;
-#if SCF_ENGINEERING_API
                         _device.NewLCDFrame += device_NewLCDFrame;
-#endif
                     }
                 }
             }

@@ -43,6 +43,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private DeviceProperty<string> _selectedProfileHandle;
         private DeviceProperty<int> _selectedCalIndex;
         private DeviceProperty<bool?> _showCenteringLimit;
+        private DeviceEvent<int> _testAutoFocusButtonEvent;
         private object _movementLock = new object();
         private int _movesInProgress = 0;
         private int _queuedSteps = 0;       //this is used to account for motormoverel calls while motor is busy
@@ -104,6 +105,8 @@ namespace EVTARA.FIT.SmartClassFiber
             _selectedCalIndex.PropertyChanged += new PropertyChangeEventHandler<int>(selectedCalIndex_PropertyChanged);
 
             _showCenteringLimit = new DeviceProperty<bool?>("ShowCenteringLimit", "ShowCenteringLimit", _deviceInterface);
+            _testAutoFocusButtonEvent = new DeviceEvent<int>("TestAutoFocusButton");
+            _testAutoFocusButtonEvent.MessageReceived += new Action<int>(testAutoFocusButtonEvent_MessageReceived);
 
             // Registration runs after every device member has been created above.
             RegisterAllMembers(typeof(BTMDeviceHost));
@@ -582,5 +585,268 @@ namespace EVTARA.FIT.SmartClassFiber
                 return _ssid;
             }
         }
+
+        #region Connectors, auto calibration, chamfer focus
+
+        /// <summary>
+        /// Raised when the unit reports a press of its test or auto-focus button ("BUTTON=flags": bit 0
+        /// the test button, bit 1 the auto-focus button).
+        /// </summary>
+        public event Action<int> TestAutoFocusButtonPressed;
+
+        void testAutoFocusButtonEvent_MessageReceived(int flags)
+        {
+            var handler = TestAutoFocusButtonPressed;
+            if (handler != null)
+                handler(flags);
+        }
+
+        /// <summary>
+        /// The connector definitions stored on the unit: handle to handle ("CONNECTOR MAP" answers the
+        /// handles separated by spaces); null when the unit does not answer.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, string> LoadConnectorMap()
+        {
+            string response;
+            if (!TryGetResponse("CONNECTOR MAP", null, 5000, out response))
+                return null;
+            return response.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct().ToDictionary(h => h, h => h);
+        }
+
+        /// <summary>
+        /// Reads one connector definition ("CONNECTOR GET handle"; the answer is "KEY value" items
+        /// separated by ';': NAME, FIBERTYPE, ROWS, COLS, ROWSPACINGUM, COLSPACINGUM, FIBERS as one 0/1
+        /// per grid cell, row by row).
+        /// </summary>
+        public SCFConnectorDefinition GetConnector(string handle)
+        {
+            string response;
+            if (!TryGetResponse("CONNECTOR GET", handle, 5000, out response))
+                return null;
+            var def = new SCFConnectorDefinition { FileHandle = handle };
+            foreach (string item in response.Split(';'))
+            {
+                string[] parts = item.Trim().Split(new[] { ' ' }, 2);
+                string value = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+                switch (parts[0].ToUpperInvariant())
+                {
+                    case "NAME": def.Name = value; break;
+                    case "FIBERTYPE": def.FiberType = value; break;
+                    case "ROWS": def.RowCount = MiscUtils.TryParseInt(value, 0); break;
+                    case "COLS": def.ColumnCount = MiscUtils.TryParseInt(value, 0); break;
+                    case "ROWSPACINGUM": def.RowSpacingUM = MiscUtils.TryParseDouble(value, 0); break;
+                    case "COLSPACINGUM": def.ColumnSpacingUM = MiscUtils.TryParseDouble(value, 0); break;
+                    case "FIBERS":
+                        foreach (char c in value)
+                            def.Fibers.Add(c == '1');
+                        break;
+                }
+            }
+            return def;
+        }
+
+        /// <summary>
+        /// Stores a connector definition on the unit, over the file of the handle, or as a new file when
+        /// the handle is null ("CONNECTOR PUT handle|NEW items", items as GetConnector reads them).
+        /// </summary>
+        public bool SaveConnector(SCFConnectorDefinition connector, string handle)
+        {
+            string items = string.Join(";", new[]
+            {
+                "NAME " + connector.Name,
+                "FIBERTYPE " + connector.FiberType,
+                "ROWS " + connector.RowCount.ToInvariantString(),
+                "COLS " + connector.ColumnCount.ToInvariantString(),
+                "ROWSPACINGUM " + connector.RowSpacingUM.ToInvariantString(),
+                "COLSPACINGUM " + connector.ColumnSpacingUM.ToInvariantString(),
+                "FIBERS " + new string(connector.Fibers.Select(f => f ? '1' : '0').ToArray())
+            });
+            string response;
+            return TryGetResponse("CONNECTOR PUT", (handle ?? "NEW") + " " + items, 5000, out response);
+        }
+
+        public bool DeleteConnector(string handle)
+        {
+            string response;
+            return TryGetResponse("CONNECTOR DELETE", handle, 5000, out response);
+        }
+
+        /// <summary>
+        /// The handle of the connector the unit tests with ("CONNECTOR SELECT"); null when the unit does
+        /// not answer.
+        /// </summary>
+        public string SelectedConnectorHandle
+        {
+            get
+            {
+                string handle = null;
+                GetSelectedConnectorHandle(ref handle, DEFAULT_TIMEOUT);
+                return handle;
+            }
+            set
+            {
+                string response;
+                TryGetResponse("CONNECTOR SELECT", value, DEFAULT_TIMEOUT, out response);
+            }
+        }
+
+        public bool GetSelectedConnectorHandle(ref string handle, int timeout)
+        {
+            string response;
+            if (!TryGetResponse("CONNECTOR SELECT", null, timeout, out response))
+                return false;
+            handle = response;
+            return true;
+        }
+
+        public bool GetSelectedProfileHandle(ref string handle, int timeout)
+        {
+            string value;
+            if (!_selectedProfileHandle.GetValue((WaitTimeOut)timeout, out value))
+                return false;
+            handle = value;
+            return true;
+        }
+
+        /// <summary>
+        /// The state of each fiber of the last connector test, one number per grid cell
+        /// ("CONNECTOR RESULTS"; values as ConnTestFiberState); empty when there is none.
+        /// </summary>
+        public int[] LastConnectorTestResults
+        {
+            get
+            {
+                string response;
+                if (!TryGetResponse("CONNECTOR RESULTS", null, DEFAULT_TIMEOUT, out response))
+                    return new int[0];
+                return response.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(r => MiscUtils.TryParseInt(r, 0)).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Tests the fiber at the index of the selected connector ("CONNECTOR TEST index") and gives the
+        /// package of the test, as the unit sends it when a test finishes.
+        /// </summary>
+        public bool GetConnectorFiberTest(int index, out ImportedImagePackage package, int timeout)
+        {
+            ImportedImagePackage received = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                EventHandler45<ImportedImagePackage> onFinished = (s, p) => { received = p; done.Set(); };
+                TestFinished += onFinished;
+                try
+                {
+                    SendCommand("CONNECTOR TEST " + index.ToInvariantString());
+                    done.WaitOne(timeout);
+                }
+                finally
+                {
+                    TestFinished -= onFinished;
+                }
+            }
+            package = received;
+            return package != null;
+        }
+
+        public bool GetConnectorImage(out SCFConnectorImage image, int timeout)
+        {
+            image = null;
+            byte[] data;
+            if (!GetConnectorImage(out data))
+                return false;
+            image = SCFConnectorImage.FromBinary(data);
+            return true;
+        }
+
+        /// <summary>
+        /// True when the unit can calibrate itself ("AUTOCAL" is known).
+        /// </summary>
+        public bool SupportsAutoCal
+        {
+            get
+            {
+                if (_supportsAutoCal == null)
+                    _supportsAutoCal = IsCommandSupported("AUTOCAL");
+                return _supportsAutoCal.Value;
+            }
+        }
+        private bool? _supportsAutoCal;
+
+        public bool IsAutoCalEnabled
+        {
+            get
+            {
+                string response;
+                return TryGetResponse("AUTOCAL", null, DEFAULT_TIMEOUT, out response) && MiscUtils.EqualsIgnoreCase(response, BoolOnOff.ON.ToString());
+            }
+            set
+            {
+                string response;
+                TryGetResponse("AUTOCAL", (value ? BoolOnOff.ON : BoolOnOff.OFF).ToString(), DEFAULT_TIMEOUT, out response);
+            }
+        }
+
+        /// <summary>
+        /// Moves the stage along X by a number of motor steps ("PANX PHYSICAL steps").
+        /// </summary>
+        public void PhysicalPanX(int steps)
+        {
+            SendCommand("PANX PHYSICAL " + steps.ToInvariantString());
+        }
+
+        /// <summary>
+        /// Moves the stage along X by a number of steps and lets the unit re-center ("PANX AUTO steps").
+        /// </summary>
+        public void AutoPanX(int steps)
+        {
+            SendCommand("PANX AUTO " + steps.ToInvariantString());
+        }
+
+        public bool GetAutoFocusCount(out int value)
+        {
+            string response;
+            value = 0;
+            return TryGetResponse("AUTOFOCUS COUNT", null, DEFAULT_TIMEOUT, out response) && int.TryParse(response, out value);
+        }
+
+        public bool GetFocusMotorStepCount(out long value)
+        {
+            string response;
+            value = 0;
+            return TryGetResponse("FOCUSMOTOR STEPCOUNT", null, DEFAULT_TIMEOUT, out response) && long.TryParse(response, out value);
+        }
+
+        public bool IsHostBusy
+        {
+            get { return HostBusy; }
+            set { HostBusy = value; }
+        }
+
+        /// <summary>
+        /// Moves the focus by the chamfer focus offset ("FOCUSMOTOR CHAMFER").
+        /// </summary>
+        public void ChamferFocusMove()
+        {
+            SendCommand("FOCUSMOTOR CHAMFER");
+        }
+
+        /// <summary>
+        /// The focus offset, in motor steps, from the fiber end face to its chamfer ("CHAMFEROFFSET").
+        /// </summary>
+        public int ChamferFocusOffset
+        {
+            get
+            {
+                string response;
+                return TryGetResponse("CHAMFEROFFSET", null, DEFAULT_TIMEOUT, out response) ? MiscUtils.TryParseInt(response, 0) : 0;
+            }
+            set
+            {
+                string response;
+                TryGetResponse("CHAMFEROFFSET", value.ToInvariantString(), DEFAULT_TIMEOUT, out response);
+            }
+        }
+
+        #endregion
     }
 }

@@ -13,6 +13,7 @@ namespace EVTARA.FIT.SmartClassFiber
       public const byte TextMessage = 0x54;       // T
       public const byte FileMessage = 0x4C;       // L
       public const byte PowerMeterData = 0x50;    // P
+      public const byte LCDFrame = 0x44;          // D, a frame of the handset's display ("LCD SENDFRAMES")
       public const byte ProgressMask = 0x50;      // P, the high byte of a progress type
 
       /// <summary>

@@ -866,6 +866,15 @@ namespace EVTARA.FIT.SmartClassFiber
             }
         }
 
+        /// <summary>
+        /// The camera buffer taken at the given magnification (the unit is switched to it first).
+        /// </summary>
+        public bool GetCameraBuffer(out SmartFiberFile file, ZoomLevel magnification)
+        {
+            Magnification = magnification;
+            return GetCameraBuffer(out file);
+        }
+
         public ZoomLevel Magnification
         {
             get
@@ -1729,5 +1738,75 @@ namespace EVTARA.FIT.SmartClassFiber
                 return value;
             }
         }
+
+        /// <summary>
+        /// The image of the connector last tested, in the layout SCFConnectorImage.FromBinary reads (the
+        /// unit answers "CONNECTOR IMAGE" with it in Base64); false when the unit has none or does not answer.
+        /// </summary>
+        public bool GetConnectorImage(out byte[] imageBin)
+        {
+            imageBin = null;
+            string response;
+            if (!TryGetResponse("CONNECTOR IMAGE", null, DEFAULT_PAYLOAD_TIMEOUT, out response))
+                return false;
+            try
+            {
+                imageBin = Convert.FromBase64String(response);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            return imageBin.Length > 0;
+        }
+
+        /// <summary>
+        /// Flashes the unit with the image of its model from the factory reset package.
+        /// </summary>
+        public FactoryResetResult FactoryReset(EVTARA.FIT.SmartClassFiber.Firmware.IP5000iFactoryResetPackage package)
+        {
+            if (package == null)
+                return FactoryResetResult.NoFirmware;
+            byte[] data = package.GetHex(Model ?? string.Empty, FirmwareVersion);
+            if (data == null)
+                return FactoryResetResult.NoFirmware;
+            switch (UpdateFirmware(data))
+            {
+                case FirmwareResult.Success:
+                    return FactoryResetResult.Success;
+                case FirmwareResult.FirmwareNotFound:
+                    return FactoryResetResult.NoFirmware;
+                default:
+                    return FactoryResetResult.Error;
+            }
+        }
+
+        /// <summary>
+        /// True for a Bufeo unit without analog video output (it answers "ANALOGVIDEO" with OFF).
+        /// </summary>
+        public bool IsNoAnalogBufeo
+        {
+            get
+            {
+                string response;
+                return DeviceType == SCFDeviceType.Bufeo
+                    && TryGetResponse("ANALOGVIDEO", null, DEFAULT_TIMEOUT, out response)
+                    && MiscUtils.EqualsIgnoreCase(response, BoolOnOff.OFF.ToString());
+            }
+        }
+
+        /// <summary>
+        /// True when the unit keeps a gain with each calibration (it knows the "CALGAIN" command).
+        /// </summary>
+        public bool SupportsCalibrationGain
+        {
+            get
+            {
+                if (_supportsCalibrationGain == null)
+                    _supportsCalibrationGain = IsCommandSupported("CALGAIN");
+                return _supportsCalibrationGain.Value;
+            }
+        }
+        private bool? _supportsCalibrationGain;
     }
 }

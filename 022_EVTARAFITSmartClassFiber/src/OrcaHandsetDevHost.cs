@@ -8,6 +8,7 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.DotNetCommons;
+using EVTARA.FIT.SmartClassFiber.Firmware;
 using System.Threading;
 using System.ComponentModel;
 using OrcaDeviceType = EVTARA.FIT.SmartClassFiber.SCFDeviceType;
@@ -881,6 +882,15 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         public FirmwareResult UpdateFirmware(Version currentSoftwareVersion)
         {
+            return UpdateFirmware(currentSoftwareVersion, null);
+        }
+
+        /// <summary>
+        /// As <see cref="UpdateFirmware(Version)"/>, with the firmware and BOOT.BIN taken from the package
+        /// (components "Firmware.hex" and "BOOT.BIN") instead of the embedded resources.
+        /// </summary>
+        public FirmwareResult UpdateFirmware(Version currentSoftwareVersion, ISCFFirmwarePackage package)
+        {
             _isUpdatingFirmware = true;
 
             bool result;
@@ -900,7 +910,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
             var ret = FirmwareResult.FirmwareNotFound;
 
-            var firmwareData = GetFirmwareData(DeviceType);
+            var firmwareData = package != null ? new FirmwareData(package.GetHex(), package.Version) : GetFirmwareData(DeviceType);
 
             // FirmwareNotFound is kept when no image is bundled for the type.
             if (firmwareData != null && firmwareData.Data != null)
@@ -910,7 +920,7 @@ namespace EVTARA.FIT.SmartClassFiber
             // overrides any earlier firmware result with BootFileFailure.
             if (currentSoftwareVersion.Build < 870 && IsOrca(DeviceType))
             {
-                var file = new SmartFiberFile("BOOT.BIN", FirmwareResources.GetBootBinData(DeviceType));
+                var file = new SmartFiberFile("BOOT.BIN", package != null ? package.GetComponent(SCFFirmwarePackage.BootBinComponent) : FirmwareResources.GetBootBinData(DeviceType));
                 
                 if (!SaveBootBin(file))
                 {
@@ -928,14 +938,23 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         public FirmwareResult SetConfig(OrcaConfiguration config)
         {
+            return SetConfig(config, null);
+        }
+
+        /// <summary>
+        /// As <see cref="SetConfig(OrcaConfiguration)"/>, with the configuration file taken from the
+        /// package (components "Config_EVTARA.txt" and "Config_ATT.txt").
+        /// </summary>
+        public FirmwareResult SetConfig(OrcaConfiguration config, ISCFFirmwarePackage package)
+        {
             SmartFiberFile file = null;
             switch (config)
             {
                 case OrcaConfiguration.EVTARA:
-                    file = new SmartFiberFile("EVTARAConfig", FirmwareResources.GetOrcaEVTARAConfigFile(DeviceType));
+                    file = new SmartFiberFile("EVTARAConfig", package != null ? package.GetComponent(SCFFirmwarePackage.EVTARAConfigComponent) : FirmwareResources.GetOrcaEVTARAConfigFile(DeviceType));
                     break;
                 case OrcaConfiguration.ATT:
-                    file = new SmartFiberFile("ATTConfig", FirmwareResources.GetOrcaATTConfigFile(DeviceType));
+                    file = new SmartFiberFile("ATTConfig", package != null ? package.GetComponent(SCFFirmwarePackage.ATTConfigComponent) : FirmwareResources.GetOrcaATTConfigFile(DeviceType));
                     break;
             }
 
@@ -945,7 +964,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 {
                     return FirmwareResult.SaveFileFailure;
                 }
-                return FirmwareResult.FirmwareSuccess;
+                return FirmwareResult.Success;
             }
             else
             {
@@ -961,7 +980,7 @@ namespace EVTARA.FIT.SmartClassFiber
                     return FirmwareResult.SaveFileFailure;
                 }
 
-            return FirmwareResult.FirmwareSuccess;
+            return FirmwareResult.Success;
         }
 
         /// <summary>
@@ -977,7 +996,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 return FirmwareResult.DeleteFileFailure;
             }
 
-            return FirmwareResult.FirmwareSuccess;
+            return FirmwareResult.Success;
         }
 
         private bool _isUpdatingFirmware = false;
@@ -990,8 +1009,19 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         public FirmwareResult UpdateFirmwarePart2(Action<int> updatingLangsCallback, Action updatingHexCallback, Version currentSoftwareVersion)
         {
+            return UpdateFirmwarePart2(updatingLangsCallback, updatingHexCallback, currentSoftwareVersion, null, null);
+        }
+
+        /// <summary>
+        /// As <see cref="UpdateFirmwarePart2(Action{int}, Action, Version)"/>, with the parameter files,
+        /// language packs and firmware taken from the package, and only the selected languages sent
+        /// (all the package holds when none are given).
+        /// </summary>
+        public FirmwareResult UpdateFirmwarePart2(Action<int> updatingLangsCallback, Action updatingHexCallback, Version currentSoftwareVersion,
+            ISCFFirmwarePackage package, IEnumerable<CultureInfo> selectedLanguages)
+        {
             _isUpdatingFirmware = true;
-            FirmwareResult ret = FirmwareResult.FirmwareSuccess;
+            FirmwareResult ret = FirmwareResult.Success;
 
             try
             {
@@ -1011,7 +1041,7 @@ namespace EVTARA.FIT.SmartClassFiber
                     //Create the directory before trying to write the file to it (which while not necessary for EVTARA.txt, is important for the ATT.txt we upload to the device)
                     CreateDirectory(out result, "CONFIG/");
 
-                    file = new SmartFiberFile("ATTParams", FirmwareResources.GetOrcaATTParamsFile(DeviceType));
+                    file = new SmartFiberFile("ATTParams", package != null ? package.GetComponent(SCFFirmwarePackage.ATTParamsComponent) : FirmwareResources.GetOrcaATTParamsFile(DeviceType));
                     if (!SaveUpload(file, "CONFIG/ATT.TXT"))
                     {
                         ret = FirmwareResult.SaveFileFailure;
@@ -1020,7 +1050,7 @@ namespace EVTARA.FIT.SmartClassFiber
                     }
                 }
 
-                file = new SmartFiberFile("EVTARAParams", FirmwareResources.GetOrcaEVTARAParamsFile(DeviceType));
+                file = new SmartFiberFile("EVTARAParams", package != null ? package.GetComponent(SCFFirmwarePackage.EVTARAParamsComponent) : FirmwareResources.GetOrcaEVTARAParamsFile(DeviceType));
                 if (!SaveUpload(file, "CONFIG/EVTARA.TXT"))
                 {
                     ret = FirmwareResult.SaveFileFailure;
@@ -1030,7 +1060,8 @@ namespace EVTARA.FIT.SmartClassFiber
 
                 //Transfer LanguageFiles
                 CreateDirectory(out result, "LANGUAGE/");
-                var availableLanguages = FirmwareResources.GetAvailableOrcaLanguages(DeviceType);
+                var availableLanguages = selectedLanguages != null ? selectedLanguages.ToArray()
+                    : package != null ? package.GetLanguages() : FirmwareResources.GetAvailableOrcaLanguages(DeviceType);
                 foreach (CultureInfo culture in availableLanguages)
                 {
                     CreateDirectory(out result, String.Format("LANGUAGE/{0}/", culture.Name));
@@ -1048,7 +1079,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 {
                     Logger.Debug("Uploading language {0}...", culture.Name);
 
-                    languagePack = FirmwareResources.GetOrcaLanguagePack(culture,DeviceType);
+                    languagePack = package != null ? package.GetLanguagePack(culture) : FirmwareResources.GetOrcaLanguagePack(culture,DeviceType);
                     ret = CommitLocalizationFiles(languagePack);
 
                     //Empirically determined to keep device from freezing when transferring lots of data via wifi
@@ -1089,12 +1120,12 @@ namespace EVTARA.FIT.SmartClassFiber
 
                     // The firmware is re-sent only if the language phase ended in success. That
                     // call runs its own BOOT.BIN step, so BOOT.BIN may be sent twice.
-                    if (ret == FirmwareResult.FirmwareSuccess)
+                    if (ret == FirmwareResult.Success)
                     {
-                        ret = UpdateFirmware(currentSoftwareVersion);
-                        if (ret == FirmwareResult.FirmwareSuccess && !IsSturgeon(DeviceType))  // no need for sturgeon's orca controller.
+                        ret = UpdateFirmware(currentSoftwareVersion, package);
+                        if (ret == FirmwareResult.Success && !IsSturgeon(DeviceType))  // no need for sturgeon's orca controller.
                         {
-                            file = new SmartFiberFile("BOOT.BIN", FirmwareResources.GetBootBinData(DeviceType));
+                            file = new SmartFiberFile("BOOT.BIN", package != null ? package.GetComponent(SCFFirmwarePackage.BootBinComponent) : FirmwareResources.GetBootBinData(DeviceType));
                             if (!SaveBootBin(file))
                             {
                                 ret = FirmwareResult.BootFileFailure;
@@ -1105,7 +1136,7 @@ namespace EVTARA.FIT.SmartClassFiber
             }
             finally
             {
-                if (ret == FirmwareResult.FirmwareSuccess)
+                if (ret == FirmwareResult.Success)
                     UpdateInProgress = false;
 
                 // Runs on every exit path, including the early returns, so heartbeat cancelling
@@ -1123,7 +1154,7 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         private FirmwareResult CommitLocalizationFiles(OrcaLanguagePack langPack)
         {
-            FirmwareResult ret = FirmwareResult.FirmwareSuccess;
+            FirmwareResult ret = FirmwareResult.Success;
 
             bool success = true;
 
@@ -1139,7 +1170,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
             }
 
-            if (langPack.StringsData != null && ret == FirmwareResult.FirmwareSuccess)
+            if (langPack.StringsData != null && ret == FirmwareResult.Success)
             {
                 SmartFiberFile sfFile = new SmartFiberFile("Strings.Txt", langPack.StringsData);
                 if (!SaveStrings(sfFile, langPack.Language.Name))
@@ -1148,7 +1179,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
 
             }
-            if (langPack.BitmapsData != null && ret == FirmwareResult.FirmwareSuccess)
+            if (langPack.BitmapsData != null && ret == FirmwareResult.Success)
             {
                 SmartFiberFile sfFile = new SmartFiberFile("Bitmaps.Dat", langPack.BitmapsData);
                 success = SaveBitmaps(sfFile, langPack.Language.Name);
@@ -1159,6 +1190,76 @@ namespace EVTARA.FIT.SmartClassFiber
                 }
             }
             return ret;
+        }
+
+        /// <summary>
+        /// The first firmware version whose language packs can be chosen one by one (build 870, from
+        /// which the unit refreshes fonts, strings and bitmaps with each language it loads).
+        /// </summary>
+        public Version LanguageEnablingVersion
+        {
+            get { return new Version(0, 8, 870); }
+        }
+
+        /// <summary>
+        /// The firmware version of the unit's V2 OPM ("OPMVER"); null when the unit has none or does not
+        /// answer.
+        /// </summary>
+        public Version V2OpmFirmwareVersion
+        {
+            get
+            {
+                string response;
+                Version version;
+                if (TryGetResponse("OPMVER", null, DEFAULT_TIMEOUT, out response) && Version.TryParse(response, out version))
+                    return version;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The host of the microscope of this handset, when it has one.
+        /// </summary>
+        public DolphinDeviceHost MicDeviceHost { get; set; }
+
+        /// <summary>
+        /// Writes the images of the factory reset package to the unit, in order: a ".hex" image is
+        /// flashed, any other is saved to its path on the unit. The progress callback gets the number of
+        /// steps done (1 for the start, then 2 per image: read, written).
+        /// </summary>
+        public FactoryResetResult FactoryReset(ISCFFactoryResetPackage package, Action<int> progress)
+        {
+            if (package == null || package.ImageInfos.Count == 0)
+                return FactoryResetResult.NoFirmware;
+
+            int step = 1;
+            Action report = () => { if (progress != null) progress(step); };
+            report();
+            _isUpdatingFirmware = true;
+            try
+            {
+                foreach (FactoryResetImageInfo image in package.ImageInfos)
+                {
+                    byte[] data = package.GetComponent(image.Component);
+                    if (data == null)
+                        return FactoryResetResult.NoFirmware;
+                    step++;
+                    report();
+
+                    bool written = image.IsFirmwareImage
+                        ? UpdateFirmware(data) == FirmwareResult.Success
+                        : SaveUpload(new SmartFiberFile(image.Component, data), image.DevicePath);
+                    if (!written)
+                        return IsConnected ? FactoryResetResult.Error : FactoryResetResult.ConnectionLost;
+                    step++;
+                    report();
+                }
+            }
+            finally
+            {
+                _isUpdatingFirmware = false;
+            }
+            return FactoryResetResult.Success;
         }
 
         /// <summary>

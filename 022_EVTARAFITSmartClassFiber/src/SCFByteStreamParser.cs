@@ -224,7 +224,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
                             if (b == (byte)'V' || b == (byte)'S' || b == (byte)'F' || b == (byte)'N'
                                                || b == (byte)'I' || b == (byte)'T' || b == (byte)'P'
-                                               || b == (byte)'L')
+                                               || b == (byte)'L' || b == DeviceMessageTypes.LCDFrame)
                             {
                                 i += 1;
                                 _Msg.Type = b;

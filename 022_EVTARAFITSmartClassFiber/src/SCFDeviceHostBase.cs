@@ -455,6 +455,55 @@ namespace EVTARA.FIT.SmartClassFiber
       return CommandSynchronizer.Receive(cmd, timeout);
     }
 
+    /// <summary>
+    /// The product code of the unit (its "PRODUCTCODE" reply, read once); null when it does not answer.
+    /// </summary>
+    public string ProductCode
+    {
+      get
+      {
+        if (_productCode == null)
+          TryGetResponse("PRODUCTCODE", null, DEFAULT_TIMEOUT, out _productCode);
+        return _productCode;
+      }
+    }
+    private string _productCode;
+
+    /// <summary>
+    /// Tells the unit that the PC is busy with it ("HOSTBUSY ON"/"HOSTBUSY OFF"), so that the unit holds
+    /// its own actions back; reads the last value set.
+    /// </summary>
+    public bool HostBusy
+    {
+      get { return _hostBusy; }
+      set
+      {
+        _hostBusy = value;
+        SendCommand("HOSTBUSY " + (value ? BoolOnOff.ON : BoolOnOff.OFF));
+      }
+    }
+    private bool _hostBusy;
+
+    /// <summary>
+    /// Sends a text command and gives its reply; false when the unit does not answer in time or answers
+    /// "??cmd??".
+    /// </summary>
+    protected bool TryGetResponse(string cmd, string arg, int timeout, out string response)
+    {
+      SCFCmdResponse reply = SendAndReceive(cmd, arg, timeout);
+      response = (reply.TimedOut || reply.CmdError) ? null : reply.Response;
+      return response != null;
+    }
+
+    /// <summary>
+    /// True when the unit knows the command (answers it within the timeout, without "??cmd??").
+    /// </summary>
+    protected bool IsCommandSupported(string cmd)
+    {
+      string response;
+      return TryGetResponse(cmd, null, DEFAULT_TIMEOUT, out response);
+    }
+
     private SCFStringMsgSynchronizer CommandSynchronizer
     {
       get
@@ -629,7 +678,7 @@ namespace EVTARA.FIT.SmartClassFiber
     
     #region Update Firmware
 
-    protected FirmwareResult UpdateFirmware(byte[] firmware)
+    public FirmwareResult UpdateFirmware(byte[] firmware)
     {
       if (firmware == null)
         return FirmwareResult.FirmwareNotFound;
@@ -663,7 +712,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 Logger.Error("Firmware update failed during Intel Hexfile Parsing.");
                 break;
               case 1:
-                result = FirmwareResult.FirmwareSuccess;
+                result = FirmwareResult.Success;
                 Logger.Debug("Firmware update successful!");
                 break;
               default:

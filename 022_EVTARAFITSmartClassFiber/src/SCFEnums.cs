@@ -96,5 +96,11 @@ namespace EVTARA.FIT.SmartClassFiber
    /// <summary>The format of a handheld's stored inspections (storage metadata).</summary>
    public enum StoredInspectionFormat { Unknown }
 
+   /// <summary>
+   /// The state of one fiber of a connector test, as the unit reports it (values as the cell states
+   /// of a multi-fiber connector).
+   /// </summary>
+   public enum ConnTestFiberState { Unknown, Pass, Fail, Error, Captured, NotFound, Ignored, Missing, Processing }
+
    #endregion
 }

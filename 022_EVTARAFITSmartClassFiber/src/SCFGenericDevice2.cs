@@ -42,6 +42,12 @@ namespace EVTARA.FIT.SmartClassFiber
         /// </summary>
         public event EventHandler<VideoImageEventArgs> NewFeatureMap;
 
+        /// <summary>
+        /// Fired by the SCFBinaryMessageStream when it receives a frame of the device's display
+        /// (sent after "LCD SENDFRAMES" until "LCD STOPFRAMES")
+        /// </summary>
+        public event EventHandler<VideoImageEventArgs> NewLCDFrame;
+
         public event EventHandler45<string> NewInspectionXml;
 
         public event EventHandler45<SmartFiberFile> FileMessage;
@@ -129,6 +135,56 @@ namespace EVTARA.FIT.SmartClassFiber
             return _stringMsgSynchronizer.Receive(cmd, timeout);
         }
 
+        /// <summary>
+        /// Sends a command whose answer comes in several replies, then an echo ("ECH completionEcho").
+        /// Every reply to receiveCmd is collected until the echo comes back, which the device answers
+        /// after the last part, or until the timeout (-1 waits without limit) passes.
+        /// </summary>
+        public SCFMultiPartResponse SendAndReceiveMultiPart(string sendCmd, string receiveCmd, string completionEcho, int timeout)
+        {
+            SCFMultiPartResponse response = new SCFMultiPartResponse();
+            response.SendCmd = sendCmd;
+            response.ReceiveCmd = receiveCmd;
+            response.CompletionEcho = completionEcho;
+            response.TimeOut = timeout;
+
+            string echoCmd = SCFMessageTypes.DeviceCommandMap[SCFMessageTypes.Echo];
+            using (ManualResetEvent completed = new ManualResetEvent(false))
+            {
+                EventHandler45<SCFStringMessage> collect = (sender, msg) =>
+                {
+                    if (msg.CmdError || msg.Cmd == null)
+                    {
+                        return;
+                    }
+                    if (string.Equals(msg.Cmd, echoCmd, StringComparison.OrdinalIgnoreCase) && msg.Response == completionEcho)
+                    {
+                        completed.Set();
+                    }
+                    else if (string.Equals(msg.Cmd, receiveCmd, StringComparison.OrdinalIgnoreCase))
+                    {
+                        lock (response.Responses)
+                        {
+                            response.Responses.Add(msg);
+                        }
+                    }
+                };
+
+                _stringMsgStream.MessageReceived += collect;
+                try
+                {
+                    Send(sendCmd);
+                    Send(echoCmd + " " + completionEcho);
+                    response.TimedOut = !completed.WaitOne(timeout);
+                }
+                finally
+                {
+                    _stringMsgStream.MessageReceived -= collect;
+                }
+            }
+            return response;
+        }
+
         public bool QueueSentMessages
         {
             get { return _binaryMsgStream.QueueSentMessages; }
@@ -190,6 +246,13 @@ namespace EVTARA.FIT.SmartClassFiber
                     {
                         VideoImageEventArgs ev = new VideoImageEventArgs(SCFMessageProcessor.CreateFeatureMap(e.Payload));
                         NewFeatureMap(this, ev);
+                    }
+                    break;
+                case DeviceMessageTypes.LCDFrame:
+                    if (NewLCDFrame != null)
+                    {
+                        VideoImageEventArgs ev = new VideoImageEventArgs(SCFMessageProcessor.CreateVideoFrame(e.Payload));
+                        NewLCDFrame(this, ev);
                     }
                     break;
                 case (byte)'I':

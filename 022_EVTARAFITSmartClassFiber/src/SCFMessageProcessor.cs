@@ -544,6 +544,9 @@ namespace EVTARA.FIT.SmartClassFiber
 
                 case "YELLOWTHRESHOLD":
                     return new InterfaceMessage(SCFMessageTypes.YellowThreshold, MiscUtils.TryParseInt(response, -1));
+                case "BUTTON":
+                    // Bit 0: the test button, bit 1: the auto-focus button.
+                    return new InterfaceMessage(SCFMessageTypes.TestAutoFocusButton, MiscUtils.TryParseInt(response, 0));
                 case "USBENUM":
                     if (cmdParts.Length > 1)
                     {

@@ -232,6 +232,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
       public const string ShowCenteringLimit = "ShowCenteringLimit";
       public const string SaveButtonPressed = "SaveButtonPressed";
+      public const string TestAutoFocusButton = "TestAutoFocusButton";
 
       // Focussing commands
       public const string AutoFocus = "AutoFocus";
@@ -676,6 +677,8 @@ namespace EVTARA.FIT.SmartClassFiber
 
             case ShowCenteringLimit:
                return "SHOWCENTERINGLIMIT";
+            case TestAutoFocusButton:
+               return "BUTTON";
 
             // These string literals match names that the static constructor reads from
             // OPMMessageTypes.AllMessageTypes.

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Globalization;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.DotNetCommons;
@@ -22,6 +23,11 @@ namespace EVTARA.FIT.SmartClassFiber
         public int NumCols { get; private set; }
         public int NumRows { get; private set; }
         public int Result { get; private set; }
+        /// <summary>
+        /// The state of each fiber of a connector test (FIBERSTATES, one number per fiber); null when the
+        /// metadata has none.
+        /// </summary>
+        public ConnTestFiberState[] ConnTestFiberStates { get; private set; }
 
         /// <summary>
         /// Parses a block of carriage-return separated lines, each a keyword, a space, then a
@@ -93,6 +99,10 @@ namespace EVTARA.FIT.SmartClassFiber
                             break;
                         case "RESULT":
                             storageMetadata.Result = value.TryParseInt(0);
+                            break;
+                        case "FIBERSTATES":
+                            storageMetadata.ConnTestFiberStates = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                                .Select(v => (ConnTestFiberState)v.TryParseInt(0)).ToArray();
                             break;
                     }
                 }

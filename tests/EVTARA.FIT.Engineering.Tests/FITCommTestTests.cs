@@ -86,6 +86,11 @@ namespace EVTARA.FIT.Engineering.Tests
                     var reply = model.Device.SendAndReceive("ECH", "hello", 2000);
                     Assert.False(reply.TimedOut);
                     Assert.Equal("hello", reply.Response);
+                    // The console's LCD view: a display frame arrives decoded.
+                    var lcd = new ManualResetEvent(false);
+                    model.Device.NewLCDFrame += (s, e) => { if (e.Image.Width == 64 && e.Image.Height == 48) lcd.Set(); };
+                    model.Device.Send("LCD SENDFRAMES");
+                    Assert.True(lcd.WaitOne(5000), "no LCD frame");
                     // The init command of the settings went out first.
                     lock (device.Commands)
                         Assert.Equal("ECH init", device.Commands[0]);
@@ -179,6 +184,11 @@ namespace EVTARA.FIT.Engineering.Tests
                     // An unknown command comes back as the device's "??cmd??" error.
                     var unknown = remote.SendAndReceive("FOO", 2000);
                     Assert.True(unknown.CmdError);
+
+                    // A multi-part command: its replies are collected until the completion echo.
+                    var parts = remote.SendAndReceiveMultiPart("MOD", "MOD", "done", 2000);
+                    Assert.False(parts.TimedOut);
+                    Assert.Equal(new[] { "MOD=P5000i" }, parts.Responses);
 
                     remote.DisconnectDevice();
                     Assert.False(remote.IsDeviceConnected);

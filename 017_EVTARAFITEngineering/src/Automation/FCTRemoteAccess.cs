@@ -220,13 +220,9 @@ namespace EVTARA.FIT.Engineering.Automation
 
         public MultiPartResponse SendAndReceiveMultiPart(string sendCmd, string receiveCmd, string completionEcho, int timeout)
         {
-#if SCF_ENGINEERING_API // 022 has no SCFGenericDevice2.SendAndReceiveMultiPart yet (see FITCommTestLite.csproj)
             return _fct.Device != null ?
                 new MultiPartResponse(_fct.Device.SendAndReceiveMultiPart(sendCmd, receiveCmd, completionEcho, timeout)) :
                 new MultiPartResponse(sendCmd, receiveCmd, completionEcho, timeout, true);
-#else
-            throw new NotSupportedException("SCFGenericDevice2.SendAndReceiveMultiPart is not built.");
-#endif
         }
 
         public event EventHandler45<string> DeviceMessageLogged
@@ -308,7 +304,6 @@ namespace EVTARA.FIT.Engineering.Automation
     [Serializable]
     public class MultiPartResponse
     {
-#if SCF_ENGINEERING_API
         public MultiPartResponse(EVTARA.FIT.SmartClassFiber.SCFMultiPartResponse source)
         {
             SendCmd = source.SendCmd;
@@ -318,7 +313,6 @@ namespace EVTARA.FIT.Engineering.Automation
             TimeOut = source.TimeOut;
             Responses = source.Responses.Select(r => r.OriginalString).ToList();
         }
-#endif
 
         public MultiPartResponse(string sendCmd, string receiveCmd, string completionEcho, int timeout, bool timedOut)
         {

@@ -1,8 +1,8 @@
 // Stand-in for an SCF microscope (P5000i family); it is not the device. Over TCP the PC listens and
 // the device dials in: this program connects to the PC side, reads the CR-wrapped ASCII commands and
 // answers in the SCF frame format that 022's SCFByteStreamParser reads. It answers identification
-// (MOD, SNO, VER, TIM, and the feature queries PASSFAIL, USBVIDEO, FCMOBILE), the heartbeat (ECH HB) and a still image request (CAP) with an image it
-// computes; every other command gets the device's error reply "??CMD??".
+// (MOD, SNO, VER, TIM, and the feature queries PASSFAIL, USBVIDEO, FCMOBILE), the heartbeat (ECH HB), a still image request (CAP) and the display frames request (LCD SENDFRAMES) with an
+// image it computes; every other command gets the device's error reply "??CMD??".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,6 +80,8 @@ namespace FakeSCFDevice
                 case "USBVIDEO":
                 case "FCMOBILE": SendText(name + "=Enabled"); break;
                 case "CAP": SendFrame((byte)'S', StillImage(ImageWidth, ImageHeight)); break;
+                // One frame of the display ('D' frames, in the still image layout) per LCD SENDFRAMES.
+                case "LCD": if (cmd.ToUpperInvariant().EndsWith("SENDFRAMES")) SendFrame((byte)'D', StillImage(ImageWidth, ImageHeight)); break;
                 default: SendText("??" + cmd + "??"); break;
             }
         }
