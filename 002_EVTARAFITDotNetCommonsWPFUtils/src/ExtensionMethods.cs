@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -96,6 +97,18 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             return BindingOperations.SetBinding(target, property, binding);
         }
 
+        /// <summary>Calls the handler (sender: the object) whenever the property's value on the object changes.</summary>
+        public static void AddPropertyChanged(this DependencyObject obj, DependencyProperty property, EventHandler handler)
+        {
+            DependencyPropertyDescriptor.FromProperty(property, obj.GetType()).AddValueChanged(obj, handler);
+        }
+
+        /// <summary>Stops calling a handler added with <see cref="AddPropertyChanged"/>.</summary>
+        public static void RemovePropertyChanged(this DependencyObject obj, DependencyProperty property, EventHandler handler)
+        {
+            DependencyPropertyDescriptor.FromProperty(property, obj.GetType()).RemoveValueChanged(obj, handler);
+        }
+
         #endregion
 
         #region Windows and elements
@@ -121,6 +134,21 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             window.ShowActivated = activate;
             window.Show();
             if (activate) window.Activate();
+        }
+
+        /// <summary>
+        /// Places the window at the bounds as <see cref="Show(Window, Rect, bool)"/> does and creates it, but leaves it
+        /// hidden (a later Show makes it visible there).
+        /// </summary>
+        public static void ShowHidden(this Window window, Rect bounds, bool activate)
+        {
+            window.WindowStartupLocation = WindowStartupLocation.Manual;
+            window.Left = bounds.Left;
+            window.Top = bounds.Top;
+            window.Width = bounds.Width;
+            window.Height = bounds.Height;
+            window.ShowActivated = activate;
+            new WindowInteropHelper(window).EnsureHandle();
         }
 
         public static IntPtr GetHandle(this Window window)
@@ -164,6 +192,29 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             if (window.Top + height > area.Bottom) window.Top = area.Bottom - height;
             if (window.Left < area.Left) window.Left = area.Left;
             if (window.Top < area.Top) window.Top = area.Top;
+        }
+
+        #endregion
+
+        #region Colors and images
+
+        public static System.Windows.Media.Color ToMediaColor(this System.Drawing.Color color)
+        {
+            return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        public static System.Drawing.Color ToDrawingColor(this System.Windows.Media.Color color)
+        {
+            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        /// <summary>The icon as a WPF image.</summary>
+        public static ImageSource ToImageSource(this System.Drawing.Icon icon)
+        {
+            var source = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty,
+                System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            source.Freeze();
+            return source;
         }
 
         #endregion

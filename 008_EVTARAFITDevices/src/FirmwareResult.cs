@@ -1,7 +1,8 @@
-namespace EVTARA.FIT.Devices
+namespace EVTARA.FIT.SmartClassFiber
 {
 	/// <summary>
-	/// The outcome of a firmware update.
+	/// The outcome of a firmware update. (In the namespace its callers name; kept in this part, below the
+	/// SmartClassFiber part, because the hosts of several parts report it.)
 	/// </summary>
 	public enum FirmwareResult
 	{

@@ -19,6 +19,15 @@ namespace EVTARA.FIT.Applications
     /// </summary>
     public static class CATUnityExtensions
     {
+        /// <summary>
+        /// The container that holds the object as a registered instance (see
+        /// <see cref="CATContainerExtension.ContainerFromObject"/>); null when none does.
+        /// </summary>
+        public static IUnityContainer ContainerFromObject(this object obj)
+        {
+            return CATContainerExtension.ContainerFromObject(obj);
+        }
+
         static CATUnityExtensions()
         {
             // Both events feed the same pending-callback table, so a deferred callback fires on

@@ -25,6 +25,14 @@ namespace EVTARA.FIT.Applications
         {
         }
 
+        /// <summary>
+        /// Binds with one conversion, applied in whichever direction the mode copies values.
+        /// </summary>
+        public PropertyBinder(object left, string leftPath, object right, string rightPath, PropertyBinderMode mode, Func<object, object> conversion)
+            : this(left, leftPath, right, rightPath, mode, conversion, conversion)
+        {
+        }
+
         public PropertyBinder(object left, string leftPath, object right, string rightPath, PropertyBinderMode mode, Func<object, object> leftToRightConversion, Func<object, object> rightToLeftConversion)
             : this(left, leftPath, right, rightPath, mode, leftToRightConversion, rightToLeftConversion,
                 null, null)

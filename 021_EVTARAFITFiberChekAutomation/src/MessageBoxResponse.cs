@@ -20,6 +20,7 @@ namespace EVTARA.FIT.FiberChek.Automation
 		No = 8,
 		OKCancel = OK | Cancel,
 		YesNo = Yes | No,
-		YesNoCancel = Yes | No | Cancel
+		YesNoCancel = Yes | No | Cancel,
+		Okay = OK
 	}
 }

@@ -11,6 +11,7 @@ namespace EVTARA.FIT.FiberChek.Automation
 		Normal,
 		Warning,
 		Error,
-		Question
+		Question,
+		Informational = Normal
 	}
 }

@@ -275,6 +275,14 @@ namespace EVTARA.FIT.DotNetCommons
             return key == null ? null : new LocalizedString(key);
         }
 
+        /// <summary>The text of an enum value, keyed as <see cref="LocalizationExtensions.Localize(Enum, object[])"/> looks it up.</summary>
+        public static implicit operator LocalizedString(Enum value)
+        {
+            if (value == null) return null;
+            string fullName = value.FullName();
+            return new LocalizedString(TranslationTables.ContainsKey(fullName) ? fullName : value.ToString());
+        }
+
         public static implicit operator string(LocalizedString text)
         {
             return text == null ? null : text.Value;

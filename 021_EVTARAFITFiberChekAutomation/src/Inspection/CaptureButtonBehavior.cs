@@ -9,6 +9,11 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 		/// CaptureAnalyze runs an inspection, while CaptureOnly only freezes the live image.
 		/// </summary>
 		CaptureAnalyze,
-		CaptureOnly
+		CaptureOnly,
+		/// <summary>
+		/// How the capture button is pressed: Touch (a tap) or Hold.
+		/// </summary>
+		Touch,
+		Hold
 	}
 }

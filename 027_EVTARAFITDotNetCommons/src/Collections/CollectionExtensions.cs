@@ -38,6 +38,32 @@ namespace EVTARA.FIT.DotNetCommons.Collections
             dictionary[key] = value;
         }
 
+        /// <summary>True when both sequences hold the same distinct items, in any order and number.</summary>
+        public static bool SetEquals<T>(this IEnumerable<T> items, IEnumerable<T> other)
+        {
+            return new HashSet<T>(items).SetEquals(other);
+        }
+
+        /// <summary>The items with only the first of those having the same key, in their order.</summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> items, Func<T, TKey> keySelector)
+        {
+            var seen = new HashSet<TKey>();
+            foreach (T item in items)
+            {
+                if (seen.Add(keySelector(item))) yield return item;
+            }
+        }
+
+        /// <summary>The items without those equal to the given one.</summary>
+        public static IEnumerable<T> Except<T>(this IEnumerable<T> items, T item)
+        {
+            var comparer = EqualityComparer<T>.Default;
+            foreach (T other in items)
+            {
+                if (!comparer.Equals(other, item)) yield return other;
+            }
+        }
+
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
         {
             if (items == null) return;

@@ -53,7 +53,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
             if (!_updating && _source != null) Update(() => Apply(e, Target, _source, _toSource));
         }
 
-        private void Update(Action action)
+        /// <summary>Runs the action with the syncing of either collection held off (its changes are not copied).</summary>
+        protected void Update(Action action)
         {
             _updating = true;
             try { action(); }

@@ -20,6 +20,8 @@ namespace EVTARA.FIT.SST
         void Add(object value);
         void AddInt(int value);
         void AddString(string value);
+        /// <summary>Replaces the value at the index (0..Count-1) with the integer.</summary>
+        void SetInt(int index, int value);
         IPropertyMap AddNewPropertyMap();
         IPropertyList AddNewPropertyList();
         IPropertyMap InsertNewPropertyMap(int index);

@@ -45,5 +45,6 @@ namespace EVTARA.FIT.SST
         IPropertyList SetNewPropertyList(string name);
 
         string ToJSONString();
+        string ToJSONString(bool indent);
     }
 }

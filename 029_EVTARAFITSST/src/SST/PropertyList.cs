@@ -22,6 +22,7 @@ namespace EVTARA.FIT.SST
         public void Add(object value) { _items.Add(SSTValue.Normalize(value)); }
         public void AddInt(int value) { _items.Add(value); }
         public void AddString(string value) { _items.Add(value); }
+        public void SetInt(int index, int value) { _items[index] = value; }
 
         public IPropertyMap AddNewPropertyMap()
         {

@@ -89,6 +89,7 @@ namespace EVTARA.FIT.SST
         public void WriteJSON(StringBuilder sb, bool indent) { SSTUtils.WriteJSON(this, sb, indent); }
 
         public string ToJSONString() { return SSTUtils.ToJSONString(this); }
+        public string ToJSONString(bool indent) { return SSTUtils.ToJSONString(this, indent); }
 
         public override string ToString() { return ToJSONString(); }
 

@@ -14,6 +14,17 @@ using System.Windows.Media;
 
 namespace Microsoft.Practices.Prism.Regions
 {
+    /// <summary>
+    /// Raised while regions are being updated; this stand-in makes its regions when their controls load, so it
+    /// has no deferred update that could fail.
+    /// </summary>
+    public class UpdateRegionsException : Exception
+    {
+        public UpdateRegionsException() { }
+        public UpdateRegionsException(string message) : base(message) { }
+        public UpdateRegionsException(string message, Exception inner) : base(message, inner) { }
+    }
+
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
         bool Contains(object value);

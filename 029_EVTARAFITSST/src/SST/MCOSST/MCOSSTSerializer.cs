@@ -40,6 +40,11 @@ namespace EVTARA.FIT.SST.MCOSST
             return SSTUtils.ToJSONString(_data);
         }
 
+        public string GetRawJSON(bool indent)
+        {
+            return SSTUtils.ToJSONString(_data, indent);
+        }
+
         public void SetRawJSON(string json)
         {
             var data = new PropertyMap();

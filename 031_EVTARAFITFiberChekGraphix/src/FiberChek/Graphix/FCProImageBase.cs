@@ -60,6 +60,17 @@ namespace EVTARA.FIT.FiberChek.Graphix
             }
         }
 
+        /// <summary>
+        /// As <see cref="Save(Stream, ImageFormat, int, int, bool)"/>, into the file (created or replaced).
+        /// </summary>
+        public void Save(string filePath, ImageFormat format, int width, int height, bool drawOverlays)
+        {
+            using (var stream = File.Create(filePath))
+            {
+                Save(stream, format, width, height, drawOverlays);
+            }
+        }
+
         private static void DrawOverlay(Bitmap bitmap, GraphicOverlay overlay)
         {
             int width = bitmap.Width;
