@@ -843,6 +843,8 @@ namespace FiberLib{[System.Runtime.InteropServices.TypeLibType(System.Runtime.In
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern void SaveToBmp([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string FileName);
 
+        public virtual extern int HBITMAP { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)] get; }
+
     }
 
     /// <summary>

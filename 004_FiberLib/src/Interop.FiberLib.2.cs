@@ -731,5 +731,11 @@ namespace FiberLib
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SaveToBmp([MarshalAs(UnmanagedType.BStr)] string FileName);
+
+        /// <summary>
+        /// Handle of the DIB section as a GDI HBITMAP. Compile-only: its slot after SaveToBmp is
+        /// assumed, the type library is not in the repo.
+        /// </summary>
+        int HBITMAP { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get; }
     }
 }

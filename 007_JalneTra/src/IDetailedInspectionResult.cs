@@ -16,6 +16,14 @@ namespace JalneTra
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), SpecialName]
         [return: MarshalAs(UnmanagedType.Interface)]
         InspectionZoneResult get_InspectionZoneResult(int Index);
+
+        /// <summary>
+        /// The raw result the zones were evaluated from, and the number of zone results.
+        /// Compile-only: their slots after get_InspectionZoneResult are assumed.
+        /// </summary>
+        InspectionResult InspectionResult { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+        int NumberOfInspectionZoneResults { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get; }
     }
 
     /// <summary>
@@ -27,6 +35,10 @@ namespace JalneTra
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), SpecialName]
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern InspectionZoneResult get_InspectionZoneResult(int Index);
+
+        public virtual extern InspectionResult InspectionResult { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.Interface)] get; }
+
+        public virtual extern int NumberOfInspectionZoneResults { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get; }
     }
 
     /// <summary>

@@ -55,7 +55,7 @@ namespace JalneTra
     [ComImport]
     [Guid("4A7726BE-DEF6-494C-95A3-B712F2EE5EBB")]
     [CoClass(typeof(InspectionResultClass))]
-    public interface InspectionResult : IInspectionResult
+    public interface InspectionResult : IInspectionResult, IInspectionResultAux
     {
     }
 

@@ -253,6 +253,11 @@ namespace JalneTra
         void Create([In] double X1, [In] double Y1, [In] double X2, [In] double Y2);
 
         /// <summary>
+        /// Tool tip text of the scratch. Compile-only: its slot after the listed members is assumed.
+        /// </summary>
+        string Description { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
+        /// <summary>
         /// The ref parameters are filled in by native code, so callers must pass initialised
         /// variables. Nothing is returned through the method result.
         /// </summary>
@@ -469,6 +474,259 @@ namespace JalneTra
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public extern virtual string get_XMLSummary(int Locale);
+
+        // IInspectionResultAux, which InspectionResult exposes.
+        [global::System.Runtime.InteropServices.DispId(1610678272)]
+        public virtual extern int ParticleCount
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678273)]
+        [global::System.Runtime.CompilerServices.IndexerName("Particle")]
+        public virtual extern Particle this[int Index]
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678274)]
+        public virtual extern int ScratchCount
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678276)]
+        public virtual extern double XGlassPix
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678277)]
+        public virtual extern double YGlassPix
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678278)]
+        public virtual extern double XHolePix
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678279)]
+        public virtual extern double YHolePix
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678280)]
+        public virtual extern double XHoleUM
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678281)]
+        public virtual extern double YHoleUM
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678282)]
+        public virtual extern double HoleDiameterUM
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678283)]
+        public virtual extern double CoreSaturationPercent
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678284)]
+        public virtual extern ScratchSensitivityType ScratchSensitivity
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678285)]
+        public virtual extern double CladdingDirtSensitivity
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678286)]
+        public virtual extern double CladdingChipSensitivity
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678287)]
+        public virtual extern double FerruleDirtSensitivity
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678288)]
+        public virtual extern string AcquisitionDevice
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678289)]
+        public virtual extern string Microscope
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678290)]
+        public virtual extern string FiberKind
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678291)]
+        public virtual extern string Magnification
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678292)]
+        public virtual extern string Sensor
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678293)]
+        public virtual extern int FindScratches
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678294)]
+        public virtual extern int FindDarkScratches
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678295)]
+        public virtual extern int MaximumScratches
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678296)]
+        public virtual extern double CoreDiameterUM
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678297)]
+        public virtual extern double CladdingDiameterUM
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678298)]
+        public virtual extern double UMPerPixel
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678299)]
+        public virtual extern double ElapsedTimeSec
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610678300)]
+        public virtual extern string TimeStamp
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743808)]
+        public virtual extern int GraphicOverlayCount
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+        public virtual extern FiberLib.IGraphicOverlay get_GraphicOverlay(int Index);
+        [global::System.Runtime.InteropServices.DispId(1610743810)]
+        public virtual extern FiberLib.IImageVPA LabelImage
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743811)]
+        public virtual extern FiberKindType FiberKind_2
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743812)]
+        public virtual extern int Passes
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+            [param: global::System.Runtime.InteropServices.In()]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            set;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743814)]
+        public virtual extern int PassesDirt
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+            [param: global::System.Runtime.InteropServices.In()]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            set;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743816)]
+        public virtual extern string XMLSummary_2
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+            [param: global::System.Runtime.InteropServices.In()]
+            [param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            set;
+        }
+        [global::System.Runtime.InteropServices.DispId(1610743818)]
+        public virtual extern string Failures
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+            [param: global::System.Runtime.InteropServices.In()]
+            [param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            set;
+        }
+        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern void PushOverlayAux([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)] FiberLib.IGraphicOverlay Overlay);
+        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern void ResetOverlaysAux();
+        [global::System.Runtime.InteropServices.DispId(1610743822)]
+        public virtual extern int NumberOfOverlaysAux
+        {
+            [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get ;
+        }
+        [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+        public virtual extern FiberLib.IGraphicOverlay get_OverlayAux(int Index);
     }
 
     [ComImport]
@@ -546,6 +804,8 @@ namespace JalneTra
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class ScratchGraphicOverlayClass : IScratchGraphicOverlay, ScratchGraphicOverlay
     {
+        public extern virtual string Description { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public extern virtual void Render([In, MarshalAs(UnmanagedType.Interface)] FiberLib.IPictureEx Picture, [In] int hdcDest);
 

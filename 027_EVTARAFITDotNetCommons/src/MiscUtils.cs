@@ -511,6 +511,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>Gives the Users group full control of the file (Windows ACLs).</summary>
         public static void SetFileAccessFullControl(string path)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // no Windows ACLs here
             FileSecurity security = File.GetAccessControl(path);
             security.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                 FileSystemRights.FullControl, AccessControlType.Allow));
@@ -520,6 +521,7 @@ namespace EVTARA.FIT.DotNetCommons
         /// <summary>Gives the Users group full control of the directory and what it will contain (Windows ACLs).</summary>
         public static void SetDirectoryAccessFullControl(string path)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return; // no Windows ACLs here
             DirectorySecurity security = Directory.GetAccessControl(path);
             security.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                 FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,

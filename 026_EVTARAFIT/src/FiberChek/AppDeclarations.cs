@@ -177,7 +177,8 @@ namespace EVTARA.FIT.FiberChek
     public enum ReportFormat
     {
         HTML,
-        PDF
+        PDF,
+        FCReport
     }
 
     public enum ReportLayout

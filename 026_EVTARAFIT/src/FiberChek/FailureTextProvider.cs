@@ -64,7 +64,7 @@ namespace EVTARA.FIT.FiberChek {
 			if (result.PassesMaxDefectAreaSum == false) {
 				string short_area_unit;
 				double maximumDefectAreaSum = 0;
-				if (rules.MaxDefectAreaSumUnitType == InspectionCriteria.AreaSumUnitType.Um2) {
+				if (rules.MaxDefectAreaSumUnitType == UnitType.Absolute) {
 					short_area_unit = "A";
 					maximumDefectAreaSum = rules.MaximumDefectAreaSum;
 				} else {
@@ -111,7 +111,7 @@ namespace EVTARA.FIT.FiberChek {
 			if (result.PassesMaxDirtAreaSum == false) {
 				string short_area_unit;
 				double maximumDirtAreaSum = 0;
-				if (rules.MaxDirtAreaSumUnitType == InspectionCriteria.AreaSumUnitType.Um2) {
+				if (rules.MaxDirtAreaSumUnitType == UnitType.Absolute) {
 					short_area_unit = "A";
 					maximumDirtAreaSum = rules.MaximumDirtAreaSum;
 				} else {
@@ -163,7 +163,7 @@ namespace EVTARA.FIT.FiberChek {
 			if (result.PassesMaxChipAreaSum == false) {
 				string short_area_unit;
 				double maximumChipAreaSum = 0;
-				if (rules.MaxChipAreaSumUnitType == InspectionCriteria.AreaSumUnitType.Um2) {
+				if (rules.MaxChipAreaSumUnitType == UnitType.Absolute) {
 					short_area_unit = "A";
 					maximumChipAreaSum = rules.MaximumChipAreaSum;
 				} else {

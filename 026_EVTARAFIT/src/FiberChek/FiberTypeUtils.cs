@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using WSI = EVTARA.FIT.SSTLibrary.SSTResults;
+using WSI = EVTARA.FIT.FiberChek;
 
 namespace EVTARA.FIT.FiberChek {
     /// <summary>

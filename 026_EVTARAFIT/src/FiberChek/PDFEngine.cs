@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Parsing;
+using Syncfusion.Pdf.Security;
 using System.Text;
 using System.Collections.Generic;
 using EVTARA.FIT.Logging;

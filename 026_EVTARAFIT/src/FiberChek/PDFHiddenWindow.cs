@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using FCProCore.App;
 
 namespace EVTARA.FIT.FiberChek
 {
@@ -90,7 +89,7 @@ namespace EVTARA.FIT.FiberChek
 			// This is a fallback. If the image events never trigger a print, printing starts 5
 			// seconds after the document completes. When printInvoked is already set, it does
 			// nothing.
-			ThreadMarshaller.DelayInvoke(() =>
+			FCProCore.App.ThreadMarshaller.DelayInvoke(() =>
 			{
 				if (!printInvoked)
 				{

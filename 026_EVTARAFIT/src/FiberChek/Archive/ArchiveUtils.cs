@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using EVTARA.FIT.FiberChek.Common;
 using EVTARA.FIT.FiberChek.Graphix;
 using Newtonsoft.Json;
 using log4net;

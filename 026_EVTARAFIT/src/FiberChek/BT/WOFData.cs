@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
-using FCProCore = EVTARA.FIT.FiberChekPro;
+using FCProCore = EVTARA.FIT.FiberChek.FCProCore;
 
 namespace EVTARA.FIT.FiberChek.BT
 {

@@ -5,13 +5,14 @@ using System;
 using System.Linq;
 using System.IO;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.SmartClassFiber;
 using System.Xml;
 using System.Text;
 
 namespace EVTARA.FIT.FiberChek.Connectors
 {
+    using EVTARA.FIT.DotNetCommons.Collections;
+
     /// <summary>
     /// Represents an immutable connector definition
     /// </summary>

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
-using EVTARA.FIT.DotNetCommons.Collections;
 
 namespace EVTARA.FIT.FiberChek.Connectors
 {
+    using EVTARA.FIT.DotNetCommons.Collections;
+
     /// <summary>
     /// Fibers presumably has RowCount × ColumnCount cells; a 2×12 grid gives 24 entries.
     /// </summary>

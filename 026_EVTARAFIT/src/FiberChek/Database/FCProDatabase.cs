@@ -151,7 +151,9 @@ namespace EVTARA.FIT.FiberChek.Database
 						bool wasChanged = false;
 						foreach (var cal in calsByMicName[microscopeName])
 						{
-							cal.Name = fixer.Fix(cal.Name, out wasChanged);
+							string fixedName = fixer.Fix(cal.Name);
+							wasChanged = fixedName != cal.Name;
+							cal.Name = fixedName;
 							if (wasChanged)
 							{
 								// A renamed calibration must push its new name into its XML

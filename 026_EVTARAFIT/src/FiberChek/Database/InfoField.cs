@@ -4,10 +4,8 @@ using System.Runtime.Serialization;
 using System.Globalization;
 
 using EVTARA.FIT.SST.FFOS;
-using EVTARA.FIT.FiberChek.Configurations;
 using System.ComponentModel;
 using System.Xml.Linq;
-using EVTARA.FIT.FiberChek.Workflow;
 
 namespace EVTARA.FIT.FiberChek.Database
 {

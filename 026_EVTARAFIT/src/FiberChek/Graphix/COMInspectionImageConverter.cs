@@ -77,7 +77,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         /// Returns the plain camera image for one magnification, or null when no picture was loaded
         /// for it.
         /// </summary>
-        private System.Drawing.Image GetInspectionImage(DocumentMagType mag)
+        private Image GetInspectionImage(DocumentMagType mag)
         {
             IPictureEx picBase = null;
             System.Drawing.Bitmap bmp;
@@ -123,7 +123,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         /// Renders the raster defect marks for one magnification onto a transparent 32bpp bitmap
         /// sized like the picture. Returns null when the picture or its overlay is missing.
         /// </summary>
-        private System.Drawing.Image GetRasterOverlay(DocumentMagType mag)
+        private Image GetRasterOverlay(DocumentMagType mag)
         {
             IGraphicOverlay overlay = null;
             IGraphicOverlay otherOverlay = null;
@@ -167,7 +167,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                 return null;
             }
 
-            bmp = new Bitmap(pic.Width, pic.Height, PixelFormat.Format32bppArgb);
+            bmp = new Bitmap(pic.Width, pic.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             g = Graphics.FromImage(bmp);
             
             tempPic = new FiberImageClass() as IPictureEx;
@@ -564,7 +564,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                     // Label 0 means no feature. Label n refers to particle n - 1.
                     if (labelVal > 0)
                     {
-                        particle = result.get_Particle(labelVal - 1) as IParticleAux;
+                        particle = result[labelVal - 1] as IParticleAux;
                         info[c, r] = String.Copy(particle.Description);
                     }
                 }
@@ -628,7 +628,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             IGraphicOverlay glay = null;
             if (m_imageView.NumberOfOverlays > 0)
             {
-                glay = m_imageView.get_Overlay(0);
+                glay = m_imageView[0];
             }
 
             switch (mag)

@@ -424,8 +424,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 
                     if (inspectionResult.Image != null && inspectionResult.Image.Metadata != null)
                     {
-                        if (inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FVXLite
-                            || inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV
+                        if (inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV
                             || inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV200X
                             || inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV400XL
                             || inspectionResult.Image.Metadata.MicroscopeType == MicroscopeType.FV80X)
@@ -518,7 +517,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                             if (defect != null)
                             {
                                 Color color = Transparent;
-                                if (defect.DefectType == DefectType.Contamination)
+                                if (defect.DefectType == DefectType.Dirt)
                                 {
                                     color = defect.Passes ? DirtColor : FailColor;
                                 }
@@ -580,7 +579,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                             {
                                 if (!infoStrings.ContainsKey(label))
                                 {
-                                    if (defect.DefectType == DefectType.Contamination)
+                                    if (defect.DefectType == DefectType.Dirt)
                                     {
                                         sb.AppendLine("ImageToolTips/Contamination".Localize());
                                         sb.AppendFormat("Diameter:".Localize(), defect.Diameter.ToString("f1"));

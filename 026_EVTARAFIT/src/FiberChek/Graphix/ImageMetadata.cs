@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.Serialization;
 using System.Text;
-using EVTARA.FIT.FiberChek.Automation.Inspection;
-using EVTARA.FIT.FiberChek.FiberCore;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.SST.FFOS;
 

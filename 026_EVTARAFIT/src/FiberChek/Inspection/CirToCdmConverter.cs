@@ -6,7 +6,7 @@ using EVTARA.FIT.FiberChek.Graphix;
 using System.Linq;
 using CDM = EVTARA.FIT.Zalronex.Cdm;
 using EVTARA.FIT.FiberChek.Measurement;
-using EVTARA.FIT.FiberChek.FCProCore;
+using static EVTARA.FIT.FiberChek.FCProCore;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.SmartClassFiber;
@@ -115,7 +115,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             if (evaluation != null)
             {
                 // Status and the overall result stay unset when there is no combined evaluation.
-                endface.Status = evaluation.PassesAll ? RibbonConnectorCellState.Passed : RibbonConnectorCellState.Failed;
+                endface.Status = evaluation.PassesAll ? RibbonConnectorCellState.Pass : RibbonConnectorCellState.Fail;
                 endface.OverallEvaluationResult = ToEvaluationResult(evaluation);
             }
             // Each magnification image is included only when that result and its image exist.

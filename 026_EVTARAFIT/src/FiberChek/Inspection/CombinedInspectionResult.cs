@@ -53,12 +53,12 @@ namespace EVTARA.FIT.FiberChek.Inspection
 				if (m_Summary == null && CombinedEvaluation != null)
 				{
 					m_Summary = new InspectionResultSummary();
-					m_Summary.OveralPassFail = CombinedEvaluation.PassesAll ? TestResult.PASS : TestResult.FAIL;
+					m_Summary.OveralPassFail = CombinedEvaluation.PassesAll ? TestResult.Pass : TestResult.Fail;
 					for (int i = 0; i < CombinedEvaluation.Zones.Count; i++)
 					{
 						InspectionResultSummary.Zone z = new InspectionResultSummary.Zone();
 						z.Name = CombinedEvaluation.Zones[i].Name;
-						z.PassFail = CombinedEvaluation.Zones[i].PassesAll ? TestResult.PASS : TestResult.FAIL;
+						z.PassFail = CombinedEvaluation.Zones[i].PassesAll ? TestResult.Pass : TestResult.Fail;
 						m_Summary.InternalZones.Add(z);
 					}
 				}

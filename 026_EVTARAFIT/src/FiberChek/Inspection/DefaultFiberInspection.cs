@@ -170,7 +170,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                     InspectionResult.InspectionCode = ErrorCode.Inspection_HighMagFocusTooLow;
                 }
 
-                if (InspectionResult.InspectionCode == ErrorCode.Inspection_Success)
+                if (InspectionResult.InspectionCode == ErrorCode.None)
                 {
                     // The microscope name is taken from the first available source: the live
                     // microscope, then the low mag metadata, then the high mag metadata, and
@@ -466,7 +466,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             {
                 // Each check runs only while the code is still Inspection_Success, so the first
                 // error found, high mag before low mag, is the one that is kept.
-                if (InspectionResult.InspectionCode == ErrorCode.Inspection_Success)
+                if (InspectionResult.InspectionCode == ErrorCode.None)
                 {
                     if ((InspectionResult.HighMagResult == null)
                         || (InspectionResult.HighMagResult != null
@@ -480,7 +480,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             // low mag
             if (Inputs.MagType == InspectionMagType.Both || Inputs.MagType == InspectionMagType.Low)
             {
-                if (InspectionResult.InspectionCode == ErrorCode.Inspection_Success)
+                if (InspectionResult.InspectionCode == ErrorCode.None)
                 {
                     if ((InspectionResult.LowMagResult == null)
                         || (InspectionResult.LowMagResult != null
@@ -492,7 +492,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             }
 
             // centration error
-            if (InspectionResult.InspectionCode == ErrorCode.Inspection_Success
+            if (InspectionResult.InspectionCode == ErrorCode.None
                 && Inputs.Microscope != null
                 && EVTARA.FIT.FiberChek.Microscopes.MicroscopeUtils.IsFVFamily(Inputs.Microscope.MicroscopeType)
                 && Inputs.LowMagImage != null)
@@ -513,7 +513,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             // than desired threshold (in microns), bail out with an error.
             // FIT-196: Legacy behavior on FODs only.
             if (EVTARA.FIT.FiberChek.Microscopes.MicroscopeUtils.IsFVFamily(Inputs.Microscope.MicroscopeType)
-                && Inputs.Profile.FiberType == EVTARA.FIT.FiberChek.Profiles.FiberInspectionType.Single
+                && Inputs.Profile.FiberType == FiberType.Simplex
                 && Inputs.EnableCentrationTest)
             {
                 // A missing fiber circle counts as a centration failure, not as a pass.

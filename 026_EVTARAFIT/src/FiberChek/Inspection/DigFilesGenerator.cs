@@ -3,7 +3,6 @@ using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Utilities;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using System;

@@ -115,7 +115,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         {
             // Any Kind other than DIRT, in any letter case, is read as CHIP; a missing Kind
             // attribute throws.
-            this.DefectType = (defectNode.Attributes["Kind"].Value.ToUpper() == "DIRT") ? DefectType.DIRT : DefectType.CHIP;
+            this.DefectType = (defectNode.Attributes["Kind"].Value.ToUpper() == "DIRT") ? DefectType.Dirt : DefectType.Chip;
             foreach (XmlNode node in defectNode.ChildNodes)
             {
                 switch (node.Name)
@@ -157,7 +157,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         internal void CopyFrom(EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature defect)
         {
             // Every particle kind other than CHIP maps to DIRT.
-            this.DefectType = (defect.particleData.Kind == EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.ParticleType.CHIP) ? DefectType.CHIP : DefectType.DIRT;
+            this.DefectType = (defect.particleData.Kind == EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.ParticleType.CHIP) ? DefectType.Chip : DefectType.Dirt;
             this.Diameter = defect.particleData.DiameterUM;
             this.Area = defect.particleData.AreaUM2;
             this.XCentroid = defect.particleData.XCentroidUM;

@@ -14,7 +14,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
       if (singleImage.Metadata != null)
       {
         // Any magnification other than Low, when metadata exists, is treated as High.
-        if (singleImage.Metadata.Magnification == FiberImageMag.Low)
+        if (singleImage.Metadata.Magnification == MagnificationType.Low)
         {
           LowMagImage = singleImage;
           MagType = FiberImageMag.Low;

@@ -24,7 +24,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
       
       // The result stays null unless the inspection completed; a completed but unevaluated
       // inspection is also null.
-      if (eval != null && Inspection.InspectionCode == InspectionCode.Passed)
+      if (eval != null && Inspection.InspectionCode == ErrorCode.None)
         PassFailResult = eval.PassesAll;
 
       if(Inspection.LowMagResult != null)

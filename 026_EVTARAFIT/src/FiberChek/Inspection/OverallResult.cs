@@ -1,6 +1,4 @@
 using System;
-using ResultCodes = EVTARA.FIT.FiberChek.Inspection.Reports.InspectionCode;
-using ReportCodes = EVTARA.FIT.FiberChek.Evaluation.PASSWARNFAIL;
 
 namespace EVTARA.FIT.FiberChek.Inspection
 {

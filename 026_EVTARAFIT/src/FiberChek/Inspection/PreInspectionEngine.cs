@@ -7,7 +7,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Evaluation;
-using EVTARA.FIT.FiberChek.Graphix.ImageProcessing;
 using System.Collections.Generic;
 
 namespace EVTARA.FIT.FiberChek.Inspection
@@ -106,7 +105,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
                 // A live reading already out of focus skips acquisition entirely and falls through
                 // to the out-of-focus error below.
-                if (region != FocusRegion.OutOfFocus)
+                if (region != FocusRegion.RED)
                 {
                     // Only SCFMicroscope instances acquire images here; other microscopes keep
                     // whatever LowMagImage and HighMagImage already hold.
@@ -152,7 +151,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                 }
                 // Covers both the live check and the recomputed region; this overrides any earlier
                 // acquisition or fiber-circle error code.
-                if (region == FocusRegion.OutOfFocus)
+                if (region == FocusRegion.RED)
                 {
                     result = ErrorCode.Inspection_HighMagFocusTooLow;
                 }
@@ -174,6 +173,52 @@ namespace EVTARA.FIT.FiberChek.Inspection
         /// fiber circle, then stamps device properties. Each stage runs only if the previous one
         /// returned None.
         /// </summary>
+        /// <summary>
+        /// Loads the low and high magnification images given as files (saved inspection images or
+        /// plain image files) as 8-bit gray frames with the metadata the files hold.
+        /// </summary>
+        private ErrorCode BuildImagesFromFile()
+        {
+            if (LowMagFile != null)
+            {
+                LowMagImage = LoadFrameFromFile(LowMagFile, MagnificationType.Low);
+                if (LowMagImage == null) return ErrorCode.Inspection_NoLowMagImage;
+            }
+            if (HighMagFile != null)
+            {
+                HighMagImage = LoadFrameFromFile(HighMagFile, MagnificationType.High);
+                if (HighMagImage == null) return ErrorCode.Inspection_NoHighMagImage;
+            }
+            return ErrorCode.None;
+        }
+
+        private static MicroscopeFrameData LoadFrameFromFile(string filePath, MagnificationType magnification)
+        {
+            FCProImage image = FCProImage.TryGetFromFile(filePath);
+            if (image == null || image.Image == null)
+                return null;
+
+            Image gray = image.Image as Image8BitGrayscale ?? GraphicsEngine.Current.ToGrayscale((Image32BitColor)image.Image);
+
+            MicroscopeFrameData frame = new MicroscopeFrameData();
+            frame.ImageBytes = gray.Data;
+            frame.Width = gray.Width;
+            frame.Height = gray.Height;
+            frame.Stride = gray.Width;
+            frame.PixelFormat = PixelFormat.Gray;
+            if (image.Metadata != null)
+            {
+                frame.Metadata.MicronsPerPixel = image.Metadata.MicronsPerPixel;
+                frame.Metadata.MicroscopeType = image.Metadata.MicroscopeType;
+                frame.Metadata.MicroscopeFullName = image.Metadata.MicroscopeFullName;
+                frame.Metadata.FiberCircle = image.Metadata.FiberCircle;
+                frame.Metadata.FocusQuality = image.Metadata.FocusQuality;
+                frame.Metadata.TimeStamp = image.Metadata.TimeStamp;
+            }
+            frame.Metadata.Magnification = magnification;
+            return frame;
+        }
+
         private ErrorCode BuildImagesFromSmartMicroscope()
         {
             Stopwatch stopWatch = new Stopwatch();

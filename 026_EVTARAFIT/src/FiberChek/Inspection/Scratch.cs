@@ -5,13 +5,10 @@ using System.Xml;
 using System.Globalization;
 using System.Text;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Microscopes.FIT;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.DisplayX.Wpf.Image;
 using EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport;
 using System.Runtime.Serialization;
 using EVTARA.FIT.SST.FFOS;
-using EVTARA.FIT.FiberChek.Reports.FC2XML;
 
 
 namespace EVTARA.FIT.FiberChek.Inspection
@@ -80,7 +77,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             // Any Polarity other than exactly "Dark", including a different case, becomes LIGHT. A
             // missing Polarity attribute throws before any child element is read.
             ScratchType = scratchNode.Attributes["Polarity"].Value == "Dark" ?
-                ScratchType.DARK : ScratchType.LIGHT;
+                ScratchType.Dark : ScratchType.Light;
 
             foreach (XmlNode node in scratchNode.ChildNodes)
             {
@@ -147,7 +144,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         internal void CopyFrom(EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature scratch, bool invertYAxis)
         {
             ScratchType = scratch.scratchData.Polarity == EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.ScratchType.DARK ? 
-                ScratchType.DARK : ScratchType.LIGHT;
+                ScratchType.Dark : ScratchType.Light;
             X1 = scratch.scratchData.X1UM;
             Y1 = invertYAxis ? scratch.scratchData.Y1UM * -1 : scratch.scratchData.Y1UM; 
             X2 = scratch.scratchData.X2UM; 

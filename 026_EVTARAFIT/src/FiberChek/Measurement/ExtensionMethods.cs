@@ -11,8 +11,8 @@ namespace EVTARA.FIT.FiberChek.Measurement
         public static bool IsViewable(this RibbonConnectorCellState state)
         {
             return
-                state == RibbonConnectorCellState.Passed ||
-                state == RibbonConnectorCellState.Failed ||
+                state == RibbonConnectorCellState.Pass ||
+                state == RibbonConnectorCellState.Fail ||
                 state == RibbonConnectorCellState.Captured;
         }
     }

@@ -11,6 +11,8 @@ namespace EVTARA.FIT.FiberChek.Measurement
         Error,
         Captured,
         NotFound,
-        Ignored
+        Ignored,
+        Missing,
+        Processing
     }
 }

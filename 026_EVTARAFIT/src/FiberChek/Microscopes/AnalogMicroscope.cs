@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using DirectFiberLib;
 using FiberLib;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.FiberChek.Devices;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.SSTLibrary;
 using EVTARA.FIT.SSTLibrary;
 
 namespace EVTARA.FIT.FiberChek.Microscopes

@@ -8,7 +8,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Native;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek;
-using EVTARA.FIT.FiberChek.App;
 using EVTARA.FIT.FiberChek.FCProCore.App;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;

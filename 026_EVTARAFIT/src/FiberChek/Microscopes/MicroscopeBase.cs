@@ -210,7 +210,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         /// counts as high. Within 500 ms of switching to High, a frame that fails the check is
         /// reported as not high. After that, the High setting wins.
         /// </summary>
-        protected bool IsImageHighMag(MicroscopeFrameData image, bool isLiveVideo)
+        protected bool IsImageHighMag(MicroscopeFrameData image, bool isLiveVideo = false)
         {
             double actualMicPerPx = image.Metadata.MicronsPerPixel;
             double highMagRefMicPerPx = GetMicronsPerPixel(MagnificationType.High, isLiveVideo);
@@ -696,8 +696,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         /// </summary>
         protected bool IsFiberTypeValidForAutoCenter(FiberType fiberType)
         {
-            if ((fiberType == FiberType.MTPElite) ||
-                (fiberType == FiberType.MTPPro))
+            if (fiberType == FiberType.Ribbon)
                 return false;
             return true;
         }
@@ -899,7 +898,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     && Magnification == MagnificationType.High && LightingCalMode == LightingCalMode.HighStill ||
                     this is SCFMicroscope && ((SCFMicroscope)this).DeviceFamily == DeviceFamily.SmartViewPro
                     && fiberCircle != null && Magnification == MagnificationType.Low
-                    && LightingCalMode == LightingCalMode.LowVideo
+                    && LightingCalMode == LightingCalMode.LowLive
                     && calibration.FiberType == FiberType.Ribbon)
                 {
                     imageData.RawBins = Histogram.GetBins(imageData.ImageBytes, imageData.Width, imageData.Height, fiberCircle);

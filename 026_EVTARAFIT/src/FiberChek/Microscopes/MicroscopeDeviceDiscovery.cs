@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using EVTARA.FIT.Devices.DeviceDiscovery;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.SmartClassFiber;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVTARA.FIT.FiberChek.FCProCore;
+using static EVTARA.FIT.FiberChek.FCProCore;
 
 namespace EVTARA.FIT.FiberChek.Microscopes
 {

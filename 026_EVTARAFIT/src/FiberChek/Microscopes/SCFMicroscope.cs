@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using EVTARA.FIT.FiberChek.FCProCore;
+using static EVTARA.FIT.FiberChek.FCProCore;
 using EVTARA.FIT.FiberChek.Graphix;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -10,7 +10,6 @@ using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.FiberChek.AutoRecognition;
 using System.IO;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;
 using EVTARA.FIT.Devices;
@@ -19,20 +18,16 @@ using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Microscopes.Support;
 using EVTARA.FIT.SmartClassFiber.Firmware;
 using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Measurement;
-using EVTARA.FIT.DotNetCommons.Logging;
-using EVTARA.FIT.DotNetCommons.Patterns;
 using EVTARA.FIT.Communication;
-using EVTARA.FIT.Ini;
 using System.Threading;
 
 namespace EVTARA.FIT.FiberChek.Microscopes {
-	public class SCFMicroscope : MicroscopeBase, IConnectorDefinitionStore {
-		public enum INSPECTION_SOURCE { LiveInspection, Import }
+	public class SCFMicroscope : MicroscopeBase, IMicroscope, IConnectorDefinitionStore {
+		public enum INSPECTION_SOURCE { LiveInspection, Import, StoreAndForward, USB, MPO_12Fiber_12SecMode }
 
 		public const string INSPECTION_SOURCE_PROPERTY = "INSPECTIONSOURCE";
 
@@ -313,7 +308,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 				case "FrameSize": {
 					// LiveFrameSize and FrameSize changes both map to the same two-level
 					// resolution.
-					this.VideoResolution = _deviceHost.FrameSize == LiveVideoParameters.Small ? VideoResolution.Small : VideoResolution.Large;
+					this.VideoResolution = _deviceHost.FrameSize == LiveVideoParameters.Small ? VideoResolution._640x480 : VideoResolution._1280x960;
 					break;
 				}
 			}
@@ -1283,7 +1278,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 				if (UnlockDevice()) {
 
 					_deviceHost.EnhanceUSBContrast = _micOptions.EnhanceUSBContrast;
-					_deviceHost.GetSpeed(ref _currentUSBSpeed);
+					_deviceHost.GetSpeed(out _currentUSBSpeed);
 
 					_deviceHost.FindCenterOnCapture = true;
 					_deviceHost.AdvancedFocus = false;
@@ -1472,7 +1467,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 			bool doCapture = _deviceHost.FindCenterOnCapture;
 			// At high magnification outside calibration, center finding on the device is turned
 			// off for this grab. It is restored from doCapture afterwards.
-			if(CurrentCalibrationMode == CalibrationMode.NoCalibration && Magnification == MagnificationType.High) {
+			if(CurrentCalibrationMode == CalibrationMode.None && Magnification == MagnificationType.High) {
 				_deviceHost.FindCenterOnCapture = false;
 			}
 			m_CurrentGrabInfo = null;
@@ -1826,7 +1821,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 		}
 
 		protected override void OnCalibrationModeChanged() {
-			this.SuspendAutoCenter(CurrentCalibrationMode != CalibrationMode.NoCalibration);
+			this.SuspendAutoCenter(CurrentCalibrationMode != CalibrationMode.None);
 		}
 
 		private bool inLightingCalMode = false;
@@ -2125,7 +2120,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 					_deviceHost.SendCommand("FEATUREMAPCOMPRESSION RLE");
 				}
 			}
-			this.VideoResolution = _deviceHost.FrameSize == LiveVideoParameters.Small ? VideoResolution.Small : VideoResolution.Large;
+			this.VideoResolution = _deviceHost.FrameSize == LiveVideoParameters.Small ? VideoResolution._640x480 : VideoResolution._1280x960;
 		}
 
 		public bool LEDNormalize(out LEDNormalizeResult result) {
@@ -2164,7 +2159,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 
 		public SmartClassFiber.SmartFiberFile GetCurrentCameraBuffer() {
 			SmartFiberFile cambuf = null;
-			if (!_deviceHost.GetCameraBuffer(ref cambuf)) {
+			if (!_deviceHost.GetCameraBuffer(out cambuf)) {
 				return null;
 			}
 			return cambuf;
@@ -2175,7 +2170,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 				return null;
 			}
 			SmartFiberFile cambuf = null;
-			if (!_deviceHost.GetCameraBuffer(ref cambuf, mag == MagnificationType.High ? ZoomLevel.P1000 : ZoomLevel.Low)) {
+			if (!_deviceHost.GetCameraBuffer(out cambuf, mag == MagnificationType.High ? ZoomLevel.P1000 : ZoomLevel.Low)) {
 				return null;
 			}
 			return cambuf;
@@ -2638,7 +2633,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 						CaptureButtonMode captureButton = default(CaptureButtonMode);
 						// These families are asked directly, with a 500 ms limit. If that fails,
 						// the local setting is used.
-						if (_deviceHost.GetCaptureButtonMode((WaitTimeOut)500, ref captureButton)) {
+						if (_deviceHost.GetCaptureButtonMode((WaitTimeOut)500, out captureButton)) {
 							return captureButton;
 						}
 						break;

@@ -1,6 +1,5 @@
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Etsi;
 using log4net;
 using EVTARA.FIT.FiberChek;
 namespace EVTARA.FIT.FiberChek.Microscopes

@@ -10,13 +10,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.MetadataCache;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.SmartClassFiber;
 using FiberLib;
-using EVTARA.FIT.DotNetCommons.Base;
 using EVTARA.FIT.FiberChek.Properties;
 
 namespace EVTARA.FIT.FiberChek.Profiles

@@ -6,6 +6,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
     public enum UnitType
     {
         Absolute,
-        Percentage
+        Percentage,
+        Micron = Absolute
     }
 }

@@ -145,7 +145,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
             }
         }
 
-        public static void DoTextReplacements(IEntity entity, IDictionary<string, string> replacements)
+        public static void DoTextReplacements(this IEntity entity, IDictionary<string, string> replacements)
         {
             // A tag is an angle-bracketed name of word characters, underscore or hyphen, such as
             // <SerialNo>; the name without brackets is the dictionary key.

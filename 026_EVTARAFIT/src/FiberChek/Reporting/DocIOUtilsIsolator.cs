@@ -5,7 +5,6 @@ using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Calibration;
 using EVTARA.FIT.DotNetCommons;
 using System.Reflection;
 using EVTARA.FIT.FiberChek.Graphix;

@@ -9,11 +9,8 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Logging;
 using EVTARA.FIT.FiberChek.Measurement;
-using EVTARA.FIT.FiberChek.SSTLibrary;
 using EVTARA.FIT.SmartClassFiber;
-using EVTARA.FIT.SmartClassFiber.ViewX;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;
@@ -22,6 +19,7 @@ using Syncfusion.Pdf;
 namespace EVTARA.FIT.FiberChek.Reporting
 {
     using ImageWidthInfos = List<Tuple<string, float, float>>;
+    using Color = System.Drawing.Color;
 
     /// <summary>
     /// Base for report generators that fill a Word template in place: tables are found by their

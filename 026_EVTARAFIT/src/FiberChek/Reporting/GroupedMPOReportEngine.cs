@@ -4,10 +4,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Logging;
 using EVTARA.FIT.FiberChek.Measurement;
-using EVTARA.FIT.FiberChek.SSTLibrary;
-using EVTARA.FIT.SmartClassFiber.ViewX;
 using EVTARA.FIT.DotNetCommons;
 using System.Text;
 

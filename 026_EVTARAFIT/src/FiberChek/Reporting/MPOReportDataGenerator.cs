@@ -146,7 +146,7 @@ namespace EVTARA.FIT.FiberChek.Reporting {
                     }
                     // HTML embeds raw and overlay images through FiberImages for the script views;
                     // PDF only gets the flattened overlay as a fixed 256x256 image.
-                    if (options.Format == ReportFormat.Html) {
+                    if (options.Format == ReportFormat.HTML) {
                         if (jpgQuality > 0) {
                             imgData.Image = ConvertToJpg(imgData.Image, jpgQuality);
                         }

@@ -52,7 +52,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
             }
             _docGenerator.GenerateReportDoc(reportData, tempDocFile, Options);
 
-            if (Options.Format == ReportFormat.Html) {
+            if (Options.Format == ReportFormat.HTML) {
                 // HTML conversion writes to filePath, which is then read and rewritten in place.
                 DocIOUtils.ConvertDocToHtml(tempDocFile);
                 HtmlPostProcessor.TransformHtml(reportData, filePath, filePath, Options);

@@ -214,7 +214,7 @@ using Analytics;
                                          new ReportCriteriaItem(zone.MaximumDefectAreaSum,
                                                                 TranslationTables.Lookup(
                                                                     (zone.MaxDefectAreaSumUnitType ==
-                                                                     MaximumAreaSumUnitType.PixelArea
+                                                                     UnitType.Absolute
                                                                          ? "MaximumDefectAreaSumA"
                                                                          : "MaximumDefectAreaSumB")),
                                                                 ReportCriteriaItem.NumericType.Decimal,
@@ -256,7 +256,7 @@ using Analytics;
                                                new ReportCriteriaItem(zone.MaximumDirtAreaSum,
                                                                       TranslationTables.Lookup(
                                                                           (zone.MaxDirtAreaSumUnitType ==
-                                                                           MaximumAreaSumUnitType.PixelArea
+                                                                           UnitType.Absolute
                                                                                ? "MaximumDirtAreaSumA"
                                                                                : "MaximumDirtAreaSumB")),
                                                                       ReportCriteriaItem.NumericType.Decimal,
@@ -291,7 +291,7 @@ using Analytics;
                                            new ReportCriteriaItem(zone.MaximumChipAreaSum,
                                                                   TranslationTables.Lookup(
                                                                       (zone.MaxChipAreaSumUnitType ==
-                                                                       MaximumAreaSumUnitType.PixelArea
+                                                                       UnitType.Absolute
                                                                            ? "MaximumChipAreaSumA"
                                                                            : "MaximumChipAreaSumB")),
                                                                   ReportCriteriaItem.NumericType.Decimal,

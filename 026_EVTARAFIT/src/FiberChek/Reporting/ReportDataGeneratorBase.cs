@@ -6,6 +6,7 @@ using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Reports;
 using EVTARA.FIT.SmartClassFiber;
 

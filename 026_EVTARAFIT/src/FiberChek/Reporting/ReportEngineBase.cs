@@ -1,7 +1,6 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.SmartClassFiber;
 using Syncfusion.Pdf;
@@ -208,7 +207,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
 			}
 
 			// Applies only on an internal machine and when the setting is on.
-			if (FCProAppInfo.IsInternalMachine && FCProEnvironment.GetBool("Reports.NewEngine.FixVariableFields"))
+			if (Diagnostics.FCProAppInfo.IsInternalMachine && FCProEnvironment.GetBool("Reports.NewEngine.FixVariableFields"))
 				auxInfo.Set("FixVariableFields", true);
 		}
 

@@ -1,7 +1,6 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Inspection.Profiles;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.SmartClassFiber;
 using System;

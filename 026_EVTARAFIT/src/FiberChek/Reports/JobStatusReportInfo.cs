@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.ENI;
-using EVTARA.FIT.FiberChek.FIP;
-using EVTARA.FIT.FiberChek.Imaging;
 
 namespace EVTARA.FIT.FiberChek.Reports {
     /// <summary>

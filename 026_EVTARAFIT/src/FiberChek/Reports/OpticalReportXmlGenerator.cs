@@ -28,15 +28,15 @@ namespace EVTARA.FIT.FiberChek.Reports
         {
             switch(power.Status)
             {
-                case ReadingStatus.Valid:
+                case ReadingStatus.InRange:
                     // Watts go through MiscUtils.FormatWatts; other units use six-wide,
                     // two-decimal text in the current culture.
                     return isWatts ? MiscUtils.FormatWatts(power.Power, CultureInfo.CurrentCulture) : string.Format(CultureInfo.CurrentCulture, "{0,6:##.00}", power.Power);
 
-                case ReadingStatus.High:
+                case ReadingStatus.OverRange:
                     return "HIGH".Localize();
 
-                case ReadingStatus.Low:
+                case ReadingStatus.UnderRange:
                     return "LOW".Localize();
 
                 default:
@@ -52,13 +52,13 @@ namespace EVTARA.FIT.FiberChek.Reports
         {
             switch(tone.Status)
             {
-                case ReadingStatus.Valid:
+                case ReadingStatus.InRange:
                     return tone.Frequency.ToString();
 
-                case ReadingStatus.High:
+                case ReadingStatus.OverRange:
                     return "HIGH".Localize();
 
-                case ReadingStatus.Low:
+                case ReadingStatus.UnderRange:
                     return "LOW".Localize();
 
                 default:

@@ -1,7 +1,7 @@
 namespace EVTARA.FIT.FiberChek.Reports
 {
     using System.Collections.Generic;
-    using ENI;
+    using EVTARA.FIT.ENI;
 
     /// <summary>
     /// Report data for PON readings, held as tuples that each group several readings.

@@ -1,14 +1,11 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Evaluation;
-using EVTARA.FIT.FiberChek.Generator;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Resources;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using System.Linq;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SST.MCOSST;
-using EVTARA.FIT.FiberChek.Transformers;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -170,7 +167,7 @@ namespace EVTARA.FIT.FiberChek.Reports
         /// Precedence is combined evaluation, then high magnification, then low magnification;
         /// returns null when all three are absent.
         /// </summary>
-        public static EvaluationResult GetEvaluationResult(CombinedInspectionResult result)
+        public static EvaluationResult GetEvaluationResult(this CombinedInspectionResult result)
         {
             EvaluationResult evaluationResult = null;
             if (result.CombinedEvaluation != null)
@@ -192,7 +189,7 @@ namespace EVTARA.FIT.FiberChek.Reports
         /// Precedence here is the reverse of GetEvaluationResult: the low magnification profile
         /// comes first.
         /// </summary>
-        public static InspectionProfile GetProfile(CombinedInspectionResult result)
+        public static InspectionProfile GetProfile(this CombinedInspectionResult result)
         {
             if (result.LowMagResult != null)
                 return result.LowMagResult.Profile;

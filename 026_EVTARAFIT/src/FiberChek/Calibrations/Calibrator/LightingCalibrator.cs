@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Commons;
 
 namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
 {
@@ -211,7 +210,7 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
             bool isSCFWhite = false;
 
             // SCF
-            if( this.Calibration.FiberType == FiberType.SCF && this.Microscope.MicroscopeType == MicroscopeType.MSnst )
+            if( this.Calibration.FiberType.ToString() == "SCF" && this.Microscope.MicroscopeType.ToString() == "MSnst" )
                 isSCFWhite = frame.Histogram.Mean > 250;
 
             if( fiberCenter != null && !isSCFWhite )

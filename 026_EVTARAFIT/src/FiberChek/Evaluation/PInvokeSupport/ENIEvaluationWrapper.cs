@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Imaging;
 
 namespace EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.FiberChek.Analysis;
 
 namespace EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport
 {
@@ -59,7 +58,7 @@ namespace EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport
                 this.scratchData.Y1UM = (float)scratch.Y1;
                 this.scratchData.Y2UM = (float)scratch.Y2;
                 // Every non-Dark managed scratch type maps to Bright.
-                this.scratchData.Polarity = scratch.ScratchType == Inspection.ScratchType.Dark ? ScratchType.Dark : ScratchType.Bright;
+                this.scratchData.Polarity = scratch.ScratchType == Inspection.ScratchType.Dark ? ScratchType.DARK : ScratchType.LIGHT;
             }
             else if (feature is Defect)
             {

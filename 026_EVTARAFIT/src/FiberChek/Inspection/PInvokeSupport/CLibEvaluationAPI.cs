@@ -4,6 +4,8 @@ using EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport;
 
 namespace EVTARA.FIT.FiberChek.Inspection.PInvokeSupport
 {
+    using Feature = EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature;
+
     public class CLibEvaluationAPI
     {
         #region Field declarations

@@ -11,6 +11,7 @@ using EVTARA.FIT.Logging;
 
 namespace EVTARA.FIT.FiberChek.Inspection.PInvokeSupport
 {
+    using Feature = EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature;
     /// <summary>
     /// Inspection engine wrapper for the C-Library inspection engine.
     /// </summary>
@@ -161,7 +162,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.PInvokeSupport
                 }
             }
 
-            if (retVal == (int)ErrorCode.SUCCESS)
+            if (retVal == (int)ErrorCode.IMAGE_SUCCESS)
             {
                 stopWatch.Stop();
                 duration = stopWatch.ElapsedMilliseconds;

@@ -347,7 +347,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 						new ReportCriteriaItem(zone.MaximumDefectDiameter, TranslationTables.Lookup("MaximumDefectDiameter")),
 						new ReportCriteriaItem(zone.MaximumNumDefectParticles, TranslationTables.Lookup("MaximumNumDefectParticles"), ReportCriteriaItem.NumericType.Integer),
 						new ReportCriteriaItem(zone.MinimumDefectDiameter, TranslationTables.Lookup("MinimumDefectDiameter"), ReportCriteriaItem.DefaultType.Zero),
-						new ReportCriteriaItem(zone.MaximumDefectAreaSum, TranslationTables.Lookup(zone.MaxDefectAreaSumUnitType == InspectionZone.DefectAreaSumUnitType.METRIC ? "MaximumDefectAreaSumA" : "MaximumDefectAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
+						new ReportCriteriaItem(zone.MaximumDefectAreaSum, TranslationTables.Lookup(zone.MaxDefectAreaSumUnitType == UnitType.Absolute ? "MaximumDefectAreaSumA" : "MaximumDefectAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
 
 					};
 					WriteCriteria(xmlWriter, defectCriteria, "DefectData");
@@ -360,7 +360,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 							new ReportCriteriaItem(zone.MaximumDirtDiameter, TranslationTables.Lookup("MaximumDirtDiameter")),
 							new ReportCriteriaItem(zone.MaximumDirtArea, TranslationTables.Lookup("MaximumDirtArea")),
 							new ReportCriteriaItem(zone.MaximumDirtDiameterSum, TranslationTables.Lookup("MaximumDirtDiameterSum")),
-							new ReportCriteriaItem(zone.MaximumDirtAreaSum, TranslationTables.Lookup(zone.MaxDirtAreaSumUnitType == InspectionZone.DirtAreaSumUnitType.METRIC ? "MaximumDirtAreaSumA" : "MaximumDirtAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
+							new ReportCriteriaItem(zone.MaximumDirtAreaSum, TranslationTables.Lookup(zone.MaxDirtAreaSumUnitType == UnitType.Absolute ? "MaximumDirtAreaSumA" : "MaximumDirtAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
 							new ReportCriteriaItem(zone.MaximumNumDirtParticles, TranslationTables.Lookup("MaximumNumDirtParticles"), ReportCriteriaItem.NumericType.Integer),
 							new ReportCriteriaItem(zone.MinimumDirtDiameter, TranslationTables.Lookup("MinimumDirtDiameter"), ReportCriteriaItem.DefaultType.Zero),
 							new ReportCriteriaItem(zone.MinimumDirtArea, TranslationTables.Lookup("MinimumDirtArea"), ReportCriteriaItem.DefaultType.Zero),										   
@@ -373,7 +373,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 							new ReportCriteriaItem(zone.MaximumChipArea, TranslationTables.Lookup("MaximumChipArea")),
 							new ReportCriteriaItem(zone.MaximumChipRadialExtentSum, TranslationTables.Lookup("MaximumChipRadialExtentSum")),
 							new ReportCriteriaItem(zone.MaximumChipDiameterSum, TranslationTables.Lookup("MaximumChipDiameterSum")),
-							new ReportCriteriaItem(zone.MaximumChipAreaSum, TranslationTables.Lookup(zone.MaxChipAreaSumUnitType == InspectionZone.ChipAreaSumUnitType.METRIC ? "MaximumChipAreaSumA" : "MaximumChipAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
+							new ReportCriteriaItem(zone.MaximumChipAreaSum, TranslationTables.Lookup(zone.MaxChipAreaSumUnitType == UnitType.Absolute ? "MaximumChipAreaSumA" : "MaximumChipAreaSumB"), ReportCriteriaItem.NumericType.Decimal, ReportCriteriaItem.DefaultType.Infinity, 4),
 							new ReportCriteriaItem(zone.MaximumNumChipParticles, TranslationTables.Lookup("MaximumNumChipParticles"), ReportCriteriaItem.NumericType.Integer),
 							new ReportCriteriaItem(zone.MinimumChipRadialExtent, TranslationTables.Lookup("MinimumChipRadialExtent"), ReportCriteriaItem.DefaultType.Zero),
 							new ReportCriteriaItem(zone.MinimumChipDiameter, TranslationTables.Lookup("MinimumChipDiameter"), ReportCriteriaItem.DefaultType.Zero),

@@ -17,7 +17,6 @@ using System.Text.RegularExpressions;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Analysis;
 using EVTARA.FIT.FiberChek.BT;
 using EVTARA.FIT.DotNetCommons.Collections;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Analysis;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Inspection.Reports;

@@ -13,20 +13,13 @@ using System.Xml.XPath;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
-using EVTARA.FIT.FiberChek.ApplicationHost;
 using EVTARA.FIT.FiberChek.Archive;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Inspection.Automation;
-using EVTARA.FIT.FiberChek.Measurement.Core;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Miscellaneous;
 using EVTARA.FIT.FiberChek.Properties;
-using EVTARA.FIT.FiberChek.Automate;
 using System.Linq;
-using EVTARA.FIT.OTDR;
 
-using EVTARA.FIT.FiberChek.FacilityLink;
 using EVTARA.FIT.SmartClassFiber;
 
 using System.Windows.Threading;
@@ -863,7 +856,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
         private void CreateMultiFiberReport(ReportFormat format, string multiReportTemplate, string singleReportTemplate, bool saveSupportFiles, string reportFolder, string reportName, string fileFullPath)
         {
             int filesPerReport = this.MergePDFs ? 2 : 3;
-            RaiseConsolidatedReportStatusUpdate(EVTARA.FIT.FiberChek.ConsolidatedReportStatus.Started, 0, this._results.Count * filesPerReport, null, format);
+            RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.Started, 0, this._results.Count * filesPerReport, null, format);
 
             XSLTReportGenerator xltGenerator = new XSLTReportGenerator();
             MultiFiberXMLGenerator xmlGenerator = new MultiFiberXMLGenerator(this.UserInfo, this.ReportFormat);
@@ -901,7 +894,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                         CreateDetailReports(xmlGenerator.DetailInfo, false);
                     }
 
-                    RaiseConsolidatedReportStatusUpdate(EVTARA.FIT.FiberChek.ConsolidatedReportStatus.PrimaryReportCompleted, 0, 0, reportSaveFileName, ReportFormat.HTML);
+                    RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.PrimaryReportCompleted, 0, 0, reportSaveFileName, ReportFormat.HTML);
                     if (WriteToDiskCompleted != null)
                     {
                         WriteToDiskCompleted(this, new WriteToDiskCompletedEventArgs(reportSaveFileName, EVTARA.FIT.FiberChek.ReportFormat.HTML));
@@ -946,7 +939,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             CreateDetailReports(reports, true);
 
             //Notify the UI that we're done
-            RaiseConsolidatedReportStatusUpdate(EVTARA.FIT.FiberChek.ConsolidatedReportStatus.SecondaryReportsCompleted, 0, 0, null, ReportFormat.HTML);
+            RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.SecondaryReportsCompleted, 0, 0, null, ReportFormat.HTML);
         }
 
         //Item # 7259
@@ -1050,7 +1043,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                                 if (ReportLayout == ReportLayout.Consolidated)
                                 {
                                     //Notify the UI of the change
-                                    RaiseConsolidatedReportStatusUpdate(EVTARA.FIT.FiberChek.ConsolidatedReportStatus.SecondaryReportGenerating, countOffset + (curCount++), totalCount, item.File, ReportFormat.HTML);
+                                    RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.SecondaryReportsGenerating, countOffset + (curCount++), totalCount, item.File, ReportFormat.HTML);
                                 }
                             }
                             finally

@@ -8,7 +8,6 @@ using System.Xml;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
-using EVTARA.FIT.FiberChek.Analysis;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
@@ -124,7 +123,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             int totalPrintParts = Format == ReportFormat.HTML ? (ReportManager.InspectionResults.Count * 2) : (ReportManager.InspectionResults.Count * printPartsPerConnector) + 1;
             foreach (Int32 currentIndex in ReportManager.InspectionResults.Indices)
             {
-                ReportManager.RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.PrimaryReportGenerating, countOverallInspections - 1, totalPrintParts);
+                ReportManager.RaiseConsolidatedReportStatusUpdate(ConsolidatedReportStatus.PrimaryReportGenerating, countOverallInspections - 1, totalPrintParts, string.Empty, Format);
                 var result = TryGetCachedResult(currentIndex);
                 if (result != null) {
                     rawXMLwriter.WriteStartElement("Fiber");

@@ -7,7 +7,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Profiles.Zones;
 using EVTARA.FIT.FiberChek.Evaluation;
 using System.Threading;
 

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using FCProCore.App;
 using FiberLib;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.FiberChek.App;
 using EVTARA.FIT.FiberChek.Microscopes;
 using JalneTra;
 
@@ -55,7 +53,7 @@ namespace EVTARA.FIT.FiberChek.Profiles.FC2Interop
         {
             // The check runs after the base constructor has already created the COM object, so a
             // wrong-thread call throws after that object exists.
-            if (ThreadMarshaller.IsInvokeRequired())
+            if (FCProCore.App.ThreadMarshaller.IsInvokeRequired())
             {
                 throw new InvalidOperationException("Cannot create a new Profile on a thread other than the one that owns the other Profiles.");
             }

@@ -5,10 +5,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using EVTARA.FIT.Analytics.Events;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Devices;
-using EVTARA.FIT.FiberChek.Common;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Graphix;
@@ -75,7 +73,7 @@ namespace EVTARA.FIT.FiberChek.Reports.ENI
 				var highMagImage = new FCProImage(GraphicsEngine.Current.FromStream(new MemoryStream(imageData.HighMagImage)));
 
 				var lowRawResult = new RawInspectionResult(xml, MagnificationType.Low, imageData.FeatureMap);
-				var highRawResult = new RawInspectionResult(xml, MagnificationType.Low, null);
+				var highRawResult = new RawInspectionResult(xml, MagnificationType.Low, (PGMFile)null);
 
 				// Every feature label is lowered by one before the overlays are built. This must
 				// run exactly once per parsed result, or the labels shift again.
@@ -124,7 +122,7 @@ namespace EVTARA.FIT.FiberChek.Reports.ENI
 
 				// This parse exists only to take the glass centre as read for High magnification.
 				// The high result above keeps its other fields.
-				var tmpRaw = new RawInspectionResult(xml, MagnificationType.High, null);
+				var tmpRaw = new RawInspectionResult(xml, MagnificationType.High, (PGMFile)null);
 				combinedResult.HighMagResult.RawResult.XGlassCenterPix = tmpRaw.XGlassCenterPix;
 				combinedResult.HighMagResult.RawResult.YGlassCenterPix = tmpRaw.YGlassCenterPix;
 

@@ -15,6 +15,7 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.FiberChek.Microscopes;
 using System.Threading;
 using Newtonsoft.Json;
+using InspectionReportFormat = EVTARA.FIT.FiberChek.ReportFormat;
 
 namespace EVTARA.FIT.FiberChek.Reports.Inspection
 {

@@ -1,0 +1,38 @@
+using System.IO;
+using EVTARA.FIT.FiberChek.Archive;
+using OfficeOpenXml;
+using Xunit;
+
+namespace EVTARA.FIT.FiberChek.Tests
+{
+    /// <summary>
+    /// Export of a folder of archived HTML reports (their XML data island) to an .xlsx workbook.
+    /// </summary>
+    public class ArchiveExportTests
+    {
+        [Fact]
+        public void ExportsPassFailOfEachReportToXlsx()
+        {
+            string dir = CoreDatabaseTests.NewDataFolder();
+            File.WriteAllLines(Path.Combine(dir, "fiber 1.html"), new[]
+            {
+                "<html><script>",
+                "var sXmlDataIsland = \"<InspectionSummary Version=\\\"1.0\\\"><InspectionResult>PASS</InspectionResult></InspectionSummary>\";",
+                "</script></html>"
+            });
+            File.WriteAllText(Path.Combine(dir, "notes.html"), "<html>no data</html>");
+            string xlsx = Path.Combine(dir, "export.xlsx");
+
+            ArchiveExtractor.ExtractArchives(ExtractArchiveType.EA_PassFailData, dir, xlsx);
+
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets[1];
+                Assert.Equal("File Name", sheet.Cells[1, 1].Text);
+                Assert.Equal("fiber 1", sheet.Cells[2, 1].Text);
+                Assert.Equal("PASS", sheet.Cells[2, 2].Text);
+                Assert.Equal("", sheet.Cells[3, 1].Text);
+            }
+        }
+    }
+}
