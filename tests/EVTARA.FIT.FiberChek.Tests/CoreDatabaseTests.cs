@@ -15,6 +15,7 @@ namespace EVTARA.FIT.FiberChek.Tests
     {
         static CoreDatabaseTests()
         {
+            FCProEnvironment.Load();
             FCProEnvironment.InstallDirectory = AppDomain.CurrentDomain.BaseDirectory;
         }
 

@@ -188,7 +188,8 @@ namespace EVTARA.FIT.FiberChek
         /// <summary>
         /// Consolidated reports progress through ConsolidatedReportStatus.
         /// </summary>
-        EldeLorXml
+        EldeLorXml,
+        SmartClassFiber
     }
 
     /// <summary>

@@ -22,6 +22,15 @@ namespace EVTARA.FIT.FiberChek
         private PDFEngine()
         { }
 
+        /// <summary>
+        /// The wkhtmltopdf program that turns HTML into PDF: the environment setting WkHtmlToPdfPath where it is
+        /// given (e.g. /usr/bin/wkhtmltopdf), else wkhtmltopdf.exe, found as the system finds programs.
+        /// </summary>
+        internal static string WkHtmlToPdfPath
+        {
+            get { return FCProEnvironment.GetString("WkHtmlToPdfPath") ?? "wkhtmltopdf.exe"; }
+        }
+
         public void HtmlToPdf(string htmlFilePath, string pdfFilePath)
         {
             SaveHtmlAsPDF(htmlFilePath, pdfFilePath);
@@ -146,7 +155,7 @@ namespace EVTARA.FIT.FiberChek
         {
             // Arguments go through stdin so that long file lists do not hit the command-line
             // length limit.
-            var psi = new ProcessStartInfo("wkhtmltopdf.exe", "--read-args-from-stdin");
+            var psi = new ProcessStartInfo(WkHtmlToPdfPath, "--read-args-from-stdin");
             psi.WorkingDirectory = workingFolder;
             psi.CreateNoWindow = true;
             psi.UseShellExecute = false;

@@ -64,6 +64,28 @@ namespace EVTARA.FIT.FiberChek.Graphix
         [NonSerialized]
         private FiberLib.IPictureEx comImage;
 
+        /// <summary>
+        /// Gets the image on the WPF application's dispatcher when called from another thread. A method of its own,
+        /// so that the Image getter loads no WPF where none is (the dispatcher is only needed for COM images).
+        /// </summary>
+        /// <returns>true if the image was got on the dispatcher.</returns>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private bool GetOnAppDispatcher(out Image image)
+        {
+            Dispatcher dispatcher = null;
+            if (Application.Current != null)
+            {
+                dispatcher = Application.Current.Dispatcher;
+            }
+
+            image = null;
+            if (dispatcher == null
+                || dispatcher.CheckAccess())
+                return false;
+            image = (Image)dispatcher.Invoke(new Func<Image>(() => Image), new object[0]);
+            return true;
+        }
+
         public override Image Image
         {
             get
@@ -78,15 +100,9 @@ namespace EVTARA.FIT.FiberChek.Graphix
                     //to display s proper message to the user due to the image not being updated in the application.
                     // ***If the application is in the process of stoppping, this dispatcher is null. So we need to handle and make
                     //sure that we can still return the dispather.
-                    Dispatcher dispatcher = null;
-                    if (Application.Current != null)
-                    {
-                        dispatcher = Application.Current.Dispatcher;
-                    }
-
-                    if (dispatcher != null
-                        && !dispatcher.CheckAccess())
-                        return (Image)dispatcher.Invoke(new Func<Image>(() => Image), new object[0]);
+                    Image dispatched;
+                    if (GetOnAppDispatcher(out dispatched))
+                        return dispatched;
 
                     FiberBuffer dibSection = comImage.CreateDIBSection(); // This may throw if the process is out of memory
                     try

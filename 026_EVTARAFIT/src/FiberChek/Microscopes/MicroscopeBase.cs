@@ -25,6 +25,15 @@ namespace EVTARA.FIT.FiberChek.Microscopes
     /// </summary>
     public abstract class MicroscopeBase : INotifyPropertyChanged, IEquatable<MicroscopeBase>, IDiscoverable, ICalibrationStore, IDisposable
     {
+        /// <summary>
+        /// What the microscope's button does: return to live video or freeze the image.
+        /// </summary>
+        public enum ButtonBehavior
+        {
+            LiveVideo,
+            Freeze
+        }
+
         #region Private Fields
         protected IThreadMarshaller _threadMarshaller;
         private int _curVidFrameCount = 0;

@@ -955,9 +955,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 				firmwarePackage.Dispose();
 			}
 
-			// Only Completed counts as success.
+			// Only Success counts as success.
 			FirmwareResult result = _deviceHost.UpdateFirmware(data);
-			return result == FirmwareResult.Completed;
+			return result == FirmwareResult.Success;
 		}
 
 		public override double GetMicronsPerPixel(MagnificationType mag, bool isLiveVideo) {

@@ -78,7 +78,7 @@ namespace EVTARA.FIT.FiberChek.Reports
         private static void CreatePDF(string argumentList, string workingFolder)
         {
             // convert Html to pdf
-            var start = new ProcessStartInfo("wkhtmltopdf.exe", "--read-args-from-stdin")
+            var start = new ProcessStartInfo(PDFEngine.WkHtmlToPdfPath, "--read-args-from-stdin")
             {
                 WorkingDirectory = workingFolder,
                 CreateNoWindow = true,
