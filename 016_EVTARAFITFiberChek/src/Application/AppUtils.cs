@@ -2,7 +2,6 @@ using System;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.SST;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
-using EVTARA.FIT.FiberChek.Core.Matlab;
 using EVTARA.FIT.DotNetCommons;
 
 namespace EVTARA.FIT.FiberChek.Application

@@ -42,6 +42,8 @@ using Microsoft.Practices.Unity;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.Analytics;
+using ResolveEventArgs = EVTARA.FIT.Applications.Unity.ResolveEventArgs;
+using BluetoothStream = EVTARA.FIT.Communication.Streams.BluetoothStream;
 
 
 

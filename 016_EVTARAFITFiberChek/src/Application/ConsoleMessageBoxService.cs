@@ -1,13 +1,13 @@
 using System;
 using System.Device.Location;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.FiberChek.Application.Analytics;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.USBPowerMeterDotNet;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.FiberChek.Application.OPM;
+using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

@@ -15,10 +15,7 @@ using EVTARA.FIT.Devices;
 using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Applications.Threading;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Caching;
-using EVTARA.FIT.Applications.Localization;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.FiberChek;
@@ -26,8 +23,6 @@ using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Application;
-using EVTARA.FIT.FiberChek.Application.Events;
-using EVTARA.FIT.FiberChek.Application.Resources;
 using EVTARA.FIT.FiberChek.Application.Firmware;
 using EVTARA.FIT.FiberChek.Application.Devices;
 using EVTARA.FIT.FiberChek.Application.Workflow;
@@ -42,6 +37,9 @@ using System.Globalization;
 using System.Windows;
 using System.Xml.XPath;
 using System.Xml.Linq;
+using IMicroscope = EVTARA.FIT.FiberChek.Microscopes.IMicroscope;
+using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

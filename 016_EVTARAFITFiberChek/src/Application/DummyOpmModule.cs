@@ -4,8 +4,6 @@ using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.Devices;
-using EVTARA.FIT.SST.DAD;
-using EVTARA.FIT.FiberChek.Core;
 
 namespace EVTARA.FIT.FiberChek.Application
 {

@@ -6,13 +6,11 @@ using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism.UnityExtensions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.FiberChek.Application.Events;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.FiberChek.Database.Entities;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.Applications;
@@ -46,6 +44,11 @@ using EVTARA.FIT.FiberChek.Application.Setup;
 using log4net;
 using log4net.Config;
 using Microsoft.Win32;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
+using IInspectionModule = EVTARA.FIT.FiberChek.Application.Inspection.IInspectionModule;
+using DeviceSetup = EVTARA.FIT.FiberChek.Application.ENI.DeviceSetup;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
+using EVTARA.FIT.FiberChek.Application.Profiles;
 
 
 namespace EVTARA.FIT.FiberChek.Application
@@ -81,7 +84,7 @@ namespace EVTARA.FIT.FiberChek.Application
 		public FCProAppBootstrapper() : base()
 		{
 			// Each bootstrapper instance adds itself to the reference counter when it is built.
-			Utils.ReferenceCounter.AddReference(this);
+			EVTARA.FIT.Applications.Utils.ReferenceCounter.AddReference(this);
 		}
 
 		/// <summary>
@@ -232,8 +235,8 @@ namespace EVTARA.FIT.FiberChek.Application
 			// Register the MicroscopeOwnerMap for storing currently known
 			// microscopes and their attached UI components
 			Container
-				.RegisterType<Inspection.MicroscopeOwnerMap,
-					Inspection.MicroscopeOwnerMap>(
+				.RegisterType<ORCA.MicroscopeOwnerMap,
+					ORCA.MicroscopeOwnerMap>(
 						new ContainerControlledLifetimeManager())
 				;
 
@@ -490,7 +493,7 @@ namespace EVTARA.FIT.FiberChek.Application
 
 			// Register ILocationService as singleton
 			Container
-				.RegisterType<ILocationService, LocationService>(
+				.RegisterType<ILocationService, LocationService.LocationService>(
 					new ContainerControlledLifetimeManager())
 			;
 		}

@@ -21,10 +21,8 @@ namespace EVTARA.FIT.FiberChek.Application
     using EVTARA.FIT.FiberChek.Application.Connectors;
     using EVTARA.FIT.FiberChek.Application.Firmware;
     using EVTARA.FIT.FiberChek.Application.Workflow;
-    using EVTARA.FIT.FiberChek.Model.Enums;
     using EVTARA.FIT.Logging;
     using Microsoft.Practices.Unity;
-    using Microsoft.Practices.Prism.Logging;
     using EVTARA.FIT.FiberChek.Application.Setup;
     using EVTARA.FIT.Applications;
 

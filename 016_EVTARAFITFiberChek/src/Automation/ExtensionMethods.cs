@@ -12,12 +12,12 @@ namespace EVTARA.FIT.FiberChek.Automation
         /// </summary>
         public static MagnificationType Convert(this Inspection.Magnification mag)
         {
-            return mag == Inspection.Magnification.M400 ? MagnificationType.M400 : MagnificationType.M200;
+            return mag == Inspection.Magnification.High ? MagnificationType.High : MagnificationType.Low;
         }
 
         public static Inspection.Magnification Convert(this MagnificationType mag)
         {
-            return mag == MagnificationType.M400 ? Inspection.Magnification.M400 : Inspection.Magnification.M200;
+            return mag == MagnificationType.High ? Inspection.Magnification.High : Inspection.Magnification.Low;
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace EVTARA.FIT.FiberChek.Config
 				if (!string.IsNullOrEmpty(FCProEnvironment.InstallDirectory))
 				{
 					sourceFilePath =
-						Path.Combine(FCProEnvironment.InstallDirectory, "ConfigSettings.xml");
+						System.IO.Path.Combine(FCProEnvironment.InstallDirectory, "ConfigSettings.xml");
 				}
 				if (File.Exists(sourceFilePath))
 				{

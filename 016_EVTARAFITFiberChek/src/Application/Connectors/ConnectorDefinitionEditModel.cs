@@ -70,7 +70,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 
         public ConnectorDefinitionEditModel(IConnectorDefinition source, bool isCopy, IEnumerable<string> existingNames)
         {
-            _auxInfoReadOnly = new ReadOnlyDictionary<string, string>(_auxInfo);
+            _auxInfoReadOnly = new EVTARA.FIT.DotNetCommons.Collections.ReadOnlyDictionary<string, string>(_auxInfo);
 
             if (source != null)
             {
@@ -282,7 +282,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
         /// This shows the state from the last sync, not live cell edits. Call SyncCellsToFibers
         /// before reading it.
         /// </summary>
-        ReadOnlyCollection<bool> IConnectorDefinition.Fibers { get { return _fibers; } }
+        public ReadOnlyCollection<bool> Fibers { get { return _fibers; } }
 
         private ConnectorDefinitionCellEditModel[,] _cells;
         public IConnectorDefinitionCellEditModel[,] Cells
@@ -298,10 +298,10 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 
         public IConnectorDefinitionMetadata Metadata { get; set; }
 
-        ReadOnlyDictionary<string, string> IConnectorDefinition.AuxInfo { get { return _auxInfoReadOnly; } }
+        EVTARA.FIT.DotNetCommons.Collections.ReadOnlyDictionary<string, string> IConnectorDefinition.AuxInfo { get { return _auxInfoReadOnly; } }
 
         private Dictionary<string, string> _auxInfo = new Dictionary<string, string>();
-        private ReadOnlyDictionary<string, string> _auxInfoReadOnly;
+        private EVTARA.FIT.DotNetCommons.Collections.ReadOnlyDictionary<string, string> _auxInfoReadOnly;
         public IDictionary<string, string> AuxInfo { get { return _auxInfo; } }
 
 

@@ -16,7 +16,6 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.Analytics;
 
 using EVTARA.FIT.FiberChek.Connectors;
-using EVTARA.FIT.FiberChek.Connectors.SCF;
 namespace EVTARA.FIT.FiberChek.Application.Connectors
 {
 	/// <summary>

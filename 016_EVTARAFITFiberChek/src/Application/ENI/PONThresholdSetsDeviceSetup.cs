@@ -8,7 +8,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.ENI;
-using EVTARA.FIT.FiberChek.Application.Equipment;
 
 using CATActionCommand = EVTARA.FIT.Applications.Commanding.CATActionCommand;
 

@@ -1,30 +1,19 @@
 using System.ComponentModel;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Core.Presentation;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Communication.Discovery;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Automation;
 using EVTARA.FIT.DotNetCommons.Collections;
-using EVTARA.FIT.DotNetCommons.Commons;
-using EVTARA.FIT.DotNetCommons.Commons.Utils;
-using EVTARA.FIT.DotNetCommons.Commons.Utils.Timing;
-using EVTARA.FIT.DotNetCommons.Globalization;
 using EVTARA.FIT.DotNetCommons.Threading;
-using EVTARA.FIT.DotNetCommons.Utils;
 using EVTARA.FIT.Devices.WPD;
-using EVTARA.FIT.FiberChek.Application.Common;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using Microsoft.Practices.Unity;
-using EVTARA.FIT.Applications.Core;
 using EvtaraIct = EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Logging;
 using EvtaraLogging = EVTARA.FIT.Logging;
-using EVTARA.FIT.FiberChek.ApplicationServices.Common;
-using HelpMapping = EVTARA.FIT.FiberChek.Common.Help.HelpMapping;
 
 namespace EVTARA.FIT.FiberChek.Application.FCMobile
 {

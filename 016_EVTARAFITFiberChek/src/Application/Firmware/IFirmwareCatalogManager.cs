@@ -1,6 +1,5 @@
 using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Licensing;
 using System;
 using System.Collections.ObjectModel;
 

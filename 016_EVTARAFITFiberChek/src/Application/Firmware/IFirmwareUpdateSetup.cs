@@ -1,7 +1,6 @@
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Firmware;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

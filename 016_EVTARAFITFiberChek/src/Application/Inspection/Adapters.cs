@@ -1,19 +1,11 @@
 using System.Collections.Generic;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Microscopes;
-using MDS = EVTARA.FIT.FiberChek.NEW.Settings.Microscope.Detail.ScratchOptions;
-using EVTARA.FIT.SSTLibrary;
-using EVTARA.FIT.FiberChek.Automation.Control;
-using EVTARA.FIT.FiberChek.Services.Integrity;
 using EVTARA.FIT.Communication.Discovery;
-using EVTARA.FIT.FiberChek.CalibrationEditor;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.FiberChek.Services.Calibration;
-using EVTARA.FIT.Settings;
-using EVTARA.FIT.FiberChek.ENIOperators;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.FiberChek.Services.Download;
+using IMicroscope = EVTARA.FIT.FiberChek.Microscopes.IMicroscope;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {
@@ -178,7 +170,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
     /// Microscope settings with inert members. AutoFocus is assigned in the constructor and is
     /// never null. P5000i and Centration are always null, so callers must handle null.
     /// </summary>
-    class NullMicroscopeSettings : IMicroscope
+    class NullMicroscopeSettings : EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope
     {
         public NullMicroscopeSettings()
         {

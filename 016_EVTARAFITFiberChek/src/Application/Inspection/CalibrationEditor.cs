@@ -65,7 +65,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		private IRaisableEvent<FCProImage> _imageCapturedEvent;
 		private IRaisableEvent _goLiveEvent;
 		private bool _closed;
-		private MagnificationType m_spatialCalMag = MagnificationType.HIGH;
+		private MagnificationType m_spatialCalMag = MagnificationType.High;
 		private bool _enableFocusLimitsSetting = false;
 		private string _statusText;
 		private bool _isBusy;
@@ -374,7 +374,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 				case CalMode.Lighting:
 					Calibration.MicronsPerPixel = m_mpp;
 					Microscope.StartVideo();
-					Microscope.Magnification = MagnificationType.LOW;
+					Microscope.Magnification = MagnificationType.Low;
 					CurrentExposureType = ExposureType.LowMagLive;
 					Microscope.EnterLightingCalMode();
 					_goLiveEvent.RaiseEvent();
@@ -410,7 +410,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 				case CalMode.FocusValues:
 					Microscope.ExitLightingCalMode();
 					Microscope.StartVideo();
-					Microscope.Magnification = MagnificationType.HIGH;
+					Microscope.Magnification = MagnificationType.High;
 					CurrentExposureType = ExposureType.HighMagLive;
 					_goLiveEvent.RaiseEvent();
 					break;
@@ -429,7 +429,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 				frame = Microscope.Capture();
 				if (Microscope.HoleFinder.Find(frame, Microscope.Profile) == null)
 				{
-					Microscope.Magnification = m_spatialCalMag = MagnificationType.LOW;
+					Microscope.Magnification = m_spatialCalMag = MagnificationType.Low;
 					frame = Microscope.Capture();
 				}
 			}
@@ -445,7 +445,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			Microscope.StartVideo();
 			LoadFiberInfos();
 			ValidateMPP();
-			var optimalMag = MagnificationType.LOW;
+			var optimalMag = MagnificationType.Low;
 			bool foundHole = false;
 			Logger.Debug("Running FindBestSpatialCalMag...");
 			if (Microscope.SupportsSpatialCalibration && Calibration.Metadata.IsNewCalibration)
@@ -461,8 +461,8 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			{
                 Logger.Debug("Didn't find hole and is new calibration");
 				m_findBestMagAgain = true;
-				Microscope.Magnification = MagnificationType.LOW;
-				optimalMag = MagnificationType.LOW;
+				Microscope.Magnification = MagnificationType.Low;
+				optimalMag = MagnificationType.Low;
 				double live;
 
 				Logger.Debug("Running initial lighting estimate...");
@@ -480,7 +480,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			else if (!foundHole)
 			{
 				var current = Microscope.Magnification;
-				Microscope.Magnification = MagnificationType.LOW;
+				Microscope.Magnification = MagnificationType.Low;
 				var data = Microscope.Capture();
                 if (data != null && data.Metadata.FiberCircle != null)
                 {
@@ -618,7 +618,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 				{
 					// The magnification switch keeps the live or still part of the current
 					// exposure type and changes only the magnification part.
-					if (Microscope.Magnification == MagnificationType.HIGH)
+					if (Microscope.Magnification == MagnificationType.High)
 						CurrentExposureType = CurrentExposureType.MakeHigh();
 					else
 						CurrentExposureType = CurrentExposureType.MakeLow();
@@ -683,7 +683,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             switch (m_curExposureType)
             {
                 case ExposureType.LowMagLive:
-                    Microscope.Magnification = MagnificationType.LOW;
+                    Microscope.Magnification = MagnificationType.Low;
                     Microscope.Exposure = Calibration.LowMagExposureLive;
                     Microscope.LightingCalMode = LightingCalMode.LowMagLive;
                     // Wait up to 2 s for a frame at the new exposure. OnNewVideoFrame sets the
@@ -694,7 +694,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                     frameReceived = null;
                     break;
                 case ExposureType.LowMagStill:
-                    Microscope.Magnification = MagnificationType.LOW;
+                    Microscope.Magnification = MagnificationType.Low;
                     Microscope.Exposure = Calibration.LowMagExposureStill;
                     Microscope.LightingCalMode = LightingCalMode.LowMagStill;
                     frameReceived = new PseudoWaitHandle();
@@ -702,7 +702,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                     frameReceived = null;
                     break;
                 case ExposureType.HighMagLive:
-                    Microscope.Magnification = MagnificationType.HIGH;
+                    Microscope.Magnification = MagnificationType.High;
                     Microscope.LightingCalMode = LightingCalMode.HighMagLive;
                     Microscope.Exposure = Calibration.HighMagExposureLive;
                     frameReceived = new PseudoWaitHandle();
@@ -710,7 +710,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                     frameReceived = null;
                     break;
                 case ExposureType.HighMagStill:
-                    Microscope.Magnification = MagnificationType.HIGH;
+                    Microscope.Magnification = MagnificationType.High;
                     Microscope.Exposure = Calibration.HighMagExposureStill;
                     Microscope.LightingCalMode = LightingCalMode.HighMagStill;
                     frameReceived = new PseudoWaitHandle();
@@ -1005,7 +1005,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			double pixels = (w + h) / 2;
 			var mpp = nominalDia / pixels;
 			// At low magnification the value is halved.
-			if (Microscope.Magnification == MagnificationType.LOW)
+			if (Microscope.Magnification == MagnificationType.Low)
 				mpp /= 2.0;
 			MicronsPerPixel = mpp;
 		}

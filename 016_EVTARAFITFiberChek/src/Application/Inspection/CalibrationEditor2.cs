@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.CommonTypes;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Calibrations;
@@ -19,6 +18,7 @@ using EVTARA.FIT.SmartClassFiber;
 using System.Windows.Forms;
 using EVTARA.FIT.Devices;
 using BusyItem = EVTARA.FIT.Applications.BusyItem;
+using IMicroscope = EVTARA.FIT.FiberChek.Microscopes.IMicroscope;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {

@@ -1,7 +1,6 @@
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Project;
 using System.Linq;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection

@@ -5,7 +5,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
         /// <summary>
         /// Default view: 200x magnification, overlays shown, scratch view hidden.
         /// </summary>
-        public static readonly DocumentModelState Default = new DocumentModelState(MagnificationType.Mag200x, true, false);
+        public static readonly DocumentModelState Default = new DocumentModelState(MagnificationType.Low, true, false);
 
         public readonly MagnificationType Magnification;
         public readonly bool ShowOverlays;

@@ -15,6 +15,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
         /// signal.  It adaptively moves the mean of the gaussian closer to the target
         /// value until it is within tolerance.
         /// </summary>
-        ProportionalControl
+        ProportionalControl,
+        Linear
     }
 }

@@ -1,24 +1,11 @@
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Microscopes;
-using MDS = EVTARA.FIT.FiberChek.NEW.Settings.Microscope.Detail.ScratchOptions;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.SSTLibrary;
-using EVTARA.FIT.FiberChek.Automation.Control;
 using L = EVTARA.FIT.Logging.ILogger;
-using EVTARA.FIT.FiberChek.Services.Download;
 using System.Windows.Threading;
-using GI = EVTARA.FIT.Graphix;
-using EVTARA.FIT.FiberChek.CalibrationEditor;
 using EVTARA.FIT.Applications;
-using MAV = EVTARA.FIT.FiberChek.Automation.MicroscopeAutovalidation;
-using ICM = EVTARA.FIT.FiberChek.Services.Integrity.IConditionMonitor;
-using AFP = EVTARA.FIT.FiberChek.Automation.Autovalidation.AutofocusParams;
-using Tod = EVTARA.FIT.FiberChek.Services.Calibration.ToastOptionDictionary;
-using EVTARA.FIT.FiberChek.Services.Calibration;
-using EVTARA.FIT.Settings;
-using PFA = EVTARA.FIT.FiberChek.NEW.Settings.Microscope.Detail.AutofocusParams;
 using EVTARAAnalytics = EVTARA.FIT.Analytics;
-using EVTARA.FIT.FiberChek.ENIOperators;
+using ExposureType = EVTARA.FIT.FiberChek.Application.Inspection.CalibrationEditor.ExposureType;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {

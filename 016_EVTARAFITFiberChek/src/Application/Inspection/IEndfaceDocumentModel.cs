@@ -1,5 +1,4 @@
 using System;
-using EVTARA.FIT.FiberChek.Project;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Devices;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Project;
 using EVTARA.FIT.FiberChek.Graphix;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Microscopes;
@@ -8,9 +8,7 @@ using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Graphix;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.FiberChek.Utility;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {
@@ -141,15 +139,15 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 switch (serializationType)
                 {
                     case CombinedInspectionResult.SerializationType.LowMagImageOnly:
-                        startingMag = MagnificationType.LowMagnification;
+                        startingMag = MagnificationType.Low;
                         break;
 
                     case CombinedInspectionResult.SerializationType.HighMagOnly:
-                        startingMag = MagnificationType.HighMagnification;
+                        startingMag = MagnificationType.High;
                         break;
 
                     case CombinedInspectionResult.SerializationType.HighMagAndScratch:
-                        startingMag = MagnificationType.HighMagnification;
+                        startingMag = MagnificationType.High;
                         scratchView = true;
                         break;
 
@@ -164,15 +162,15 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 switch (visuals.Magnification)
                 {
                     case DocumentMagType.Low:
-                        startingMag = MagnificationType.LowMagnification;
+                        startingMag = MagnificationType.Low;
                         break;
 
                     case DocumentMagType.High:
-                        startingMag = MagnificationType.HighMagnification;
+                        startingMag = MagnificationType.High;
                         break;
 
                     case DocumentMagType.Scratch:
-                        startingMag = MagnificationType.HighMagnification;
+                        startingMag = MagnificationType.High;
                         scratchView = true;
                         break;
 
@@ -357,24 +355,24 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             MagnificationType? mag = null;
 
             // Start with low mag if available and requested
-            if (initialState.Magnification == MagnificationType.LowMagnification && HasLowMagImage)
+            if (initialState.Magnification == MagnificationType.Low && HasLowMagImage)
             {
                 // Example: low is requested and present, so low is used. When low is requested but
                 // absent and high exists, high is used. When only low exists, low is used whatever
                 // was requested. When no image exists at all, mag stays null.
-                mag = MagnificationType.LowMagnification;
+                mag = MagnificationType.Low;
             }
 
             // Otherwise prefer high mag or scratch view if doc has it
             else if (this.HasHighMagImage || this.HasScratchViewImage)
             {
-                mag = MagnificationType.HighMagnification;
+                mag = MagnificationType.High;
             }
 
             // Otherwise use low mag
             else if (this.HasLowMagImage)
             {
-                mag = MagnificationType.LowMagnification;
+                mag = MagnificationType.Low;
             }
 
             // Obtain the requested scratch view state and adjust as needed
@@ -397,13 +395,13 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             {
                 // _lowMagImage is non-null whenever mag is low, because low is chosen only when
                 // HasLowMagImage is true.
-                if ((mag == MagnificationType.LowMagnification) && (this._lowMagImage.Overlay == null))
+                if ((mag == MagnificationType.Low) && (this._lowMagImage.Overlay == null))
                 {
                     overlays = false;
                 }
 
                 // And same thing for high-mag/scratch view case 
-                else if (mag == MagnificationType.HighMagnification)
+                else if (mag == MagnificationType.High)
                 {
                     // scratchView can be true here only when a scratch image exists, because it
                     // was cleared above otherwise.
@@ -483,7 +481,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             // With only a scratch image, scratch view is forced on and this stays false.
             var showScratchViewCmdEval = new PropertyEvaluator<bool>
                                          {
-                                             EvaluateFunction = () => this.SelectedMagnification == MagnificationType.HighMagnification && HasScratchViewImage && _highMagImage != null
+                                             EvaluateFunction = () => this.SelectedMagnification == MagnificationType.High && HasScratchViewImage && _highMagImage != null
                                          };
 
             // Scratch view availability is re-evaluated only when magnification changes, because
@@ -660,14 +658,14 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             switch (_selectedMagnificationProp.Value)
             {
                 // ============= L O W - M A G ============= //
-                case MagnificationType.LowMagnification:
+                case MagnificationType.Low:
                 {
                     SelectedImage = this._lowMagImage;
                     break;
                 }
 
                 // ============= H I G H - M A G ============= //
-                case MagnificationType.HighMagnification:
+                case MagnificationType.High:
                 {
                     // Scratch view only applies for high-mag/defects. If there is no high-mag image, 
                     if (this._highMagImage == null && this._scratchViewImage != null)
@@ -715,13 +713,13 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 return;
 
             // Any value other than high, including low, switches to high.
-            if (this._selectedMagnificationProp.Value == MagnificationType.HighMagnification)
+            if (this._selectedMagnificationProp.Value == MagnificationType.High)
             {
-                this.SetMagnification.ExecuteNow(MagnificationType.LowMagnification);
+                this.SetMagnification.ExecuteNow(MagnificationType.Low);
             }
             else
             {
-                this.SetMagnification.ExecuteNow(MagnificationType.HighMagnification);
+                this.SetMagnification.ExecuteNow(MagnificationType.High);
             }
         }
 

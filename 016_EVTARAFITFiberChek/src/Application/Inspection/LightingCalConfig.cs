@@ -3,7 +3,6 @@ using EVTARA.FIT.FiberChek.Microscopes;
 using System.Linq;
 using System.Collections.Generic;
 using EVTARA.FIT.Zalronex;
-using EVTARA.FIT.ScientificCamera;
 using Newtonsoft.Json;
 using System.IO;
 

@@ -1,4 +1,3 @@
-using MicroDim = EVTARA.FIT.FiberChek.Microscopes.Dimension;
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection
 {

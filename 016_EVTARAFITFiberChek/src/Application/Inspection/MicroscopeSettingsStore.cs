@@ -3,6 +3,7 @@ using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.SmartClassFiber;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
 
 
 namespace EVTARA.FIT.FiberChek.Application.Inspection

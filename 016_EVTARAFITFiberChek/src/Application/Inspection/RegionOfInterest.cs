@@ -14,6 +14,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		/// the pixels outside the region are the region of interest (i.e. any pixels "behind" the region are to be ignored)
 		/// </summary>
 		Outside,
+		Keep,
 	}
 
 	/// <summary>
@@ -30,5 +31,8 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		/// the fiber circle defines the region.
 		/// </summary>
 		FiberCircle,
+		Disabled,
+
+		FixedRoiAndIgnoreMask,
 	}
 }

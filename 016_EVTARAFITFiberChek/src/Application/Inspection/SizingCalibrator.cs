@@ -4,9 +4,8 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 
    using System;
    using System.ComponentModel;
-   using FCProCore;
+
    using EVTARA.FIT.DotNetCommons;
-   using EVTARA.FIT.FiberChek.Data;
    using EVTARA.FIT.FiberChek.Graphix;
    using EVTARA.FIT.FiberChek.Microscopes;
 

@@ -24,5 +24,6 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		/// Exposure is adjusted so the most frequent histogram bin reaches the target.
 		/// </summary>
 		HistogramMode,
+		Average,
 	}
 }

@@ -7,6 +7,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.SST;
+using EVTARA.FIT.DotNetCommons.Collections;
 
 namespace EVTARA.FIT.FiberChek.Application.Jobs
 {

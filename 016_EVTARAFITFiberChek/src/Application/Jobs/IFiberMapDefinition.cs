@@ -1,5 +1,4 @@
 #pragma warning disable 1591
-using Utilities = EVTARA.FIT.FiberChek.Application.Utilities;
 
 namespace EVTARA.FIT.FiberChek.Application.Jobs
 {

@@ -23,7 +23,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 
 		ITestGridCell[,] Cells { get; }
 
-		IJobWorkflow Workflow { get; }
+		EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow Workflow { get; }
 		string JobDefinitionName { get; }
 	}
 }

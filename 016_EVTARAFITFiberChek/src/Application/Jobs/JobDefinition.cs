@@ -91,7 +91,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs {
                 // the parameterless constructor was used.
                 XElement mapElement = MiscUtils.Element(e, "FiberMap", true);
                 if (mapElement != null) {
-                    FiberMapDefinition fiberMap = FiberMapDefinition.LoadFromXElement(mapElement);
+                    FiberMapDefinition fiberMap = Jobs.FiberMapDefinition.LoadFromXElement(mapElement);
                     if (fiberMap != null)
                         job._fiberMap = fiberMap;
                     //else keep default value
@@ -144,7 +144,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs {
                     e.Add(ie);
                 }
 
-                XElement fe = FiberMapDefinition.ToXElement(definition.FiberMapDefinition);
+                XElement fe = Jobs.FiberMapDefinition.ToXElement(definition.FiberMapDefinition);
                 if (fe != null) {
                     e.Add(fe);
                 }

@@ -13,7 +13,6 @@ using System.Windows;
 using System.ComponentModel;
 using EVTARA.FIT.SST;
 using System.Xml.Linq;
-using EVTARA.FIT.FiberChek.Application.Main.Common;
 
 namespace EVTARA.FIT.FiberChek.Application.Jobs
 {

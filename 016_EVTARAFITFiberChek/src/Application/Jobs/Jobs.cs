@@ -3,11 +3,9 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Automation.Inspection;
 using EVTARA.FIT.FiberChek.Inspection;
-using EVTARA.FIT.DotNetCommons.Serialization;
 
 namespace EVTARA.FIT.FiberChek.Application.Jobs
 {
-    using Automation;
 
     /// <summary>
     /// The map defining the grid of fibers to test

@@ -24,7 +24,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 		private static ILogger Logger = LoggingService.GetLogger(typeof(LinearTestNavigator));
 
 		private ITestLabelProvider _labelProvider;
-		private IJobWorkflow _workflow;
+		private EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow _workflow;
 		private IThreadMarshaller _threadMarshaller;
 		private int _currentIndex;
 		private StrategyChain<bool> _nextFiberStgy;
@@ -62,7 +62,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 		#region Construction
 
 		public LinearTestNavigator(
-			ITestLabelProvider labelProvider, IJobWorkflow jobWorkflow, string jobDir, int greatestIndex)
+			ITestLabelProvider labelProvider, EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow jobWorkflow, string jobDir, int greatestIndex)
 		{
 			_labelProvider = labelProvider;
 

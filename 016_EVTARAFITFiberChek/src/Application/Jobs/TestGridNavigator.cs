@@ -14,6 +14,7 @@ using EVTARA.FIT.SST;
 
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.DotNetCommons.Collections;
 
 namespace EVTARA.FIT.FiberChek.Application.Jobs
 {
@@ -26,7 +27,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
         /// The workflow is attached after construction and detached again when it starts over;
         /// every use checks it for null.
         /// </summary>
-        IJobWorkflow _workflow;
+        EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow _workflow;
         IThreadMarshaller _threadMarshaller;
         /// <summary>
         /// Registered as a can-execute strategy on the workflow's NextFiber command while a
@@ -140,7 +141,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
         /// <summary>
         /// Gets or sets the inspection workflow whose UI is controlled by this view model
         /// </summary>
-        public IJobWorkflow Workflow
+        public EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow Workflow
         {
             get { return _workflow; }
             set

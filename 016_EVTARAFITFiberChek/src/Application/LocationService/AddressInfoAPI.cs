@@ -38,7 +38,7 @@ namespace EVTARA.FIT.FiberChek.Application.LocationService
 			if(timeout > 0)
 				request.Timeout = timeout;
 
-			string baseUrl = useChinaServer ? BaseUrlChina : BaseUrl;
+			string baseUrl = FCProEnvironment.GetString("GeocodeServiceBaseUrl") ?? (useChinaServer ? BaseUrlChina : BaseUrl);
 			// BaseUrl is reassigned on every call and stays until the next GetAddress.
 			// ValidateServerConnection therefore probes whichever server was used last.
 			_Client.BaseUrl = new Uri(baseUrl);

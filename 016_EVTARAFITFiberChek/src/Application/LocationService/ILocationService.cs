@@ -1,4 +1,5 @@
 using EVTARA.FIT.Zalronex;
+using System;
 
 namespace EVTARA.FIT.FiberChek.Application.LocationService
 {

@@ -11,12 +11,13 @@ using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.USBPowerMeter;
 using System.Collections.Generic;
-using EVTARA.FIT.Applications.Device;
 using System.Collections.ObjectModel;
 using SCF = EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Automation.OPM;
+using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM {
     /// <summary>

@@ -4,7 +4,6 @@ using EVTARA.FIT.Devices;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.FiberChek.Profiles;
 
-using System.Ext;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

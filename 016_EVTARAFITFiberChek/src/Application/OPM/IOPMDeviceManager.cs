@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Ext;
 using cat = EVTARA.FIT.Applications.Commanding;
 using logging = EVTARA.FIT.Logging;
 using profiles = EVTARA.FIT.FiberChek.Profiles;

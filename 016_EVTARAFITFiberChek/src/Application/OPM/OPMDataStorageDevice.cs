@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using EVTARA.FIT.FiberChek.Application.Import;
-using EVTARA.FIT.FiberChek.Device.Power;
 using EVTARA.FIT.USBPowerMeter;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM

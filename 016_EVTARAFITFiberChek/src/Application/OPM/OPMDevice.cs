@@ -170,13 +170,13 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             //monitor OPM Device properties
             PropertyBinder bind = new PropertyBinder(_isUnlocked,
                 "Value", _device, "IsUnlocked", PropertyBinderMode.Source);
-            Utils.KeepAliveRefs.Add(this, bind);
+            EVTARA.FIT.Applications.Utils.KeepAliveRefs.Add(this, bind);
             bind = new PropertyBinder(_isAutoWavelength, "Value", _device, "AutoWavelengthMode", PropertyBinderMode.Source);
-            Utils.KeepAliveRefs.Add(this, bind);
+            EVTARA.FIT.Applications.Utils.KeepAliveRefs.Add(this, bind);
             bind = new PropertyBinder(_wavelength, "Value", _device, "Wavelength", PropertyBinderMode.Source);
-            Utils.KeepAliveRefs.Add(this, bind);
+            EVTARA.FIT.Applications.Utils.KeepAliveRefs.Add(this, bind);
             bind = new PropertyBinder(_threshold, "Value", _device, "Threshold", PropertyBinderMode.Source);
-            Utils.KeepAliveRefs.Add(this, bind);
+            EVTARA.FIT.Applications.Utils.KeepAliveRefs.Add(this, bind);
 
             _readingsTimer = new System.Timers.Timer();
             _readingsTimer.Interval = _readingInterval.Value * 1000;

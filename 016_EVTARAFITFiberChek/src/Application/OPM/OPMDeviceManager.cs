@@ -77,7 +77,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
         public OPMDeviceManager(USBPowerMeter.IOPMDevHostDiscovery deviceDiscovery, IUnityContainer container,
             IEventScope eventScope, IMessageBoxService msgBoxSvc, ILoggerFactory loggerFactory)
         {
-            Utils.ReferenceCounter.AddReference(this);
+            EVTARA.FIT.Applications.Utils.ReferenceCounter.AddReference(this);
 
             if (Logger == null)
             {
@@ -124,7 +124,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
                 };
             // No field of this class holds the notifier. Registering it against this manager ties
             // its lifetime to the manager's.
-            Utils.KeepAliveRefs.Add(this, _setSelectedOpmCanExecuteNotifier);
+            EVTARA.FIT.Applications.Utils.KeepAliveRefs.Add(this, _setSelectedOpmCanExecuteNotifier);
 
             //Start Discovering OPM Devices
             _deviceDiscovery = deviceDiscovery;

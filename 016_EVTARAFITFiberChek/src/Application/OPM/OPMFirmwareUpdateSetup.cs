@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Threading;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.Applications.Mvvm;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.FiberChek.Application.Firmware;
 using EVTARA.FIT.FiberChek.Application.OPM;
-using EVTARA.FIT.FiberChek.Core.Firmware;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Logging.Handlers;
-using EVTARA.FIT.FiberChek.Services.Application;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.Applications.Events;
 

@@ -10,7 +10,6 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Devices.Firmware;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.FiberChek.Application.Firmware;
-using EVTARA.FIT.Devices.FiberChek;
 using EVTARA.FIT.Devices;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM

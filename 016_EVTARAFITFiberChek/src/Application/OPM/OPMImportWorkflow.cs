@@ -12,8 +12,6 @@ using System.Threading;
 using System.Collections.ObjectModel;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
-using EVTARA.FIT.FiberChek.Device.ENI;
-using EVTARA.FIT.FiberChek.Device.EVTARADevice;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Reports;
@@ -22,7 +20,6 @@ using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.USBPowerMeter;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Applications;
-using EVTARA.FIT.FiberChek.Device.Power;
 using EVTARA.FIT.Analytics;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM

@@ -40,7 +40,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
 
         public OPMModule(IUnityContainer container)
         {
-            Utils.ReferenceCounter.AddReference(this);
+            EVTARA.FIT.Applications.Utils.ReferenceCounter.AddReference(this);
             _container = container;
 
             _isActive = new ObservableProperty<bool>(this, "IsActive", NotifyPropertyChanged, null, true);

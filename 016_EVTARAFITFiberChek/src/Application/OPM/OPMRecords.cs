@@ -9,7 +9,6 @@ using EVTARA.FIT.SST;
 using EVTARA.FIT.USBPowerMeter;
 using System;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
-using EVTARA.FIT.FiberChek.Device.Power;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 
 namespace EVTARA.FIT.FiberChek.Application.OPM

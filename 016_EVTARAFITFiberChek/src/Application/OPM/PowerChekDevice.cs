@@ -5,7 +5,6 @@ using System.ComponentModel;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Applications.Mvvm;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.Devices;
 using EVTARA.FIT.DotNetCommons;
@@ -13,10 +12,6 @@ using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.USBPowerMeter;
 using System.Threading;
-using EVTARA.FIT.USBPowerMeter.CommandProcessing;
-using EVTARA.FIT.USBPowerMeter.Devices;
-using EVTARA.FIT.Communication.MSN;
-using EVTARA.FIT.Communication.MSN.Channels;
 
 
 namespace EVTARA.FIT.FiberChek.Application.OPM

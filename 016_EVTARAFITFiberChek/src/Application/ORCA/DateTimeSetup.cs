@@ -4,16 +4,11 @@ using EVTARA.FIT.Analytics;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Applications.Logging;
-using EVTARA.FIT.Applications.Properties;
-using EVTARA.FIT.Applications.Resources;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Logging;
 using Microsoft.Practices.Unity;
-using EVTARA.FIT.Applications.Utilities;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Communication;
-using ENIDevices;
 
 namespace EVTARA.FIT.FiberChek.Application.ORCA
 {

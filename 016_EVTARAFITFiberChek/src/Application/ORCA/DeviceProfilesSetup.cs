@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Application.Events;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.Application.ENI;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Communication.USB;
 using Microsoft.Practices.Unity;
 using System.Device.Location;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Automation;
 using System.ComponentModel;
 using EVTARA.FIT.FiberChek.Microscopes;
+using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
 
 namespace EVTARA.FIT.FiberChek.Application.ORCA
 {

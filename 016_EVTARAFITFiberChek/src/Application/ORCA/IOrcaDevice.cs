@@ -9,7 +9,6 @@ using EVTARA.FIT.FiberChek.Database;
 using Graphix = EVTARA.FIT.FiberChek.Graphix;
 using Microscopes = EVTARA.FIT.FiberChek.Microscopes;
 using Globalization = System.Globalization;
-using System.Ext;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -29,7 +28,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 		string DisplayName { get; }
 
 		SCFDeviceType DeviceType { get; }
-		Devices.DeviceFamily DeviceFamily { get; }
+		EVTARA.FIT.Devices.DeviceFamily DeviceFamily { get; }
 		/// <summary>
 		/// A unit of this family with no display of its own.
 		/// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Ext;
 using Globalization = System.Globalization;
 using cat = EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.DotNetCommons;

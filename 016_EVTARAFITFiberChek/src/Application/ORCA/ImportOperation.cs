@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EVTARA.FIT.DotNetCommons.General;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Application.Import;
 using EVTARA.FIT.SmartClassFiber;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Application.Inspection;
 
 namespace EVTARA.FIT.FiberChek.Application.ORCA {
     /// <summary>

@@ -3,10 +3,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
     using EVTARA.FIT.DotNetCommons;
     using EVTARA.FIT.DotNetCommons.Collections;
     using EVTARA.FIT.DotNetCommons.Threading;
-    using EVTARA.FIT.Releases;
     using EVTARA.FIT.Logging;
     using EVTARA.FIT.FiberChek.Automation;
-    using EVTARA.FIT.FiberChek.Automation.Devices;
     using EVTARA.FIT.USBPowerMeter;
     using EVTARA.FIT.Applications;
     using EVTARA.FIT.Applications.Events;
@@ -15,7 +13,6 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
     using EVTARA.FIT.FiberChek.Application.Devices;
     using EVTARA.FIT.FiberChek.Application.OPM;
     using EVTARA.FIT.FiberChek.Microscopes;
-    using EVTARA.FIT.Graphix;
     using EVTARA.FIT.SmartClassFiber;
     using EVTARA.FIT.SmartClassFiber.Firmware;
     using Microsoft.Practices.Unity;

@@ -1,5 +1,4 @@
 using System;
-using EVTARA.FIT.FiberChek.Devices.ORCA;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications;

@@ -17,8 +17,6 @@ using Microsoft.Practices.Unity;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Communication.StateMachines;
-using EVTARA.FIT.Communication.StateMachines.SimpleStates;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
@@ -42,11 +40,10 @@ using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Measurement;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Mergers;
 using EVTARA.FIT.FiberChek.Properties;
 using EVTARA.FIT.FiberChek.Reporting;
 using EVTARA.FIT.FiberChek.Reports;
-using EVTARA.FIT.FiberChek.SmartFiber;
+using OverallResult = EVTARA.FIT.FiberChek.Inspection.OverallResult;
 
 namespace EVTARA.FIT.FiberChek.Application.ORCA
 {

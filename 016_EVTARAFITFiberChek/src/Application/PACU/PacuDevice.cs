@@ -4,7 +4,6 @@ using EVTARA.FIT.Devices;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.Communication;
 using EVTARA.FIT.FiberChek.Application.ORCA;
-using EVTARA.FIT.SmartClassFiber.SCFInterface;
 
 namespace EVTARA.FIT.FiberChek.Application.PACU
 {

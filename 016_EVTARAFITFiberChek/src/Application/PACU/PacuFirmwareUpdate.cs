@@ -6,7 +6,6 @@ using EVTARA.FIT.Logging;
 using System.Threading;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
-using EVTARA.FIT.FiberChek.Devices.Pacu;
 using System.Collections.Generic;
 using EVTARA.FIT.Analytics;
 

@@ -4,7 +4,6 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.FiberChek.Application.Setup;
-using EVTARA.FIT.Communication.Events;
 using Microsoft.Practices.Prism.Regions;
 
 namespace EVTARA.FIT.FiberChek.Application.PACU

@@ -6,7 +6,6 @@ using EVTARA.FIT.Logging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Analytics;
-using EVTARA.FIT.DotNetCommons.Sockets;
 using System.Collections.Generic;
 
 namespace EVTARA.FIT.FiberChek.Application.PACU

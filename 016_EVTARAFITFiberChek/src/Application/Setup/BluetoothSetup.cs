@@ -22,6 +22,7 @@ using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.USBPowerMeter;
+using BluetoothStream = EVTARA.FIT.Communication.Streams.BluetoothStream;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
 {

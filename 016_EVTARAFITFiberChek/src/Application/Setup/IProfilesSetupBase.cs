@@ -13,8 +13,8 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 		/// <summary>
 		/// Moves profiles between available and chosen lists.
 		/// </summary>
-		ILeftRightChooser<Profiles.InspectionProfile> Chooser { get; }
-		Profiles.InspectionProfile SelectedProfile { get; }
+		ILeftRightChooser<EVTARA.FIT.FiberChek.Profiles.InspectionProfile> Chooser { get; }
+		EVTARA.FIT.FiberChek.Profiles.InspectionProfile SelectedProfile { get; }
 
 		cat.ICATCommand NewProfile { get; }
 		cat.ICATCommand DuplicateProfile { get; }

@@ -1,5 +1,4 @@
 using EVTARA.FIT.FiberChek.Profiles;
-using EVTARA.FIT.FiberChek.Users;
 using NEW = EVTARA.FIT.FiberChek.NEW;
 using strataSync = EVTARA.FIT.FiberChek.Application.StrataSync;
 

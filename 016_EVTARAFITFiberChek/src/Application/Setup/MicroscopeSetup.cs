@@ -8,7 +8,6 @@ using EVTARA.FIT.Applications.Utils;
 using EVTARA.FIT.FiberChek.Automation.Inspection;
 using EVTARA.FIT.Analytics;
 
-using KeyEventHandlerTS = XmlObjectMapping.TreeSettings.KeyEventHandler;
 using ITreeSettingsNode = XmlObjectMapping.TreeSettings.ITreeSettingsNode;
 
 

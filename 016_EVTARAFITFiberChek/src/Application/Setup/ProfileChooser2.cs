@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using FiberChekPro.Properties;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.Applications;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 

@@ -6,7 +6,6 @@ using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Applications.Utils;
-using EVTARA.FIT.Applications.Validators;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.FiberChek.Microscopes;

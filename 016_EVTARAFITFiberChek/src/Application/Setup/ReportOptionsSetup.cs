@@ -9,25 +9,24 @@ using EVTARA.FIT.FiberChek.Automation.Inspection;
 
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
-using EVTARA.FIT.Applications.Controls;
 using EVTARA.FIT.Applications.Setup;
 
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.SSTLibrary.FileExchange;
 
 using EVTARA.FIT.FiberChek.NEW;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 
-using EVTARA.FIT.FiberChek.Services;
 
 using EVTARA.FIT.FiberChek.Database;
 
 using XmlObjectMapping.TreeSettings;
 
 using Automation = EVTARA.FIT.FiberChek.Automation;
+using ReportDisplay = EVTARA.FIT.FiberChek.NEW.Settings.ReportDisplay;
+using ReportingMethod = EVTARA.FIT.FiberChek.NEW.Settings.ReportingMethod;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
 {

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ENI.Licensing;
-using EVTARA.FIT.Applications.Licensing;
 using EVTARA.FIT.Applications.Setup;
 
 using XmlObjectMapping.TreeSettings;

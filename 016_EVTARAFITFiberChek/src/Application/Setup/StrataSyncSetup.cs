@@ -151,7 +151,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 {
                     try
                     {
-                        var httpWebRequest = (HttpWebRequest)WebRequest.Create("http://quotes.example/cmdline?cmd=request-ss-quote");
+                        var httpWebRequest = (HttpWebRequest)WebRequest.Create(FCProEnvironment.GetString("QuoteServiceUrl") ?? "http://quotes.example/cmdline?cmd=request-ss-quote");
                         httpWebRequest.Method = "POST";
                         httpWebRequest.ContentType = "text/plain; charset=utf-8";
                         // Ten-second limit per request; a timeout lands in the catch and ends up

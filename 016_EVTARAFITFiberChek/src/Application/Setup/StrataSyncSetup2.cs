@@ -10,7 +10,6 @@ using EVTARA.FIT.Applications.Setup;
 using Newtonsoft.Json;
 using System.Net;
 using System.IO;
-using ENI.Devices;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
@@ -200,7 +199,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
             EVTARA.FIT.Applications.Notification busy = _noteSvc.PostBusyItem("StrataSyncSetup.RequestQuote");
             try
             {
-                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create("http://quotes.example/cmdline?cmd=request-ss-quote");
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(FCProEnvironment.GetString("QuoteServiceUrl") ?? "http://quotes.example/cmdline?cmd=request-ss-quote");
                 request.Method = "POST";
                 request.ContentType = "text/plain; charset=utf-8";
                 request.KeepAlive = false;

@@ -5,7 +5,6 @@ using System.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Utils;
-using EVTARA.FIT.Common;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.Logging;

@@ -1,6 +1,4 @@
 using EVTARA.FIT.FiberChek.NEW.Settings;
-using EVTARA.FIT.FiberChek.UnitOfMeasure;
-using EVTARA.FIT.FiberChekProCore;
 using System;
 using System.ComponentModel;
 
@@ -9,31 +7,12 @@ using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Dispatcher;
 using EVTARA.FIT.Logging;
 using XmlObjectMapping.TreeSettings;
-using EVTARA.FIT.Applications.Workflow;
-using EVTARA.FIT.Applications.Licensing;
 using EVTARA.FIT.Applications.Setup;
 
 namespace EVTARA.FIT.FiberChek.Application.Setup
 {
-    public enum NumberType
-    {
-        Integer,
-        Decimal
-    }
-
-    /// <summary>
-    /// Chooses which value means "not set". Zero means 0. Infinity means MaxValue or the type's
-    /// maximum.
-    /// </summary>
-    public enum DefaultValueType
-    {
-        Infinity,
-        Zero
-    }
-
     /// <summary>
     /// One pass/fail criterion shown as "FirstText Value SecondText". It shows as empty while the
     /// value is still the default.

@@ -1,4 +1,3 @@
-using FCProCore;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.SST;
 using log4net;
@@ -339,7 +338,7 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             }
             // Timestamp may be stored as a string (Unix time or a parseable date) or as a date;
             // both forms are written with their UTC offset.
-            if (parsedMetadata.GetPropertyType("Timestamp") == SSTType.eSTRING)
+            if (parsedMetadata.GetPropertyType("Timestamp") == SSTType.String)
             {
                 if (parsedMetadata.CanGetString("Timestamp"))
                 {

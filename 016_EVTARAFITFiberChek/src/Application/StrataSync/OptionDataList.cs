@@ -1,4 +1,3 @@
-using FCProCore;
 using EVTARA.FIT.SST;
 using System;
 using System.Collections.Generic;
@@ -14,6 +13,7 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
     /// </summary>
     public class OptionDataList
     {
+        private static readonly EVTARA.FIT.Logging.ILogger Logger = EVTARA.FIT.Logging.LoggingService.GetLogger(typeof(OptionDataList));
         private List<OptionData> _optionDataList;
         private String _strataSyncFolder;
 

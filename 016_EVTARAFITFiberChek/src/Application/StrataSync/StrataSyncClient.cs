@@ -4,7 +4,6 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
     using EVTARA.FIT.FiberChek.Database;
     using EVTARA.FIT.Logging;
     using EVTARA.FIT.SST;
-    using EVTARA.FIT.SSTLibrary;
     using Microsoft.Practices.Unity;
     using System;
     using System.IO;

@@ -9,7 +9,6 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.FiberChek.AutomationAbstractions.Ordering;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 

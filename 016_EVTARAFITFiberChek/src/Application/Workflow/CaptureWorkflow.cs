@@ -26,6 +26,7 @@ using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Utils;
 using EVTARA.FIT.Analytics;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow
 {

@@ -9,7 +9,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
     /// Default naming for multi-fiber tests: the fiber ID name, then the field separator, then the
     /// 1-based fiber number padded with zeros.
     /// </summary>
-    public class DefaultMultiFiberTestConfig : IMultiFiberTestConfiguration
+    public class DefaultMultiFiberTestConfig : IMultiFiberTestConfiguration, Automation.Inspection.IMultiFiberTestConfiguration
     {
         private IUserInfoStore _userInfoStore;
 

@@ -25,17 +25,16 @@ using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
-using EVTARA.FIT.FiberChek.Measuring;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Reports;
 using EVTARA.FIT.Logging;
-using EVTARA.FIT.Messaging;
 using EVTARA.FIT.SmartClassFiber;
 using EVTARA.FIT.SST;
 using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using OverallResult = EVTARA.FIT.FiberChek.Inspection.OverallResult;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow
 {

@@ -18,11 +18,8 @@ using EVTARA.FIT.FiberChek.Application.Jobs;
 using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.FiberChek.BT;
-using EVTARA.FIT.FiberChek.Card;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Detection;
 using EVTARA.FIT.FiberChek.Evaluation;
-using EVTARA.FIT.FiberChek.Evaluation.Mask;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
@@ -31,7 +28,6 @@ using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.Reports;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.SST;
-using EVTARA.FIT.TestData.ENI;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow
 {

@@ -5,7 +5,6 @@ using System.Text;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Commanding;
-using EVTARA.FIT.Applications.Navigation;
 using EVTARA.FIT.DotNetCommons;
 
 using EVTARA.FIT.FiberChek.Automation;
@@ -14,8 +13,6 @@ using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Automation.Inspection;
 using EVTARA.FIT.FiberChek.Application.Workflow;
-using EVTARA.FIT.FiberChek.Application.Calibrations;
-using EVTARA.FIT.FiberChek.Application.ReportConfig;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using Microsoft.Practices.Prism.ViewModel;
 

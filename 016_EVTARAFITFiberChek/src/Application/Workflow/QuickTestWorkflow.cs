@@ -11,12 +11,10 @@ using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
-using EVTARA.FIT.FiberChek.Application.Configuration;
 using EVTARA.FIT.FiberChek.Application.CustomerAnalytics;
 using EVTARA.FIT.FiberChek.Application.Inspection;
 using EVTARA.FIT.FiberChek.Application.LocationService;
 using EVTARA.FIT.FiberChek.Application.OPM;
-using EVTARA.FIT.FiberChek.Application.Prism.Extension;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.FiberChek.Database;
@@ -36,6 +34,9 @@ using EVTARA.FIT.SST;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
 using DevFamily = EVTARA.FIT.Devices.DeviceFamily;
+using OverallResult = EVTARA.FIT.FiberChek.Inspection.OverallResult;
+using IMicroscope = EVTARA.FIT.FiberChek.Microscopes.IMicroscope;
+using ExtensionMethods = EVTARA.FIT.Applications.ExtensionMethods;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow
 {
@@ -1980,7 +1981,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 if (df == DevFamily.FFP_UDCU || df == DevFamily.IFOV_FFP)
                 {                    
                     // Send a command to the FFP that the magnification has changed.
-                    var captMode = (_curSCFMic.Magnification == MagnificationType.Magnification_200X) 
+                    var captMode = (_curSCFMic.Magnification == MagnificationType.Low) 
                         ? StillImageCaptureType.RAW_IFOV400_MEASUREMENT : 
                           StillImageCaptureType.RAW_MEASUREMENT;
 
@@ -1999,7 +2000,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 {
                     if (IsFreezeMode)
                     {
-                        var captMode = (_curSCFMic.Magnification == MagnificationType.Magnification_200X) ? 
+                        var captMode = (_curSCFMic.Magnification == MagnificationType.Low) ? 
                             StillImageCaptureType.RAW_IFOV400_MEASUREMENT : 
                             StillImageCaptureType.RAW_MEASUREMENT;
 
@@ -2118,7 +2119,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     if (IsFreezeMode)
                     {
                         var captMode = 
-                            (_curSCFMic.Magnification == MagnificationType.Magnification_200X) ? 
+                            (_curSCFMic.Magnification == MagnificationType.Low) ? 
                             StillImageCaptureType.RAW_IFOV400_MEASUREMENT : 
                             StillImageCaptureType.RAW_MEASUREMENT;
 

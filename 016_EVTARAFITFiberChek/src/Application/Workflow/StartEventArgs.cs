@@ -1,5 +1,4 @@
 using System;
-using EVTARA.FIT.FiberChek.AutomationAbstractions.Order;
 
 namespace EVTARA.FIT.FiberChek.Application.Workflow {
 	/// <summary>

@@ -14,7 +14,6 @@ using EVTARA.FIT.FiberChek.Evaluation;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
-using EVTARA.FIT.Applications.IoC;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.BT;
 using Microsoft.Practices.Prism.UnityExtensions;

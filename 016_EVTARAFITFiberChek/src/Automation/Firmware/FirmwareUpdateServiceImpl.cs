@@ -21,6 +21,8 @@ using Microsoft.Practices.Unity;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Applications.Setup;
 using System.ComponentModel;
+using EVTARA.FIT.FiberChek.Application.Setup;
+using IMicroscope = EVTARA.FIT.FiberChek.Automation.Inspection.IMicroscope;
 
 namespace EVTARA.FIT.FiberChek.Automation.Firmware
 {

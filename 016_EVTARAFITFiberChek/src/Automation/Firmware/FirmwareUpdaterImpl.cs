@@ -10,8 +10,6 @@ using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.FiberChek.Application.Firmware;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.FiberChek.Common;
-using EVTARA.FIT.FiberChek.Configuration;
 
 
 namespace EVTARA.FIT.FiberChek.Automation.Firmware

@@ -1,28 +1,16 @@
 using System;
 using EVTARA.FIT.DotNetCommons;
-using EVTARA.FIT.DotNetCommons.Metadata;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Fiber;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Common.Widget;
-using EVTARA.FIT.FiberChek.FileIO;
-using EVTARA.FIT.FiberChek.Metrics;
-using EVTARA.FIT.FiberChek.MPCCommon;
-using EVTARA.FIT.FiberChek.KeyLocator;
-using EVTARA.FIT.FiberChek.PassFailCheck;
 using System.IO;
-using EVTARA.FIT.FiberChek.Automation.Metrics;
-using EVTARA.FIT.FiberChek.Automation.Metrics2;
 using Microsoft.Practices.Unity;
-using EVTARA.FIT.FiberChek.Automation2;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Application;
-using SystemHelper = EVTARA.FIT.FiberChek.Helpers.SystemHelper;
 
 namespace EVTARA.FIT.FiberChek.Automation.Inspection
 {
@@ -122,7 +110,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
             FCProImage imageToSave = null;
             switch (magnification)
             {
-                case Automation2.Magnification.LowMag:
+                case Magnification.Low:
                     // Scratch view exists only at high magnification.
                     if (scratchView)
                         throw new ArgumentException(@"The inspection result does not have a Low Magnification ScratchView image.");
@@ -131,7 +119,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
                         imageToSave = Source.LowMagResult.Image;
                     }
                     break;
-                case Automation2.Magnification.HighMag:
+                case Magnification.High:
                     if (Source.HighMagResult != null)
                     {
                         if (scratchView)

@@ -4,8 +4,6 @@ using System.Text;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.FiberChek.Graphix;
-using EVTARA.FIT.FiberChek.Inspections;
-using EVTARA.FIT.FiberChek.Inspections.Support;
 using MagType = EVTARA.FIT.FiberChek.MagnificationType;
 using System.Drawing;
 using EVTARA.FIT.FiberChek.Automation.Remoting;
@@ -142,7 +140,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
         {
             if (FocusMotorEvent != null)
             {
-                FocusMotorEventType type = e.EventType;
+                FocusMotorEventType type = (FocusMotorEventType)e.EventType;
                 // Maps device error codes to automation status values; every unlisted code is
                 // reported as afsCanceled.
                 var status = ((e.ErrorCode == ErrorCode.Success) ? AutoFocusStatus.afsSucceeded :

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Automation.Adapters;
 using EVTARA.FIT.FiberChek.Automation.Remoting;
 using Microsoft.Practices.Unity;
 using EVTARA.FIT.FiberChek.Application.ORCA;

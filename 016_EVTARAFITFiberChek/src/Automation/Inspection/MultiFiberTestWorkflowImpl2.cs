@@ -12,7 +12,6 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Measurement;
-using EVTARA.FIT.FiberChek.Automation.Reporting;
 
 namespace EVTARA.FIT.FiberChek.Automation.Inspection
 {

@@ -21,7 +21,6 @@ using Newtonsoft.Json;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.Automation.Remoting;
-using EVTARA.FIT.FiberChek.Common;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Measurement;

@@ -19,6 +19,11 @@ using EVTARA.FIT.Logging;
 using Microsoft.Practices.Unity;
 using System.Windows.Threading;
 using System.IO;
+using EVTARA.FIT.FiberChek.Application.Setup;
+using IInspectionModule = EVTARA.FIT.FiberChek.Automation.Inspection.IInspectionModule;
+using ITestWorkflow = EVTARA.FIT.FiberChek.Automation.Inspection.ITestWorkflow;
+using IOPMModule = EVTARA.FIT.FiberChek.Automation.OPM.IOPMModule;
+using IMicroscope = EVTARA.FIT.FiberChek.NEW.Settings.IMicroscope;
 
 namespace EVTARA.FIT.FiberChek.Automation.Legacy
 {
@@ -518,7 +523,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
             // In Live or Freeze the workflow is asked to go live before the magnification is set,
             // so the change applies to the live camera image. In any other state the magnification
             // is set directly.
-            if (_testWorkflow.State == TestWorkflowState.Live || _testWorkflow.State == TestWorkflowState.Freeze)
+            if (_testWorkflow.State == TestWorkflowState.Live || _testWorkflow.State == TestWorkflowState.Frozen)
                 _testWorkflow.GoLive();  // this call is supposed to do nothing in the current state, delaying the magnification change until camera is Live
             _inspModule.LiveImageControls.SetMagnification(mag);
         }
@@ -530,7 +535,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
 
             // Inspected images only count as available once the workflow has left the Live and
             // Freeze states. While the camera is live or frozen this always reports false.
-            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Freeze)
+            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Frozen)
                 return false;
 
             var iic = _inspModule.InspectedImageControls;
@@ -566,7 +571,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
                 return Invoke(GetInspectionImage);
 
             // spec: Return InspectionImage.NoImage (-1) when state is not freeze. didn't implement Links since it requires extra effort to map to old object model
-            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Freeze)
+            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Frozen)
                 return (InspectionImage)(-1);
 
             // Outside Live and Freeze the inspected image is reported from its magnification and
@@ -591,7 +596,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
             }
 
             // spec: setting to an unset value does nothing
-            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Freeze)
+            if (_inspModule.TestWorkflow.State == TestWorkflowState.Live || _inspModule.TestWorkflow.State == TestWorkflowState.Frozen)
                 return;
 
             switch (value)

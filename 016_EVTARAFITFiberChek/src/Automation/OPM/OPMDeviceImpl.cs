@@ -58,7 +58,7 @@ namespace EVTARA.FIT.FiberChek.Automation.OPM
 
         public OPMDeviceType DeviceType
         {
-            get { return Source.DeviceType; }
+            get { return (OPMDeviceType)Source.DeviceType; }
         }
 
         public IOPMDeviceConfiguration GetConfig()

@@ -351,7 +351,7 @@ namespace EVTARA.FIT.FiberChek.Automation.OPM
                 // With no selected meter the call is only recorded and nothing changes. The new
                 // units show up through the binding, not from this setter.
                 if (_currentDevice != null)
-                    _currentDevice.Source.SetUnits.ExecuteNow(value);
+                    _currentDevice.Source.SetUnits.ExecuteNow((PowerUnits)value);
             }
         }
 

@@ -1,11 +1,7 @@
 using System.Xml.Linq;
 using XmlObjectMapping;
 using XmlObjectMapping.TreeSettings;
-using EVTARA.FIT.FiberChek.Common;
 using EVTARA.FIT.FiberChek.Microscopes;
-using EVTARA.FIT.FiberChek.Meters;
-using EVTARA.FIT.FiberChek.CameraControls;
-using EVTARA.FIT.Common.OPM.Common;
 
 namespace EVTARA.FIT.FiberChek.NEW.Settings
 {

@@ -5,7 +5,7 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
     /// <summary>
     /// Report generation and archive options.
     /// </summary>
-    public interface IReporting : INotifySettingChanged, ITreeSettingsNode
+    public interface IReporting : INotifySettingChanged, ITreeSettingsNode, System.ComponentModel.INotifyPropertyChanged
     {
         ReportLayout Layout { get; set; }
 

@@ -7,6 +7,8 @@ using EVTARA.FIT.FiberChek.Application.Setup;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.Microscopes;
 using Microsoft.Practices.Unity;
+using EVTARA.FIT.Applications.Events;
+using EVTARA.FIT.FiberChek.Application.ORCA;
 
 namespace EVTARA.FIT.FiberChek.Application.VideoMicroscope.Setup
 {

@@ -1,0 +1,12 @@
+using EVTARA.FIT.Applications;
+using EVTARA.FIT.Applications.Setup;
+
+namespace EVTARA.FIT.FiberChek.Application.ENI
+{
+    /// <summary>
+    /// The PON power meter application module of an ENI platform.
+    /// </summary>
+    public interface IPONModule : IModule, ISetupProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace EVTARA.FIT.FiberChek.Application
+{
+    /// <summary>
+    /// Placeholder model, see <see cref="DummyModel"/>.
+    /// </summary>
+    public interface IDummyModel
+    {
+    }
+}
