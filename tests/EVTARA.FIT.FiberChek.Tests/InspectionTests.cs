@@ -3,6 +3,7 @@ using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.SST.FFOS;
 using Xunit;
 
 namespace EVTARA.FIT.FiberChek.Tests
@@ -44,6 +45,24 @@ namespace EVTARA.FIT.FiberChek.Tests
             Assert.Equal(150, result.HighMagResult.RawResult.XGlassCenterPix, 0);
             Assert.Equal(60, result.HighMagResult.RawResult.HoleDiameter, 0); // 120 pixels of 0.5 um
             Assert.True(result.CombinedEvaluation.PassesAll);
+        }
+
+        [Fact]
+        public void InspectionResultGraphReadsBackFromFastSerialisation()
+        {
+            CombinedInspectionResult result = Inspect(CoreDatabaseTests.NewDataFolder());
+            result.Comments = "scratch at 3 o'clock";
+            var stream = new MemoryStream();
+            result.FASTSerialize(new BinaryWriterEx(stream));
+            stream.Position = 0;
+
+            var copy = new CombinedInspectionResult(new BinaryReaderEx(stream));
+
+            Assert.Equal(stream.Length, stream.Position);
+            Assert.Equal(result.InspectionCode, copy.InspectionCode);
+            Assert.Equal(result.Comments, copy.Comments);
+            Assert.Equal(result.HighMagResult.RawResult.HoleDiameter, copy.HighMagResult.RawResult.HoleDiameter);
+            Assert.Equal(result.CombinedEvaluation.PassesAll, copy.CombinedEvaluation.PassesAll);
         }
     }
 }
