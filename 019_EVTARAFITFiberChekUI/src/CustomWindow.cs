@@ -568,7 +568,7 @@ namespace EVTARA.FIT.FiberChek.UI
             // by the title bar handler.
             _lastActivateTime = DateTime.Now;
 
-            var app = Application.Current as App;
+            var app = System.Windows.Application.Current as App;
             if (app != null)
             {
                 app.OnWindowActivated(this);

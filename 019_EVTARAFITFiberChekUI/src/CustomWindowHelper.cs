@@ -286,7 +286,7 @@ namespace EVTARA.FIT.FiberChek.UI
             {
                 // notify our converter that it should use the defualt WindowStartupLocation when the main 
                 // window reopens
-                IsMainWindowClosing = Application.Current.MainWindow == win;
+                IsMainWindowClosing = System.Windows.Application.Current.MainWindow == win;
                 win.Close();
             }
         }

@@ -53,13 +53,17 @@ using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.FiberChek.Application.Setup;
+using EVTARA.FIT.FiberChek.Application.Settings;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Automation;
 using EVTARA.FIT.FiberChek.BT;
 using EVTARA.FIT.FiberChek.Database;
-using EVTARA.FIT.FiberChek.Diagnostics;
+using FieldSeparator = EVTARA.FIT.FiberChek.Database.FieldSeparator;
+using BuildType = EVTARA.FIT.FiberChek.Diagnostics.BuildType;
+using FCProAppInfo = EVTARA.FIT.FiberChek.Diagnostics.FCProAppInfo;
 using EVTARA.FIT.FiberChek.Microscopes;
+using EVTARA.FIT.FiberChek.Services;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.FiberChek.UI.BT;
 using EVTARA.FIT.FiberChek.UI.Connectors;
@@ -627,10 +631,10 @@ namespace EVTARA.FIT.FiberChek.UI
 			if (FCProEnvironment.IsAutomationHosted)
 			{
 				if (FCProEnvironment.GetBool("IsCOMHosted"))
-					AutomationSession.StartMode = AutomationStartMode.COMHosted;
+					AutomationSession.StartMode = AutomationStartMode.LegacyCOM;
 
 				if (AutomationSession.StartMode == AutomationStartMode.Unknown)
-					AutomationSession.StartMode = AutomationStartMode.StandaloneHosted;
+					AutomationSession.StartMode = AutomationStartMode.Standalone;
 
 				if(AutomationSession.LocalAppType == AppType.Unknown)
 					AutomationSession.LocalAppType = AutomationUstats.GetLocalAppType();
@@ -875,6 +879,8 @@ namespace EVTARA.FIT.FiberChek.UI
 			Container.RegisterType<IJobChooserView, ChooseJobDialog>(new TransientLifetimeManager());
 			Container.RegisterType<IStrataSyncLoginView, StrataSync.StrataSyncLoginViewImpl>(new TransientLifetimeManager());
 			Container.RegisterType<IQuoteRequestView, StrataSync.QuoteRequestDialog>(new TransientLifetimeManager());
+			Container.RegisterInstance<IAccessTokenStore>(new WindowsAccessTokenStore("StrataSyncTokenStore"));
+			Container.RegisterType<IStrataSyncManager2, StrataSyncManager2>(new ContainerControlledLifetimeManager());
 			#endregion // Other stuff	
 
 			
@@ -1332,7 +1338,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			var currentCulture = Thread.CurrentThread.CurrentUICulture;
 			var bestMatch = uiCis.FindClosestMatch(currentCulture);
 			if (bestMatch == null)
-				bestMatch = new CultureInfo("en-US");
+				bestMatch = new CultureInfoEx("en-US");
 
 			// On the PC, this corresponds to the value sent to the driver as country code on device handshake
 			Container.Resolve<IRuntimePropertyScope>().SetProperty(currentCulture, "PCDefault");

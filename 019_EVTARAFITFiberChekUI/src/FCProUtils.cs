@@ -100,7 +100,7 @@ namespace EVTARA.FIT.FiberChek.UI
             return (FrameColor)d.GetValue(FrameColorProperty);
         }
 
-        public static void SetFrameColor(DependencyObject d, FrameColor value)
+        public static void SetFrameColor(this DependencyObject d, FrameColor value)
         {
             d.SetValue(FrameColorProperty, value);
         }

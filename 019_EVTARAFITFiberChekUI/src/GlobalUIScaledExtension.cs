@@ -30,9 +30,9 @@ namespace EVTARA.FIT.FiberChek.UI
             {
                 scaleResource = fe.TryFindResource("GlobalUIScaling");
             }
-            if (scaleResource == null && Application.Current != null)
+            if (scaleResource == null && System.Windows.Application.Current != null)
             {
-                scaleResource = Application.Current.TryFindResource("GlobalUIScaling");
+                scaleResource = System.Windows.Application.Current.TryFindResource("GlobalUIScaling");
             }
             if (scaleResource != null && scaleResource is double)
             {

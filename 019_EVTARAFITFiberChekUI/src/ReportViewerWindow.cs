@@ -152,7 +152,7 @@ namespace EVTARA.FIT.FiberChek.UI
 				else if (this.format == ReportFormat.PDF && Path.GetExtension(sfd.FileName).ToLower() == ".html")
 				{
 					// Cannot save as html with embedded html!
-					(Application.Current as IMessageBoxService).Show(TranslationTables.Lookup("CannotSaveHTMLError"), "",
+					(System.Windows.Application.Current as IMessageBoxService).Show(TranslationTables.Lookup("CannotSaveHTMLError"), "",
 						MessageBoxResponse.Yes, MessageBoxType.ExclamationMark);
 				}
 				else // Do Copy
@@ -200,7 +200,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			}
 			catch(Exception exc)
 			{
-				(Application.Current as IMessageBoxService).Show(TranslationTables.Lookup("CannotPrintError"), "",
+				(System.Windows.Application.Current as IMessageBoxService).Show(TranslationTables.Lookup("CannotPrintError"), "",
 						MessageBoxResponse.Yes, MessageBoxType.ExclamationMark);
 				// Any failure is reported to the user and logged, so a print error never closes
 				// the window.

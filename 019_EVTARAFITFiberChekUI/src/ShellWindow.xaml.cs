@@ -32,7 +32,8 @@ using EVTARA.FIT.FiberChek.Application.OPM.Diagnostics;
 using EVTARA.FIT.FiberChek.Application.PACU;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Automation;
-using EVTARA.FIT.FiberChek.Diagnostics;
+using TabView = EVTARA.FIT.FiberChek.Application.TabView;
+using FCProAppInfo = EVTARA.FIT.FiberChek.Diagnostics.FCProAppInfo;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.NEW.Settings;
@@ -107,39 +108,39 @@ namespace EVTARA.FIT.FiberChek.UI
 			if (appModel.IsBootupComplete)
 				OnBootCompleted();
 			else
-				bootupCompletedToken = eventSvc.Root.GetEvent(EventIDs.Application.App_BootupComplete).AddHandler(OnBootCompleted);
+				bootupCompletedToken = eventSvc.Root.GetEvent(EventIDs.Application.BootupCompleted).AddHandler(OnBootCompleted);
 
             _handlerTokens = new List<IAddHandlerToken>();
             // Inspection start/stop/new "go live"
-            IAddHandlerToken token = eventSvc.GetEvent<ISetupGroup>(EventIDs.Window.OpenSoftwareSetup).AddHandler(OnSoftwareSetupOpened);
+            IAddHandlerToken token = eventSvc.GetEvent<ISetupGroup>(EventIDs.Window.SoftwareSetupOpened).AddHandler(OnSoftwareSetupOpened);
 			_handlerTokens.Add(token);
 			token = eventSvc.GetEvent<SetupCloseEventArgs>(EventIDs.Window.SoftwareSetupClosed).AddHandler(OnSetupClosed);
 			_handlerTokens.Add(token);
-			token = eventSvc.Root.GetEvent<SetupCloseEventArgs>(EventIDs.Window.SetupClosed).AddHandler(OnSetupClosed);
+			token = eventSvc.Root.GetEvent<SetupCloseEventArgs>(EventIDs.Window.DeviceSetupClosed).AddHandler(OnSetupClosed);
 			_handlerTokens.Add(token);
-            token = eventSvc.GetEvent<string>(EventIDs.Window.ReportGenerated).AddHandler(OnReportArchived, SubscriptionPrecedence.Default);
+            token = eventSvc.GetEvent<string>(EventIDs.Window.ReportArchived).AddHandler(OnReportArchived, SubscriptionPrecedence.Default);
 			_handlerTokens.Add(token);
-			token = eventSvc.GetEvent<string>(EventIDs.Window.FileSaved).AddHandler(OnFileSaved);
+			token = eventSvc.GetEvent<string>(EventIDs.Window.ImageSaved).AddHandler(OnFileSaved);
 			_handlerTokens.Add(token);
 			token = eventSvc.GetEvent<string>(EventIDs.Window.FileOpened).AddHandler(OnFileOpened);
 			_handlerTokens.Add(token);
 
-			token = eventSvc.GetEvent(EventIDs.Window.UserWorkflowActivated).AddHandler(OnGoLive);
+			token = eventSvc.GetEvent(EventIDs.Window.GoLive).AddHandler(OnGoLive);
 			_handlerTokens.Add(token);
-            token = eventSvc.Root.GetEvent<object>(EventIDs.Application.App_ActivateWindowByPayload).AddHandler(OnActivateWindowEvent);
+            token = eventSvc.Root.GetEvent<object>(EventIDs.Application.ActivateWindow).AddHandler(OnActivateWindowEvent);
             _handlerTokens.Add(token);
 
-            token = eventSvc.GetEvent<ISetupGroup>(EventIDs.Window.OpenDeviceSetup).AddHandler(OnDeviceSetupOpened);
+            token = eventSvc.GetEvent<ISetupGroup>(EventIDs.Window.DeviceSetupOpened).AddHandler(OnDeviceSetupOpened);
 			_handlerTokens.Add(token);
 
 			token = eventSvc.Root.GetEvent(EventIDs.Application.Preview_App_Shutdown).AddHandler(OnPreviewAppShutdown);
 			_handlerTokens.Add(token);
 
-			_windowClosedEvent = eventSvc.GetRaisableEvent(EventIDs.Window.ShellClosed);
-			_previewClosedEvent = eventSvc.GetRaisableEvent(EventIDs.Window.ShellPreviewClosed);
+			_windowClosedEvent = eventSvc.GetRaisableEvent(EventIDs.Window.WindowClosed);
+			_previewClosedEvent = eventSvc.GetRaisableEvent(EventIDs.Window.PreviewWindowClosed);
 			_previewAppShutdownEvent = eventSvc.Root.GetRaisableEvent(EventIDs.Application.Preview_App_Shutdown);
-			_appShutdownStartedEvent = eventSvc.Root.GetRaisableEvent(EventIDs.Application.App_ShutdownStarted);
-			_firstWindowShownEvent = eventSvc.Root.Register(typeof(ShellWindow), EventIDs.Application.App_FirstWindowShown);
+			_appShutdownStartedEvent = eventSvc.Root.GetRaisableEvent(EventIDs.Application.AppShutdownStarted);
+			_firstWindowShownEvent = eventSvc.Root.Register(typeof(ShellWindow), EventIDs.Application.FirstWindowShown);
 
 			_container = container;
 			_regionMgr = regionManager;
@@ -1343,10 +1344,10 @@ namespace EVTARA.FIT.FiberChek.UI
 				case TabView.Inspection:
 					ActivityMonitor.Instance.TrackPageView(PageNames.InspectionTab);
 					break;
-				case TabView.OPMLargeView:
+				case TabView.OPM:
 					ActivityMonitor.Instance.TrackPageView(PageNames.OPMTab);
 					break;
-				case TabView.OPMPowerChek:
+				case TabView.Import:
 					ActivityMonitor.Instance.TrackPageView(PageNames.ImportTab);
 					break;
 				default:

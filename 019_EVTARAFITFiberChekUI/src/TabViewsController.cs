@@ -10,6 +10,7 @@ using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.FiberChek.Services;
 using EVTARA.FIT.FiberChek.UI.Import;
 using EVTARA.FIT.FiberChek.UI.Inspection;
 using EVTARA.FIT.FiberChek.UI.OPM;
@@ -152,7 +153,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			_opmDevMgrProp = new ObservableProperty<IOPMDeviceManager>(this, "OPMDeviceMgr", NotifyPropertyChanged, propLogger);
 			_micSelectorProp = new ObservableProperty<IMicroscopeSelector>(this, "MicroscopeSelector", NotifyPropertyChanged, propLogger);
 
-			_logicalDeviceModeProp = new ObservableProperty<OrcaLogicalDevice>(this, "LogicalDeviceMode", NotifyPropertyChanged, propLogger, OrcaLogicalDevice.None);
+			_logicalDeviceModeProp = new ObservableProperty<OrcaLogicalDevice>(this, "LogicalDeviceMode", NotifyPropertyChanged, propLogger, OrcaLogicalDevice.NONE);
 			_orcaDeviceMapProp = new ObservableProperty<IOrcaDeviceMap>(this, "OrcaDeviceMap", NotifyPropertyChanged, propLogger);
 			_physicalOrcaDevProp = new ObservableProperty<IOrcaDevice>(this, "PhysicalOrcaDevice", NotifyPropertyChanged, propLogger);
 
@@ -259,11 +260,11 @@ namespace EVTARA.FIT.FiberChek.UI
                 eval.EvaluateFunction = () =>
                 {
                     if (SelectedTab == InspectionTab)
-                        return OrcaLogicalDevice.Microscope;
+                        return OrcaLogicalDevice.PCM;
                     else if (SelectedTab == OPMTab)
-                        return OrcaLogicalDevice.PowerMeter;
+                        return OrcaLogicalDevice.OPM;
                     else
-                        return OrcaLogicalDevice.None;
+                        return OrcaLogicalDevice.NONE;
                 };
 
                 eval.AddPropertyTrigger(this, "SelectedTab");
@@ -819,12 +820,12 @@ namespace EVTARA.FIT.FiberChek.UI
 				ThreadMarshallerService.GetThreadMarshaller().InvokeAsync(
 					new Action(delegate()
 					{
-						if (LogicalDeviceMode == OrcaLogicalDevice.PowerMeter)
+						if (LogicalDeviceMode == OrcaLogicalDevice.OPM)
 						{
 							if (OPMTab != null)
 								SelectedTab = OPMTab;
 						}
-						else if (LogicalDeviceMode == OrcaLogicalDevice.Microscope)
+						else if (LogicalDeviceMode == OrcaLogicalDevice.PCM)
 						{
 							if (InspectionTab != null)
 								SelectedTab = InspectionTab;

@@ -67,5 +67,39 @@ namespace EVTARA.FIT.FiberChek.UI
         }
     }
 
+    /// <summary>
+    /// Shows a criterion's numeric value as text in the UI culture and reads it back; text that is
+    /// not a number leaves the source unchanged.
+    /// </summary>
+    [ValueConversion(typeof(double), typeof(string))]
+    class CriteriaValueConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value == null ? "" : System.Convert.ToDouble(value, culture).ToString(culture);
+        }
 
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            double d;
+            return double.TryParse(value as string, System.Globalization.NumberStyles.Float, culture, out d) ? (object)d : Binding.DoNothing;
+        }
+    }
+
+    /// <summary>
+    /// Shows the translated text whose key is the bound value (an enum member or a string key).
+    /// </summary>
+    [ValueConversion(typeof(object), typeof(string))]
+    class ResourceLookupValueConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value == null ? "" : EVTARA.FIT.DotNetCommons.TranslationTables.Lookup(value.ToString());
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
 }

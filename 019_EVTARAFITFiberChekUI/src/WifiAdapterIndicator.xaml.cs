@@ -80,22 +80,22 @@ namespace EVTARA.FIT.FiberChek.UI
                 case "BatteryLevel":
                     switch (_viewModel.BatteryLevel)
                     {
-                        case BatteryLevel.Bar0:
+                        case BatteryLevel._0Bars:
                             _batteryImage.Source = (ImageSource)Resources["0bar"];
                             break;
-                        case BatteryLevel.Bar1:
+                        case BatteryLevel._1Bars:
                             _batteryImage.Source = (ImageSource)Resources["1bar"];
                             break;
-                        case BatteryLevel.Bar2:
+                        case BatteryLevel._2Bars:
                             _batteryImage.Source = (ImageSource)Resources["2bar"];
                             break;
-                        case BatteryLevel.Bar3:
+                        case BatteryLevel._3Bars:
                             _batteryImage.Source = (ImageSource)Resources["3bar"];
                             break;
-                        case BatteryLevel.Bar4:
+                        case BatteryLevel._4Bars:
                             _batteryImage.Source = (ImageSource)Resources["4bar"];
                             break;
-                        case BatteryLevel.Bar5:
+                        case BatteryLevel._5Bars:
                             _batteryImage.Source = (ImageSource)Resources["5bar"];
                             break;
                         // Unknown levels clear the image instead of showing a stale level.

@@ -54,7 +54,7 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
 
 		void grid_CellClickNavigated(object sender, CellPosition e)
 		{
-			var node = FTreeView.FTreeProps.GetPeerNode(this);
+			var node = FTreeProps.GetPeerNode(this);
 			if (node != null)
 			{
 				App.UserActionsLogger.Info("Clicked {0}.Cell_{1},{2}", new object[] { node.Path, e.ColumnIndex, e.RowIndex });

@@ -60,7 +60,7 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
         {
             if (connectorImage != null)
             {
-                _image.Source = connectorImage.Image.ToBitmapSource();
+                _image.Source = FCProImageViewBase.ToBitmapSource(connectorImage.Image);
                 double imageWidth = connectorImage.Image.Width;
                 // A 240-pixel box in image pixels; for a 1920-pixel-wide image, _rectW = 0.125.
                 _rectW0 = _rectW = 240.0 / imageWidth;

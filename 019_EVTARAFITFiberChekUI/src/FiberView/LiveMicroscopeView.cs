@@ -353,7 +353,7 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
 				// off again.
 				_handleMouseAndTouch = true;
 
-				PixelFormat fmt = (frame.PixelFormat == MicroscopeColorFormatCode.Gray8 ? PixelFormats.Gray8 : PixelFormats.Rgb24);
+				PixelFormat fmt = (frame.PixelFormat == EVTARA.FIT.FiberChek.Graphix.PixelFormat.Format8bppIndexed ? PixelFormats.Gray8 : PixelFormats.Rgb24);
 				// if first frame or resolution has changed
 				if (bitmapSource == null || frame.Width != bitmapSource.PixelWidth || frame.Height != bitmapSource.PixelHeight ||
 				    fmt != bitmapSource.Format)

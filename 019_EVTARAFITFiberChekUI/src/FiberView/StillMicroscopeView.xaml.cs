@@ -96,7 +96,7 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
             set
             {
                 _capturedImage = value;
-                _stillImageView.Source = _capturedImage == null ? null : ((FCProImageBase)_capturedImage).Image.ToBitmapSource();
+                _stillImageView.Source = _capturedImage == null ? null : FCProImageViewBase.ToBitmapSource(((FCProImageBase)_capturedImage).Image);
                 // Every new image, or a cleared one, resets the zoom and pan.
                 _zoomPanViewer.Reset();
             }

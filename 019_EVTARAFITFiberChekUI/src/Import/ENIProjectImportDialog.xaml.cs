@@ -286,7 +286,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
             e.RepeatResolution = dlg.RepeatResolution;
             // Cancelling a conflict asks about the remaining projects only when more projects
             // follow this one.
-            if (e.Resolution == NameConflictResolution.Cancel
+            if (e.Resolution == NameConflictResolution.CancelAll
                 && _curProjIndex < _projectNames.Count - 1
                 && MessageBox.Show(this, "Do you want to cancel all remaining projects?".Localize(), "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {

@@ -143,7 +143,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
         {
             // The refresh is queued at Background priority, so the click handler returns before
             // Refresh runs.
-            this.Dispatcher.BeginInvoke(new Action(Refresh), DispatcherPriority.Background);
+            this.Dispatcher.BeginInvoke(new Action(Model.Refresh), DispatcherPriority.Background);
         }
 
         private void cmbBx_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

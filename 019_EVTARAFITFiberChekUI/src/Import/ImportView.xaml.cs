@@ -66,7 +66,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
         public ImportView()
             : base()
         {
-            this.AddReference();
+            ReferenceCounter.AddReference(this);
             InitializeComponent();
 
             _threadingService = ThreadMarshallerService.GetThreadMarshaller();
@@ -78,7 +78,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
             INotificationService noteSvc)
             : base()
         {
-            this.AddReference();
+            ReferenceCounter.AddReference(this);
             RegionManager.SetRegionManager(this, regionMgr);
 
             _threadingService = ThreadMarshallerService.GetThreadMarshaller();
@@ -114,7 +114,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
             // only sees later changes.
             OnWorkflowChanged();
 
-            eventScope.Root.GetEvent<CultureInfo>(EventIDs.Application.Language).AddHandler(OnLanguageChanged);
+            eventScope.Root.GetEvent<CultureInfo>(EventIDs.Application.LanguageChanged).AddHandler(OnLanguageChanged);
 
             _noteSvc = noteSvc;
 

@@ -35,7 +35,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
         public OPMImportView(IMessageBoxService msgBoxSvc, IRuntimePropertyScope runtimeProps, IUnityContainer container)
             : base()
         {
-            this.AddReference();
+            ReferenceCounter.AddReference(this);
             this.InitializeComponent();
             _msgBoxSvc = msgBoxSvc;
             _runtimeProps = runtimeProps;

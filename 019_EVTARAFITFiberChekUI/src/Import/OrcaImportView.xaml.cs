@@ -40,7 +40,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
         public OrcaImportView(IMessageBoxService msgBoxSvc, IRuntimePropertyScope runtimeProps, IUnityContainer container)
             : base()
         {
-            this.AddReference();
+            ReferenceCounter.AddReference(this);
 
             this.InitializeComponent();
             _msgBoxSvc = msgBoxSvc;

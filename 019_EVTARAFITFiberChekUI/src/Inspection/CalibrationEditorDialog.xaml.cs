@@ -100,7 +100,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             var calLinesVisibilityEvaluator = new PropertyEvaluator<Visibility>(_spatialCalLines, "Visibility");
             calLinesVisibilityEvaluator.EvaluateFunction = delegate
             {
-                return _editor.Mode == CalibrationEditor.CalMode.SpatialCalibration ? Visibility.Visible : Visibility.Hidden;
+                return _editor.Mode == CalibrationEditor.CalMode.Spatial ? Visibility.Visible : Visibility.Hidden;
             };
             calLinesVisibilityEvaluator.AddPropertyTrigger(_editor, "Mode");
             calLinesVisibilityEvaluator.Evaluate();
@@ -310,7 +310,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             // calibration is multimode. It is shown only if a fiber location exists.
             if (fiberLoc != null && (
                 (microscope.IsFiberTrackingEnabled && microscope.Magnification == MagnificationType.TwoHundredAndFifty && _editor.Mode == CalibrationEditor.CalMode.FiberSize && !_editor.IsAutoLightingCalRunning) ||
-                (isIFP && _editor.Calibration.FiberType == FiberType.Multimode)
+                (isIFP && _editor.Calibration.FiberType == FiberType.MM)
             ))
             {
                 circleOverlay = fiberLoc.CreateOverlay();

@@ -210,16 +210,16 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 					_programmaticallyExpanded = false;
 					break;
 				}
-				case CalibrationResult.FocusFailed:
-				case CalibrationResult.LightingFailed:
-				case CalibrationResult.SizingFailed:
+				case CalibrationResult.FocusTooLow:
+				case CalibrationResult.GeneralError:
+				case CalibrationResult.CircleFindFailed:
 				{
 					var msg = result.Localize();
 					_msgBoxSvc.Show(msg, "", MessageBoxResponse.Ok, MessageBoxType.Media);
 					break;
 				}
-				case CalibrationResult.Cancelled:
-				case CalibrationResult.FocusLimitsBad:
+				case CalibrationResult.UserCancelled:
+				case CalibrationResult.Aborted:
 					break;
 			}
 		}

@@ -102,10 +102,10 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             {
                 switch (e.CurrentFocusRegion)
                 {
-                    case FocusRegion.Bad:
+                    case FocusRegion.Red:
                         color = Red;
                         break;
-                    case FocusRegion.CloserButStillBad:
+                    case FocusRegion.YELLOW:
                         color = Yellow;
                         break;
                     case FocusRegion.Unknown:

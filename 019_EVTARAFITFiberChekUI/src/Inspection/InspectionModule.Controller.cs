@@ -23,6 +23,7 @@ using System.Diagnostics;
 using System.Windows.Interactivity;
 using EVTARA.FIT.FiberChek.UI.FiberView;
 using EVTARA.FIT.Logging;
+using EVTARA.FIT.FiberChek.Services;
 
 namespace EVTARA.FIT.FiberChek.UI.Inspection
 {
@@ -322,17 +323,17 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             // and not rethrown, so archiving never fails because of it.
             switch (_reportingSettings.DisplayAfterArchive)
             {
-                case ReportDisplay.BuiltInViewer:
+                case ReportDisplay.FCPro:
                     try { _container.Resolve<IReportViewer>().Show(filePath); }
                     catch (Exception exp) { resultingException = exp; }
                     break;
-                case ReportDisplay.IEViewer:
+                case ReportDisplay.IE:
                     // The path is quoted so that paths containing spaces reach the viewer as one
                     // argument.
                     try { Process.Start("iexplore.exe", "\"" + filePath + "\""); }
                     catch (Exception exp) { resultingException = exp; }
                     break;
-                case ReportDisplay.DefaultApp:
+                case ReportDisplay.DefaultBrowser:
                     try { Process.Start("\"" + filePath + "\""); }
                     catch (Exception exp) { resultingException = exp; }
                     break;

@@ -130,13 +130,13 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 
             eventScope.GetEvent<CommonEvents.SetupCloseEventArgs>(EventIDs.Window.DeviceSetupClosed)
                 .AddHandler(OnDeviceSetupClosed);
-            eventScope.GetEvent<CommonEvents.SetupCloseEventArgs>(EventIDs.Window.PreferencesClosed)
+            eventScope.GetEvent<CommonEvents.SetupCloseEventArgs>(EventIDs.Window.SoftwareSetupClosed)
                 .AddHandler(OnDeviceSetupClosed);
 
             eventScope.GetEvent(EventIDs.Window.GoLive).EventRaised += OnGoLive;
 
             // Get notified if culture changes
-            eventScope.Root.GetEvent<CultureInfo>(EventIDs.Application.CultureChanged).AddHandler(OnLanguageChanged);
+            eventScope.Root.GetEvent<CultureInfo>(EventIDs.Application.LanguageChanged).AddHandler(OnLanguageChanged);
 
             _viewSettings = viewSettings;
             Unloaded += this_Unloaded;
@@ -232,7 +232,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
         {
             // A microscope is auto-selected only when this view is loaded, the Microscope tab is
             // active, none is selected and at least one is available.
-            if (IsLoaded && _tabsViewModel.SelectedTab == TabView.Microscope &&
+            if (IsLoaded && _tabsViewModel.SelectedTab == TabView.Inspection &&
                 Model != null && Model.SelectedMicroscope == null && Model.AvailableMicroscopes.Count > 0)
             {
                 Model.SelectNextAvailableMicroscope.Execute(executionFlag: true);

@@ -64,7 +64,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             // Only the Finished status opens the dialog; other progress updates are ignored here.
             if (e.Status == ConsolidatedReportStatus.Finished)
             {
-                bool result = _reportingSettings.DisplayAfterArchive;
+                bool result = _reportingSettings.DisplayAfterArchive != ReportDisplay.None;
                 var dialog = new GeneratingReportStatusDialog(JobWorkflow, false);
                 dialog.Owner = ShellWindow;
                 // Unsubscribed in the Closed handler, so each dialog is handled once.

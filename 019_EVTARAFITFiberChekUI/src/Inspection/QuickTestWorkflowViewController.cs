@@ -191,7 +191,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
                 // The controls region shows capture controls in Capture mode and test controls in
                 // every other mode. This is independent of the live, frozen or inspected state
                 // below.
-                if (QTWorkflow.Mode == QuickTestMode.Capture)
+                if (QTWorkflow.Mode == QuickTestMode.Freeze)
                 {
                     ShowCaptureControls();
                 }
@@ -284,7 +284,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             // is true for every display option except NoDisplay.
             if (e.Status == ConsolidatedReportStatus.Completed && e.TargetCount == 0)
             {
-                var autoClose = !(_reportingSettings.DisplayAfterArchive == ReportDisplay.NoDisplay);
+                var autoClose = !(_reportingSettings.DisplayAfterArchive == ReportDisplay.None);
                 // The progress event can arrive on a worker thread, but a window must be created
                 // on the dispatcher thread.
                 if (!System.Windows.Application.Current.Dispatcher.CheckAccess())

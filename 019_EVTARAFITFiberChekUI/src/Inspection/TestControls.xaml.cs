@@ -55,8 +55,8 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
              _reportingSettings = reportingSettings;
 
              // we want this event to be handled before any layout engine reshuffling of the controls
-             eventScope.GetEvent<string>(EventIDs.ReportArchived).AddHandler(OnReportArchived, SubscriptionPrecedence.MaxPrecedence);
-             eventScope.GetEvent<CombinedInspectionResult>(EventIDs.InspectionResults).AddHandler(OnInspectionCompleted);
+             eventScope.GetEvent<string>(EventIDs.Window.ReportArchived).AddHandler(OnReportArchived, SubscriptionPrecedence.MaxPrecedence);
+             eventScope.GetEvent<CombinedInspectionResult>(EventIDs.Window.InspectionCompleted).AddHandler(OnInspectionCompleted);
 
              Loaded += this_Loaded;
              Unloaded += this_Unloaded;

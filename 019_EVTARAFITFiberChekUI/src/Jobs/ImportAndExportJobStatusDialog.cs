@@ -52,7 +52,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
 
             switch (e.Status)
             {
-                case ExportJobStatus.InProgress:
+                case ExportJobStatus.Zipping:
                     {
                         StatusText = "Preparing files...".Localize();
 
@@ -71,7 +71,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
                     }
                 // Complete and Canceled both unlock closing and swap the Cancel button for OK, so
                 // the user must dismiss the dialog.
-                case ExportJobStatus.Complete:
+                case ExportJobStatus.Finished:
                     {
                         _progressBar.Value = 100;
                         StatusText = "Finished".Localize();
@@ -80,7 +80,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
                         _okBtn.IsEnabled = true;
                         break;
                     }
-                case ExportJobStatus.Canceled:
+                case ExportJobStatus.Cancelled:
                     {
                         StatusText = "Canceled".Localize();
                         OkayToClose = true;
@@ -114,7 +114,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
 
             switch (e.Status)
             {
-                case ImportJobStatus.InProgress:
+                case ImportJobStatus.Unzipping:
                     {
                         StatusText = "Preparing files...".Localize();
 
@@ -129,7 +129,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
                         }
                         break;
                     }
-                case ImportJobStatus.Complete:
+                case ImportJobStatus.Finished:
                     {
                         _progressBar.Value = 100;
                         StatusText = "Finished".Localize();
@@ -138,7 +138,7 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
                         _okBtn.IsEnabled = true;
                         break;
                     }
-                case ImportJobStatus.Canceled:
+                case ImportJobStatus.Cancelled:
                     {
                         StatusText = "Canceled".Localize();
                         OkayToClose = true;

@@ -247,13 +247,13 @@ namespace EVTARA.FIT.FiberChek.UI.Jobs
             var errors = Model.GetErrors();
             if (errors.Length > 0)
             {
-                if (errors.Contains(JobDefinitionEditModel.ErrorCode.NoJobDefNameSpecified))
+                if (errors.Contains(JobDefinitionEditModel.ErrorCode.NameMissing))
                     errMsg = "JobDefNoNameError".Localize();
-                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.TestMapNameExists))
+                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.NameAlreadyExists))
                     errMsg = "JobDefNameExistsError".Localize();
-                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.TestMapNameLongerThanAllowed))
+                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.NameTooLong))
                     errMsg = TranslationTables.Lookup("JobDefNameTooLongError", 100);
-                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.EmptyTestMap))
+                else if (errors.Contains(JobDefinitionEditModel.ErrorCode.EmptyFiberMap))
                     errMsg = "EmptyTestMapError".Localize();
             }
 

@@ -13,7 +13,7 @@ using EVTARA.FIT.FiberChek.Application.Workflow;
 using EVTARA.FIT.FiberChek.Application;
 using EVTARA.FIT.Applications;
 using Syncfusion.Windows.Controls.Grid;
-using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Workflow.IJobWorkflow;
+using IJobWorkflow = EVTARA.FIT.FiberChek.Application.Jobs.IJobWorkflow;
 
 namespace EVTARA.FIT.FiberChek.UI.Jobs
 {

@@ -79,7 +79,7 @@ namespace EVTARA.FIT.FiberChek.UI.OPM
                 // UpdateResult is cast to OPMFirmwareResult, so the model must always set that
                 // type before Finished.
                 var result = (OPMFirmwareResult)_model.UpdateResult;
-                StatusLbl.Text = TranslationTables.Lookup(result);
+                StatusLbl.Text = TranslationTables.Lookup(result.ToString());
                 OKBtn.IsEnabled = true;
                 progressBar.IsIndeterminate = false;
                 progressBar.Value = 100;

@@ -37,7 +37,7 @@ namespace EVTARA.FIT.FiberChek.UI.OPM
             this._speechService = speechService;
             // Subscribes on the root event scope, so every logged reading in the application
             // reaches this handler.
-            eventScope.Root.GetEvent<ReadingsLoggedEventArgs>(EventIDs.Application.ReadingsLoggedID).AddHandler(this.OnOPMReadingsLogged);
+            eventScope.Root.GetEvent<ReadingsLoggedEventArgs>(EventIDs.Application.OPMReadingsLogged).AddHandler(this.OnOPMReadingsLogged);
             this._settings = settings;
             this._readingsLogger = readingsLogger;
             this._deviceMgr = deviceMgr;

@@ -136,7 +136,7 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
         }
 
         public static readonly DependencyProperty NumberTypeProperty = DependencyProperty.Register(
-            "NumberType", typeof(NumberType), typeof(CriteriaLineItemView), new PropertyMetadata(NumberType.FloatingPoint, OnNumberTypeChanged));
+            "NumberType", typeof(NumberType), typeof(CriteriaLineItemView), new PropertyMetadata(NumberType.Decimal, OnNumberTypeChanged));
 
         public static readonly DependencyProperty DefaultValueTypeProperty = DependencyProperty.Register(
             "DefaultValueType", typeof(DefaultValueType), typeof(CriteriaLineItemView), new FrameworkPropertyMetadata(DefaultValueType.LowestThreshold, OnDefaultValueTypeChanged));

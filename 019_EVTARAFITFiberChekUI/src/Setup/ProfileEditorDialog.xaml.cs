@@ -17,7 +17,7 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.WPFUtils;
 using EVTARA.FIT.FiberChek.Application.Setup;
-using EVTARA.FIT.FiberChek.Diagnostics;
+using FCProAppInfo = EVTARA.FIT.FiberChek.Diagnostics.FCProAppInfo;
 using EVTARA.FIT.FiberChek.Profiles;
 using EVTARA.FIT.FiberChek.UI.Analytics;
 using Microsoft.Practices.Unity;

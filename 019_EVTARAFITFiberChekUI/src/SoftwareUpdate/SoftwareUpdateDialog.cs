@@ -11,9 +11,10 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
     using Applications.Events;
     using Applications.Setup;
     using Automation;
+    using MessageBoxResponse = EVTARA.FIT.Applications.MessageBoxResponse;
+    using MessageBoxType = EVTARA.FIT.Applications.MessageBoxType;
     using Communication;
     using DotNetCommons;
-    using Diagnostics;
     using Graphix;
     using Logging;
     using Microsoft.Practices.Unity;

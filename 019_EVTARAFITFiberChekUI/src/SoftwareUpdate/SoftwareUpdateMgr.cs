@@ -13,7 +13,7 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
     using Automation;
     using Communication;
     using DotNetCommons;
-    using Diagnostics;
+    using FCProAppInfo = EVTARA.FIT.FiberChek.Diagnostics.FCProAppInfo;
     using Graphix;
     using Logging;
     using Microsoft.Practices.Unity;
@@ -26,6 +26,7 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
     using System.IO;
     using System.Threading;
     using EVTARA.FIT.Analytics;
+    using EVTARA.FIT.DotNetCommons.WPFUtils;
     using EVTARA.FIT.FiberChek.NEW.Settings;
 
     class SoftwareUpdateMgr
@@ -121,7 +122,7 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
                         var swSetupView = App.Instance.ActiveWindow.VisualChildren().OfType<SoftwareSetupView>().FirstOrDefault();
                         if (swSetupView != null)
                         {
-                            var swSetup = swSetupView.Model as SoftwareSetup;
+                            var swSetup = swSetupView.Model as Application.Setup.SoftwareSetup;
                             if (swSetup != null)
                             {
                                 // find the firmware setup group
@@ -161,12 +162,12 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
 
                 var req = new EVTARA.FIT.FiberChek.UI.SoftwareUpdateService.ClientAppInfo();
                 req.Name = "FiberChekPRO";
-                req.Version = FCProEnvironment.AppVersion;
+                req.Version = FCProEnvironment.AppVersion.ToString();
                 req.EditionCode = FCProEnvironment.EditionCode;
                 req.MachineID = FCProAppInfo.MachineID;
                 req.IsInternalMachine = FCProAppInfo.IsInternalMachine;
                 req.Language = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
-                req.BuildType = FCProEnvironment.BuildType;
+                req.BuildType = (EVTARA.FIT.FiberChek.UI.SoftwareUpdateService.BuildType)FCProEnvironment.BuildType;
 
                 var machineInfo = new EVTARA.FIT.FiberChek.UI.SoftwareUpdateService.MachineInfo();
                 machineInfo.OS = ComputerInfo.OS;

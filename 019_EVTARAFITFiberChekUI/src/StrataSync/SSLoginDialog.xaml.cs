@@ -7,6 +7,8 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.StrataSync;
 using EVTARA.FIT.Logging;
+using EVTARA.FIT.Zalronex;
+using System.Web;
 
 namespace EVTARA.FIT.FiberChek.UI.StrataSync
 {

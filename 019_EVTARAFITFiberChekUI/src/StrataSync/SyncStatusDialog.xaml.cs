@@ -44,7 +44,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
 			}
 			switch (e.Status)
 			{
-				case SyncStatus.NotStarted:
+				case SyncStatus.Initializing:
 					StatusText = "Initializing...".Localize();
 					_progressBar.IsIndeterminate = true;
 					break;
@@ -74,7 +74,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
 						_progressBar.Value = 100;
 					}
 					break;
-				case SyncStatus.Completed:
+				case SyncStatus.SyncComplete:
 					StatusText = "Sync Complete".Localize();
 					if (e.Result != null) StatusText = getSyncResultMessage((SyncResult) e.Result);
 					
@@ -119,26 +119,26 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
 				case SyncResult.Success:
 					s = "Sync Successful";
 					break;
-				case SyncResult.HoldingBin:
+				case SyncResult.Success_HoldingBin:
 					s = "In Holding Bin. Use StrataSync Web Interface to move it to Inventory";
 					break;
-				case SyncResult.Failure:
+				case SyncResult.Error_SyncFailure:
 					s = "Sync Failure";
 					break;
-				case SyncResult.NetworkError: 
+				case SyncResult.Error_NetworkError: 
 					s = "Network Error";
 					break;
-				case SyncResult.CannotRetry:
+				case SyncResult.Error_TPPBusy:
 					s = "Unable to connect. Try again later";
 					break;
-				case SyncResult.GeneralError:
+				case SyncResult.Error_GeneralError:
 					s = "General Error";
 					break;
-                case SyncResult.SendError:
+                case SyncResult.Error_OpenError:
                     s = "Unable to connect. Check network settings or Account ID.";
                     break;
-                case SyncResult.Cancel:
-                case SyncResult.Abort:
+                case SyncResult.Error_UserAbort:
+                case SyncResult.Error_SyncImmediateAbort:
 					s = "Sync Aborted";
 					break;
 				case SyncResult.NoAccountID:

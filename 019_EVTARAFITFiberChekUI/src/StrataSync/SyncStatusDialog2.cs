@@ -55,7 +55,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
 
             switch (e.Status)
             {
-                case SyncStatus2.Preparing:
+                case SyncStatus2.PreparingFiles:
                     StatusText = "Preparing files...".Localize() + Environment.NewLine;
                     _progressBar.IsIndeterminate = true;
                     break;
@@ -63,7 +63,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
                     StatusText = "Initializing...".Localize() + Environment.NewLine;
                     _progressBar.IsIndeterminate = true;
                     break;
-                case SyncStatus2.Transferring:
+                case SyncStatus2.UploadingFiles:
                     _progressBar.IsIndeterminate = false;
                     if (e.TotalUploadCount > 0)
                     {
@@ -84,40 +84,40 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
                         StatusText += Environment.NewLine;
                     }
                     break;
-                case SyncStatus2.Complete:
+                case SyncStatus2.Done:
                     switch (e.Result)
                     {
                         case SyncResult2.Success:
                             StatusText = "Sync Successful".Localize();
                             _progressBar.Value = 100;
                             break;
-                        case SyncResult2.InHoldingBinError:
+                        case SyncResult2.Success_InHoldingBin:
                             // This branch reads CurrentDevice without a null check, unlike the
                             // Transferring case.
                             StatusText = "InHoldingBinMessage".Localize(e.CurrentDevice.Model + " " + e.CurrentDevice.SerialNo);
                             StatusIconType = IconType.Warning;
                             break;
-                        case SyncResult2.Cancelled:
+                        case SyncResult2.UserCancelled:
                             StatusText = "Cancelled".Localize();
                             break;
                         case SyncResult2.NeedsLogin:
                             StatusText = "SSError_NeedsLogin".Localize();
                             StatusIconType = IconType.Error;
                              break;
-                        case SyncResult2.InternetError:
+                        case SyncResult2.Error_NoInternet:
                             StatusText = "SSError_NoInternet".Localize();
                             StatusIconType = IconType.Error;
                             break;
-                        case SyncResult2.ConnectionInterrupted:
+                        case SyncResult2.Error_LostConnection:
                             StatusText = "SSError_LostConnection".Localize();
                             StatusIconType = IconType.Error;
                             break;
-                        case SyncResult2.ServerError:
+                        case SyncResult2.Error_ServerError:
                             StatusText = "SSError_ServerError".Localize();
                             StatusIconType = IconType.Error;
                             break;
                         case SyncResult2.Unknown:
-                        case SyncResult2.Error:
+                        case SyncResult2.Error_Other:
                             StatusText = "Unknown Error".Localize();
                             StatusIconType = IconType.Error;
                                 break;

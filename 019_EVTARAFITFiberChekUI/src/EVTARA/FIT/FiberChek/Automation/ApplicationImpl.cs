@@ -456,7 +456,7 @@ namespace EVTARA.FIT.FiberChek.Automation
             // unless we got here through an asynchronous Start, record that Run was called directly
             if (AutomationSession.StartMode != AutomationStartMode.API_AsyncStart)
             {
-                AutomationSession.StartMode = AutomationStartMode.API_Run;
+                AutomationSession.StartMode = AutomationStartMode.LocalRun;
                 AutomationSession.LocalAppType = AutomationUstats.GetLocalAppType();
             }
 
@@ -487,7 +487,7 @@ namespace EVTARA.FIT.FiberChek.Automation
             ExeMain.Logger.Log($"ApplicationImpl.Start({useCurrentThread})");
 
             AutomationSession.StartMode = useCurrentThread
-                ? AutomationStartMode.API_SyncStart
+                ? AutomationStartMode.LocalStart
                 : AutomationStartMode.API_AsyncStart;
             AutomationSession.LocalAppType = AutomationUstats.GetLocalAppType();
 
@@ -711,7 +711,7 @@ namespace EVTARA.FIT.FiberChek.Automation
             }
             else
             {
-                AutomationSession.RemoteAppType = AppType.UnknownExternal;
+                AutomationSession.RemoteAppType = AppType.Unknown;
             }
             AutomationSession.RemoteConnectCount++;
             var eventData = new Dictionary<string, string>();
@@ -727,7 +727,7 @@ namespace EVTARA.FIT.FiberChek.Automation
         public void OnClientDisconnected()
         {
             Logger.Debug("Remote automation client disconnected");
-            AutomationSession.RemoteAppType = AppType.UnconnectedOrUnknown;
+            AutomationSession.RemoteAppType = AppType.None;
             var eventData = new Dictionary<string, string>();
             eventData.Add("action", "Disconnect");
             eventData.Add("rp", AutomationSession.RemotePort);

@@ -550,7 +550,7 @@ namespace EVTARA.FIT.FiberChek.Automation
                 _dispatcher.BeginInvoke(new Action(() => SetSelectedTab(TabView.Inspection)));
             }
         }
-        public TabView SelectedTab => _tabsViewModel.SelectedTab;
+        public TabView SelectedTab => (TabView)_tabsViewModel.SelectedTab;
 
         public bool SetSelectedTab(TabView tabView)
         {

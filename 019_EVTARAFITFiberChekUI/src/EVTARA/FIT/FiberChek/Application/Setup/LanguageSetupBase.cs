@@ -126,7 +126,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                     DoSetLanguage(newLang.Name);
                     //=======notify interested parties
                     //UI & devices
-                    _eventScope.Root.GetRaisableEvent<CultureInfo>(EventIDs.Application.AppLanguageChanged)
+                    _eventScope.Root.GetRaisableEvent<CultureInfo>(EventIDs.Application.LanguageChanged)
                         .RaiseEvent(newLang);
                     //=======track 
                     var dataMap = new Dictionary<string, string>();

@@ -146,13 +146,13 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         /// </summary>
         public void CopyBranchFrom(FCProUISettings other)
         {
-            CopyFrom(other);
+            ((ITreeSettingsNode)this).CopyFrom(other);
         }
 
         public FCProUISettings CloneBranch()
         {
             // The cast succeeds only because New is overridden to return an FCProUISettings.
-            return (FCProUISettings)Clone();
+            return (FCProUISettings)((ITreeSettingsNode)this).Clone();
         }
         #endregion // public methods
 
@@ -263,12 +263,12 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         #region public methods
         public void CopyBranchFrom(Window other)
         {
-            CopyFrom(other);
+            ((ITreeSettingsNode)this).CopyFrom(other);
         }
 
         public Window CloneBranch()
         {
-            return (Window)Clone();
+            return (Window)((ITreeSettingsNode)this).Clone();
         }
         #endregion // public methods
 
@@ -358,13 +358,13 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         #region public methods
         public void CopyBranchFrom(InspectionView other)
         {
-            CopyFrom(other);
+            ((ITreeSettingsNode)this).CopyFrom(other);
         }
 
         public InspectionView CloneBranch()
         {
             // The cast holds because New returns an InspectionView.
-            return (InspectionView)Clone();
+            return (InspectionView)((ITreeSettingsNode)this).Clone();
         }
         #endregion // public methods
 
@@ -418,13 +418,13 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         #region public methods
         public void CopyBranchFrom(SoftwareSetup other)
         {
-            CopyFrom(other);
+            ((ITreeSettingsNode)this).CopyFrom(other);
         }
 
         public SoftwareSetup CloneBranch()
         {
             // The cast holds because New returns a SoftwareSetup.
-            return (SoftwareSetup)Clone();
+            return (SoftwareSetup)((ITreeSettingsNode)this).Clone();
         }
         #endregion // public methods
 
