@@ -38,6 +38,7 @@ namespace Microsoft.Practices.Prism.Regions
         IRegionManager RegionManager { get; set; }
         IRegionManager Add(object view);
         IRegionManager Add(object view, string viewName);
+        IRegionManager Add(object view, string viewName, bool createRegionManagerScope);
         void Remove(object view);
         void Activate(object view);
         void Deactivate(object view);
@@ -101,11 +102,27 @@ namespace Microsoft.Practices.Prism.Regions
 
         public IRegionManager Add(object view, string viewName)
         {
+            return Add(view, viewName, false);
+        }
+
+        /// <summary>
+        /// Adds the view; with createRegionManagerScope the view gets a region manager of its own, which holds the
+        /// regions inside the view and is returned.
+        /// </summary>
+        public IRegionManager Add(object view, string viewName, bool createRegionManagerScope)
+        {
             if (view == null) throw new ArgumentNullException("view");
             if (_views.Contains(view)) throw new InvalidOperationException("The view is already in the region.");
+            IRegionManager manager = RegionManager;
+            if (createRegionManagerScope)
+            {
+                manager = new RegionManager();
+                var target = view as DependencyObject;
+                if (target != null) Regions.RegionManager.SetRegionManager(target, manager);
+            }
             if (viewName != null) _namedViews.Add(viewName, view);
             _views.Add(view);
-            return RegionManager;
+            return manager;
         }
 
         public void Remove(object view)

@@ -481,6 +481,34 @@ namespace Syncfusion.DocIO.DLS
             set { SetSize(Width, value); }
         }
 
+        /// <summary>Width in percent of the image's own width (its pixels at its resolution).</summary>
+        public float WidthScale
+        {
+            get { SizeF size = NaturalSize; return size.Width <= 0 ? 100f : Width * 100f / size.Width; }
+        }
+
+        /// <summary>Height in percent of the image's own height (its pixels at its resolution).</summary>
+        public float HeightScale
+        {
+            get { SizeF size = NaturalSize; return size.Height <= 0 ? 100f : Height * 100f / size.Height; }
+        }
+
+        /// <summary>The image's own size in points; empty when the picture holds no readable image.</summary>
+        private SizeF NaturalSize
+        {
+            get
+            {
+                byte[] bytes = ImageBytes;
+                if (bytes == null)
+                    return SizeF.Empty;
+                using (var stream = new MemoryStream(bytes))
+                using (var image = Image.FromStream(stream))
+                {
+                    return new SizeF(image.Width * 72f / image.HorizontalResolution, image.Height * 72f / image.VerticalResolution);
+                }
+            }
+        }
+
         /// <summary>The image bytes, read from the image part.</summary>
         public byte[] ImageBytes
         {

@@ -27,6 +27,15 @@ namespace Xceed.Wpf.Toolkit
         }
     }
 
+    /// <summary>Which of the spin buttons are enabled.</summary>
+    [Flags]
+    public enum ValidSpinDirections
+    {
+        None = 0,
+        Increase = 1,
+        Decrease = 2
+    }
+
     /// <summary>Two stacked buttons beside the content that raise <see cref="Spinner.Spin"/>.</summary>
     public class ButtonSpinner : Spinner
     {

@@ -112,6 +112,12 @@ namespace Xceed.Wpf.Toolkit.Primitives
             return arrangeBounds;
         }
 
+        /// <summary>Takes the text typed so far into Value, as leaving the text box does.</summary>
+        public void CommitInput()
+        {
+            Text = TextBox.Text;
+        }
+
         protected abstract T ConvertTextToValue(string text);
 
         protected abstract string ConvertValueToText();
@@ -167,15 +173,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
                 _syncing = false;
             }
         }
-    }
-
-    /// <summary>Which of the spin buttons are enabled.</summary>
-    [Flags]
-    public enum ValidSpinDirections
-    {
-        None = 0,
-        Increase = 1,
-        Decrease = 2
     }
 
     public enum SpinDirection

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Collections.Specialized;
 using System.Windows.Threading;
 
-namespace EVTARA.FIT.Logging.Viewer
+namespace EVTARA.FIT.DotNetCommons.WPFUtils
 {
     public class FileSystemTextBox : TextBox
     {
