@@ -92,7 +92,7 @@ namespace EVTARA.FIT.Communication.Tests
 			Assert.Equal(3, v);
 			Assert.True(host.Gain.SetValue(2000, 7));
 			Assert.Equal(7, host.Gain.Value);
-			Assert.Equal(1, changed);
+			Assert.True(SpinWait.SpinUntil(() => changed == 1, 2000));   // the change may be reported from the receiving thread
 			Assert.False(host.Gain.SetValue(2000, 11));   // the device answers with an error
 			Assert.True(host.Gain.ReturnedError);
 			Assert.Equal(7, host.Gain.Value);
