@@ -16,6 +16,13 @@ namespace EVTARA.FIT.Applications
 {
     public static class ExtensionMethods
     {
+        /// <summary>
+        /// Returns the string, or an empty string in place of null.
+        /// </summary>
+        public static string NotNull(string s)
+        {
+            return s ?? string.Empty;
+        }
 
         /// <summary>
         /// If the region exists the view is added once and activated on request. Otherwise a helper

@@ -174,7 +174,7 @@ namespace EVTARA.FIT.SmartClassFiber
             }
         }
 
-        public static string GetDisplayName(DeviceFamily family)
+        public static string GetDisplayName(this DeviceFamily family)
         {
             return family.ToString();
         }
@@ -229,7 +229,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 || deviceType == SCFDeviceType.OLP_82 || deviceType == SCFDeviceType.OLP_82P;
         }
 
-        public static string FormatConnectionType(ConnectionType cxnType)
+        public static string FormatConnectionType(this ConnectionType cxnType)
         {
             var strings = new List<string>();
 

@@ -658,13 +658,13 @@ namespace EVTARA.FIT.DotNetCommons
             return a == null ? null : a.Value;
         }
 
-        public static XElement Element(XElement e, string name, bool ignoreCase)
+        public static XElement Element(this XElement e, string name, bool ignoreCase)
         {
             if (e == null) return null;
             return ignoreCase ? e.Elements().FirstOrDefault(x => string.Equals(x.Name.LocalName, name, StringComparison.OrdinalIgnoreCase)) : e.Element(name);
         }
 
-        public static IEnumerable<XElement> Elements(XElement e, string name, bool ignoreCase)
+        public static IEnumerable<XElement> Elements(this XElement e, string name, bool ignoreCase)
         {
             if (e == null) return Enumerable.Empty<XElement>();
             return ignoreCase ? e.Elements().Where(x => string.Equals(x.Name.LocalName, name, StringComparison.OrdinalIgnoreCase)) : e.Elements(name);

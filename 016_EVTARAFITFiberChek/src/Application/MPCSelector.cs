@@ -8,6 +8,7 @@ using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
+using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Collections;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.Devices;

@@ -962,7 +962,7 @@ namespace EVTARA.FIT.FiberChek.Application {
 		
 		private void ChamferFocusImpl() {
 			_selectedMicroscope.ChamferFocusMove();
-			Analytics.ActivityMonitor.Instance.TrackEvent("Inspection", "Chamfer Focus Move");
+			Analytics.ActivityMonitor.Instance.TrackEvent("Inspection", "Chamfer Focus Move", (string)null);
 		}
 
 		#endregion

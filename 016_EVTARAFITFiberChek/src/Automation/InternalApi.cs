@@ -145,7 +145,7 @@ namespace EVTARA.FIT.FiberChek.Automation
 
         public MessageBoxResponse ShowMessageBox(string msg, MessageBoxResponse possibleResponses, MessageBoxType msgBoxType)
         {
-            return _rootContainer.Resolve<IMessageBoxService>().Show(msg, "", possibleResponses, msgBoxType);
+            return (MessageBoxResponse)_rootContainer.Resolve<IMessageBoxService>().Show(msg, "", (Applications.MessageBoxResponse)possibleResponses, (Applications.MessageBoxType)msgBoxType);
         }
 
         /// <summary>

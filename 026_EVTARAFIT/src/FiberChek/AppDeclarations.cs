@@ -10,7 +10,8 @@ namespace EVTARA.FIT.FiberChek
 
         HighScratchView,
 
-        Undefined
+        Undefined,
+        Scratch = HighScratchView
     }
 
     /// <summary>
@@ -71,6 +72,40 @@ namespace EVTARA.FIT.FiberChek
         Inspection_YAxisAlignment = 25,
 
         Inspection_UserCanceled = 26,
+        Success = None,
+        SUCCESS = None,
+        NoError = None,
+        Operation_Success = None,
+        UserCanceled = Inspection_UserCanceled,
+        Operation_ClientCanceled = Inspection_UserCanceled,
+        AutoFocusAborted,
+        AutoFocusFailed,
+        AutoFocusMotorMoveError,
+        BlurryCertificate,
+        CaptureFailed,
+        FocusMotorHardLimitReached,
+        FocusMotorStalled,
+        HighMagCoreSaturated,
+        ImageAcquisitionFailed,
+        Inspection_Completed,
+        Inspection_EmptyReference,
+        Inspection_GroupZoneIncorrect,
+        Inspection_InvalidConnector,
+        Inspection_Invalid_Measurement_Mode,
+        Inspection_MismatchZones,
+        Inspection_PinNotDetected,
+        Inspection_ProfileDetectionFailed,
+        Inspection_TooBrightOrTooDim,
+        LowFocusValue,
+        LowMagCoreSaturated,
+        OutOfRangeAutoFocus,
+        Parameter_BlurImageLQ,
+        Parameter_ConnectorNotRight,
+        Parameter_FocusPointBroken,
+        Parameter_LensNotCleanOrDefected,
+        Parameter_TipSurfaceDirty,
+        Parameter_TweezerInImage,
+        UncalibratedFocusMotor
     }
 
     /// <summary>
@@ -122,7 +157,20 @@ namespace EVTARA.FIT.FiberChek
         /// Serialized as "SFP Fiber Stub", not "SFP".
         /// </summary>
         [System.Xml.Serialization.XmlEnum("SFP Fiber Stub")]
-        SFP
+        SFP,
+        CU_Contact,
+        Epoxy125,
+        MD,
+        MD_Contact,
+        MM,
+        MTP,
+        MultiFiber,
+        None,
+        PM,
+        SMF,
+        SM_Contact,
+        Singlemode,
+        Unknown
     }
 
     public enum FiberViewMode
@@ -171,14 +219,17 @@ namespace EVTARA.FIT.FiberChek
         Low,
 
         [System.Xml.Serialization.XmlEnum("High")]
-        High
+        High,
+        X1
     }
 
     public enum ReportFormat
     {
         HTML,
         PDF,
-        FCReport
+        FCReport,
+        Html = HTML,
+        Pdf = PDF
     }
 
     public enum ReportLayout
@@ -189,7 +240,18 @@ namespace EVTARA.FIT.FiberChek
         /// Consolidated reports progress through ConsolidatedReportStatus.
         /// </summary>
         EldeLorXml,
-        SmartClassFiber
+        SmartClassFiber,
+        Block,
+        Group,
+        Landscape,
+        MPO,
+        OnePerPage,
+        Portrait,
+        Table,
+        Consolidate = Consolidated,
+        SmartFiber = SmartClassFiber,
+        AlmeTraXml = EldeLorXml,
+        Single = Standard
     }
 
     /// <summary>

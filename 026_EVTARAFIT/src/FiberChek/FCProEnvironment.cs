@@ -312,6 +312,14 @@ namespace EVTARA.FIT.FiberChek
         {
             get { return string.Equals(GetString("Edition"), "BT", StringComparison.InvariantCultureIgnoreCase); }
         }
+        public static bool IsComcastEdition
+        {
+            get { return string.Equals(GetString("Edition"), "Comcast", StringComparison.InvariantCultureIgnoreCase); }
+        }
+        public static bool IsIxvoVik
+        {
+            get { return string.Equals(GetString("Edition"), "IxvoVik", StringComparison.InvariantCultureIgnoreCase); }
+        }
         public static bool IsScratchArtifactEdition
         {
             get { return GetBool(KnownVariables.IsScratchArtifactEdition); }

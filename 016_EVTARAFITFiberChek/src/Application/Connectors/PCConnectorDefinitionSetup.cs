@@ -270,14 +270,14 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
             // Change detection compares the XML text of the definition before and after editing.
             // The version is bumped and the store is written only when the text differs, so
             // opening the editor and pressing OK without changes leaves the version alone.
-            var cdBeforeEdit = ((IConnectorDefinition)editModel).ToXElement().ToString();
+            var cdBeforeEdit = ConnectorDefinition.ToXElement((IConnectorDefinition)editModel).ToString();
             string cdAfterEdit = null;
 
             if (editor.Show(editModel))
             {
                 editModel.SyncCellsToFibers();
 
-                cdAfterEdit = ((IConnectorDefinition)editModel).ToXElement().ToString();
+                cdAfterEdit = ConnectorDefinition.ToXElement((IConnectorDefinition)editModel).ToString();
 
                 // if the connector definition was actually modified then update the version and persist the new (updated) definition 
                 if (cdBeforeEdit != cdAfterEdit)
@@ -493,7 +493,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
                 if ((namesByUID.ContainsKey(newItem.Metadata.UID) && namesByUID[newItem.Metadata.UID] != newItem.Name)
                     || newItem.Metadata.UID == Guid.Empty)
                 {
-                    var newNonConflictingItem = new ConnectorDefinitionEditModel(newItem, true);
+                    var newNonConflictingItem = new ConnectorDefinitionEditModel(newItem, true, namesByUID.Values);
                     newNonConflictingItem.Name = newItem.Name;
                     newItem = newNonConflictingItem;
                 }

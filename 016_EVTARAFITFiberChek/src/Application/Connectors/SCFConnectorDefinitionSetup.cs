@@ -74,7 +74,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 			// Edit, Duplicate, Delete and Export are enabled only while an item is selected in
 			// either list.
 			selectionCheck.EvaluateFunction = () => _chooser.SelectedItem != null;
-			selectionCheck.AddPropertyTrigger(_chooser, _chooser.PropertyName(p=>p.SelectedItem));
+			selectionCheck.AddPropertyTrigger(_chooser, MemberHelper.GetMemberName(() => _chooser.SelectedItem));
 			_editCmd.ConfigureCanExecuteStrategy(selectionCheck);
 			_duplicateCmd.ConfigureCanExecuteStrategy(selectionCheck);
 			_deleteCmd.ConfigureCanExecuteStrategy(selectionCheck);

@@ -16,7 +16,9 @@ namespace EVTARA.FIT.FiberChek.Application.CustomerAnalytics
         QuickTest_TestFiber,
         QuickTest_SaveReport,
         DralevoFeaturePackInstall,
-        DralevoFeaturePackUninstall
+        DralevoFeaturePackUninstall,
+        CCInstall,
+        CCUninstall
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ namespace EVTARA.FIT.FiberChek.Application.Devices
 
             // The handler is attached only after the initial modules are added, so those additions
             // happen with no listener.
-            _moduleDiscoHelper.ItemArrived += new EventHandler<Type>(moduleDiscoHelper_ItemArrived);
+            _moduleDiscoHelper.ItemArrived += new EventHandler45<Type>(moduleDiscoHelper_ItemArrived);
         }
         
         /// <summary>
@@ -183,7 +183,7 @@ namespace EVTARA.FIT.FiberChek.Application.Devices
                 _discovery = discovery;
                 // The helper stays subscribed for the discovery's lifetime. New items go straight
                 // to the parent's matching.
-                discovery.ItemArrived += new EventHandler<T>(discovery_ItemArrived);
+                discovery.ItemArrived += new EventHandler45<T>(discovery_ItemArrived);
             }
 
             private void discovery_ItemArrived(object sender, T e)

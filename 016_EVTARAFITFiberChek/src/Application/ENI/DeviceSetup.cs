@@ -28,7 +28,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
             _deviceMgr2 = deviceMgr;
             _msgBoxSvc = msgBoxSvc;
             // This subscription outlives the dialog unless DoDispose runs. DoDispose detaches it.
-            _deviceMgr2.AvailableDevices.CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
+            ((INotifyCollectionChanged)_deviceMgr2.AvailableDevices).CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
            
             //add general section for device setup
             AddChild(container.Resolve<ENIGeneralSetup2>(new DependencyOverride<IENIDeviceHost>(device.Device)));
@@ -78,7 +78,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
             // Nulling the manager makes a second dispose skip the unsubscribe.
             if(_deviceMgr2 != null)
             {
-                _deviceMgr2.AvailableDevices.CollectionChanged -= new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
+                ((INotifyCollectionChanged)_deviceMgr2.AvailableDevices).CollectionChanged -= new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
                 _deviceMgr2 = null;
             }
         }

@@ -34,7 +34,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                 LoadModulesIfNecessary(device);
             }
 
-            _deviceMgr.AvailableDevices.CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
+            ((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
         }
 
         private void availableDevices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

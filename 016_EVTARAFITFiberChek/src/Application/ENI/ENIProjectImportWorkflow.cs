@@ -787,7 +787,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
                     // Opened in append mode, so if Replace is chosen for an existing .opm file,
                     // the new rows are added after its current content.
                     using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
-                        foreach(var line in csvTable.DataTableToCSVFile(false))
+                        foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
                 }
@@ -883,7 +883,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
                     }
                     var csvTable = ENIReportInfoGenerator.BuildBBPowDataTable(reportInfo);
                     using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
-                        foreach(var line in csvTable.DataTableToCSVFile(false))
+                        foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
                 }
@@ -982,7 +982,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
                     }
                     var csvTable = ENIReportInfoGenerator.BuildLossDataTable(reportInfo);
                     using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
-                        foreach(var line in csvTable.DataTableToCSVFile(false))
+                        foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
                 }

@@ -202,7 +202,7 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
 
 			// The backup .bak is looked for only in Profiles, even when the profile came from
 			// ".defaults".
-			WpdFileInfo profileFile = _profileUIDToFileNameMap.Get(profile.UID);
+			WpdFileInfo profileFile = EVTARA.FIT.DotNetCommons.Collections.CollectionExtensions.Get(_profileUIDToFileNameMap, profile.UID);
 			if (FileExists(profileFile))
 			{
 				String backupName = Path.ChangeExtension(profileFile.Name, "bak");
@@ -318,7 +318,7 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
 				return;
 			}
 
-			WpdFileInfo file = _profileUIDToFileNameMap.Get(profile.UID);
+			WpdFileInfo file = EVTARA.FIT.DotNetCommons.Collections.CollectionExtensions.Get(_profileUIDToFileNameMap, profile.UID);
 			String fileName = file.Name;
 			if (file == null)
 			{

@@ -29,11 +29,11 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
 		/// change it.
 		/// </summary>
 		public FCMDeviceSetup(IFCMDevice device, IFCMDeviceDiscovery deviceDisco, IMessageBoxService msgBoxSvc, IUnityContainer container, IEventScope eventScope, ILoggerFactory loggerFactory)
-            : base(thisTitle: new LocalizedString("{N} Setup", device.DisplayName),
-            eventScope: eventScope,
-            loggerFactory: loggerFactory,
-            openingEventName: MiscUtils.FullName(EventIDs.Window.DeviceSetupPreviewClosed),
-			closingEventName: MiscUtils.FullName(EventIDs.Window.DeviceSetupClosed))
+            : base(new LocalizedString("{N} Setup", device.DisplayName),
+            eventScope,
+            loggerFactory,
+            MiscUtils.FullName(EventIDs.Window.DeviceSetupPreviewClosed),
+			MiscUtils.FullName(EventIDs.Window.DeviceSetupClosed))
 		{
 			_device = device;
 			_deviceDisco = deviceDisco;

@@ -21,6 +21,9 @@ namespace EVTARA.FIT.FiberChek.Application.Firmware
         /// </summary>
         Error_LostConnection,
 
-        Error_Other
+        Error_Other,
+        DeviceNotVersionCompatible,
+        InternetDownloadFailed,
+        InternetNotAvailable
     }
 }

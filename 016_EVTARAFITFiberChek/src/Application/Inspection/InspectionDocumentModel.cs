@@ -126,11 +126,11 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             MagnificationType? startingMag = null;
             var scratchView = false;
 
-            CombinedInspectionResult.SerializationType serializationType;
+            CombinedInspectionResult.SerializationType serializationType = default(CombinedInspectionResult.SerializationType);
             // A null result means the PNG holds no combined inspection result, and the same path
             // is then read as document visuals instead. Serialization types not listed below leave
             // startingMag null.
-            var inspectionResult = CombinedInspectionResult.LoadFromPngFile(filePath, out serializationType);
+            var inspectionResult = CombinedInspectionResult.LoadFromPngFile(filePath, ref serializationType);
 
             if (inspectionResult != null)
             {

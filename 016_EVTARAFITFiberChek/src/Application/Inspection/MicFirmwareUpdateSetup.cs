@@ -198,7 +198,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             // The count is taken before subscribing and resetting, so the wait can see the scope
             // drop out and come back.
             _targetMicCount = _micSelector.AvailableMicroscopes.Count;
-            _micSelector.AvailableMicroscopes.CollectionChanged += availableMics_CollectionChanged;
+            ((INotifyCollectionChanged)_micSelector.AvailableMicroscopes).CollectionChanged += availableMics_CollectionChanged;
             _resettingBusyItem = _noteSvc.PostBusyItem("MicFirmwareUpdate.ResetAfterUpdate");
             // The wait runs off the calling thread so closing the dialog doesn't block for up to
             // 15 s.
@@ -222,7 +222,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             // The busy item is dismissed and the handler removed whether or not the scope came
             // back.
             _resettingBusyItem.Dismiss();
-            _micSelector.AvailableMicroscopes.CollectionChanged -= availableMics_CollectionChanged;
+            ((INotifyCollectionChanged)_micSelector.AvailableMicroscopes).CollectionChanged -= availableMics_CollectionChanged;
         }
 
         #region ISetupAction interface

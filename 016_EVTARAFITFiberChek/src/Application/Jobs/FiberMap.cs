@@ -75,7 +75,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 
 			// Despite the name, ColumnWise walks each row left to right; in a 2x2 grid the order
 			// is (0,0),(1,0),(0,1),(1,1). The other order walks down each column.
-			if (Definition.TestOrder == TestOrderType.ColumnWise)
+			if (Definition.TestOrder == FiberMapTestOrder.ColumnsFirst)
 			{
 				for (int r = 0; r < rows; r++)
 				{

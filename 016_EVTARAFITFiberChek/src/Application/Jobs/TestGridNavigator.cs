@@ -87,7 +87,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
             int testIndex = 0; ;
             // Test indices are numbered over non-empty cells only, in the order tests run. For
             // example, a 2x2 grid by rows with cell (1,0) empty gives (0,0)=0, (0,1)=1, (1,1)=2.
-            if (Definition.TestOrder == TestOrder.ByRows)
+            if (Definition.TestOrder == FiberMapTestOrder.RowsFirst)
             {
                 for (int row = 0; row < rowCount; row++)
                 {

@@ -33,7 +33,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
 
             // Subscribed for the life of the dialog; DoDispose removes the handler so the device
             // manager stops holding this instance.
-            _deviceMgr.AvailableOPMs.CollectionChanged += new NotifyCollectionChangedEventHandler(availableOPMs_CollectionChanged);
+            ((INotifyCollectionChanged)_deviceMgr.AvailableOPMs).CollectionChanged += new NotifyCollectionChangedEventHandler(availableOPMs_CollectionChanged);
 
             // Only hardware versions 1 and 2 get a firmware page; any other version gets none.
             if (_device.HardwareVersion == 1)
@@ -109,7 +109,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
         {
             if (_deviceMgr != null)
             {
-                _deviceMgr.AvailableOPMs.CollectionChanged -= availableOPMs_CollectionChanged;
+                ((INotifyCollectionChanged)_deviceMgr.AvailableOPMs).CollectionChanged -= availableOPMs_CollectionChanged;
                 _deviceMgr = null;
             }
         }

@@ -187,7 +187,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
                     USBPowerMeter.DeviceType deviceType = USBPowerMeter.DeviceType.AdvancedOPM;
                     // The return value is not checked, so deviceType holds whatever the out
                     // parameter receives.
-                    opmDevHost.GetDeviceType(new FIT.Devices.WaitTimeOut(1000), out deviceType);
+                    opmDevHost.GetDeviceType(new FIT.Devices.WaitTimeOut(1000), ref deviceType);
 
 
                     // PowerChek meters are resolved as PowerChekDevice and everything else as

@@ -8,6 +8,7 @@ using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.Connectors;
 using EVTARA.FIT.FiberChek.Application.Inspection;
+using EVTARA.FIT.FiberChek.Application.Settings;
 using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.FiberChek.Application.OPM;
 using EVTARA.FIT.FiberChek.Application.Setup;
@@ -46,7 +47,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             // window started switching it between OPM and PCM.
             _previousDevMode = _device.LogicalDeviceMode;
 
-            _deviceMgr.AvailableDevices.CollectionChanged += availableDevices_CollectionChanged;
+            ((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged += availableDevices_CollectionChanged;
 
             AddChild(container.Resolve<DeviceInfoSetup>(new DependencyOverride<object>(device)));
             AddChild(container.Resolve<OrcaFirmwareUpdateSetup>(new DependencyOverride<IOrcaDevice>(device)));
@@ -178,7 +179,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
                 // Unsubscribing here stops the manager's collection from keeping this window alive
                 // and from raising the disconnect handler after disposal.
-                _deviceMgr.AvailableDevices.CollectionChanged -= availableDevices_CollectionChanged;
+                ((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged -= availableDevices_CollectionChanged;
                 _deviceMgr = null;
             }
         }

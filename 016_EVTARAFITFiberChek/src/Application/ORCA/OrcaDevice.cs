@@ -632,7 +632,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
             // If locking is supported, then we lock it.  Otherwise we just return true to indicate the import logic can proceed.
             if(SupportsImageStoreLock) {
-                if(_device.LockImageStore(ref result))
+                if(_device.LockImageStore(out result))
                     Logger.Trace("ImageStore lock status = {0}.", result ? "LOCKED" : "UNLOCKED");
                 else
                     Logger.Warn("ImageStore lock timed out.");
@@ -650,7 +650,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             bool result = true;
 
             if(SupportsImageStoreLock) {
-                if(_device.UnlockImageStore(ref result))
+                if(_device.UnlockImageStore(out result))
                     Logger.Trace("ImageStore Unlock status = {0}.", result ? "UNLOCKED" : "LOCKED");
                 else
                     Logger.Warn("ImageStore unlock timed out.");

@@ -202,7 +202,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             {
                 OnDeviceArrived(orca);
             }
-            _orcaDeviceMgr.AvailableDevices.CollectionChanged += availableOrcas_CollectionChanged;
+            ((INotifyCollectionChanged)_orcaDeviceMgr.AvailableDevices).CollectionChanged += availableOrcas_CollectionChanged;
 
             // These collections are created after the device loop above has already run. Code
             // reached from OnDeviceArrived must not rely on them being non-null.
@@ -1088,7 +1088,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
                     var opmRecordJsonStr = OPMRecords.CreateOPMJsonString(_opmData.Records, _userInfoStore.GetUserInfo(), new StrataSyncDevice(_orcaDevice));
 
-                    string[] fileRecords = _opmData.Records.ToDataTable(opmRecordJsonStr).DataTableToCSVFile(false).ToArray();
+                    string[] fileRecords = FCProRecords.DataTableToCSVFile(OPMRecords.ToDataTable(_opmData.Records, opmRecordJsonStr), false).ToArray();
 
                     // The leading "#" lines are comments. The first line after them is the column
                     // header and is compared together with them.
@@ -2802,12 +2802,12 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
                                     {
                                         var opmRecordJsonStr = OPMRecords.CreateOPMJsonString(_opmData.Records, _userInfoStore.GetUserInfo(), new StrataSyncDevice(_orcaDevice));
 
-                                        DataTable opmRecords = _opmData.Records.ToDataTable(opmRecordJsonStr);
+                                        DataTable opmRecords = OPMRecords.ToDataTable(_opmData.Records, opmRecordJsonStr);
 
 
                                         int headerCounts = 0;
                                         int curLineNum = 0;
-                                        foreach (string curLine in opmRecords.DataTableToCSVFile(false)) // header data has been stripped out
+                                        foreach (string curLine in FCProRecords.DataTableToCSVFile(opmRecords, false)) // header data has been stripped out
                                         {
                                             textWriter.WriteLine(curLine);
                                             if (curLine.StartsWith("#"))

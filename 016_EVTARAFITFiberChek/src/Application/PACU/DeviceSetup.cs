@@ -41,7 +41,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
 
       // This subscription keeps the setup reachable from the manager. DoDispose removes it, so the
       // two must stay paired.
-      _deviceMgr.AvailableDevices.CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
+      ((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged += new NotifyCollectionChangedEventHandler(availableDevices_CollectionChanged);
 
       // The override is keyed on object, so every constructor parameter of type object receives
       // this device.
@@ -93,7 +93,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
       // The null check makes a second dispose a no-op.
       if( _deviceMgr != null )
       {
-        _deviceMgr.AvailableDevices.CollectionChanged -= availableDevices_CollectionChanged;
+        ((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged -= availableDevices_CollectionChanged;
         _deviceMgr = null;
       }
     }

@@ -24,7 +24,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
 		private void SetPacuDeviceMgr(IPacuDeviceManager mgr)
 		{
 			_deviceMgr = mgr;
-			_deviceMgr.AvailableDevices.CollectionChanged += availableDevices_CollectionChanged;
+			((INotifyCollectionChanged)_deviceMgr.AvailableDevices).CollectionChanged += availableDevices_CollectionChanged;
 			ConnectedDevice = _deviceMgr.AvailableDevices.FirstOrDefault();
 
 		}

@@ -37,7 +37,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                     EventIDs.Window.DeviceSetupClosed.FullName())
         {
             _curFirmwareVerProp = new ObservableProperty<Version>(this, MemberHelper.GetMemberName(() => DeviceFirmwareVersion), NotifyPropertyChanged);
-            _updateAvailableProp = new ObservableProperty<bool>(this, MemberHelper.GetMemberName(() => IsUpdateAvailable), NotifyPropertyChanged, displayName: true);
+            _updateAvailableProp = new ObservableProperty<bool>(this, MemberHelper.GetMemberName(() => IsUpdateAvailable), NotifyPropertyChanged);
             _updateFirmwareCmd = new CATActionCommand(this, MemberHelper.GetMemberName(() => UpdateFirmware), UpdateFirmwareImpl, loggerFactory.CreateLogger("FirmwareUpdate.Command"));
             _communicationType = communicationType;
 

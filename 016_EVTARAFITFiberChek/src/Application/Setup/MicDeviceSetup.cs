@@ -3,6 +3,8 @@ using Microsoft.Practices.Unity;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.FiberChek.Application.ORCA;
 using EVTARA.FIT.FiberChek.Application.Setup;
+using EVTARA.FIT.FiberChek.Application.Inspection;
+using EVTARA.FIT.FiberChek.Application.Settings;
 using EVTARA.FIT.FiberChek.Diagnostics;
 using EVTARA.FIT.FiberChek.Microscopes;
 using EVTARA.FIT.FiberChek.Profiles;

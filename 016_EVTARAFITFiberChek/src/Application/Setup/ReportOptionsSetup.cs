@@ -41,7 +41,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
     /// <param name="loggerFactory">Logger Factory</param>
     /// <param name="settings">IReporting setup settings</param>
     /// <param name="userInfoStore"></param>
-    public class ReportOptionsSetup : SetupGroup, IReportOptionsSetup
+    public class ReportOptionsSetup : SetupGroup, IReportOptionsSetup, Automation.IReportOptions
     {
         // This is the editable settings object.
         private IReporting _currentSettings;
@@ -98,7 +98,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 .Where(f => !f.IsActive && f.IsValidFileNameField)
                 .OrderBy(f => f.SortIndex);
             _fieldChooser = new LeftRightChooser<InfoField>(inactiveInfoFields, activeInfoFields, loggerFactory);
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
 
             // Subscribe for notifications about changes to the examples.
             foreach (var infoField in _userInfo.Fields)
@@ -268,7 +268,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 leftItems.OrderBy(f => f.SortIndex));
             // The handler is attached again after every ResetCollections call in this class, so
             // the name preview keeps tracking the active list.
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
 
             BuildNameExample();
         }
@@ -286,7 +286,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 .Where(f => !f.IsActive && f.IsValidFileNameField)
                 .OrderBy(f => f.SortIndex);
             _fieldChooser.ResetCollections(inactiveInfoFields, activeInfoFields);
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
             BuildNameExample();
         }
         #endregion Handle custom field changes
@@ -437,7 +437,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         /// <summary>
         /// Gets or sets the report layout.
         /// </summary>
-        public ReportLayout Layout
+        public Automation.Inspection.ReportLayout Layout
         {
             get { return Automation.ExtensionMethods.Convert(_currentSettings.Layout); }
             set
@@ -463,7 +463,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         /// <summary>
         /// Gets or sets whether to display the report after arechiving it.
         /// </summary>
-        public ReportDisplay DisplayAfterArchive
+        public Automation.Inspection.ReportDisplay DisplayAfterArchive
         {
             get { return Automation.ExtensionMethods.Convert(_currentSettings.DisplayAfterArchive); }
             set
@@ -476,7 +476,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
         /// <summary>
         /// Gets or sets the reporting method.
         /// </summary>
-        public ReportingMethod Method
+        public Automation.Inspection.ReportingMethod Method
         {
             get { return Automation.ExtensionMethods.Convert(_currentSettings.Method); }
             set
@@ -568,7 +568,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 .OrderBy(f => f.SortIndex);
             // Active fields take exactly the order given in the pattern.
             _fieldChooser.ResetCollections(inactiveFields, activeFields);
-            _fieldChooser.RightItems.CollectionChanged += activeFields_CollectionChanged;
+            ((INotifyCollectionChanged)_fieldChooser.RightItems).CollectionChanged += activeFields_CollectionChanged;
             // calls are different but have same effect
             ApplyFieldActiveAndSort();
             BuildNameExample();

@@ -1,3 +1,4 @@
+using EVTARA.FIT.Communication.Wifi;
 using EVTARA.FIT.Analytics;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;

@@ -1,3 +1,4 @@
+using EVTARA.FIT.Zalronex;
 using System;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.Applications.Events;

@@ -381,7 +381,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 {
                     EVTARA.FIT.FiberChek.Inspection.Reports.InspectionReport rptEngine = new EVTARA.FIT.FiberChek.Inspection.Reports.InspectionReport();
                     rptEngine.CombinedInspectionResult = currentFiberImage.Inspection;
-                    string templFile = Path.Combine(FCProEnvironment.InstallDirectory, Properties.Settings.Default.Reporting_DetailViewTemplate);
+                    string templFile = Path.Combine(FCProEnvironment.InstallDirectory, FiberChek.Properties.Settings.Default.Reporting_DetailViewTemplate);
 
                     string html = rptEngine.CreateInspectionDetails(templFile);
 
@@ -726,7 +726,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
             findDefects = ((SCFMicroscope)mic).InspectOutsideZones;
 
             bool doCentration = _microscopeSettings.Centration.EnableTest;
-            double centrationPCTLimit = _microscopeSettings.Centration.PercentLimit;
+            double centrationHLimit = _microscopeSettings.Centration.HorizontalLimit, centrationVLimit = _microscopeSettings.Centration.VerticalLimit;
 
             int? radialCentrationLimitUM = null;
             // The radial limit stays null, so the value is not passed, when no SCF microscope is
@@ -740,9 +740,9 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 
                 bool doTestFiberAsDeviceOp = false;
                 if (mic is SCFMicroscope && !doTestFiberAsDeviceOp)
-                    PseudoWaitHandle.RunAndWait(() => FCProCore.App.TestFiber(mic, prof, cb, scratchView, findDefects, doCentration, centrationPCTLimit, radialCentrationLimitUM));
+                    PseudoWaitHandle.RunAndWait(() => FCProCore.App.TestFiber(mic, prof, cb, scratchView, findDefects, doCentration, centrationHLimit, centrationVLimit, radialCentrationLimitUM));
                 else
-                    FCProCore.App.TestFiber(mic, prof, cb, scratchView, findDefects, doCentration, centrationPCTLimit, radialCentrationLimitUM);
+                    FCProCore.App.TestFiber(mic, prof, cb, scratchView, findDefects, doCentration, centrationHLimit, centrationVLimit, radialCentrationLimitUM);
             }
             finally
             {
@@ -1234,7 +1234,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
         /// </summary>
         protected string GetSaveDirectory(string deviceUniqueID)
         {
-            if (deviceUniqueID.IsNullOrWhiteSpace())
+            if (string.IsNullOrWhiteSpace(deviceUniqueID))
                 return ( null );
 
             // Unsaved device: suggest <report folder>\<device ID>. Saved device: return null.

@@ -426,7 +426,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                         props.Add("uid", cir.AuxInfoPersistent.GetString("uid"));
                     }
 
-                if (_microscopeSettings.TestOnMFMode != MeasurementFrameworkInspectModes.Off)
+                if (_microscopeSettings.TestOnMFMode != NEW.Settings.TestOnMFMode.Off)
                 {
                     props.Add("tomfMod", _microscopeSettings.TestOnMFMode.ToString());
                     props.Add("tomfDel", _microscopeSettings.TestOnMFDelay.ToInvariantString());
@@ -485,7 +485,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     if (infoFields.ContainsKey(name))
                     {
                         InfoField fld = infoFields[name];
-                        vals.Add(((!fld.Value.IsNullOrWhiteSpace()) ? fld.Value.TryGetHashCode().ToString("X") : "0"));
+                        vals.Add(((!string.IsNullOrWhiteSpace(fld.Value)) ? fld.Value.TryGetHashCode().ToString("X") : "0"));
                         if (fld.IsValidFileNameField)
                         {
                             vals.Add(fld.SortIndex.ToInvariantString());
@@ -1614,7 +1614,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 
             if (e.Arg.CommitChanges)
             {
-                ISetup setup = e.Arg.Source as ISetup;
+                ISetupGroup setup = e.Arg.Source as ISetupGroup;
                 if (setup is JobInfoSetup)
                 {
                     // NOTE this was the fix for 13151

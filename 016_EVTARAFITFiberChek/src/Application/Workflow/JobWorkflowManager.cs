@@ -785,7 +785,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 			}
 
 			jobName = props.GetString("Name");
-			if (jobName.IsNullOrWhiteSpace())
+			if (string.IsNullOrWhiteSpace(jobName))
 			{
 				Logger.Warn("Validation failed. Job name is missing or white space.");
 				return false;
@@ -873,7 +873,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 				for (int j = cells.GetLowerBound(1); j <= rowEnd; ++j)
 				{
 					var cell = cells[i,j];
-					if (!cell.TestName.IsNullOrWhiteSpace()) return false;
+					if (!string.IsNullOrWhiteSpace(cell.TestName)) return false;
 				}
 			}
 			return true;

@@ -390,7 +390,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                             if (cir != null)
                             {
                                 measurement = new FiberInspection(cir);
-                                model = new EndfaceDocumentModel(measurement);
+                                model = new EndfaceDocumentModel(measurement, null);
                             }
                         }
                         
@@ -400,7 +400,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                         {
                             //open FCPI file
                             measurement = new FiberInspection(FCProImage.DeserializeFromFile(filePath));
-                            model = new EndfaceDocumentModel(measurement);
+                            model = new EndfaceDocumentModel(measurement, null);
                         }
                         else
                         {                           

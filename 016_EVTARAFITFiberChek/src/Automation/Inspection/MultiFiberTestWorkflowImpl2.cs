@@ -97,7 +97,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
                         if (e.Arg.InspectionCode == ErrorCode.UserCanceled)
                             err = "User Canceled";
                         else
-                            err = TranslationTables.Lookup(e.Arg.InspectionCode);
+                            err = TranslationTables.Lookup(e.Arg.InspectionCode.ToString());
                         InspectionError(this, new ErrorEventArgs(err));
                     }
                 }

@@ -135,7 +135,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 						if (e.Arg.InspectionCode == ErrorCode.UserCanceled)
 							msg = "User Canceled";
 						else
-							msg = TranslationTables.Lookup(e.Arg.InspectionCode);
+							msg = TranslationTables.Lookup(e.Arg.InspectionCode.ToString());
 						EventHelper.Raise(ref InspectionError, this, new ErrorEventArgs(msg));
 					}
 				}

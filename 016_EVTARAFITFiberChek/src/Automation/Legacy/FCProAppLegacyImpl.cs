@@ -919,7 +919,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
             if (IsInvokeRequired)
                 return Invoke(GetCaptureButtonBehavior);
 
-            return _container.Resolve<IMicroscope>().CaptureButtonBehavior;
+            return _container.Resolve<IMicroscope>().CaptureButtonBehavior.Convert();
         }
 
 

@@ -39,6 +39,9 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         Disabled,
         TestBtn,
         TestBtnOrInsertion,
-        TestBtnOrRedFocus
+        TestBtnOrRedFocus,
+        None = Disabled,
+        Off = Disabled,
+        TestBtnOnly = TestBtn
     }
 }

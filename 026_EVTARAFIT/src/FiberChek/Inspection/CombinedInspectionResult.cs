@@ -824,7 +824,16 @@ namespace EVTARA.FIT.FiberChek.Inspection
 		{
 			LowMag,
 			HighMag,
-			HighMagScratch
+			HighMagScratch,
+			LowMagImage = LowMag,
+			LowMagImageOnly = LowMag,
+			HighMagImage = HighMag,
+			HighMagOnly = HighMag,
+			HighMagScratchViewImage = HighMagScratch,
+			HighMagAndScratch = HighMagScratch,
+			Legacy,
+			DigiCore,
+			DigiCoreScratchView
 		}
 		#endregion
 

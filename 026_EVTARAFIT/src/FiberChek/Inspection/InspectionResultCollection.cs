@@ -91,6 +91,14 @@ namespace EVTARA.FIT.FiberChek.Inspection
             }
         }
 
+        /// <summary>
+        /// Sets the result at the index after the greatest one held.
+        /// </summary>
+        public void Add(CombinedInspectionResult result)
+        {
+            Set(GreatestIndex + 1, result);
+        }
+
         public CombinedInspectionResult Get(int index)
         {
             CombinedInspectionResult result;

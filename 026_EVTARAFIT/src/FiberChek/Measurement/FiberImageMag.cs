@@ -11,6 +11,9 @@ namespace EVTARA.FIT.FiberChek.Measurement
         Unknown = 0x0,
         Low = 0x1,
         High = 0x2,
-        Dual = 0x3
+        Dual = 0x3,
+        Mag5X = Low,
+        Mag10X = High,
+        MagBoth = Dual
     }
 }

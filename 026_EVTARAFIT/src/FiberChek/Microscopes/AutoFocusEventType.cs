@@ -7,6 +7,12 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         /// </summary>
         AutoFocusStarted,
         AutoFocusFinished,
-        ManualFocusStep
+        ManualFocusStep,
+        Started = AutoFocusStarted,
+        Ended = AutoFocusFinished,
+        Completed = AutoFocusFinished,
+        DoneFocusing = AutoFocusFinished,
+        IAutoFocusCompleted = AutoFocusFinished,
+        Focusing = ManualFocusStep
     }
 }

@@ -6,6 +6,13 @@ namespace EVTARA.FIT.FiberChek.Microscopes
     public enum CaptureButtonBehavior
     {
         Test,
-        Freeze
+        Freeze,
+        CaptureAnalyze = Test,
+        CaptureAndTest = Test,
+        CaptureOnly = Freeze,
+        Standard,
+        Wait,
+        Touch,
+        Hold
     }
 }

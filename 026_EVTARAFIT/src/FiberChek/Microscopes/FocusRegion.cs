@@ -31,6 +31,15 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         /// <summary>
         /// Focus-bar/bluestripe ribbon is disabled
         /// </summary>
-        NULL
+        NULL,
+        Red = RED,
+        Green = GREEN,
+        None = NONE,
+        Undefined = NULL,
+        Unknown = NULL,
+        Invalid = NULL,
+        NearField,
+        WholeImage,
+        F
     }
 }

@@ -23,11 +23,17 @@ namespace EVTARA.FIT.FiberChek.Microscopes
     {
         Off,
         Standby,
-        On
+        On,
+        Live = On,
+        LiveImage = On,
+        Running = On,
+        Started = On,
+        Continuous = On,
+        STOPPED = Off
     }
 
     [Serializable]
-    public enum MicroscopeType { FBP, FBPi, FV, FV400XL, FV200X, FV80X, FVi, FV400XLi, FV200Xi, FV80Xi }
+    public enum MicroscopeType { FBP, FBPi, FV, FV400XL, FV200X, FV80X, FVi, FV400XLi, FV200Xi, FV80Xi, Default, ETM, Elements, FCQ200, FIDO, FiberView, IMAGINE_USB, NONE, VIDEO }
     /// <summary>
     /// Low, Medium and High alias the first three values, so Low equals _320x240 (0) and High
     /// equals _1280x960 (2). Reordering the named sizes changes what the aliases mean.
@@ -39,9 +45,10 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         _1280x960,
         Low = 0,
         Medium = 1,
-        High = 2
+        High = 2,
+        Normal = Medium
     }
-    public enum LightingCalMode { LowLive, LowStill, HighLive, HighStill }
+    public enum LightingCalMode { LowLive, LowStill, HighLive, HighStill, LowMagLive = LowLive, LowMagStill = LowStill, HighMagLive = HighLive, HighMagStill = HighStill }
 
     /// <summary>
     /// Explicit values keep the numbers stable if members are reordered.
@@ -49,7 +56,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
     public enum LightingCalSupport
     {
         SingleLightingValue = 0,
-        AllLightingValues = 1
+        AllLightingValues = 1,
+        None = SingleLightingValue,
+        PerMode = AllLightingValues
     }
 
     /*This is an abstraction of a microscope. For the most part all microscopes can be treated the same,

@@ -27,7 +27,7 @@ using System.Threading;
 
 namespace EVTARA.FIT.FiberChek.Microscopes {
 	public class SCFMicroscope : MicroscopeBase, IMicroscope, IConnectorDefinitionStore {
-		public enum INSPECTION_SOURCE { LiveInspection, Import, StoreAndForward, USB, MPO_12Fiber_12SecMode }
+		public enum INSPECTION_SOURCE { LiveInspection, Import, StoreAndForward, USB, MPO_12Fiber_12SecMode, IS_LIVE = LiveInspection }
 
 		public const string INSPECTION_SOURCE_PROPERTY = "INSPECTIONSOURCE";
 

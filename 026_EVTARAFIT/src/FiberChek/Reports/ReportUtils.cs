@@ -342,7 +342,7 @@ namespace EVTARA.FIT.FiberChek.Reports
         /// A profile counts as advanced when any zone sets a limit other than the open default: a
         /// maximum below its type's MaxValue or a minimum above zero.
         /// </summary>
-        public static bool IsProfileAdvanced(InspectionProfile profile)
+        public static bool IsProfileAdvanced(this InspectionProfile profile)
         {
             // assume not
             var advanced = false;

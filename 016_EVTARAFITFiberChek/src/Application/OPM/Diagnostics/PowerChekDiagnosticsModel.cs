@@ -1,6 +1,7 @@
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.USBPowerMeter;
+using EVTARA.FIT.Communication;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -89,6 +89,13 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
             Exposure,
 
             FinishedAll,
+            AUTOFOCUS_FIBER,
+            DOING_FINAL_LIGHTING_TUNE,
+            DOING_FINE_TUNE_PASS_1,
+            DOING_FINE_TUNE_PASS_2,
+            DOING_SPATIAL,
+            FOUND_SOME_LIGHT,
+            CALIBRATING_INITIAL_ESTIMATE = InitialEstimate
         }
 
         /// <summary>
@@ -281,6 +288,8 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
             ExposureFail,
             UnknownFailure,
             UserAborted,
+            NEEDS_LIGHTING,
+            SUCCESS = Success
         }
 
         /// <summary>

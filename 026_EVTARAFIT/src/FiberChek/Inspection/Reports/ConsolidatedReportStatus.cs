@@ -11,6 +11,9 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
         PrimaryReportCompleted,
         SecondaryReportsGenerating,
         SecondaryReportsCompleted,
-        Error
+        Error,
+        LoadingIndividualReports,
+        WritingConsolidatedReport,
+        LaunchingConsolidatedReport
     }
 }

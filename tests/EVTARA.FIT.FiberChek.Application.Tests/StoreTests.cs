@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using EVTARA.FIT.FiberChek.Application.Jobs;
+using EVTARA.FIT.FiberChek.NEW.Settings;
+using EVTARA.FIT.Logging;
+using Xunit;
+
+namespace EVTARA.FIT.FiberChek.Application.Tests
+{
+    /// <summary>
+    /// The settings tree (User_Prefs.xml) and the job definition store, on files in a temp folder.
+    /// </summary>
+    public class StoreTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "fcapp-" + Guid.NewGuid().ToString("N"));
+
+        public StoreTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void SettingsTreeChangeIsSavedAndLoadedBack()
+        {
+            string file = Path.Combine(_dir, "User_Prefs.xml");
+            var settings = new FCProAppSettings();
+            Assert.True(settings.AutoCheckForSoftwareUpdates);
+            settings.AutoCheckForSoftwareUpdates = false;
+            settings.PairedTantorWAPs.Add("WAP-1");
+            settings.SaveToFile(file);
+
+            var loaded = new FCProAppSettings(file);
+            Assert.False(loaded.AutoCheckForSoftwareUpdates);
+            Assert.Equal(new[] { "WAP-1" }, loaded.PairedTantorWAPs.ToArray());
+            Assert.Equal("2.4.1", loaded.SchemaVersion);
+        }
+
+        [Fact]
+        public void JobDefinitionIsSavedReadBackAndDeleted()
+        {
+            FCProEnvironment.JobDefinitionsDirectory = Path.Combine(_dir, "JobDefinitions");
+            var map = new FiberMapDefinition(new[] { "A", "B" }, new[] { "1" }, new string[,] { { "A1" }, { "B1" } });
+            var job = new JobDefinition("Splice 12", map);
+
+            using (var store = new JobDefinitionStore(new NullLoggerFactory()))
+                store.CommitChanges(new IJobDefinition[] { job }, new IJobDefinition[0]);
+
+            using (var store = new JobDefinitionStore(new NullLoggerFactory()))
+            {
+                var read = store.GetJobDefinitions().Single();
+                Assert.Equal("Splice 12", read.Name);
+                Assert.Equal(2, read.FiberMapDefinition.ColumnCount);
+                store.CommitChanges(new IJobDefinition[0], new[] { read });
+            }
+
+            using (var store = new JobDefinitionStore(new NullLoggerFactory()))
+                Assert.Empty(store.GetJobDefinitions());
+        }
+    }
+}
