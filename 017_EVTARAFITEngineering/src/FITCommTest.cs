@@ -318,12 +318,10 @@ namespace EVTARA.FIT.Engineering
                 hardwareIDs.AddRange(HardwareIDs.Tantor);
             if (DiscoverPacus)
                 hardwareIDs.AddRange(HardwareIDs.Pacu);
-#if SCF_ENGINEERING_API // the USB ids of Sidewinder and Viper are nowhere in the code (see FITCommTestLite.csproj)
             if (DiscoverSidewinders)
                 hardwareIDs.AddRange(HardwareIDs.Sidewinder);
             if (DiscoverVipers)
                 hardwareIDs.AddRange(HardwareIDs.Viper);
-#endif
             if (DiscoverRavens)
             {
                 hardwareIDs.Add(new HardwareID(0x158E, 0x2020, "MI_00"));

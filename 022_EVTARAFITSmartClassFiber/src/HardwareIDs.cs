@@ -41,6 +41,14 @@ namespace EVTARA.FIT.SmartClassFiber
         }, true);
 
         /// <summary>
+        /// The Sidewinder and Viper families: their USB IDs are not in this version of the code, so no device is
+        /// recognised as one of them.
+        /// </summary>
+        public static readonly ReadOnlyArray<HardwareID> Sidewinder = new ReadOnlyArray<HardwareID>(new HardwareID[0], true);
+
+        public static readonly ReadOnlyArray<HardwareID> Viper = new ReadOnlyArray<HardwareID>(new HardwareID[0], true);
+
+        /// <summary>
         /// Union of all families in the order Dolphin, Orca, Sturgeon, Tantor, Pacu. A new family
         /// must be added here as well to be recognised.
         /// </summary>
