@@ -27,6 +27,8 @@ namespace EVTARA.FIT.Analytics
         LegacyCOM,
         Remote,
         Unknown,
+        BATPreLaunch,
+        API_AsyncStart = LocalStartNewThread,
     }
 
     /// <summary>

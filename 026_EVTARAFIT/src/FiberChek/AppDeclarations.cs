@@ -105,7 +105,8 @@ namespace EVTARA.FIT.FiberChek
         Parameter_LensNotCleanOrDefected,
         Parameter_TipSurfaceDirty,
         Parameter_TweezerInImage,
-        UncalibratedFocusMotor
+        UncalibratedFocusMotor,
+        OperationAborted
     }
 
     /// <summary>
@@ -170,7 +171,10 @@ namespace EVTARA.FIT.FiberChek
         SMF,
         SM_Contact,
         Singlemode,
-        Unknown
+        Unknown,
+        PcDuplex,
+        BendLossDatacenter,
+        BendLossFieldRecorder
     }
 
     public enum FiberViewMode
@@ -220,7 +224,12 @@ namespace EVTARA.FIT.FiberChek
 
         [System.Xml.Serialization.XmlEnum("High")]
         High,
-        X1
+        X1,
+        _50x,
+        x80,
+        Micro125xR5600,
+        TwoHundredAndFifty,
+        Fifty = _50x
     }
 
     public enum ReportFormat
@@ -228,6 +237,7 @@ namespace EVTARA.FIT.FiberChek
         HTML,
         PDF,
         FCReport,
+        Word2003,
         Html = HTML,
         Pdf = PDF
     }
@@ -251,7 +261,9 @@ namespace EVTARA.FIT.FiberChek
         Consolidate = Consolidated,
         SmartFiber = SmartClassFiber,
         AlmeTraXml = EldeLorXml,
-        Single = Standard
+        Single = Standard,
+        Basic = Standard,
+        Advanced = Consolidated
     }
 
     /// <summary>

@@ -316,6 +316,10 @@ namespace EVTARA.FIT.FiberChek
         {
             get { return string.Equals(GetString("Edition"), "Comcast", StringComparison.InvariantCultureIgnoreCase); }
         }
+        public static bool IsIXNOTIAEdition
+        {
+            get { return string.Equals(GetString("Edition"), "IXNOTIA", StringComparison.InvariantCultureIgnoreCase); }
+        }
         public static bool IsIxvoVik
         {
             get { return string.Equals(GetString("Edition"), "IxvoVik", StringComparison.InvariantCultureIgnoreCase); }

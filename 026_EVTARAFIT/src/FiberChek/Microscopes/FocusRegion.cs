@@ -40,6 +40,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         Invalid = NULL,
         NearField,
         WholeImage,
-        F
+        F,
+        Center
     }
 }

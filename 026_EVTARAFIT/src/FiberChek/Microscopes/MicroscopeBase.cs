@@ -14,6 +14,7 @@ using EVTARA.FIT.FiberChek.Calibrations;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection.PInvokeSupport;
 using EVTARA.FIT.FiberChek.Profiles;
+using EVTARA.FIT.SmartClassFiber.Firmware;
 using log4net;
 
 namespace EVTARA.FIT.FiberChek.Microscopes
@@ -594,6 +595,28 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         public virtual Version CurrentFirmware
         {
             get { return new Version(0, 0, 0, 0); }
+        }
+
+        /// <summary>
+        /// The firmware package that UpgradeFirmware installs, handed in by the holder of the firmware
+        /// catalog; null when none is known. The update disposes it.
+        /// </summary>
+        public IP5000iFirmwarePackage FirmwarePackage { get; set; }
+
+        /// <summary>
+        /// The version FirmwarePackage installs on this microscope; null when there is none to install.
+        /// </summary>
+        public virtual Version NewFirmware
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// Installs FirmwarePackage; false when there is none or the microscope takes no firmware.
+        /// </summary>
+        public virtual bool UpgradeFirmware()
+        {
+            return false;
         }
 
         /// <summary>

@@ -940,6 +940,17 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 			}
 		}
 
+		public override Version NewFirmware {
+			get {
+				var package = FirmwarePackage as FirmwarePackageBase;
+				return package != null ? new SCFFirmwarePackageInfo(package.Info).GetVersion(Model, CurrentFirmware) : null;
+			}
+		}
+
+		public override bool UpgradeFirmware() {
+			return FirmwarePackage != null && UpdateFirmware(FirmwarePackage);
+		}
+
 		public bool UpdateFirmware(IP5000iFirmwarePackage firmwarePackage) {
 			if (firmwarePackage.Family != FirmwareFamily.P5000IBunny) {
 				throw new ArgumentException("The given firmware package is not for P5000i.");

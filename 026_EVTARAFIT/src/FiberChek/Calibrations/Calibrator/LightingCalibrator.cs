@@ -95,6 +95,7 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
             DOING_FINE_TUNE_PASS_2,
             DOING_SPATIAL,
             FOUND_SOME_LIGHT,
+            ApplyingPreset,
             CALIBRATING_INITIAL_ESTIMATE = InitialEstimate
         }
 

@@ -14,6 +14,10 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
         Error,
         LoadingIndividualReports,
         WritingConsolidatedReport,
-        LaunchingConsolidatedReport
+        LaunchingConsolidatedReport,
+        BeginSeriesImagesGeneration = PrimaryReportGenerating,
+        Completed = PrimaryReportCompleted,
+        Failed = Error,
+        Finished = Started
     }
 }
