@@ -18,7 +18,7 @@ namespace EVTARA.FIT.SmartClassFiber
 	public class COMPortStreamDiscovery : IDiscoveryBase<COMPortStream>, IDisposable, IDiscovery<IMessageStream<byte[]>>
 	{
 		private static ILogger Logger = LoggingService.GetLogger(typeof(COMPortStreamDiscovery));
-		private USBCOMPortDiscovery _usbComPortDisco;
+		private IDiscovery<COMPortInfo> _usbComPortDisco;
 		private DotNetCommons.Collections.Set<string> _availableCOMPorts;
         /// <summary>
         /// Keyed by port name; each entry holds the single stream for that port and the hardware ID
@@ -115,9 +115,18 @@ namespace EVTARA.FIT.SmartClassFiber
         }
 
         public COMPortStreamDiscovery(IEnumerable<HardwareID> validHardwareIDs)
+            : this(new USBCOMPortDiscovery(validHardwareIDs))
+        {
+        }
+
+        /// <summary>
+        /// Hands out streams for the ports that the given COM port discovery (such as a filter over
+        /// the USB one) announces.
+        /// </summary>
+        public COMPortStreamDiscovery(IDiscovery<COMPortInfo> comPortDiscovery)
         {
             _availableCOMPorts = new DotNetCommons.Collections.Set<string>();
-            _usbComPortDisco = new USBCOMPortDiscovery(validHardwareIDs);
+            _usbComPortDisco = comPortDiscovery;
 
             // Ports present at construction are announced before the arrival and removal handlers
             // are attached, so they are not raised twice.
@@ -126,18 +135,18 @@ namespace EVTARA.FIT.SmartClassFiber
                 TryAddDevice(info);
             }
 
-            _usbComPortDisco.ItemArrived += new EventHandler<DiscoveryEventArgs<COMPortInfo>>(usbComPortDisco_ItemArrived);
-            _usbComPortDisco.ItemRemoved += new EventHandler<DiscoveryEventArgs<COMPortInfo>>(usbComPortDisco_ItemRemoved);
+            _usbComPortDisco.ItemArrived += usbComPortDisco_ItemArrived;
+            _usbComPortDisco.ItemRemoved += usbComPortDisco_ItemRemoved;
         }
 
-        private void usbComPortDisco_ItemArrived(object sender, DiscoveryEventArgs<COMPortInfo> e)
+        private void usbComPortDisco_ItemArrived(object sender, COMPortInfo e)
         {
-            TryAddDevice(e.Item);
+            TryAddDevice(e);
         }
 
-        private void usbComPortDisco_ItemRemoved(object sender, DiscoveryEventArgs<COMPortInfo> e)
+        private void usbComPortDisco_ItemRemoved(object sender, COMPortInfo e)
         {
-            TryRemoveDevice(e.Item);
+            TryRemoveDevice(e);
         }
 
 
@@ -223,9 +232,11 @@ namespace EVTARA.FIT.SmartClassFiber
 		/// </summary>
 		public void Dispose()
 		{
-			_usbComPortDisco.ItemArrived -= new EventHandler<DiscoveryEventArgs<COMPortInfo>>(usbComPortDisco_ItemArrived);
-			_usbComPortDisco.ItemRemoved -= new EventHandler<DiscoveryEventArgs<COMPortInfo>>(usbComPortDisco_ItemRemoved);
-			_usbComPortDisco.Dispose();
+			_usbComPortDisco.ItemArrived -= usbComPortDisco_ItemArrived;
+			_usbComPortDisco.ItemRemoved -= usbComPortDisco_ItemRemoved;
+			var disposable = _usbComPortDisco as IDisposable;
+			if (disposable != null)
+				disposable.Dispose();
 		}
 	}
 }

@@ -35,6 +35,8 @@ namespace EVTARA.FIT.FiberChek.Application
             UnresponsiveDeviceConnected,
             StrataSyncPrepareFiles,
             DownloadFirmware,
+            // Another name for PreviewAppShutdown.
+            Preview_App_Shutdown = PreviewAppShutdown,
         }
 
         public enum Window
@@ -63,7 +65,11 @@ namespace EVTARA.FIT.FiberChek.Application
             WindowModelLoaded,
             PreviewWindowClosed,
             WindowClosed,
-            SelectedTabChanged
+            SelectedTabChanged,
+            ShowLanguageSetup,
+            HideLanguageSetup,
+            UIScalingApplied,
+            UIScalingAppliedWarning,
         }
     }
 
@@ -74,6 +80,7 @@ namespace EVTARA.FIT.FiberChek.Application
     {
         Normal,
         CoreServicesOnly,
+        SmartClassFiberOnly,
     }
 
     /// <summary>

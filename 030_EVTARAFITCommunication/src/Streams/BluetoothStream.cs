@@ -28,6 +28,14 @@ namespace EVTARA.FIT.Communication.Streams
 			ConnectionType = ConnectionType.Bluetooth;
 		}
 
+		/// <summary>
+		/// Pairs only with the class of device that the given device itself reports.
+		/// </summary>
+		public BluetoothStream(BluetoothDeviceInfo deviceInfo, int readBufferLength)
+			: this(deviceInfo, new[] { deviceInfo.ClassOfDevice.ValueAsInt32 }, readBufferLength)
+		{
+		}
+
 		public BluetoothDeviceInfo DeviceInfo { get { return _deviceInfo; } }
 
 		public override string ConnectionString

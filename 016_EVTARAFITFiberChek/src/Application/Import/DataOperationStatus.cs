@@ -19,5 +19,13 @@ namespace EVTARA.FIT.FiberChek.Application.Import
         Canceled,
         CompletedSuccessfully,
         CompletedWithErrors,
+        // Other names for the values above (callers use both).
+        InProgress = Progress,
+        Updated = Progress,
+        Cancelled = Canceled,
+        Completed = CompletedSuccessfully,
+        Success = CompletedSuccessfully,
+        Failed = CompletedWithErrors,
+        Failure = CompletedWithErrors,
     }
 }

@@ -1277,7 +1277,13 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             FocusFiber = 1,
             Lighting = 2,
             Spatial = 3,
-            FocusValues = 4
+            FocusValues = 4,
+            NebulaCentroid = 5,
+            Manual = 6,
+            FMR = 7,
+            FiberSize = 8,
+            New = 9,
+            CalCentering = 10,
         }
 
         /// <summary>

@@ -11,5 +11,6 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		Double,
 		Triple,
 		Quad,
+		Nominal,
 	}
 }

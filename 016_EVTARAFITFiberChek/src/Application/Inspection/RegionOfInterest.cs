@@ -34,5 +34,6 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 		Disabled,
 
 		FixedRoiAndIgnoreMask,
+		UserDefined,
 	}
 }

@@ -44,7 +44,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
 			this.IsLoaded = false; // load is asynchronous
 
-			IsSidewinder = _device.DeviceFamily == Devices.DeviceFamily.Sidewinder;
+			IsSidewinder = _device.DeviceFamily == EVTARA.FIT.Devices.DeviceFamily.Sidewinder;
 		}
 
 		private void field_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -255,7 +255,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
 				props.Add("dev", devName);
 				props.Add("changedFields", String.Join(",", changedFields));
-				ActivityMonitor.Instance.TrackEvent("Device Setup", "Edit User Info", props, innerEventRaisedByUser: false);
+				ActivityMonitor.Instance.TrackEvent("Device Setup", "Edit User Info", props, isNonInteractive: true);
 			}
 		}
 	}

@@ -7,5 +7,8 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
 	{
 		Zero,
 		Infinity,
+		// Other names for the values above (callers use both).
+		LowestThreshold = Zero,
+		HighestThreshold = Infinity,
 	}
 }

@@ -22,7 +22,9 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
         [Localize(Strings.Error)]
         Error,
         [Localize(Strings.Unknown)]
-        Unknown
+        Unknown,
+        [Localize(Strings.Error)]
+        Aborted,
     }
 
     /// <summary>
@@ -53,6 +55,8 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
         [Localize(Strings.Error_NoAccountID)]
         Error_NoAccountID,
         [Localize(Strings.Unknown)]
-        Unknown
+        Unknown,
+        // Another name for Error_NoAccountID.
+        NoAccountID = Error_NoAccountID,
     }
 }

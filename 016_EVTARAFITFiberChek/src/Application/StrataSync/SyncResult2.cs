@@ -24,6 +24,11 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
 
         Error_ServerError,
 
-        Error_Other
+        Error_Other,
+
+        // Other names for the values above (callers use both).
+        CanNotReachStrataSyncServer = Error_NoInternet,
+        NotLoggedIn = NeedsLogin,
+        Synchronized = Success,
     }
 }

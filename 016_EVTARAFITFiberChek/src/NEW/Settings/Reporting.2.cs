@@ -49,7 +49,10 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         Manual,
         QuickSave,
         Auto,
-        AutoIfPass
+        AutoIfPass,
+        Never,
+        Fail,
+        AlmeTra,
     }
 
     /// <summary>
@@ -60,6 +63,7 @@ namespace EVTARA.FIT.FiberChek.NEW.Settings
         FCPro,
         IE,
         DefaultBrowser,
-        None
+        None,
+        New,
     }
 }
