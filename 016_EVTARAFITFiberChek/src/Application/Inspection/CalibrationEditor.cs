@@ -93,7 +93,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 
 			microscope.IsInCalibrationMode = true;
 			_micDecorator = new MicroscopeSelector(
-			   new SingleMicroscopeDiscovery(microscope),
+			   new SingleMicroscopeDiscovery((EVTARA.FIT.FiberChek.Microscopes.IMicroscope)microscope),
 			   container,
 			   new NullNotificationService(),
 			   container.Resolve<IMessageBoxService>(),
@@ -270,7 +270,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 
 									// New Freedom100 calibrations get a fixed autofocus offset per
 									// fiber type. Other types keep their stored offset.
-									if (scf.DeviceFamily == Devices.DeviceFamily.Freedom100 && m_calibration.Metadata.IsNewCalibration)
+									if (scf.DeviceFamily == EVTARA.FIT.Devices.DeviceFamily.Freedom100 && m_calibration.Metadata.IsNewCalibration)
 									{
 										if (m_selectedFiberInfo.FiberType == FiberType.MM) // Part number 7119018
 										    m_calibration.AutoFocusOffset = 0;
@@ -501,7 +501,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 
 			m_availableFiberInfos.Clear();
 
-			IEnumerable<InspectionProfile> profiles = _profileStoreMap.GetStore(m_microscope).GetProfiles();
+			IEnumerable<InspectionProfile> profiles = _profileStoreMap.GetStore((EVTARA.FIT.FiberChek.Microscopes.IMicroscope)m_microscope).GetProfiles();
 			FiberInfoVM selected = null;
 			FiberInfoVM selectedProfile = null;
 			var fiberInfoVMs = new List<FiberInfoVM>();
@@ -517,7 +517,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			}
 			foreach (FiberInfoVM finfo in fiberInfoVMs)
 			{
-				finfo.Name = TranslationTables.Lookup(finfo.FiberType);
+				finfo.Name = TranslationTables.Lookup(finfo.FiberType.ToString());
 				// Non-standard cladding sizes get the diameter added to the name, so entries with
 				// the same type stay distinguishable after DistinctBy.
 				if (finfo.CladdingDiameter != 125.0)
@@ -555,7 +555,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 					cladDiameter = 250;
 				}
 				selected = new FiberInfoVM(new FiberInfo(m_calibration.Metadata.FiberType, cladDiameter, 9.0));
-				selected.Name = TranslationTables.Lookup(selected.FiberType);
+				selected.Name = TranslationTables.Lookup(selected.FiberType.ToString());
 			}
 			this.SelectedFiberInfo = selected;
 			// Write the fields directly so the FiberType and CladdingDiameter setters do not

@@ -295,7 +295,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             try
             {
                 CLibEvaluationAPI.LoadInputImage(_procContext, ref image, image.Data);
-                if (CLibEvaluationAPI.FindHole(_procContext, _control, ref result) > 0)
+                if (CLibEvaluationAPI.FindHole(_procContext, _control, out result) > 0)
                 {
                     return new FiberCircle(result.XCenterPix, result.YCenterPix, (0.5 * result.FiberDiameterPix),
                         frame.Width, frame.Height)

@@ -49,7 +49,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
         /// </summary>
         public void CopyFrom(ICircleFinder circleFinder, bool skipDefaultValues = true)
         {
-            if (!skipDefaultValues || circleFinder.FiberType != Inspection.FiberType.SingleMode)
+            if (!skipDefaultValues || circleFinder.FiberType != EVTARA.FIT.FiberChek.FiberType.Singlemode)
             {
                 FiberType = circleFinder.FiberType;
             }

@@ -101,7 +101,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 if (UpdateResult.Equals(FirmwareResult.Complete))
                 {
                     _appStatus.IsBusy = true;
-                    Parent.Close.ExecuteNow();
+                    Parent.Close.ExecuteNow(false);
 
                     if (_threadMarshaller != null)
                     {

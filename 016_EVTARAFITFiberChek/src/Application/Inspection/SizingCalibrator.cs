@@ -17,6 +17,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
    /// </summary>
    public class SizingCalibrator : ISizingCalibrator, INotifyPropertyChanged
       {
+      private static readonly EVTARA.FIT.Logging.ILogger Logger = EVTARA.FIT.Logging.LoggingService.GetLogger(typeof(SizingCalibrator));
       public event PropertyChangedEventHandler PropertyChanged;
       private void NotifyPropertyChanged(String propertyName)
       {
