@@ -37,9 +37,7 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
             probe.Stop();
             using (new LoopbackServer(port, served))
             {
-                FCProEnvironment.Load();
-                FCProEnvironment.InstallDirectory = Path.Combine(_dir, "install");
-                FCProEnvironment.AppDataDirectory = Path.Combine(_dir, "appdata");
+                TestEnvironment.Ensure();
                 FCProEnvironment.SetString("FirmwareServiceBaseUrl", "http://127.0.0.1:" + port + "/");
 
                 var mgr = new FirmwareCatalogManager();

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using EVTARA.FIT.FiberChek.Application.Connectors;
 using EVTARA.FIT.FiberChek.Application.Jobs;
+using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Logging;
 using Xunit;
@@ -9,7 +12,8 @@ using Xunit;
 namespace EVTARA.FIT.FiberChek.Application.Tests
 {
     /// <summary>
-    /// The settings tree (User_Prefs.xml) and the job definition store, on files in a temp folder.
+    /// The settings tree (User_Prefs.xml), the job definition and connector definition stores,
+    /// on files in a temp folder.
     /// </summary>
     public class StoreTests : IDisposable
     {
@@ -61,6 +65,26 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
 
             using (var store = new JobDefinitionStore(new NullLoggerFactory()))
                 Assert.Empty(store.GetJobDefinitions());
+        }
+
+        [Fact]
+        public void ConnectorDefinitionIsSavedAndReadBack()
+        {
+            TestEnvironment.Ensure();
+            var def = ConnectorDefinition.LoadFromXElement(XElement.Parse(
+                "<ConnectorDefinition><Name>MPO 12</Name><FiberType>Ribbon</FiberType><ColumnCount>3</ColumnCount>" +
+                "<RowCount>1</RowCount><Fibers>1,0,1</Fibers></ConnectorDefinition>"));
+
+            using (var store = new PCConnectorDefinitionStore())
+                store.CommitChanges(new IConnectorDefinition[] { def }, new IConnectorDefinition[0]);
+
+            using (var store = new PCConnectorDefinitionStore())
+            {
+                var read = store.GetConnectorDefinitions().Single();
+                Assert.Equal("MPO 12", read.Name);
+                Assert.Equal(def.Metadata.UID, read.Metadata.UID);
+                Assert.Equal(new[] { true, false, true }, read.Fibers.ToArray());
+            }
         }
     }
 }

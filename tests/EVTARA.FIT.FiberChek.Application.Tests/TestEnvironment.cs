@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+
+namespace EVTARA.FIT.FiberChek.Application.Tests
+{
+    /// <summary>
+    /// FCProEnvironment variables can be set only once per process, so every test that needs the
+    /// install and application data folders shares this one temp root.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "fcapp-env-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnvironment()
+        {
+            FCProEnvironment.Load();
+            FCProEnvironment.InstallDirectory = Path.Combine(Root, "install");
+            FCProEnvironment.AppDataDirectory = Path.Combine(Root, "appdata");
+            // xUnit runs the tests in their own AppDomain, which is unloaded at the end of the run.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+            {
+                if (Directory.Exists(Root))
+                    Directory.Delete(Root, true);
+            };
+        }
+
+        public static void Ensure()
+        {
+        }
+    }
+}
