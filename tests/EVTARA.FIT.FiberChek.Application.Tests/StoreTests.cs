@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using EVTARA.FIT.ENI;
 using EVTARA.FIT.FiberChek.Application.Connectors;
+using EVTARA.FIT.FiberChek.Application.ENI;
 using EVTARA.FIT.FiberChek.Application.Jobs;
 using EVTARA.FIT.FiberChek.Connectors;
 using EVTARA.FIT.FiberChek.NEW.Settings;
@@ -12,7 +14,7 @@ using Xunit;
 namespace EVTARA.FIT.FiberChek.Application.Tests
 {
     /// <summary>
-    /// The settings tree (User_Prefs.xml), the job definition and connector definition stores,
+    /// The settings tree (User_Prefs.xml), the job definition, connector definition and OPM wavelength-table stores,
     /// on files in a temp folder.
     /// </summary>
     public class StoreTests : IDisposable
@@ -85,6 +87,25 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
                 Assert.Equal(def.Metadata.UID, read.Metadata.UID);
                 Assert.Equal(new[] { true, false, true }, read.Fibers.ToArray());
             }
+        }
+
+        [Fact]
+        public void OPMWavelengthTableIsSavedReadBackAndDeleted()
+        {
+            TestEnvironment.Ensure();
+            var table = new OPMWavelengthTable("PON Set", new[] { new OPMWavelengthSettings(1310, -12.345, -20, false) });
+            new OPMWavelengthTableXmlStore(new NullLoggerFactory()).SaveItem(table);
+
+            var store = new OPMWavelengthTableXmlStore(new NullLoggerFactory());
+            var read = store.GetItems().Single();
+            Assert.Equal("PON Set", read.Name);
+            var wave = read.Wavelengths.Single();
+            Assert.Equal(1310, wave.Wavelength);
+            Assert.Equal(-12.35, wave.Reference);
+            Assert.False(wave.IsVisible);
+            store.DeleteItem("PON Set");
+
+            Assert.Empty(new OPMWavelengthTableXmlStore(new NullLoggerFactory()).GetItems());
         }
     }
 }

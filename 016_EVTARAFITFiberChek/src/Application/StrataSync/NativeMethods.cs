@@ -463,7 +463,9 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             TSC_SENDING_LOG_FILE,
             TSC_SYNC_COMPLETE,
             TSC_ERROR,
-            UNKNOWN_STATE
+            UNKNOWN_STATE,
+            // The state numbering StrataSyncClient follows names state 8 so.
+            WRITING_UPLOAD_FILE_E = TSC_SENDING_LOG_FILE
         }
 
         public enum tscSyncType_e
