@@ -20,16 +20,12 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
         [Fact]
         public void MockInstrumentsAreManagedUnderDistinctNames()
         {
-            TestEnvironment.Ensure();
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            FCProEnvironment.SetBool("UseMockENIDevice", true);
-            var bootstrapper = new FCProAppBootstrapper();
-            bootstrapper.Run(null);
-            var disco = (MockENIDeviceHostDiscovery)bootstrapper.Container.Resolve<IENIDeviceHostDiscovery2>();
+            var disco = (MockENIDeviceHostDiscovery)TestEnvironment.Container.Resolve<IENIDeviceHostDiscovery2>();
 
             // The project import workflow that the manager resolves for each new device needs the
             // WPF shell window, so the manager gets a container without it.
-            var manager = new ENIDeviceManager2(disco, new UnityContainer(), bootstrapper.Container.Resolve<IEventScope>());
+            var manager = new ENIDeviceManager2(disco, new UnityContainer(), TestEnvironment.Container.Resolve<IEventScope>());
             Assert.Equal("ENI-MOCK", manager.AvailableDevices.Single().DisplayName);
 
             var twin = new MockENIDeviceHost();

@@ -1,20 +1,43 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using EVTARA.FIT.FiberChek.Application.StrataSync;
+using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.NEW.Settings;
 using EVTARA.FIT.Zalronex;
 using FCProLoopbackServer;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace EVTARA.FIT.FiberChek.Application.Tests
 {
     /// <summary>
-    /// The StrataSync v2 REST client against the loopback stand-in server.
+    /// The StrataSync v2 manager, built by the application's container, against the loopback
+    /// stand-in server. The sign-in dialog and the Windows token store of 019 are WPF/Windows, so
+    /// a session that signs in with a password and keeps the token in memory stands in for them.
     /// </summary>
     public class StrataSyncV2Tests : IDisposable
     {
         private readonly string _dataDir = Path.Combine(Path.GetTempPath(), "ssv2-" + Guid.NewGuid().ToString("N"));
         private readonly LoopbackServer _server;
+        private readonly Session _session = new Session();
+        private readonly StrataSyncManager2 _manager;
+
+        private class Session : IAccessTokenStore, IStrataSyncLoginView, IUserInfoStore
+        {
+            public string Password = "secret";
+            public string Token;
+            public UserInfo User = new UserInfo();
+
+            public string GetAccessToken() { return Token; }
+            public void PutAccessToken(string accessToken) { Token = accessToken; }
+            public LoginResult DoLogin() { return new LoginResult(StrataSyncAPI.SilentLogin("jane.doe@acme", Password), false); }
+            public UserInfo GetUserInfo() { return User; }
+            public void PutUserInfo(UserInfo userInfo) { User = userInfo; }
+        }
 
         public StrataSyncV2Tests()
         {
@@ -22,10 +45,16 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            _server = new LoopbackServer(port, _dataDir);
+            _server = new LoopbackServer(port, Path.Combine(_dataDir, "server"));
             StrataSyncConfig.BaseUrl = "http://127.0.0.1:" + port;
             StrataSyncConfig.CheckConnectionTimeout = 5000;
             StrataSyncAPI.Configure();
+
+            var reporting = new FCProAppSettings().Reporting;
+            reporting.Folder = Path.Combine(_dataDir, "Archives");
+            TestEnvironment.Container.RegisterInstance<IAccessTokenStore>(_session).RegisterInstance<IStrataSyncLoginView>(_session)
+                .RegisterInstance<IUserInfoStore>(_session).RegisterInstance(reporting);
+            _manager = TestEnvironment.Container.Resolve<StrataSyncManager2>();
         }
 
         public void Dispose()
@@ -34,42 +63,55 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
             Directory.Delete(_dataDir, true);
         }
 
-        [Fact]
-        public void LoginAddUpdateAndUploadReachTheServer()
+        private static string AddDevice(string archives, string uniqueId)
         {
-            Assert.True(StrataSyncAPI.ValidateServerConnection(StrataSyncConfig.CheckConnectionTimeout).StatusCode.IsOK());
-            string token = StrataSyncAPI.SilentLogin("jane.doe@acme", "secret");
-            Assert.True(StrataSyncAPI.ValidateAccessToken(token));
-            Assert.Equal("jane.doe", StrataSyncAPI.GetLoggedInUser(token).SingleResult.TechId);
-
-            Assert.Null(StrataSyncAPI.GetAsset(token, "FCP_42").SingleResult);
-            var added = StrataSyncAPI.AddAsset(token, new AssetInfo { AssetType = "FiberChek", UniqueId = "FCP_42", Model = "P5000i", SerialNo = "42" }).SingleResult;
-            Assert.False(added.InHoldingBin);
-            var info = added.ToAssetInfo();
-            info.FirmwareVersion = "8.29";
-            var updated = StrataSyncAPI.UpdateAsset(token, info, added.Id);
-            Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
-            Assert.Equal("8.29", StrataSyncAPI.GetAsset(token, "FCP_42").SingleResult.FirmwareVersion);
-
-            string file = Path.Combine(_dataDir, "TestResults.json");
-            File.WriteAllText(file, "{\"OverallResult\":\"pass\"}");
-            var meta = new ArtifactMetadata { Name = "TestResults.json", FileUri = "TestResults.json", MimeType = "application/json", Result = "pass", TechId = "jane.doe" };
-            Assert.True(StrataSyncAPI.UploadSingleArtifact(token, added.Id, meta, file).StatusCode.IsOK());
-            var stored = _server.StrataSync.GetArtifacts("FCP_42");
-            Assert.Equal("pass", (string)stored["TestResults.json"]["result"]);
-            Assert.True(StrataSyncAPI.UploadSingleArtifact(token, added.Id, meta, file).StatusCode.IsNotOK());
+            var device = new StrataSyncDevice { Model = "FC", SerialNo = "42", UniqueID = uniqueId, FirmwareVersion = new Version(8, 29), BaseDirPath = Path.Combine(archives, uniqueId) };
+            Directory.CreateDirectory(Path.Combine(device.BaseDirPath, "StrataSync"));
+            device.writeToFile();
+            return device.BaseDirPath;
         }
 
         [Fact]
-        public void RefusedLoginsAndLoggedOutTokensAreNotValid()
+        public void SyncAllUploadsEachDevicesNewReportsOnce()
         {
-            Assert.Null(StrataSyncAPI.SilentLogin("jane.doe@acme", ""));
-            Assert.False(StrataSyncAPI.ValidateAccessToken(null));
-            Assert.False(StrataSyncAPI.ValidateAccessToken("not-a-token"));
-            string token = StrataSyncAPI.SilentLogin("jane.doe@acme", "secret");
-            Assert.True(StrataSyncAPI.LogoutUser(token).StatusCode.IsOK());
-            Assert.False(StrataSyncAPI.ValidateAccessToken(token));
-            Assert.Null(StrataSyncAPI.AddAsset(token, new AssetInfo { UniqueId = "FCP_1" }).SingleResult);
+            string dir = AddDevice(Path.Combine(_dataDir, "Archives"), "FCP_42");
+            File.WriteAllText(Path.Combine(dir, "Port1.csv"), "<JsonData>{\"FileType\":\"OPM\",\"OverallResult\":\"pass\",\"OperatorID\":\"op7\"}</JsonData>\n");
+            File.WriteAllText(Path.Combine(dir, "notes.txt"), "not a report");
+            Assert.NotNull(_manager.PerformLogin().AccessToken);
+
+            var uploaded = new List<string>();
+            var stats = new Dictionary<string, string>();
+            Assert.Equal(SyncResult2.Success, _manager.SyncAll(e => { if (e.CurrentFileName != null) uploaded.Add(e.CurrentFileName); }, stats));
+
+            Assert.Equal(new[] { "Port1.csv" }, uploaded);
+            var artifact = _server.StrataSync.GetArtifacts("FCP_42")["Port1.csv"];
+            Assert.Equal("pass", (string)artifact["result"]);
+            Assert.Equal("op7", (string)artifact["techId"]);
+            Assert.Equal("jane.doe", _session.User.OperatorID);
+            Assert.Equal(SyncResult2.Success.ToString(), stats["result"]);
+
+            // The device's last sync time is saved, so a second run has nothing to send.
+            uploaded.Clear();
+            Assert.Equal(SyncResult2.Success, _manager.SyncAll(e => { if (e.CurrentFileName != null) uploaded.Add(e.CurrentFileName); }));
+            Assert.Empty(uploaded);
+        }
+
+        [Fact]
+        public void SyncNeedsASignInAndAReachableServer()
+        {
+            Assert.Equal(SyncResult2.NeedsLogin, _manager.SyncAll(null));
+
+            _session.Password = "";
+            Assert.Null(_manager.PerformLogin().AccessToken);
+            Assert.True(_manager.GetNeedsLogin());
+
+            _session.Password = "secret";
+            Assert.NotNull(_manager.PerformLogin().AccessToken);
+            Assert.True(_manager.Logout());
+            Assert.Null(_session.Token);
+
+            _server.Dispose();
+            Assert.Equal(SyncResult2.Error_NoInternet, _manager.SyncAll(null));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Practices.Unity;
 
 namespace EVTARA.FIT.FiberChek.Application.Tests
 {
@@ -26,6 +27,28 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
 
         public static void Ensure()
         {
+        }
+
+        private static IUnityContainer _container;
+
+        /// <summary>
+        /// The application's container, filled once per process by FCProAppBootstrapper as the
+        /// program's start does (CATContainerExtension keeps every container in static maps, so the
+        /// program runs one bootstrapper). ENI devices come from the mock instruments.
+        /// </summary>
+        public static IUnityContainer Container
+        {
+            get
+            {
+                if (_container == null)
+                {
+                    FCProEnvironment.SetBool("UseMockENIDevice", true);
+                    var bootstrapper = new FCProAppBootstrapper();
+                    bootstrapper.Run(null);
+                    _container = bootstrapper.Container;
+                }
+                return _container;
+            }
         }
     }
 }

@@ -46,7 +46,8 @@ namespace EVTARA.FIT.SST
         public int GetInt(string name) { return SSTValue.ToInt(Need(name), name); }
         public long GetLong(string name) { return SSTValue.ToLong(Need(name), name); }
         public double GetDouble(string name) { return SSTValue.ToDouble(Need(name), name); }
-        public DateTimeOffset GetDate(string name) { return SSTValue.ToDate(Need(name), name); }
+        // A missing or empty date reads as MinValue, which StrataSyncManager2.GetMetadata relies on.
+        public DateTimeOffset GetDate(string name) { object value = Find(name); return value == null ? DateTimeOffset.MinValue : SSTValue.ToDate(value, name); }
 
         public string GetString(string name) { return As<string>(name); }
         public IPropertyMap GetPropertyMap(string name) { return As<IPropertyMap>(name); }
