@@ -988,6 +988,7 @@ namespace EVTARA.FIT.FiberChek.UI
 
 			setupResolver.Register<FirmwareCatalogSetup, FirmwareCatalogSetupView>(lifetime);
 			setupResolver.Register<IFirmwareUpdateSetup, FirmwareUpdateSetupView>(lifetime);
+			setupResolver.Register<StrataSyncSetup2, StrataSyncSetupView2>(lifetime);
 
 			resolver.Register<IApplicationModel, SoftwareUpdateMgr>();
 			#endregion // Setup Resolver

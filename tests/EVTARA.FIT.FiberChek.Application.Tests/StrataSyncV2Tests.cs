@@ -19,7 +19,7 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
     /// stand-in server. The sign-in dialog and the Windows token store of 019 are WPF/Windows, so
     /// a session that signs in with a password and keeps the token in memory stands in for them.
     /// </summary>
-    public class StrataSyncV2Tests : IDisposable
+    public partial class StrataSyncV2Tests : IDisposable
     {
         private readonly string _dataDir = Path.Combine(Path.GetTempPath(), "ssv2-" + Guid.NewGuid().ToString("N"));
         private readonly LoopbackServer _server;
@@ -46,14 +46,13 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             _server = new LoopbackServer(port, Path.Combine(_dataDir, "server"));
-            StrataSyncConfig.BaseUrl = "http://127.0.0.1:" + port;
             StrataSyncConfig.CheckConnectionTimeout = 5000;
-            StrataSyncAPI.Configure();
 
-            var reporting = new FCProAppSettings().Reporting;
-            reporting.Folder = Path.Combine(_dataDir, "Archives");
+            var settings = new FCProAppSettings();
+            settings.StrataSync.BaseUrl = "http://127.0.0.1:" + port;
+            settings.Reporting.Folder = Path.Combine(_dataDir, "Archives");
             TestEnvironment.Container.RegisterInstance<IAccessTokenStore>(_session).RegisterInstance<IStrataSyncLoginView>(_session)
-                .RegisterInstance<IUserInfoStore>(_session).RegisterInstance(reporting);
+                .RegisterInstance<IUserInfoStore>(_session).RegisterInstance(settings.Reporting).RegisterInstance(settings.StrataSync);
             _manager = TestEnvironment.Container.Resolve<StrataSyncManager2>();
         }
 

@@ -454,6 +454,7 @@ namespace EVTARA.FIT.FiberChek.Application
             setupGroup.AddChild(_windowContainer.Resolve<JobDefinitionManager>());
             setupGroup.AddChild(_windowContainer.Resolve<PCConnectorDefinitionSetup>());
             setupGroup.AddChild(_windowContainer.Resolve<FirmwareCatalogSetup>());
+            setupGroup.AddChild(_windowContainer.Resolve<StrataSyncSetup2>());
         }
 
         public bool IsLoaded { get; set; }

@@ -1,7 +1,8 @@
 // Stand-in for the firmware catalog service (not the real service). The catalog is built from the data folder:
 // each package file (e.g. X.fwp) with a side file X.fwp.json holding its package information ("Family" and the
 // fields the program's package-info readers take). Packages marked "PreRelease": true are listed only when the
-// request says acceptPreReleaseUpdates=true. RemotePath points back at this server.
+// request says acceptPreReleaseUpdates=true. RemotePath points back at this server; SizeMB is the file's size and
+// IsFactoryResetPackage is true for a .frp file.
 using System;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,8 @@ namespace FCProLoopbackServer
                         if (!File.Exists(Path.Combine(_dataDir, packageFile)) || (info["PreRelease"]?.Value<bool>() == true && !preRelease))
                             continue;
                         info["RemotePath"] = baseUrl + Uri.EscapeDataString(packageFile);
-                        info["Size"] = new FileInfo(Path.Combine(_dataDir, packageFile)).Length;
+                        info["SizeMB"] = new FileInfo(Path.Combine(_dataDir, packageFile)).Length / (1024.0 * 1024.0);
+                        info["IsFactoryResetPackage"] = packageFile.EndsWith(".frp", StringComparison.OrdinalIgnoreCase);
                         string family = (string)info["Family"];
                         if (packages[family] == null)
                             packages[family] = new JArray();

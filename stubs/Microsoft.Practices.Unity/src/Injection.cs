@@ -2,6 +2,7 @@
 // values, resolver overrides, the injection attributes and the resolution exception.
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Microsoft.Practices.Unity
 {
@@ -126,6 +127,7 @@ namespace Microsoft.Practices.Unity
         public string Name { get; private set; }
     }
 
+    [Serializable]
     public class ResolutionFailedException : Exception
     {
         public ResolutionFailedException(Type typeRequested, string nameRequested, string message, Exception innerException)
@@ -136,7 +138,24 @@ namespace Microsoft.Practices.Unity
             NameRequested = nameRequested;
         }
 
+        /// <summary>
+        /// Rebuilds the exception where it is received (e.g. by an automation client over remoting).
+        /// </summary>
+        protected ResolutionFailedException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            TypeRequested = info.GetString("TypeRequested");
+            NameRequested = info.GetString("NameRequested");
+        }
+
         public string TypeRequested { get; private set; }
         public string NameRequested { get; private set; }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("TypeRequested", TypeRequested);
+            info.AddValue("NameRequested", NameRequested);
+        }
     }
 }

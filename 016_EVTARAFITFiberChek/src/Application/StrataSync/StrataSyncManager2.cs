@@ -31,8 +31,13 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             IStrataSyncLoginView loginView,
             FIT.FiberChek.Database.IUserInfoStore userInfoStore,
             NEW.Settings.IReporting reportingSettings,
-            IEventScope eventScope)
+            IEventScope eventScope,
+            NEW.Settings.IStrataSync ssSettings)
         {
+            // The client talks to the server saved in the StrataSync settings, as the setup page
+            // left it.
+            StrataSyncConfig.BaseUrl = ssSettings.BaseUrl;
+            StrataSyncAPI.Configure();
             _accessTokenStore = accessTokenStore;
             _loginView = loginView;
             _userInfoStore = userInfoStore;
