@@ -32,7 +32,7 @@ namespace EVTARA.FIT.Logging.Viewer
             _readExceptionCount = 0;
             _running = true;
 
-            _tcpServer = new TCPServerStream(_ipAddress, _port);
+            _tcpServer = new TCPServerStream(_ipAddress, _port) { MessageLength = EventLength };
             _tcpServer.MessageReceived += tcpServer_MessageReceived;
             _tcpServer.Disposed += tcpServer_Disposed;
             _tcpServer.Start();
@@ -46,7 +46,7 @@ namespace EVTARA.FIT.Logging.Viewer
             // if not closed manually
             if (_running)
             {
-                _tcpServer = new TCPServerStream(_ipAddress, _port);
+                _tcpServer = new TCPServerStream(_ipAddress, _port) { MessageLength = EventLength };
                 _tcpServer.MessageReceived += tcpServer_MessageReceived;
                 _tcpServer.Disposed += tcpServer_Disposed;
                 _tcpServer.Start();
@@ -59,6 +59,25 @@ namespace EVTARA.FIT.Logging.Viewer
             if (_tcpServer != null)
             {
                 _tcpServer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// The sender writes each event as one serialized graph, back to back: a graph that reads
+        /// is one event; one cut short (the read ran to the end) waits for more bytes; bytes that
+        /// do not read are handed on whole, so that the handler reports them.
+        /// </summary>
+        private int EventLength(byte[] bytes, int count)
+        {
+            var stream = new MemoryStream(bytes, 0, count);
+            try
+            {
+                _deserializer.Deserialize(stream);
+                return (int)stream.Position;
+            }
+            catch (Exception)
+            {
+                return stream.Position < count ? count : 0;
             }
         }
 

@@ -10,6 +10,7 @@ using System.Threading;
 using log4net.Core;
 using EVTARA.FIT.Logging;
 using EVTARA.FIT.Logging.Viewer;
+using EVTARA.FIT.SST;
 using Xunit;
 
 namespace EVTARA.FIT.Logging.Viewer.Tests
@@ -169,7 +170,7 @@ namespace EVTARA.FIT.Logging.Viewer.Tests
         }
 
         [Fact]
-        public void TcpBinary_ReceivesEvents()
+        public void TcpBinary_ReceivesEveryEventOfABurst()
         {
             int port = FreePort();
             var vm = NewModel();
@@ -179,16 +180,35 @@ namespace EVTARA.FIT.Logging.Viewer.Tests
                 using (var tcp = new TcpClient())
                 {
                     tcp.Connect(IPAddress.Loopback, port);
-                    byte[] bytes = Serialize(Event(Level.Error, "over tcp", 1));
-                    tcp.GetStream().Write(bytes, 0, bytes.Length);
-                    WaitFor(() => vm.DataSource.Count == 1);
-                    Assert.Equal("over tcp", vm.DataSource[0].Message);
+                    // 12 events back to back in one write, one of them longer than a read.
+                    var burst = new MemoryStream();
+                    for (int i = 0; i < 12; i++)
+                        new BinaryFormatter().Serialize(burst, Event(Level.Error, i == 5 ? new string('x', 20000) : "over tcp " + i, i));
+                    tcp.GetStream().Write(burst.ToArray(), 0, (int)burst.Length);
+                    WaitFor(() => vm.DataSource.Count == 12);
+                    Assert.Equal("over tcp 11", vm.DataSource[11].Message);
+                    Assert.Equal(20000, vm.DataSource[5].Message.Length);
                 }
             }
             finally
             {
                 vm.DisconnectRealTime();
             }
+        }
+
+        [Fact]
+        public void SaveSettings_LoadsAtNextStart_WithUnsizedColumnsAndBoundSettings()
+        {
+            string file = Path.Combine(_dir, "Settings.json");
+            var vm = NewModel();
+            // as the "Auto load" check box's binding PersistentSettings[DataSource.AutoLoadFiles] sets it
+            ((IndexedPropertyMap)vm.PersistentSettings)["DataSource.AutoLoadFiles"] = false;
+            vm.SaveSettings(file);
+
+            var next = new ViewModel();
+            next.LoadSettings(file);
+            Assert.Equal(false, ((IndexedPropertyMap)next.PersistentSettings)["DataSource.AutoLoadFiles"]);
+            Assert.True(double.IsNaN(next.ColumnProperties["Message"].Width));
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace EVTARA.FIT.SST
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
-        private object Find(string name)
+        protected object Find(string name)
         {
             object value;
             return name != null && _values.TryGetValue(name, out value) ? value : null;

@@ -11,7 +11,8 @@ namespace EVTARA.FIT.SST
     /// JSON reading and writing of property maps (over Newtonsoft.Json). A JSON object becomes a
     /// property map, an array a property list; integers become Int (Long when they do not fit),
     /// other numbers Double. Strings stay strings, dates included (GetDate parses them). Dates set
-    /// in a map are written as ISO 8601 strings.
+    /// in a map are written as ISO 8601 strings; NaN and infinite doubles as the bare symbols NaN,
+    /// Infinity and -Infinity, which read back as doubles.
     /// </summary>
     public static class SSTUtils
     {
@@ -53,12 +54,21 @@ namespace EVTARA.FIT.SST
 
         public static string ToJSONString(IPropertyMap map, bool indent)
         {
-            return ToToken(map).ToString(indent ? Formatting.Indented : Formatting.None);
+            return Write(ToToken(map), indent);
         }
 
         public static string ToJSONString(IPropertyList list)
         {
-            return ToToken(list).ToString(Formatting.None);
+            return Write(ToToken(list), false);
+        }
+
+        private static string Write(JToken token, bool indent)
+        {
+            var text = new StringWriter(CultureInfo.InvariantCulture);
+            var writer = new JsonTextWriter(text) { Formatting = indent ? Formatting.Indented : Formatting.None, FloatFormatHandling = FloatFormatHandling.Symbol };
+            token.WriteTo(writer);
+            writer.Flush();
+            return text.ToString();
         }
 
         /// <summary>Copies every entry of source into destination, replacing entries of the same name.</summary>

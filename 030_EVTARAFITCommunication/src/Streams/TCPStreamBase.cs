@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -8,7 +9,8 @@ namespace EVTARA.FIT.Communication.Streams
 {
 	/// <summary>
 	/// A byte stream over one TCP connection: a reader thread raises each block of received
-	/// bytes; the stream disposes itself when the other side closes the connection.
+	/// bytes, or each whole message when <see cref="MessageLength"/> is set; the stream disposes
+	/// itself when the other side closes the connection.
 	/// </summary>
 	public abstract class TCPStreamBase : ByteStreamBase
 	{
@@ -29,6 +31,13 @@ namespace EVTARA.FIT.Communication.Streams
 		public int Port { get; set; }
 		public int ReceiveBufferSize { get; set; }
 		public int SendBufferSize { get; set; }
+
+		/// <summary>
+		/// When set, gives the length of the whole message at the start of the first count bytes
+		/// received (0: it has not all arrived yet); each message is then raised whole, as the sender
+		/// framed it, however the reads split or join them.
+		/// </summary>
+		public Func<byte[], int, int> MessageLength { get; set; }
 
 		/// <summary>
 		/// Raised when reading fails (then the stream is disposed).
@@ -65,6 +74,7 @@ namespace EVTARA.FIT.Communication.Streams
 		private void ReadLoop()
 		{
 			var buffer = new byte[ReceiveBufferSize];
+			var pending = new MemoryStream();
 			try
 			{
 				while (!IsDisposed)
@@ -72,7 +82,20 @@ namespace EVTARA.FIT.Communication.Streams
 					var n = _stream.Read(buffer, 0, buffer.Length);
 					if (n <= 0)
 						break;
-					RaiseMessageReceived(buffer, n);
+					if (MessageLength == null)
+					{
+						RaiseMessageReceived(buffer, n);
+						continue;
+					}
+					pending.Write(buffer, 0, n);
+					int length;
+					while (pending.Length > 0 && (length = MessageLength(pending.GetBuffer(), (int)pending.Length)) > 0)
+					{
+						RaiseMessageReceived(pending.GetBuffer(), length);
+						var rest = (int)pending.Length - length;
+						Buffer.BlockCopy(pending.GetBuffer(), length, pending.GetBuffer(), 0, rest);
+						pending.SetLength(rest);
+					}
 				}
 			}
 			catch (Exception ex)
