@@ -608,9 +608,10 @@ namespace EVTARA.FIT.DotNetCommons
 
         #region Streams
 
-        /// <summary>GZip-compresses the input stream (from its current position) into the output stream.</summary>
+        /// <summary>GZip-compresses the input stream (all of it when it can seek) into the output stream.</summary>
         public static void Compress(Stream input, Stream output)
         {
+            if (input.CanSeek) input.Position = 0;
             using (var gzip = new GZipStream(output, CompressionMode.Compress, true)) input.CopyTo(gzip);
         }
 

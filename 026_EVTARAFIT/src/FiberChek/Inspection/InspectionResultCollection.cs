@@ -77,10 +77,13 @@ namespace EVTARA.FIT.FiberChek.Inspection
         }
 
         /// <summary>
-        /// Makes the result the current item. It is written to the cache folder by CacheCurrentItem.
+        /// Makes the result the current item. It is written to the cache folder by CacheCurrentItem;
+        /// the item it replaces at another index is written first.
         /// </summary>
         public void Set(int index, CombinedInspectionResult result)
         {
+            if (index != _currentIndex)
+                CacheCurrentItem();
             WaitForPendingWrite();
             lock (_lock)
             {
@@ -99,11 +102,13 @@ namespace EVTARA.FIT.FiberChek.Inspection
             Set(GreatestIndex + 1, result);
         }
 
+        /// <summary>
+        /// The result at the index, or null when there is none.
+        /// </summary>
         public CombinedInspectionResult Get(int index)
         {
             CombinedInspectionResult result;
-            if (!TryGet(index, out result))
-                throw new KeyNotFoundException("No inspection result for index " + index);
+            TryGet(index, out result);
             return result;
         }
 
