@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using EVTARA.FIT.Applications;
 using EVTARA.FIT.DotNetCommons;
@@ -44,6 +46,7 @@ namespace EVTARA.FIT.FiberChek.UI
 			Instance = this;
 			ShellWindows = new List<ShellWindow>();
 			CmdLineArgs = Environment.GetCommandLineArgs().Skip(1).ToArray();
+			DispatcherUnhandledException += App_DispatcherUnhandledException;
 		}
 
 		public string[] CmdLineArgs { get; private set; }
@@ -139,6 +142,44 @@ namespace EVTARA.FIT.FiberChek.UI
 			{
 				Process.Start(typeof(App).Assembly.Location);
 			}
+		}
+
+		/// <summary>
+		/// An error nobody caught: automation clients (IApplication.UnhandledException) may handle it; otherwise it
+		/// is logged, FCProDiagnostics shows it in its error dialog and the program ends.
+		/// </summary>
+		private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+		{
+			bool eventHasSubscribers;
+			var automation = Automation.ApplicationImpl.Instance;
+			if (automation != null && automation.RaiseUnhandledExceptionEvent(e.Exception, out eventHasSubscribers))
+			{
+				e.Handled = true;
+				return;
+			}
+			Logger.Error("Unhandled exception", e.Exception);
+			try
+			{
+				var psi = new ProcessStartInfo(System.IO.Path.Combine(FCProEnvironment.InstallDirectory, "FCProDiagnostics.exe"),
+					string.Format("-ExceptionString {0} -DialogMessage {1} -ExceptionTimestamp {2}", QuoteArgument(e.Exception.ToString()),
+						QuoteArgument("FiberChekPRO encountered an unexpected error and will close.".Localize()), DateTime.Now.ToString("o")));
+				psi.UseShellExecute = false;
+				Process.Start(psi);
+			}
+			catch (Exception ex)
+			{
+				Logger.Error("Starting the error dialog failed", ex);
+			}
+			e.Handled = true;
+			Shutdown(-1);
+		}
+
+		/// <summary>
+		/// The argument in quotes, read back as one argument (a backslash run before a quote is doubled).
+		/// </summary>
+		private static string QuoteArgument(string arg)
+		{
+			return "\"" + Regex.Replace(arg, @"(\\*)(""|\z)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Length > 0 ? "\\\"" : "")) + "\"";
 		}
 
 		public void OnNewShellWindow(ShellWindow window)

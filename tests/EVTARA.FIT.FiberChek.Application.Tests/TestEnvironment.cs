@@ -30,6 +30,7 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
         }
 
         private static IUnityContainer _container;
+        private static readonly object _containerLock = new object();
 
         /// <summary>
         /// The application's container, filled once per process by FCProAppBootstrapper as the
@@ -40,6 +41,7 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
         {
             get
             {
+                lock (_containerLock)
                 if (_container == null)
                 {
                     FCProEnvironment.SetBool("UseMockENIDevice", true);
