@@ -1,7 +1,8 @@
 <?xml version="1.0" encoding="utf-8"?>
 <!-- Shared report layout of FiberChekPRO: turns any report XML of the report generators into an HTML page,
      one table per element with child elements, one row per value. Images held as base64 (elements whose name
-     ends in "Base64", and CompanyLogo) are shown as pictures; data islands and other long values are left out. -->
+     ends in "Base64", and CompanyLogo) are shown as pictures; other long values are left out. Each inspection's
+     data island (XML_DATA_ISLAND) is written on a line of its own as the archive export reads it. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes" />
 
@@ -22,6 +23,11 @@
           <h2 class="{(//Result)[1]}" style="color:{(//LargePassFailColor)[1]}"><xsl:value-of select="(//PassFail)[1]" /></h2>
         </xsl:if>
         <xsl:apply-templates select="/*" />
+        <xsl:for-each select="//XML_DATA_ISLAND">
+          <script type="text/javascript">
+var sXmlDataIsland = "<xsl:value-of select="." />";
+</script>
+        </xsl:for-each>
       </body>
     </html>
   </xsl:template>
@@ -31,7 +37,7 @@
       <xsl:for-each select="@*">
         <tr><th><xsl:value-of select="name()" /></th><td><xsl:value-of select="." /></td></tr>
       </xsl:for-each>
-      <xsl:for-each select="*[not(starts-with(name(), 'Hide'))]">
+      <xsl:for-each select="*[not(starts-with(name(), 'Hide')) and name() != 'XML_DATA_ISLAND']">
         <xsl:choose>
           <xsl:when test="*">
             <tr><th><xsl:value-of select="name()" /></th><td><xsl:apply-templates select="." /></td></tr>

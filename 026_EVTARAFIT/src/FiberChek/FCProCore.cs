@@ -354,7 +354,7 @@ namespace EVTARA.FIT.FiberChek
 				info.FiberIDNameField.IsActive = true;
 				info.FiberIDNameField.SortIndex = 1;
 
-				foreach (InfoField field in info.Fields.Where(f => f.Name != "FiberID" && f.Name != "JobID")) {
+				foreach (InfoField field in info.Fields.Where(f => f.Name != "Fiber ID" && f.Name != "Job ID")) {
 					field.IsActive = false;
 				}
 

@@ -59,10 +59,9 @@ namespace EVTARA.FIT.FiberChek.Archive
         }
 
         /// <summary>
-        /// Statistics per zone, built up by XmlToXLSXComplete. They are static and never cleared,
-        /// so a second complete export in the same process adds onto the totals of the first. The
-        /// key is the zone object itself, so lookups depend on how InspectionZoneXml defines
-        /// equality.
+        /// Statistics per zone, built up by XmlToXLSXComplete and cleared at the start of each
+        /// complete export. The key is the zone object itself, so lookups depend on how
+        /// InspectionZoneXml defines equality.
         /// </summary>
         private static Dictionary<InspectionZoneXml, ZoneStatistics> _mZoneStatistics;
         private static Dictionary<InspectionZoneXml, ZoneStatistics> mZoneStatistics
@@ -81,9 +80,8 @@ namespace EVTARA.FIT.FiberChek.Archive
         #region Complete extract
 
         /// <summary>
-        /// These running totals are static and are never reset, so they carry over from one
-        /// complete export to the next within one process. Each pair of a sum and a sum of squares
-        /// gives a population standard deviation as sqrt(E[x²] − mean²).
+        /// Running totals of one complete export, reset when it starts. Each pair of a sum and a
+        /// sum of squares gives a population standard deviation as sqrt(E[x²] − mean²).
         /// </summary>
         private static Int64 lTotalNumberOfSamples = 0;
         private static Int64 lTotalNumberOfFailures = 0;
@@ -113,6 +111,10 @@ namespace EVTARA.FIT.FiberChek.Archive
         private static void ExtractCompleteData(String directory, String saveFilePath)
         {
             String[] htmlFiles = Directory.GetFiles(directory, "*.html");
+            lTotalNumberOfSamples = lTotalNumberOfFailures = lTotalNumberOfScratches = lTotalNumberOfParticles = 0;
+            dParticleCountSum = dParticleCountSum2 = dScratchCountSum = dScratchCountSum2 = 0;
+            dScratchWidthSum = dScratchWidthSum2 = dParticleDiameterSum = dParticleDiameterSum2 = 0;
+            mZoneStatistics.Clear();
 
             // File.Delete does not throw when the file is missing, but it does throw when the file
             // is locked. That happens before any work is done.
@@ -242,9 +244,7 @@ namespace EVTARA.FIT.FiberChek.Archive
             worksheet.Cells[2, 11].Value = dScratchWidthStd;
 
             int nColOffet = 0;
-            // Each zone gets four columns starting at column 12. The header cells use the offset
-            // before it is increased. The value cells below use it after the increase, so values
-            // land four columns to the right of their headers.
+            // Each zone gets four columns starting at column 12, values under their headers.
             foreach(KeyValuePair<InspectionZoneXml, ZoneStatistics> pair in mZoneStatistics)
             {
                 worksheet.Cells[1, 12 + (4 * nColOffet) + 0].Value = pair.Key.ZoneName + " Particle Count (Mean)";
@@ -252,8 +252,6 @@ namespace EVTARA.FIT.FiberChek.Archive
                 worksheet.Cells[1, 12 + (4 * nColOffet) + 1].Value = pair.Key.ZoneName + " Particle Count (SD)";
                 worksheet.Cells[1, 12 + (4 * nColOffet) + 2].Value = pair.Key.ZoneName + " Scratch Count (Mean)";
                 worksheet.Cells[1, 12 + (4 * nColOffet) + 3].Value = pair.Key.ZoneName + " Scratch Count (SD)";
-
-                ++nColOffet;
 
                 dParticlMean = 0;
                 dParticlStd = 0;
@@ -272,6 +270,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                 worksheet.Cells[2, 14 + (4 * nColOffet) + 0].Value = dScratchMean;
                 worksheet.Cells[2, 15 + (4 * nColOffet) + 0].Value = dScratchStd;
 
+                ++nColOffet;
             }
 
             // Columns 1 to 14 are sized by their contents. Zone columns past 14 keep the widths
@@ -366,8 +365,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                         bPass = false;
                     }
 
-                    // A ZoneStatistics created here is never added to mZoneStatistics. Only
-                    // objects already stored under a matching key take part in the totals.
+                    // A zone seen for the first time gets a new ZoneStatistics, stored under it.
                     ZoneStatistics zoneStatistics = null;
                     if(mZoneStatistics.ContainsKey(zone))
                     {
@@ -375,7 +373,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                     }
                     else
                     {
-                        zoneStatistics = new ZoneStatistics();
+                        zoneStatistics = mZoneStatistics[zone] = new ZoneStatistics();
                     }
 
                     zoneStatistics.m_dParticleCountSum  += zone.DefectParticleCount;

@@ -394,9 +394,9 @@ using Analytics;
         {
             var fid = new FiberImageData();
 
-            // Only the FCReport format also carries the full image and the compressed overlay
-            // data; other formats get just the flattened overlay.
-            if (options.Format == ReportFormat.FCReport)
+            // Only the HTML (FCReport) format also carries the full image and the compressed
+            // overlay data; other formats get just the flattened overlay.
+            if (options.Format == ReportFormat.HTML)
             {
                 var overImg = image;
                 // A transparent overlay is drawn over a blank image of the same size, so the
