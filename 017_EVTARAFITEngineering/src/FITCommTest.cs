@@ -167,6 +167,8 @@ namespace EVTARA.FIT.Engineering
                 this.DiscoverSturgeons = _settings.GetBool("DiscoverSturgeons");
             if (_settings.HasProperty("DiscoverTantors"))
                 this.DiscoverTantors = _settings.GetBool("DiscoverTantors");
+            if (_settings.HasProperty("DiscoverWifiTantors"))
+                _discoverWifiTantors = _settings.GetBool("DiscoverWifiTantors");
             if (_settings.HasProperty("DiscoverPacus"))
                 this.DiscoverPacus = _settings.GetBool("DiscoverPacus");
             if (_settings.HasProperty("DiscoverSidewinders"))
@@ -214,6 +216,7 @@ namespace EVTARA.FIT.Engineering
             _settings.SetBool("DiscoverOrcas", this.DiscoverOrcas);
             _settings.SetBool("DiscoverSturgeons", this.DiscoverSturgeons);
             _settings.SetBool("DiscoverTantors", this.DiscoverTantors);
+            _settings.SetBool("DiscoverWifiTantors", _discoverWifiTantors);
             _settings.SetBool("DiscoverPacus", this.DiscoverPacus);
             _settings.SetBool("DiscoverSidewinders", this.DiscoverSidewinders);
             _settings.SetBool("DiscoverVipers", this.DiscoverVipers);
@@ -335,7 +338,18 @@ namespace EVTARA.FIT.Engineering
 
             _usbComPortDisco.ItemArrived += usbComPortDisco_ItemArrived;
             _usbComPortDisco.ItemRemoved += usbComPortDisco_ItemRemoved;
+
+            if (_discoverWifiTantors)
+            {
+                _wifiDisco = new TantorTCPStreamDiscovery();
+                _wifiDisco.ItemArrived += wifiDisco_ItemArrived;
+                _wifiDisco.ItemRemoved += wifiDisco_ItemRemoved;
+                _ipAddressWatcher = new TantorIPAddressWatcher(_wifiDisco, null);
+            }
         }
+
+        private TantorTCPStreamDiscovery _wifiDisco;
+        private TantorIPAddressWatcher _ipAddressWatcher;
 
         void wifiDisco_ItemRemoved(object sender, IMessageStream<byte[]> e)
         {

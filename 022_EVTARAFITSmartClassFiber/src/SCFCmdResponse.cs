@@ -1,5 +1,6 @@
 namespace EVTARA.FIT.SmartClassFiber
 {
+    [System.Serializable]
     public class SCFCmdResponse
     {
         public string Cmd { get; set; }

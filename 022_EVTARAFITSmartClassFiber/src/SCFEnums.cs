@@ -14,10 +14,10 @@ namespace EVTARA.FIT.SmartClassFiber
       HD4i, HD4iP, OLP_82, OLP_82P,
       FVAi_2080, FVAi_2200, FVAi_2400, FVAi_2400_L, FVDi_2080, FVDi_2200, FVDi_2400, FVDi_2400_L,
       FiberChek, Pacu, Orca_5b00,
-      SCFDeviceP5000i, SCFDeviceP5000C, SCFDeviceP1000i, SCFDeviceTribird, SCFDeviceBlackBird, SCFDeviceGrison,
+      SCFDeviceP5000C, SCFDeviceP1000i, SCFDeviceTribird, SCFDeviceBlackBird, SCFDeviceGrison,
       SCFDeviceSurrey, SCFDeviceSandPiper, SCFDeviceSandPiperP, SCFDeviceSandPiperN, SCFDeviceSandPiperCP,
       SCFDeviceFVA, SCFDeviceVAF, SCFDeviceEUSBSenior, SCFDeviceGrayling, SCFDeviceSXV, SCFDeviceMantaRay,
-      SCFDeviceExceed, SCFDeviceExceedLL, SCFDeviceBufeo,
+      SCFDeviceExceed, SCFDeviceExceedLL,
       SCF3, SCF_CUTTLEFISH_1, CHF_SCF1_EL_CHAMFER, CHF_SCF2, FVA,
       SIDEWINDER_PROBE, MicroProbe, VFL, DTFX, DermCamera, USB, Ciq, NewMX, Talon, VFL480, LPM8, LsaSystem, DragonflyENI,
       SmartClassMPO, SmartInspector, Viper, ViperFI, ViperID,
@@ -26,7 +26,9 @@ namespace EVTARA.FIT.SmartClassFiber
       OTDR_DorleRex_MAX, OTDR_DorleRex_Viper, OTDR_DorleRex_Viper_AA,
       SMART_CLASS_SCOPE, SMART_CLASS_SCOPE_100X, SMART_CLASS_SCOPE_400X, DIGITAL_SMART_CLASS_SCOPE,
       SMART_CLASS_FIELD_VIEW_PRO, SMART_CLASS_FIELD_VIEW_PRO_100X, SMART_CLASS_FIELD_VIEW_PRO_400X,
-      DIGITAL_SMART_CLASS_FIELD_VIEW_PRO, SMART_CLASS_FLAGSHIP_M220
+      DIGITAL_SMART_CLASS_FIELD_VIEW_PRO, SMART_CLASS_FLAGSHIP_M220,
+      // The same devices under the names the microscope code uses.
+      SCFDeviceP5000i = Dolphin, SCFDeviceBufeo = Bufeo
    }
 
    /// <summary>

@@ -80,12 +80,16 @@ namespace EVTARA.FIT.Engineering.Tests
                     Assert.Equal("P5000i", model.Device.Model);
                     model.Device.SendAndReceive("SNO", 2000);
                     model.Device.SendAndReceive("VER", 2000);
-                    Assert.Equal("FAKE0001", model.Device.SerialNumber);
+                    Assert.Equal("00FA0001", model.Device.SerialNumber);
                     Assert.Equal("2.1.7", model.Device.FirmwareVersion);
 
                     var reply = model.Device.SendAndReceive("ECH", "hello", 2000);
                     Assert.False(reply.TimedOut);
                     Assert.Equal("hello", reply.Response);
+                    // A command the device rejects fails at once, argument or not.
+                    var rejected = model.Device.SendAndReceive("FOO", "1", 2000);
+                    Assert.False(rejected.TimedOut);
+                    Assert.True(rejected.CmdError);
                     // The console's LCD view: a display frame arrives decoded.
                     var lcd = new ManualResetEvent(false);
                     model.Device.NewLCDFrame += (s, e) => { if (e.Image.Width == 64 && e.Image.Height == 48) lcd.Set(); };
@@ -111,7 +115,7 @@ namespace EVTARA.FIT.Engineering.Tests
                             // repeated until the reply comes back (at most 10 s).
                             var cmd = System.Text.Encoding.ASCII.GetBytes("\rSNO\r");
                             string relayed = "";
-                            for (int i = 0; i < 200 && !relayed.Contains("SNO=FAKE0001"); i++)
+                            for (int i = 0; i < 200 && !relayed.Contains("SNO=00FA0001"); i++)
                             {
                                 if (i % 20 == 0)
                                     client.GetStream().Write(cmd, 0, cmd.Length);
@@ -121,7 +125,7 @@ namespace EVTARA.FIT.Engineering.Tests
                                 var buffer = new byte[client.Available];
                                 relayed += System.Text.Encoding.ASCII.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length));
                             }
-                            Assert.Contains("SNO=FAKE0001", relayed);
+                            Assert.Contains("SNO=00FA0001", relayed);
                             model.StopTCPBridge();
                         }
                     }
@@ -139,6 +143,30 @@ namespace EVTARA.FIT.Engineering.Tests
             {
                 model.Dispose();
                 File.Delete(settings);
+            }
+        }
+
+        [Fact]
+        public void UnlocksAndFlashesFirmware()
+        {
+            int port = FreePort();
+            var model = new FITCommTest(3);
+            try
+            {
+                using (StartDevice(port, model))
+                {
+                    model.Connect("127.0.0.1:" + port);
+                    Assert.True(model.Unlock(2000));
+
+                    var hex = System.Text.Encoding.ASCII.GetBytes(":0400000001020304F2\r\n:00000001FF\r\n");
+                    Assert.Equal(UpdateFirmwareResult.Success, model.UpdateFirmware(hex));
+                    hex[10] = (byte)'9';   // a data byte changed: the record's checksum no longer holds
+                    Assert.Equal(UpdateFirmwareResult.InvalidHexFile, model.UpdateFirmware(hex));
+                }
+            }
+            finally
+            {
+                model.Dispose();
             }
         }
 

@@ -66,10 +66,10 @@ namespace EVTARA.FIT.SmartClassFiber.Tests
             using (var rig = new Rig())
             {
                 Assert.Equal("P5000i", rig.Host.Model);
-                Assert.Equal("FAKE0001", rig.Host.SerialNumber);
+                Assert.Equal("00FA0001", rig.Host.SerialNumber);
                 Assert.Equal(new Version(2, 1, 7), rig.Host.FirmwareVersion);
                 Assert.False(rig.Host.IsNotResponding);
-                Assert.Equal("FAKE0001", rig.Host.SendAndReceive("SNO", 2000).Response);
+                Assert.Equal("00FA0001", rig.Host.SendAndReceive("SNO", 2000).Response);
                 // The Wi-Fi link of the composite stream keeps a heartbeat going.
                 Assert.True(SpinWait.SpinUntil(() => { lock (rig.Device.Commands) return rig.Device.Commands.Contains("ECH HB"); }, 4000), "no heartbeat");
             }

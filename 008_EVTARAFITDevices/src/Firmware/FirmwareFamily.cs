@@ -14,13 +14,14 @@ namespace EVTARA.FIT.Devices.Firmware
 		Mava,
 		OPM,
 		ORCA,
-		P5000IBunny,
-		P5ki,
 		SCF_EmbeddedFocis,
 		SCF_FOCIS,
 		SCF_FTBx_ONT,
 		SCF_MP60,
 		SCF_P5000i,
 		Undefined,
+		// The P5000i line under the other names its callers use.
+		P5ki = IP5000i,
+		P5000IBunny = IP5000i,
 	}
 }

@@ -342,7 +342,9 @@ namespace EVTARA.FIT.FiberChek.Application
             byteAgg.AddDiscovery((IDiscovery<IMessageStream<byte[]>>)pacuDisco);
 
             // Device Host specificly instantiates hosts from each type of composite stream type
-            var dolphinDevDisco = new DolphinDevInterfaceDiscovery(hostAgg);
+            // A plain Dolphin stream is claimed by its composite, so only the composite makes a microscope.
+            var dolphinDevDisco = new DolphinDevInterfaceDiscovery(new DiscoveryFilter<ISCFBinaryMsgStream>(
+                hostAgg, s => s is SCFCompositeStream || s.DeviceFamily != DeviceFamily.Dolphin));
             devInterfaceAgg.AddDiscovery(dolphinDevDisco);
             // Non-composite Tantor and TantorHD streams are kept away from the Orca discovery.
             // Only their composite form may produce a handset host.
