@@ -243,12 +243,12 @@ namespace EVTARA.FIT.SmartClassFiber.Firmware
         public static readonly FirmwareFamily[] FirmwareFamilies =
         {
             FirmwareFamily.IP5000i, FirmwareFamily.ORCA, FirmwareFamily.FiberChek, FirmwareFamily.FBPPWiFi,
-            FirmwareFamily.All_IP5000i, FirmwareFamily.P5ki, FirmwareFamily.SCF_P5000i
+            FirmwareFamily.All_IP5000i, FirmwareFamily.FTM5, FirmwareFamily.SCF_P5000i
         };
 
         public static readonly string[] PackageDisplayNames =
         {
-            "P5000i", "ORCA", "FiberChek", "FBPP-WiFi", "P5000i (all)", "P5ki", "SCF P5000i"
+            "P5000i", "ORCA", "FiberChek", "FBPP-WiFi", "P5000i (all)", "FTM5", "SCF P5000i"
         };
 
         public static IEnumerable<string> PackageNames
