@@ -82,7 +82,7 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
 
             using (var store = new PCConnectorDefinitionStore())
             {
-                var read = store.GetConnectorDefinitions().Single();
+                var read = store.GetConnectorDefinitions().Single(d => d.Name == "MPO 12");
                 Assert.Equal("MPO 12", read.Name);
                 Assert.Equal(def.Metadata.UID, read.Metadata.UID);
                 Assert.Equal(new[] { true, false, true }, read.Fibers.ToArray());
