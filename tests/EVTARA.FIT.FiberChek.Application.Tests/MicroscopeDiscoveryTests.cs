@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -24,7 +25,10 @@ using EVTARA.FIT.SmartClassFiber.Firmware;
 using Microsoft.Practices.Unity;
 using XmlObjectMapping.TreeSettings;
 using Xunit;
+using Xunit.Abstractions;
 using Fake = FakeSCFDevice.FakeSCFDevice;
+
+[assembly: TestCollectionOrderer("EVTARA.FIT.FiberChek.Application.Tests.ApplicationStart", "EVTARA.FIT.FiberChek.Application.Tests")]
 
 namespace EVTARA.FIT.FiberChek.Application.Tests
 {
@@ -95,8 +99,16 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
 
     /// <summary>Starts the application model, so it runs alone after the other tests.</summary>
     [CollectionDefinition("Application start", DisableParallelization = true)]
-    public class ApplicationStart
+    public class ApplicationStart : ITestCollectionOrderer
     {
+        /// <summary>
+        /// Under Mono, the HTTP requests of later tests in the same process sometimes go unanswered once
+        /// the application model runs, so this collection comes last.
+        /// </summary>
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName.Contains("Application start"));
+        }
     }
 
     [Collection("Application start")]
