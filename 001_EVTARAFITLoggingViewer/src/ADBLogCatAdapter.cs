@@ -161,6 +161,9 @@ namespace EVTARA.FIT.Logging.Viewer
             Stop(ref _adbProcess);
             Stop(ref _adbProcess2);
             Stop(ref _adbProcess3);
+            _adbProcID = 0;
+            _adbProcID2 = 0;
+            _adbProcID3 = 0;
         }
 
         /// <summary>
