@@ -53,6 +53,7 @@ namespace EVTARA.FIT.Logging.Viewer
                 if (_displayColor != value)
                 {
                     _displayColor = value;
+                    this.NotifyPropertyChanged("DisplayColor");
                 }
             }
         }
@@ -65,6 +66,7 @@ namespace EVTARA.FIT.Logging.Viewer
                 if (_isHighlighted != value)
                 {
                     _isHighlighted = value;
+                    this.NotifyPropertyChanged("IsHighlighted");
                 }
             }
         }
