@@ -80,6 +80,8 @@ namespace EVTARA.FIT.Logging.Viewer
             // keys. They are matched against each cell's ColumnName when rows load.
             _columnsMap = _dataGrid.Columns.ToDictionary(c => (string)c.Header);
             Closed += this_Closed;
+            var rawColorsMap = SimpleStorage.Default["LevelColorsMap"] as IDictionary<Level, int>;
+            _levelColorsMap = rawColorsMap != null ? GetLevelColorsMap(rawColorsMap) : new Dictionary<Level, SolidColorBrush>();
             _levelColorConverter = new LevelColorConverter(_levelColorsMap);
             Model = new ViewModel();
         }
