@@ -39,7 +39,7 @@ namespace EVTARA.FIT.Logging.Viewer
         {
             foreach (string propName in t.GetPropertyNames())
             {
-                query = Regex.Replace(query, "\\b" + propName + "\\b", m => varName + "." + propName, RegexOptions.IgnoreCase);
+                query = Regex.Replace(query, "\"[^\"]*\"|\\b" + propName + "\\b", m => m.Value.StartsWith("\"") ? m.Value : varName + "." + propName, RegexOptions.IgnoreCase);
             }
 
             return query;
@@ -62,9 +62,10 @@ namespace EVTARA.FIT.Logging.Viewer
 
         private static string ReplEQMatchEval(Match match)
         {
-            bool negate = match.Value.Contains("!=") || match.Value.Contains("!~");
-            string matchVal = Regex.Replace(match.Value, "!=|==|=|~|!~", ",");
-            string loosely = match.Value.Contains("~") ? "Loosely" : "";
+            string op = match.Groups[2].Value;
+            bool negate = op == "!=" || op == "!~";
+            string matchVal = match.Value.Substring(0, match.Groups[2].Index - match.Index) + "," + match.Value.Substring(match.Groups[2].Index - match.Index + op.Length);
+            string loosely = op.Contains("~") ? "Loosely" : "";
             string result = "Matches" + loosely + "(" + matchVal + ")";
             if (negate)
                 result = "(not " + result + ")";
@@ -73,8 +74,9 @@ namespace EVTARA.FIT.Logging.Viewer
 
         private static string ReplEQMatchEvalAsRegex(Match match)
         {
-            bool negate = match.Value.Contains("!=") || match.Value.Contains("!~");
-            string matchVal = Regex.Replace(match.Value, "!=|==|=|~|!~", ",");
+            string op = match.Groups[2].Value;
+            bool negate = op == "!=" || op == "!~";
+            string matchVal = match.Value.Substring(0, match.Groups[2].Index - match.Index) + "," + match.Value.Substring(match.Groups[2].Index - match.Index + op.Length);
             string result = "MatchesRegex(" + matchVal + ")";
             if (negate)
                 result = "(not " + result + ")";
@@ -83,7 +85,7 @@ namespace EVTARA.FIT.Logging.Viewer
 
         public static string ReplaceOperators(string query)
         {
-            query = Regex.Replace(query, @"(==|&&|\|\||!=|!)", ReplOpsMatchEval);
+            query = Regex.Replace(query, @"(""[^""]*""|==|&&|\|\||!=|!)", ReplOpsMatchEval);
             return query;
         }
 
