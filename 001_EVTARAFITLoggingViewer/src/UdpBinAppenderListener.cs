@@ -119,15 +119,22 @@ namespace EVTARA.FIT.Logging.Viewer
 
         private LoggingEvent Deserialize(Stream stream)
         {
-            var evt = _fitBinFormatter.Deserialize(stream);
-            if (evt != null)
+            try
             {
-                return evt;
+                var evt = _fitBinFormatter.Deserialize(stream);
+                if (evt != null)
+                {
+                    return evt;
+                }
+                else
+                {
+                    stream.Position = 0;
+                    return _deserializer.Deserialize(stream) as LoggingEvent;
+                }
             }
-            else
+            catch (Exception)
             {
-                stream.Position = 0;
-                return _deserializer.Deserialize(stream) as LoggingEvent;
+                return null;
             }
         }
     }
