@@ -419,6 +419,7 @@ namespace EVTARA.FIT.Logging.Viewer {
                     _logCatAdapter.Start(connectionString, includeStdInErr);
                     break;
                 case ConnectionType.UdpBinary:
+                    DisconnectRealTime();
                     _dataSource.Clear();
                     _udpListener = new UdpBinAppenderListener();
                     _udpListener.LoggingEventReceived += OnLoggingEventReceived;
@@ -427,6 +428,7 @@ namespace EVTARA.FIT.Logging.Viewer {
                     _udpListener.Start(int.Parse(connectionString));
                     break;
                 case ConnectionType.TcpBinary:
+                    DisconnectRealTime();
                     _dataSource.Clear();
                     _tcpListener = new TcpBinAppenderServer();
                     _tcpListener.LoggingEventReceived += OnLoggingEventReceived;
