@@ -37,6 +37,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
         private bool isMouseDown;
         private DateTime mouseDownTime;
         private bool inSetZoom;
+        private bool lastClickHandled;
 
         #endregion
 
@@ -331,6 +332,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             args.Location = location;
 
             this.RaiseEvent(args);
+            this.lastClickHandled = args.Handled;
         }
         #endregion
 
@@ -376,6 +378,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
             args.Location = location;
 
             this.RaiseEvent(args);
+            this.lastClickHandled = args.Handled;
         }
         #endregion
 
@@ -671,8 +674,8 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
                     this.RaiseLeftClickEvent(positionUp);
 
                     // A LeftClick handler that sets Handled suppresses the default click zoom-in,
-                    // because the same event args object is raised and then inspected.
-                    if (!e.Handled)
+                    // because the raised click args' Handled flag is recorded and then inspected.
+                    if (!this.lastClickHandled)
                     {
                         this.DoZoom(this.MouseClickDeltaFactor, positionUp);
                     }
@@ -698,7 +701,7 @@ namespace EVTARA.FIT.DotNetCommons.WPFUtils
                     // Handled here likewise lets a RightClick handler cancel the default click
                     // zoom-out, which divides by MouseClickDeltaFactor to undo one left-click
                     // step.
-                    if (!e.Handled)
+                    if (!this.lastClickHandled)
                     {
                         this.DoZoom(1/this.MouseClickDeltaFactor, positionUp);
                     }
