@@ -96,9 +96,10 @@ namespace EVTARA.FIT.USBPowerMeter
             // The timer is stopped for the whole scan, because discovery can take longer than the
             // one-second interval; it restarts only after the scan ends.
             _inRangePollTimer.Stop();
+            try {
             
             // clear out streams that are no longer connected
-            foreach (var stream in Items.Values.ToList()) {
+            foreach (var stream in GetAvailableItems()) {
                 // refresh the connection status of all BT streams
                 stream.DeviceInfo.Refresh();
                 if (!stream.DeviceInfo.Connected)
@@ -127,8 +128,10 @@ namespace EVTARA.FIT.USBPowerMeter
                 }
             }
 			
+            } finally {
 			_scanning = false;
 			_inRangePollTimer.Start();
+            }
         }
 
         private bool IsListedClass(BluetoothDeviceInfo deviceInfo) {
@@ -185,6 +188,9 @@ namespace EVTARA.FIT.USBPowerMeter
                         }
 
                         _connecting = false;
+                    } else {
+                        item.Successful = true;
+                        if (item.ConnectWaitHandle != null) { item.ConnectWaitHandle.Set(); }
                     }
                 }
             } else {
@@ -354,12 +360,14 @@ namespace EVTARA.FIT.USBPowerMeter
             BluetoothSecurity.RemoveDevice(deviceInfo.DeviceAddress);
 
             // mark the stream as closed in order to gracefully terminate thread
+            lock ( _collectionsLock ) {
             if ( Items.ContainsKey(deviceInfo.DeviceAddress) ) {
                 // The stream is disposed first so its thread stops, then removal is queued to drop
                 // it from Items.
                 Items[deviceInfo.DeviceAddress].Dispose();
 
                 _threadProcQueue.Enqueue(new DiscoveryItem(deviceInfo, false));
+            }
             }
         }
 
