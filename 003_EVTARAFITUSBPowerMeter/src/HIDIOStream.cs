@@ -77,8 +77,11 @@ namespace EVTARA.FIT.USBPowerMeter
                         Logger.Debug(ex.Message);
                         Logger.Debug("throwing HID Excpetion...");
 
-                        throw HIDDeviceException.GenerateWithWinError("Failed to get the detailed rawData from the hid. " +
+                        var hidEx = HIDDeviceException.GenerateWithWinError("Failed to get the detailed rawData from the hid. " +
                                                                       ex.ToString());
+                        Win32Usb.CloseHandle(_nativeHandle);
+                        _nativeHandle = IntPtr.Zero;
+                        throw hidEx;
                     }
                     finally
                     {
@@ -90,7 +93,10 @@ namespace EVTARA.FIT.USBPowerMeter
                 else
                 {
                     Logger.Debug("throwing HID Excpetion...");
-                    throw HIDDeviceException.GenerateWithWinError("GetPreparsedData failed");
+                    var hidEx = HIDDeviceException.GenerateWithWinError("GetPreparsedData failed");
+                    Win32Usb.CloseHandle(_nativeHandle);
+                    _nativeHandle = IntPtr.Zero;
+                    throw hidEx;
                 }
             }
             else
@@ -319,7 +325,7 @@ namespace EVTARA.FIT.USBPowerMeter
                 // Listeners always get exactly 8 bytes: shorter data is zero-padded and longer
                 // data is cut.
                 var eightBytes = new byte[8];
-                Array.Copy(bytes, 0, eightBytes, 0, Math.Min(bytes.Length, 8));
+                Array.Copy(bytes, startIndex, eightBytes, 0, Math.Min(length, 8));
                 DataWritten(this, new DataEventArgs(eightBytes));
             }
 
@@ -327,7 +333,7 @@ namespace EVTARA.FIT.USBPowerMeter
 	        var hidDataTx = new byte[_outputBufferLength];
             // Byte 0 stays zero as the report ID, and the rest is zero-padded to the full report.
             // Data longer than the output length minus one throws here, outside the try.
-            Array.Copy(bytes, 0, hidDataTx, 1, bytes.Length);
+            Array.Copy(bytes, startIndex, hidDataTx, 1, length);
 
             try
             {
