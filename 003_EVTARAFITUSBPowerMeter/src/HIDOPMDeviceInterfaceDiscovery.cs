@@ -121,11 +121,12 @@ namespace EVTARA.FIT.USBPowerMeter
                 for (i = 0; i < MaxRetryCount && freshPaths.Count <= _actualOpenPaths.Count; freshPaths = FindOpenDevicePaths(), i++)
                 { }
 
-                // Returns without changing open paths or items, and expectNewDevice stays set, so
-                // the next enumeration waits for a new path again.
+                // Returns without changing open paths or items, and expectNewDevice is cleared, so
+                // the next enumeration processes whatever paths it finds.
                 if (freshPaths.Count <= _actualOpenPaths.Count)
                 {
                     Logger.Warn("Did not find the expected added device path");
+                    expectNewDevice = false;
                     return;
                 }
                 Logger.Debug("Found expected device path on retry # {0}", i);
@@ -218,11 +219,10 @@ namespace EVTARA.FIT.USBPowerMeter
         {
             var connPathId = connectionPathID.ToString();
             // A candidate whose device is already gone was skipped by the removal loop, so it is
-            // removed from Items here. The cast requires the stored interface to be a
-            // MinnowDeviceInterface.
+            // removed from Items here, whatever kind of interface is stored.
             if (_actuallyRemovedResCandidates.Contains(connPathId))
             {
-                var minDi = (MinnowDeviceInterface)this.Items[connPathId];
+                var minDi = this.Items[connPathId];
                 this.RemoveDevice(minDi);
                 _actuallyRemovedResCandidates.Remove(connPathId);
             }
