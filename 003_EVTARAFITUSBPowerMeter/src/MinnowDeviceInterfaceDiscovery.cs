@@ -72,8 +72,8 @@ namespace EVTARA.FIT.USBPowerMeter
 
 		private void OnItemRemoved(HIDIOStream stream)
 		{
-			// Items is indexed without checking, so a removal for a path that was never added here
-			// cannot be looked up.
+			// A path never added here (a non-Minnow HID stream, say) is ignored.
+			if (!Items.ContainsKey(stream.Path)) return;
 			IOPMDeviceInterface mdi = Items[stream.Path];
 			mdi.Disconnect();
 			if (!_resurrectionCandidates.Contains(stream.Path))
