@@ -74,7 +74,9 @@ namespace CommandLineParser
             }
 
             Params = paramsList.ToArray();
-            Dictionary<string, List<string>> tmpOptionsMap = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> tmpOptionsMap = ignoreCase
+                ? new Dictionary<string, List<string>>(new CaseInsensitiveStringComparer())
+                : new Dictionary<string, List<string>>();
             if (argCounter < args.Length)
             {
                 // Only the first character is stripped, so "--x" gives the key "-x".
