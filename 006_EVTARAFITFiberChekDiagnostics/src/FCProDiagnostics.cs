@@ -325,6 +325,7 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 			catch (System.Threading.ThreadAbortException)
 			{
 				// Expected when we forcibly close a thread from the UI thread. This shouldn't cause us to report an error though, just to stop the thread.
+				System.Threading.Thread.ResetAbort();
 			}
 			catch (System.Exception ex)
 			{
@@ -571,23 +572,30 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 			// The report goes into the shared "FCProDiag" folder, not the per-run temp dir. It
 			// therefore survives Dispose and is reused by later runs, and a stale report is never
 			// refreshed.
-			if (!System.IO.File.Exists(winMSDPath))
+			try
 			{
-				using (Microsoft.Win32.RegistryKey conversionKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Shared Tools\\MSInfo"))
+				if (!System.IO.File.Exists(winMSDPath))
 				{
-					// If the MSInfo key or its Path value is missing, this throws. RunWinMSD has
-					// no catch of its own, so the full run ends with an error.
-					string exeloc = conversionKey.GetValue("Path").ToString();
-					Exec(exeloc, string.Format("/nfo \"{0}\"", winMSDPath));
+					using (Microsoft.Win32.RegistryKey conversionKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Shared Tools\\MSInfo"))
+					{
+						// If the MSInfo key or its Path value is missing, this throws. The catch
+						// below logs it and the full run goes on.
+						string exeloc = conversionKey.GetValue("Path").ToString();
+						Exec(exeloc, string.Format("/nfo \"{0}\"", winMSDPath));
+					}
 				}
+				else
+				{
+					Logger.Debug("WinMSDOut.nfo already cached. Skipping exe run.");
+				}
+				// If the exe failed or was killed, the file may not exist and this copy throws. That
+				// exception is logged and the full run goes on.
+				System.IO.File.Copy(winMSDPath, _tempDir + @"\WinMSDOut.nfo");
 			}
-			else
+			catch (System.Exception ex)
 			{
-				Logger.Debug("WinMSDOut.nfo already cached. Skipping exe run.");
+				Logger.ErrorFormat("Error getting system info.{0}{1}", System.Environment.NewLine, ex.ToString());
 			}
-			// If the exe failed or was killed, the file may not exist and this copy throws. That
-			// exception ends the full run as an error.
-			System.IO.File.Copy(winMSDPath, _tempDir + @"\WinMSDOut.nfo");
 			Logger.Debug("Finished WinMSD");
 		}
 
