@@ -119,9 +119,9 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 				{
 					// A key that is not a valid XML name, such as one with a space, is saved as a
 					// MetadataItem element so that it still loads back under the same key. A
-					// namespaced "ns:local" key passes this check and is written back as a plain
-					// attribute name.
-					if (IsValidXmlName (pair.Key))
+					// namespaced "ns:local" key, or any key with a colon, is saved the same way,
+					// because an attribute name cannot contain a colon.
+					if (IsValidXmlName (pair.Key) && pair.Key.IndexOf (':') < 0)
 						xeFile.Add (new XAttribute (pair.Key, pair.Value));
 					else
 					{
