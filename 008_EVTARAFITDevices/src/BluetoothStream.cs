@@ -329,7 +329,7 @@ namespace EVTARA.FIT.Devices
 					{
 						// remote end closed the stream
 						_isOpen = false;
-						Dispose();
+						Close();
 						return;
 					}
 					try
@@ -360,7 +360,7 @@ namespace EVTARA.FIT.Devices
 				// stream is closed
 				_isOpen = false;
 				Logger.Debug(ex.Message);
-				Dispose();
+				Close();
 			}
 		}
 
@@ -445,7 +445,9 @@ namespace EVTARA.FIT.Devices
 			}
 			// The stream is given the preprocessed bytes, while DataWritten gets the bytes before
 			// preprocessing.
-			byte[] data = PreprocessWriteBuffer(bytes);
+			var slice = new byte[length];
+			Array.Copy(bytes, startIndex, slice, 0, length);
+			byte[] data = PreprocessWriteBuffer(slice);
 			try
 			{
 				if (_baseStream != null && !_disposing)
@@ -457,7 +459,7 @@ namespace EVTARA.FIT.Devices
 			{
 				Logger.Debug(ex.Message);
 				_isOpen = false;
-				Dispose();
+				Close();
 			}
 		}
 
