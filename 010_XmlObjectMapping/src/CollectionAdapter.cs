@@ -18,7 +18,7 @@ namespace XmlObjectMapping
         /// <summary>
         /// A null converter is allowed. In that case items are built through T's public
         /// parameterless constructor and IXOMObject, or through the subclass default converter when
-        /// T offers neither.
+        /// T lacks either.
         /// </summary>
         public CollectionAdapter(XName xsourceName, IXOMConverter<T> converter)
         {
@@ -33,10 +33,10 @@ namespace XmlObjectMapping
 
             if (null == this._converter)
             {
-                // If T doesn't implement the IXOMObject interface, has no public parameterless
+                // If T doesn't implement the IXOMObject interface or has no public parameterless
                 // constructor and the user didn't provide a converter, we use a default converter.
                 this._TNewConstructor = typeof(T).GetConstructor(Type.EmptyTypes);
-                if (!typeof(IXOMObject).IsAssignableFrom(typeof(T)) && this._TNewConstructor == null)
+                if (!typeof(IXOMObject).IsAssignableFrom(typeof(T)) || this._TNewConstructor == null)
                 {
                     this._converter = GetDefaultConverter();
                 }
@@ -197,8 +197,8 @@ namespace XmlObjectMapping
         public override XObject ToXObject()
         {
             XElement xobject = base.ToXObject() as XElement;
-            // Adds a Type attribute, e.g. "IDictionary(String,Int32)" for IDictionary<string,int>.
-            xobject.Add(new XAttribute("Type", GetXmlSafeGenericTypeName(typeof(IDictionary<K, V>))));
+            // Sets a Type attribute, e.g. "IDictionary(String,Int32)" for IDictionary<string,int>.
+            xobject.SetAttributeValue("Type", GetXmlSafeGenericTypeName(typeof(IDictionary<K, V>)));
             return xobject;
         }
 
