@@ -43,7 +43,7 @@ namespace XmlObjectMapping.TreeSettings.CodeGen
 				_fieldName, _fieldTypeString, XSourceName));
 			foreach (String s in _initValueXmlStrings)
 			{
-				statementList.Add(String.Format("{0}.AddValueAsXml(\"{1}\");", _fieldName, s));
+				statementList.Add(String.Format("{0}.AddValueAsXml(@\"{1}\");", _fieldName, s.Replace("\"", "\"\"")));
 			}
 			statementList.Add(String.Format("_properties.Add({0});", _fieldName));
 			statementList.Add(String.Format("_children.Add(\"{0}\", {1});", XSourceName, _fieldName));
