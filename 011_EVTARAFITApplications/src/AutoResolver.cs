@@ -28,7 +28,7 @@ namespace EVTARA.FIT.Applications
     /// from type, its companions are resolved and linked back to it. Child containers get their own
     /// resolver chained to this one.
     /// </summary>
-    public class AutoResolver : IAutoResolver
+    public class AutoResolver : IAutoResolver, IDisposable
     {
         private class ResolveForCallbackEntry
         {
@@ -70,8 +70,7 @@ namespace EVTARA.FIT.Applications
             _lifetimeMap = new Dictionary<Type, AutoResolverLifetimeType>();
             _resolvedObjects = new WeakReferenceCollection<object>();
             _enableAutoResolve = enableAutoResolve;
-            // Static events keep this resolver reachable for the life of the process; nothing here
-            // detaches it.
+            // Static events keep this resolver reachable until Dispose detaches it.
             CATContainerExtension.ChildContainerCreated += new Action<IUnityContainer>(OnChildContainerCreated);
             CATContainerExtension.BuildUpCompleted += new Action<ResolveEventArgs>(OnBuildUpCompleted);
             // The logger is static and set up once, by the first resolver made, from that
@@ -137,6 +136,12 @@ namespace EVTARA.FIT.Applications
                 else
                     child.RegisterInstance<AutoResolver>(_name, autoRes, new HierarchicalLifetimeManager());
             }
+        }
+
+        public void Dispose()
+        {
+            CATContainerExtension.ChildContainerCreated -= new Action<IUnityContainer>(OnChildContainerCreated);
+            CATContainerExtension.BuildUpCompleted -= new Action<ResolveEventArgs>(OnBuildUpCompleted);
         }
 
         public bool EnableAutoResolve
