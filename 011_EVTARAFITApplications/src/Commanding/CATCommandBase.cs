@@ -252,7 +252,7 @@ namespace EVTARA.FIT.Applications.Commanding
         /// </summary>
         bool ICommand.CanExecute(object parameter)
         {
-            return _canExecuteStrategy.EffectiveValue;
+            return CanExecute;
         }
 
         event EventHandler ICommand.CanExecuteChanged
