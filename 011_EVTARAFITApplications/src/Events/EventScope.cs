@@ -11,7 +11,7 @@ namespace EVTARA.FIT.Applications.Events
     public class EventScope : IEventScope
     {
         protected ILoggerFactory _loggerFactory;
-        protected IDictionary<int, object> _dictionary = new Dictionary<int, object>();
+        protected IDictionary<Tuple<Type, string>, object> _dictionary = new Dictionary<Tuple<Type, string>, object>();
 
         public EventScope(ILoggerFactory loggerFactory)
         {
@@ -21,36 +21,35 @@ namespace EVTARA.FIT.Applications.Events
 
         public IEvent GetEvent(string name)
         {
-            // Events are keyed by the name's hash alone, so two names with equal hashes share one
-            // event, and a cast at the lookup can then fail.
-            int hashCode = name.GetHashCode();
+            // Events are keyed by the name itself, with no type.
+            var key = GetKey(null, name);
             IEvent evt = null;
-            if (!(_dictionary.ContainsKey(hashCode)))
+            if (!(_dictionary.ContainsKey(key)))
             {
                 evt = new Event(_loggerFactory.CreateLogger(name), name);
-                _dictionary[hashCode] = evt;
+                _dictionary[key] = evt;
             }
             else
             {
-                evt = (IEvent)_dictionary[hashCode];
+                evt = (IEvent)_dictionary[key];
             }
             return evt;
         }
 
         public IEvent<T> GetEvent<T>(string name)
         {
-            // Type and name hashes are combined with XOR, so typed and untyped events with the
-            // same name are kept apart.
-            int hashCode = GetHashCode(typeof(T), name);
+            // The key holds the type, so typed and untyped events with the same name are kept
+            // apart.
+            var key = GetKey(typeof(T), name);
             IEvent<T> evt = null;
-            if (!(_dictionary.ContainsKey(hashCode)))
+            if (!(_dictionary.ContainsKey(key)))
             {
                 evt = new Event<T>(_loggerFactory.CreateLogger(name), name);
-                _dictionary[hashCode] = evt;
+                _dictionary[key] = evt;
             }
             else
             {
-                evt = (IEvent<T>)_dictionary[hashCode];
+                evt = (IEvent<T>)_dictionary[key];
             }
             return evt;
         }
@@ -105,11 +104,9 @@ namespace EVTARA.FIT.Applications.Events
             return e;
         }
         
-        protected static int GetHashCode(Type t, string name)
+        protected static Tuple<Type, string> GetKey(Type t, string name)
         {
-            // XOR of the two hashes; equal inputs always give the same key, but distinct pairs may
-            // collide.
-            return t.GetHashCode() ^ name.GetHashCode();
+            return Tuple.Create(t, name);
         }
 
 
