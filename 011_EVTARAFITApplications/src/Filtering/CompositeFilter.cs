@@ -12,6 +12,7 @@ namespace EVTARA.FIT.Applications.Filtering
 
         protected ObservableCollection<IFilter> _filters;
         protected BinaryBooleanOperator _compositionFunc;
+        private readonly List<IFilter> _subscribed = new List<IFilter>();
 
         #endregion
 
@@ -53,6 +54,7 @@ namespace EVTARA.FIT.Applications.Filtering
                         {
                             // The child's refresh is forwarded with the child as sender.
                             nf.NeedsRefresh += new EventHandler(this.FireNeedsRefresh);
+                            _subscribed.Add(nf);
                         }
                     }
                     if (e.OldItems != null)
@@ -60,6 +62,20 @@ namespace EVTARA.FIT.Applications.Filtering
                         foreach (IFilter of in e.OldItems.OfType<IFilter>())
                         {
                             of.NeedsRefresh -= new EventHandler(this.FireNeedsRefresh);
+                            _subscribed.Remove(of);
+                        }
+                    }
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        foreach (IFilter of in _subscribed)
+                        {
+                            of.NeedsRefresh -= new EventHandler(this.FireNeedsRefresh);
+                        }
+                        _subscribed.Clear();
+                        foreach (IFilter nf in _filters)
+                        {
+                            nf.NeedsRefresh += new EventHandler(this.FireNeedsRefresh);
+                            _subscribed.Add(nf);
                         }
                     }
                     break;
