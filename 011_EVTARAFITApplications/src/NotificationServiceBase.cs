@@ -311,7 +311,7 @@ namespace EVTARA.FIT.Applications
                         item.Dismiss();
                     }
 
-                    TopMessage = null;
+                    TopMessage = TopTypeCode = null;
                 }
             }
 
