@@ -80,6 +80,8 @@ namespace EVTARA.FIT.Applications.Utils
                 // Retrieve if it exists in the index
                 if (_Entries.Contains(hashCode))
                     entry = _Entries[hashCode] as Entry;
+                while (entry != null && !object.ReferenceEquals(entry.Owner.Target, owner))
+                    entry = entry.Next;
 
                 // Otherwise create
                 if (entry == null)
@@ -88,6 +90,7 @@ namespace EVTARA.FIT.Applications.Utils
                     // The owner is held only weakly, so registering here does not keep it alive.
                     entry.Owner = new WeakReference(owner);
                     entry.HashCode = hashCode;
+                    entry.Next = _Entries[hashCode] as Entry;
                     _Entries[hashCode] = entry;
                 }
 
@@ -126,8 +129,11 @@ namespace EVTARA.FIT.Applications.Utils
             lock (_Lock)
             {
                 // Remove from the index if it exists
-                if (_Entries.Contains(hashCode))
-                    (_Entries[hashCode] as Entry).References.Remove(reference);
+                Entry entry = _Entries[hashCode] as Entry;
+                while (entry != null && !object.ReferenceEquals(entry.Owner.Target, owner))
+                    entry = entry.Next;
+                if (entry != null)
+                    entry.References.Remove(reference);
             }
         }
 
@@ -188,7 +194,16 @@ namespace EVTARA.FIT.Applications.Utils
                     // its Keys are being enumerated.
                     foreach (int key in _Entries.Keys)
                     {
-                        if (!(_Entries[key] as Entry).Owner.IsAlive)
+                        Entry head = _Entries[key] as Entry;
+                        Entry prev = head;
+                        while (prev.Next != null)
+                        {
+                            if (!prev.Next.Owner.IsAlive)
+                                prev.Next = prev.Next.Next;
+                            else
+                                prev = prev.Next;
+                        }
+                        if (!head.Owner.IsAlive)
                         {
                             if (_expired == null)
                                 _expired = new List<int>();
@@ -198,7 +213,13 @@ namespace EVTARA.FIT.Applications.Utils
 
                     if (_expired != null)
                         foreach (int key in _expired)
-                            _Entries.Remove(key);
+                        {
+                            Entry next = (_Entries[key] as Entry).Next;
+                            if (next != null)
+                                _Entries[key] = next;
+                            else
+                                _Entries.Remove(key);
+                        }
 
                     // The timer stops once nothing is tracked. The next Add starts it again.
                     if (_Entries.Count == 0 && _Timer != null)
@@ -215,6 +236,7 @@ namespace EVTARA.FIT.Applications.Utils
             public WeakReference Owner;
             public int HashCode;
             public ArrayList References = new ArrayList();
+            public Entry Next;
         }
 
         #endregion
