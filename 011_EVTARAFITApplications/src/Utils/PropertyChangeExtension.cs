@@ -37,6 +37,9 @@ namespace EVTARA.FIT.Applications.Utils
                 HandlerItem handlerItem = new HandlerItem(source, handler, propertyName);
                 // An item with the same source, handler target, method and name takes over the
                 // existing key.
+                HandlerItem existing;
+                if (_HandlerItems.TryGetValue(handlerItem.GetHashCode(), out existing))
+                    existing.Dispose();
                 _HandlerItems[handlerItem.GetHashCode()] = handlerItem;
             }
 
@@ -191,11 +194,11 @@ namespace EVTARA.FIT.Applications.Utils
             {
                 // A static handler has no target and contributes 0.
                 object target = handler.Target;
-                return
-                    source.GetHashCode() ^
-                    (target != null ? target.GetHashCode() : 0) ^
-                    handler.Method.GetHashCode() ^
-                    propertyName.GetHashCode();
+                return unchecked(
+                    ((source.GetHashCode() * 31 +
+                    (target != null ? target.GetHashCode() : 0)) * 31 +
+                    handler.Method.GetHashCode()) * 31 +
+                    propertyName.GetHashCode());
             }
         }
     }
