@@ -50,11 +50,13 @@ namespace FCPro.Automation.Helpers
         public InspectionHelper(IWindow win)
         {
             // OnConnected sets _win to the application's main window and connects the child
-            // helpers to it; the given window then replaces _win, but the child helpers stay on
-            // the main window.
+            // helpers to it; the given window then replaces _win, and the child helpers are
+            // connected again to the given window.
             OnConnected(win.Application);
 
             _win = win;
+            SetupHelper.Connect(_win);
+            ReportHelper.Connect(_win);
 
             _connectionType = "UNKNOWN";
         }
