@@ -33,9 +33,11 @@ namespace FCPro.Automation.Helpers
         /// <param name="win">The IWindow to use.</param>
         public void Connect(EVTARA.FIT.FiberChek.Automation.IWindow win)
         {
-            // Only the window is replaced. A module or workflow cached from an earlier window
-            // stays in use until Dispose clears them.
+            // The cached module and workflow are cleared so that the next use fetches them from
+            // this window.
             _win = win;
+            _inspModule = null;
+            _testWorkflow = null;
         }
 
         /// <summary>
