@@ -322,7 +322,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             {
                 diagonalDown = cell.OwnerRow.OwnerTable.TableFormat.Borders.DiagonalDown;
             }
-            if (diagonalDown.IsBorderDefined && diagonalDown.BorderType != BorderStyle.Cleared || diagonalDown.BorderType != BorderStyle.None)
+            if (diagonalDown.IsBorderDefined && diagonalDown.BorderType != BorderStyle.Cleared && diagonalDown.BorderType != BorderStyle.None)
             {
                 DrawBorder(diagonalDown, new PointF(rectCell.Left, rectCell.Top), new PointF(rectCell.Right, rectCell.Bottom));
             }
@@ -338,7 +338,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             {
                 diagonalUp = cell.OwnerRow.OwnerTable.TableFormat.Borders.DiagonalUp;
             }
-            if (diagonalUp.IsBorderDefined && diagonalUp.BorderType != BorderStyle.Cleared || diagonalUp.BorderType != BorderStyle.None)
+            if (diagonalUp.IsBorderDefined && diagonalUp.BorderType != BorderStyle.Cleared && diagonalUp.BorderType != BorderStyle.None)
             {
                 DrawBorder(diagonalUp, new PointF(rectCell.Left, rectCell.Bottom), new PointF(rectCell.Right, rectCell.Top));
             }
