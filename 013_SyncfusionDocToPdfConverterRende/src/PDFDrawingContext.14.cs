@@ -216,12 +216,12 @@ namespace Syncfusion.DocToPdfConverter.Rendering
         #region DrawWidget
         /// <summary>
         /// Names starting with "_" are skipped. Positions are collected here only when
-        /// ExportBookmarks is None.
+        /// ExportBookmarks is not None.
         /// </summary>
         internal void Draw(BookmarkStart bookmarkStart, LayoutedWidget ltWidget)
         {
             //Draw Bookmark which are not hidden
-            if (!bookmarkStart.Name.StartsWithExt("_") && ExportBookmarks == ExportBookmarkType.None)
+            if (!bookmarkStart.Name.StartsWithExt("_") && ExportBookmarks != ExportBookmarkType.None)
                 Bookmarks.Add(new BookmarkPosition(bookmarkStart.Name, PageNumber, ltWidget.Bounds));
         }
 
