@@ -330,7 +330,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                             renderingBounds.Add(newBounds);
                             remaingingBounds = new RectangleF((ltWidget as LayoutedWidget).IntersectingBounds[i].Right, remaingingBounds.Y, remaingingBounds.Right - (ltWidget as LayoutedWidget).IntersectingBounds[i].Right, remaingingBounds.Height);
                         }
-                        else if (remaingingBounds.X > bounds.Right)
+                        else if (remaingingBounds.X < bounds.Right)
                         {
                             remaingingBounds = new RectangleF(bounds.Right, remaingingBounds.Y, remaingingBounds.Right - bounds.Right, remaingingBounds.Height);
                         }
