@@ -285,8 +285,8 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             pdfcheckboxField.ToolTip = checkbox.StatusBarHelp;
             // A disabled check box is written as a hidden field.
             pdfcheckboxField.Visible = checkbox.Enabled;
-            pdfcheckboxField.ForeColor = checkbox.CharacterFormat.HighlightColor;
-            pdfcheckboxField.BackColor = checkbox.CharacterFormat.TextColor;
+            pdfcheckboxField.ForeColor = checkbox.CharacterFormat.TextColor;
+            pdfcheckboxField.BackColor = checkbox.CharacterFormat.HighlightColor;
             pdfcheckboxField.BorderColor = new PdfColor(System.Drawing.Color.White);
             if (AutoTag)
                 pdfcheckboxField.PdfTag = new PdfStructureElement(PdfTagType.Form);
