@@ -249,6 +249,8 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             // cleared by a symbol drawn without one.
             if (clipText)
                 PDFGraphics.ResetClip();
+            if (isNeedToRotate)
+                ResetTransform();
         }
 
         #endregion Symbols
@@ -421,6 +423,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                         if (clip.Width == 0)
                         {
                             PDFGraphics.ResetTransform();
+                            ResetClip();
                             return;
                         }
                     }
