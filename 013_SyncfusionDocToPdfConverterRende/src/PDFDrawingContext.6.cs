@@ -575,10 +575,10 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             GetBrush(textColor);
             StringFormat format = new StringFormat(this.StringFormt);
             format.FormatFlags &= ~StringFormatFlags.DirectionRightToLeft;
-            // The radical sign is drawn through the GDI+ Graphics, not PDFGraphics, with a 0.7 pen
-            // and round joins, so its strokes meet without notches.
-            Pen pen = new Pen(System.Drawing.Color.Black, 0.7f);
-            pen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
+            // The radical sign is gathered in a GDI+ path and drawn through PDFGraphics, with a 0.7
+            // pen and round joins, so its strokes meet without notches.
+            PdfPen pdfPen = new PdfPen(new PdfColor(Color.Black), 0.7f);
+            pdfPen.LineJoin = PdfLineJoin.Round;
             GraphicsPath path = new GraphicsPath();
             for (int i = 0; i < ltEQField.ChildEQFileds.Count; i++)
             {
@@ -592,7 +592,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                 }
                 if (path.PointCount > 0)
                 {
-                    this.Graphics.DrawPath(pen, path);
+                    this.PDFGraphics.DrawPath(pdfPen, new PdfPath(path.PathPoints, path.PathTypes));
                     // The path is cleared after drawing, so a later run of lines starts a new
                     // figure and does not redraw the earlier one.
                     path.Reset();
