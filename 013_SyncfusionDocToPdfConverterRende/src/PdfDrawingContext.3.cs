@@ -91,6 +91,8 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                             isDecimalTab = false;
                             //Gets the length of text to be shifted towards left
                             widthToShift = GetWidthToShift(ltWidget, decimalTabStart, true, clientArea);
+                            IsDecimalTabStart(ltWidget, decimalTabStart, false, ltWidget.ChildWidgets.Count - 1, widthToShift, true);
+                            break;
                         }
                         else
                         {
