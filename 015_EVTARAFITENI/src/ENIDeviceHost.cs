@@ -290,6 +290,10 @@ namespace EVTARA.FIT.ENI
           }
 
           // A copy is taken so later refreshes of the property do not change this collection.
+          if (_deviceAppNamesProp.Value == null)
+          {
+            return new ReadOnlyCollection<string>(new List<string>());
+          }
           _deviceAppNames = new ReadOnlyCollection<string>(
             new List<string>(_deviceAppNamesProp.Value)
             );
