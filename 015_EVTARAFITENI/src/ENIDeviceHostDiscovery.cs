@@ -19,7 +19,6 @@ namespace EVTARA.FIT.ENI
     private static readonly ILogger Logger = LoggingService.GetLogger(typeof(ENIDeviceHostDiscovery));
 
     private COMPortStreamDiscovery _serialStreamDisco;
-    private ManualResetEvent _testPortDataReadEvent;
 
 
     public ENIDeviceHostDiscovery()
@@ -97,18 +96,26 @@ namespace EVTARA.FIT.ENI
         return false;
       }
 
-      ss.MessageReceived += testPort_DataRead;
+      // A new event is made for each test and held locally, so tests of different ports do not share it.
+      var testPortDataReadEvent = new ManualResetEvent(false);
+      void onTestPortDataRead(object sender, byte[] msg)
+      {
+        // Replies of two bytes or fewer, such as a bare line ending, do not count as an answer.
+        if (msg != null && msg.Length > 2)
+        {
+          testPortDataReadEvent.Set();
+        }
+      }
 
-      // A new event is made for each test, and it is held in a field that every test shares.
-      _testPortDataReadEvent = new ManualResetEvent(false);
+      ss.MessageReceived += onTestPortDataRead;
       byte[] buffer = System.Text.Encoding.ASCII.GetBytes(":SYSTEM:DEV:DATA:INST:NAME?\r\n");
       ss.Send(buffer);
 
       // Waits 500 ms for a reply of more than two bytes.
-      if (!_testPortDataReadEvent.WaitOne(500))
+      if (!testPortDataReadEvent.WaitOne(500))
       {
         Logger.Trace("Test on port {0} failed. Closing port and retrying in 5 seconds.", ss.ConnectionString);
-        ss.MessageReceived -= testPort_DataRead;
+        ss.MessageReceived -= onTestPortDataRead;
         ss.Dispose();
 
         // One retry is scheduled per failed attempt, 5 s later. The retry calls AddSerialStream,
@@ -125,18 +132,9 @@ namespace EVTARA.FIT.ENI
         return false;
       }
 
-      ss.MessageReceived -= testPort_DataRead;
+      ss.MessageReceived -= onTestPortDataRead;
       Logger.Trace("Test on port {0} succeed.", ss.ConnectionString);
       return true;
-    }
-
-    private void testPort_DataRead(object sender, byte[] msg)
-    {
-      // Replies of two bytes or fewer, such as a bare line ending, do not count as an answer.
-      if (msg != null && msg.Length > 2 && _testPortDataReadEvent != null)
-      {
-        _testPortDataReadEvent.Set();
-      }
     }
 
     #region Dispose support
