@@ -67,9 +67,17 @@ namespace EVTARA.FIT.ENI
                     syncDone = _syncWaitHandle.WaitOne(1000);
                     handle.Set();
                 });
-                // The outer thread waits here while holding _syncLock; inStream_DataRead needs
+                // The outer thread releases _syncLock while it waits here; inStream_DataRead needs
                 // that lock to finish the handshake.
-                handle.WaitOne();
+                Monitor.Exit(_syncLock);
+                try
+                {
+                    handle.WaitOne();
+                }
+                finally
+                {
+                    Monitor.Enter(_syncLock);
+                }
                 if(syncDone)
                 {
                     _outStream.FlushBuffers();
@@ -109,13 +117,13 @@ namespace EVTARA.FIT.ENI
                 // Data is ignored while the link is neither synchronized nor synchronizing.
                 if(!_isSynchronized && !_isSynchronizing) return;
                 _buildingMsgData.AddRange(e.Bytes);
-                if(_buildingMsgData.Count >= 2)
+                int i;
+                while((i = FindTerminatorEnd()) > 0)
                 {
-                    int i = _buildingMsgData.Count;
                     if(_buildingMsgData[i - 2] == 13 && _buildingMsgData[i - 1] == 10) // \r\n terminator
                     {
-                        byte[] msgData = _buildingMsgData.ToArray();
-                        _buildingMsgData.Clear();
+                        byte[] msgData = _buildingMsgData.GetRange(0, i).ToArray();
+                        _buildingMsgData.RemoveRange(0, i);
 
                         if(_isSynchronizing)
                         {
@@ -174,6 +182,17 @@ namespace EVTARA.FIT.ENI
                     }
                 }
             }
+        }
+        private int FindTerminatorEnd()
+        {
+            for(int k = 1; k < _buildingMsgData.Count; k++)
+            {
+                if(_buildingMsgData[k - 1] == 13 && _buildingMsgData[k] == 10)
+                {
+                    return k + 1;
+                }
+            }
+            return -1;
         }
         #endregion
 
