@@ -110,6 +110,16 @@ namespace EVTARA.FIT.ENI
                 }
             }
 
+            if(!Asynchronous && msgExpectsResponse)
+            {
+                // Replies left over from an earlier query that timed out are discarded before
+                // this query is sent.
+                lock(_lock)
+                {
+                    _completeInMsgQueue = new BlockingQueue<byte[]>();
+                }
+            }
+
             _ioStream.Send(msg.Data);
 
             if(!Asynchronous && msgExpectsResponse)
