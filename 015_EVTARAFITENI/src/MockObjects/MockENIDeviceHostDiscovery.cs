@@ -155,7 +155,15 @@ namespace EVTARA.FIT.ENI.MockObjects
         {
             if ((e.ChangeType & WatcherChangeTypes.Changed) > 0)
             {
-                LoadConfig(_configFile);
+                try
+                {
+                    LoadConfig(_configFile);
+                }
+                catch (Exception)
+                {
+                    // The file may still be held by its writer or be malformed; a later change
+                    // event reloads it again.
+                }
             }
 
         }
@@ -212,7 +220,10 @@ namespace EVTARA.FIT.ENI.MockObjects
         /// </summary>
         public IEnumerable<IENIDeviceHost> GetAvailableItems()
         {
-            return _devices.Values.ToList();
+            lock (_lock)
+            {
+                return _devices.Values.ToList();
+            }
         }
 
 
