@@ -118,6 +118,7 @@ namespace EVTARA.FIT.ENI
         /// </summary>
         public static OpticalPower TryParse(string[] parts)
         {
+            if (parts == null) parts = new string[0];
             double power = 0.0;
             if (parts.Length > 0) power = MiscUtils.TryParseDouble(parts[0], 0.0);
 
