@@ -74,13 +74,16 @@ namespace EVTARA.FIT.ENI
                         //read any field
                         Byte nextByte = PGMReader.ReadByte();
                         List<Byte> allByte = new List<Byte>();
-                        // Only one comment, placed right after the magic line, is recognised. Its
-                        // first field is taken as the comment and the rest of that line falls into
-                        // the width.
+                        // Only one comment, placed right after the magic line, is recognised. The
+                        // whole rest of that line is taken as the comment.
                         if (nextByte == (Byte)'#')
                         {
                             // is a comment
-                            List<Byte> comment = this.ReadField(PGMReader);
+                            List<Byte> comment = new List<Byte>();
+                            for (Byte b = PGMReader.ReadByte(); b != (Byte)'\n'; b = PGMReader.ReadByte())
+                            {
+                                if (b != (Byte)'\r') comment.Add(b);
+                            }
 
                             this.Comments = System.Text.Encoding.Default.GetString(comment.ToArray(), 0, comment.Count);
                         }
@@ -98,8 +101,9 @@ namespace EVTARA.FIT.ENI
                         this.Height = Convert.ToInt32(Encoding.ASCII.GetString(theHeight.ToArray(),0, theHeight.Count));
                         List<Byte> theColor = ReadField(PGMReader);
                         this.Color = Convert.ToInt32(Encoding.ASCII.GetString(theColor.ToArray(),0,theColor.Count));
-                        //some EOL character
-                        this.AdvanceLine(PGMReader);
+                        //ReadField took the EOL character after the max value; the LF of a CR LF is skipped too
+                        ms.Position--;
+                        if (ms.ReadByte() == '\r' && ms.Position < ms.Length && ms.ReadByte() != '\n') ms.Position--;
                         //actual data, only the binary "P5" format is read
                         if (this.Type == "P5")
                         {
