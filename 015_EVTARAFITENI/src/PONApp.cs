@@ -224,9 +224,11 @@ namespace EVTARA.FIT.ENI {
                 }
             }
 
-            // This goes through the checking setter, so it throws if the previous name is no
-            // longer listed and the list is not empty.
-            SelectedThresholdSetName = prevSelSetName;//restore the selected set to what it was before
+            // This bypasses the checking setter, so a previous name that is no longer listed or
+            // could not be read does not throw.
+            if (prevSelSetName != null) {
+                SetSelectedThresholdSetName(prevSelSetName);//restore the selected set to what it was before
+            }
 
             return thresholdSets;
         }
