@@ -40,8 +40,8 @@ namespace EVTARA.FIT.ENI
 
                 case "/POW_THRS_EVAL_WLEN":
                     {
-                        // valueParts is null when the field has no value, which would throw here.
-                        int num = MiscUtils.TryParseInt(valueParts[0], 0);
+                        // valueParts is null when the field has no value; the evaluation then defaults to 0.
+                        int num = valueParts != null ? MiscUtils.TryParseInt(valueParts[0], 0) : 0;
                         ThresholdEval = (PONThresholdEval)num;
                     }
                     break;
