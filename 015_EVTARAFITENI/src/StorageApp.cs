@@ -24,9 +24,9 @@ namespace EVTARA.FIT.ENI
         public static bool IsNewStorageSystem(string deviceFirmwareVersion)
         {
             // Digits and dots are kept and everything else is dropped, so "V1.30b" compares as
-            // 1.30 against 1.28.0; a string left with no digits makes the Version constructor
+            // 1.30 against 1.28; a string left with no digits makes the Version constructor
             // throw.
-            return new Version(Regex.Replace(deviceFirmwareVersion, @"[^0-9.]", "")) >= new Version(1, 28, 0);
+            return new Version(Regex.Replace(deviceFirmwareVersion, @"[^0-9.]", "")) >= new Version(1, 28);
         }
 
         public StorageApp(ENIDeviceHost parentDevice, ENIDeviceInterface deviceInterface, string name, bool isSupported)
