@@ -36,8 +36,8 @@ namespace EVTARA.FIT.ENI
         }
 
         /// <summary>
-        /// Equality rests on this joined string, so "a.b" + "c" and "a" + "b.c" hash and compare as
-        /// equal.
+        /// The hash rests on this joined string, so "a.b" + "c" and "a" + "b.c" hash alike; Equals
+        /// still tells them apart.
         /// </summary>
         public override int GetHashCode()
         {
@@ -46,9 +46,12 @@ namespace EVTARA.FIT.ENI
 
         public override bool Equals(object obj)
         {
-            // Compares hash codes only, so two different names whose joined strings hash alike
-            // count as equal.
-            return obj is StorageName && ((StorageName)obj).GetHashCode() == GetHashCode();
+            // Compares each part on its own, so names are equal only when all three parts match.
+            var other = obj as StorageName;
+            return (object)other != null
+                && string.Equals(Project, other.Project)
+                && string.Equals(FiberID, other.FiberID)
+                && string.Equals(InternalID, other.InternalID);
         }
 
         public static bool operator ==(StorageName sn1, StorageName sn2)
@@ -60,7 +63,7 @@ namespace EVTARA.FIT.ENI
             if (((object)sn1 == null) != ((object)sn2 == null))
                 return false;
 
-            return sn1.GetHashCode() == sn2.GetHashCode();
+            return sn1.Equals(sn2);
         }
 
         public static bool operator !=(StorageName sn1, StorageName sn2)
