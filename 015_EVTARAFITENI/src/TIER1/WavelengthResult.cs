@@ -125,8 +125,8 @@ namespace EVTARA.FIT.ENI.TIER1
         }
 
         /// <summary>
-        /// Only the test setup's "Direction" entry decides this; with no setup data the test counts
-        /// as one-way.
+        /// The test setup's "Direction" entry or its "/BIDI" flag decides this; with no setup data
+        /// the test counts as one-way.
         /// </summary>
         public bool IsBiDi
         {
@@ -137,7 +137,7 @@ namespace EVTARA.FIT.ENI.TIER1
 
                 var direction = TestSetupData.Get("Direction");
 
-                return direction == "Bi" || direction == "BiDi";
+                return direction == "Bi" || direction == "BiDi" || TestSetupData.Get("/BIDI") == "1";
             }
         }
 
