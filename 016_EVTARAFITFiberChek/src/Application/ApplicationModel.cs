@@ -72,6 +72,7 @@ namespace EVTARA.FIT.FiberChek.Application
         private SCFWAPManager _scfWAPMgr = null;
         private IRaisableEvent<SCFBinaryMsgStream> _unresponsiveDeviceEvent = null;
         private List<SCFBinaryMsgStream> _pendingUnresponsiveDeviceNotifications = null;
+        private readonly object _pendingNotificationsLock = new object();
 
         private HardwareDiscovery2 _atmelDriverDisc = null;
 
@@ -214,7 +215,10 @@ namespace EVTARA.FIT.FiberChek.Application
             // Set before BootupCompleted and before the queued replay. Anything raised from here
             // on goes straight through OnUnresponsiveDeviceConnected rather than into the pending
             // list.
-            IsBootupComplete = true;
+            lock (_pendingNotificationsLock)
+            {
+                IsBootupComplete = true;
+            }
 
             // boot up is complete - raise an event to let anyone know
             _container.Resolve<IEventScope>().GetRaisableEvent(EventIDs.Application.BootupCompleted).RaiseEvent(this);
@@ -454,15 +458,19 @@ namespace EVTARA.FIT.FiberChek.Application
             // Startup has raised BootupCompleted. Those streams are queued here and raised after
             // boot, so early listeners don't miss them. If this ran without the flag check, the
             // event could fire before handlers exist.
-            if (!IsBootupComplete)
+            lock (_pendingNotificationsLock)
             {
-                if (_pendingUnresponsiveDeviceNotifications == null)
-                    _pendingUnresponsiveDeviceNotifications = new List<SCFBinaryMsgStream>();
+                if (!IsBootupComplete)
+                {
+                    if (_pendingUnresponsiveDeviceNotifications == null)
+                        _pendingUnresponsiveDeviceNotifications = new List<SCFBinaryMsgStream>();
 
-                _pendingUnresponsiveDeviceNotifications.Add(stream);
+                    _pendingUnresponsiveDeviceNotifications.Add(stream);
+                    return;
+                }
             }
-            else
-                _unresponsiveDeviceEvent.RaiseEvent(this, stream);
+
+            _unresponsiveDeviceEvent.RaiseEvent(this, stream);
         }
 
         private void autoConnectTantors_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
