@@ -170,6 +170,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
                     index++;
                 }
             }
+            ValidateCells();
             NotifyPropertyChanged("Cells");
         }
 
