@@ -39,6 +39,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
         private Func<IConnectorDefinitionEditorView> _editorViewFunc;
         private IFileDialogService _fileDialogSvc;
         private List<IConnectorDefinition> _deletedItems;
+        private SynchronizationContext _loadContext;
 
         // command members
         private CATActionCommand _newCmd;
@@ -182,15 +183,22 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
             if (!IsLoaded)
             {
                 this.IsLoading = true;
-                // Loading runs on a pool thread, and IsLoaded is set only after DoLoad returns.
+                // Loading reads the store on a pool thread; the results and IsLoaded are applied on
+                // the calling thread's context afterwards.
                 // Until then _connectorsMap is null, so the commands that add to the map must not
                 // run before loading completes.
+                _loadContext = SynchronizationContext.Current;
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    DoLoad();
-                    this.IsLoading = false;
-                    this.IsLoaded = true;
-
+                    try
+                    {
+                        DoLoad();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("Error loading connector definitions", ex);
+                        RunOnLoadContext(() => this.IsLoading = false);
+                    }
                 });
             }
         }
@@ -203,12 +211,28 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
         private void DoLoad()
         {
             // initialize the list from the workspace
-            _connectorsList.AddRange(_pcStore.GetConnectorDefinitions()
+            var items = _pcStore.GetConnectorDefinitions()
                 .OrderBy(c => c.Name)
-                .Select(c => new ConnectorDefinitionEditModel(c)));
+                .Select(c => new ConnectorDefinitionEditModel(c)).ToList();
 
             // initialize the map for quick-lookup of connector definition by UID
-            _connectorsMap = _connectorsList.ToDictionary(c => c.Metadata.UID);
+            var map = items.ToDictionary(c => c.Metadata.UID, c => (IConnectorDefinition)c);
+
+            RunOnLoadContext(() =>
+            {
+                _connectorsList.AddRange(items);
+                _connectorsMap = map;
+                this.IsLoading = false;
+                this.IsLoaded = true;
+            });
+        }
+
+        private void RunOnLoadContext(Action action)
+        {
+            if (_loadContext != null)
+                _loadContext.Post(s => action(), null);
+            else
+                action();
         }
 
         #endregion
@@ -219,6 +243,10 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 
         private void NewImpl()
         {
+            if (!this.IsLoaded)
+            {
+                return;
+            }
             // create an editor item populated with default values
             var newItem = new ConnectorDefinitionEditModel(_connectorsList.Select(c => c.Name).ToArray());
             // The defaults for a new definition are 12 columns by 1 row.
@@ -400,6 +428,10 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 
         private void ImportImpl()
         {
+            if (!this.IsLoaded)
+            {
+                return;
+            }
             var filepath = _fileDialogSvc.GetOpenFilePath(new FileDialogParams
             {
                 Filter = "Connector Definition Files (*.fccon)|*.fccon",
