@@ -185,8 +185,12 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
         {
             FileStream fs;
             IConnectorDefinition connDef;
-            // The stream opened here is never closed by this method.
+            // The stream opened here is closed once the definition has been read.
             TryLoadFromFile(filePath, out connDef, out fs, FileAccess.Read);
+            if (fs != null)
+            {
+                fs.Close();
+            }
             return connDef;
         }
 
@@ -220,7 +224,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
             // trouble indicated by name 
             if (_nameMap.ContainsKey(name))
             {
-                string newName = DuplicateNameFixer.FixSingleName(name, 1);
+                string newName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                 Logger.Warn("New connector definition added {0} has the same name as an existing one. The new one will be renamed to {1}.", name, newName);
                 info.ConnDef = ConnectorDefinition.ChangeName(info.ConnDef, newName);
                 name = newName;
@@ -299,7 +303,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
                 // renaming algorithm
                 if (_nameMap.ContainsKey(name))
                 {
-                    newName = DuplicateNameFixer.FixSingleName(name, 1);
+                    newName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                     Logger.Warn("Saved connector definition {0} has the same name as an existing one. It will be renamed to {1}.", name, newName);
                     connDef = ConnectorDefinition.ChangeName(connDef, newName);
                     name = newName;
@@ -325,7 +329,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
                     // renaming algorithm
                     if (_nameMap.ContainsKey(name))
                     {
-                        newName = DuplicateNameFixer.FixSingleName(name, 1);
+                        newName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                         Logger.Warn("Saved connector definition {0} has the same name as an existing one. It will be renamed to {1}.", name, newName);
                         connDef = ConnectorDefinition.ChangeName(connDef, newName);
                         name = newName;
@@ -365,6 +369,11 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
                     string backupFile = info.File + ".bak";
                     // An unchanged name keeps the same file; the previous contents are copied to
                     // .bak before the rewrite.
+                    if (info.Stream != null)
+                    {
+                        info.Stream.Close();
+                        info.Stream = null;
+                    }
                     File.Copy(info.File, backupFile, true);
                 }
 
