@@ -277,9 +277,9 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 			{
 				newConnector.SyncCellsToFibers();
 				DoSaveToDevice(newConnector);
-				// The lists are reloaded from the stores because the new item was written to the
-				// device directly and is not yet in the chooser.
-				Reload();
+				// The new item is added to the chooser because it was written to the device
+				// directly and is not yet in the list.
+				AddSavedItem(newConnector, false);
 				saved = true;
 			}
 
@@ -381,7 +381,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 					DoSaveToPC(cd);
 				else
 					DoSaveToDevice(cd);
-				Reload();
+				AddSavedItem(cd, isLeftItem);
 				saved = true;
 			}
 
@@ -467,6 +467,14 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 			}
 			_deviceStore.CommitChanges(new IConnectorDefinition[] { connector }, deletedList);
 			_madeDeviceChanges = true;
+		}
+
+		private void AddSavedItem(IConnectorDefinition item, bool toLeft)
+		{
+			var left = _chooser.LeftItems.ToList();
+			var right = _chooser.RightItems.ToList();
+			(toLeft ? left : right).Add(item);
+			_chooser.ResetCollections(left, right);
 		}
 
 		private void TrackDeletedItem(IConnectorDefinition connector, bool isPCItem)
@@ -574,7 +582,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
 					impCD = new ConnectorDefinitionEditModel(impCD, true, null) { Name = impCD.Name };
 				}
 				DoSaveToPC(impCD);
-				Reload();
+				AddSavedItem(impCD, true);
 			}
 			ActivityMonitor.Instance.TrackEvent("Software Setup", "Import Connector Definition", trackParams);
 		}
