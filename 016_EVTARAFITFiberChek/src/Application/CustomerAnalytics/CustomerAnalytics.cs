@@ -889,7 +889,21 @@ namespace EVTARA.FIT.FiberChek.Application.CustomerAnalytics
 
             // Read as the base type, which is enough for the timestamp, email and event type used
             // in the metadata.
-            var evt = JsonConvert.DeserializeObject<CAEvent>(File.ReadAllText(filePath));
+            CAEvent evt = null;
+            try
+            {
+                evt = JsonConvert.DeserializeObject<CAEvent>(File.ReadAllText(filePath));
+            }
+            catch (JsonException ex)
+            {
+                Logger.Error("Unreadable event file " + Path.GetFileName(filePath), ex);
+            }
+
+            if (evt == null)
+            {
+                Logger.Error("Skipping event file " + Path.GetFileName(filePath));
+                return false;
+            }
 
             // The event timestamp is UTC and is sent as Unix time in the creation time field.
             metadata.CreationTime = evt.Timestamp.ToDateTimeOffset().ToUnixTime();
