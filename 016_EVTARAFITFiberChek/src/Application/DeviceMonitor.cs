@@ -606,9 +606,8 @@ namespace EVTARA.FIT.FiberChek.Application
 
         private void NotifyInvalidCalibration(IMicroscope mic)
         {
-            // mic.Calibration is read here without a null check, but it is checked before logging
-            // below.
-            string msg = TranslationTables.Lookup("InvalidCalibrationWarning", mic.Calibration.Name, mic.DisplayName);
+            // mic.Calibration may be null here, and it is checked again before logging below.
+            string msg = TranslationTables.Lookup("InvalidCalibrationWarning", mic.Calibration?.Name, mic.DisplayName);
             _msgBoxSvc.Show(msg, MessageBoxResponse.Ok, MessageBoxType.Information);
 
             Dictionary<string, string> dict = new Dictionary<string, string>();
@@ -966,16 +965,19 @@ namespace EVTARA.FIT.FiberChek.Application
 
             // A status message that has already been shown does not fall through to the firmware
             // check; the else branch runs only when msg is null.
-            if (null != msg && _oneTimeMessages.Add(msg+hash))
+            if (null != msg)
             {
-                this.DoNotify(() =>
+                if (_oneTimeMessages.Add(msg+hash))
                 {
-                    _msgBoxSvc.Show(
-                       msg,
-                       MessageBoxResponse.Ok,
-                       MessageBoxType.Information
-                    );
-                });
+                    this.DoNotify(() =>
+                    {
+                        _msgBoxSvc.Show(
+                           msg,
+                           MessageBoxResponse.Ok,
+                           MessageBoxType.Information
+                        );
+                    });
+                }
             }
             else
             {
@@ -1120,7 +1122,7 @@ namespace EVTARA.FIT.FiberChek.Application
                 msg += "The last version that supports these devices is version 2.1.1.5547.\r\n";
                 msg += "IMPORTANT: If you plan to downgrade to 2.1.1.5547, you must uninstall this version first.";
 
-               _msgBoxSvc.Show(msg, MessageBoxResponse.Ok, MessageBoxType.Information);
+               _threadMarshaller.InvokeAsync(() => _msgBoxSvc.Show(msg, MessageBoxResponse.Ok, MessageBoxType.Information));
                 
                 try
                 {
