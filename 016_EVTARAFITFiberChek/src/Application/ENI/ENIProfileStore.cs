@@ -135,9 +135,10 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
             catch (Exception ex)
             {
                 Logger.Warn(String.Format("Failed to save profile \"{0}\" to file name \"{1}\" on device.", profile.Name, fileName), ex);
+                return;
             }
-            // Runs even when the write above failed, so the old file can still be deleted and the
-            // map points at a file that may not exist.
+            // Runs only after the write above succeeded, so the old file is deleted and the map
+            // updated only once the new file exists.
             if (_uidToFileNameMap.ContainsKey(profile.UID))
             {
                 string oldFileName = _uidToFileNameMap[profile.UID];
