@@ -784,9 +784,9 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
 
                     var csvTable = ENIReportInfoGenerator.BuildPONDataTable(reportInfo);
 
-                    // Opened in append mode, so if Replace is chosen for an existing .opm file,
-                    // the new rows are added after its current content.
-                    using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
+                    // Opened in overwrite mode, so if Replace is chosen for an existing .opm file,
+                    // its current content is replaced by the new rows.
+                    using(TextWriter writer = new StreamWriter(opmFile, false, System.Text.Encoding.UTF8)) {
                         foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
@@ -882,7 +882,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
                         reportInfo.IncludeFCProUserInfo = IncludeFCProUserInfo;
                     }
                     var csvTable = ENIReportInfoGenerator.BuildBBPowDataTable(reportInfo);
-                    using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
+                    using(TextWriter writer = new StreamWriter(opmFile, false, System.Text.Encoding.UTF8)) {
                         foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
@@ -981,7 +981,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI {
                         reportInfo.IncludeFCProUserInfo = IncludeFCProUserInfo;
                     }
                     var csvTable = ENIReportInfoGenerator.BuildLossDataTable(reportInfo);
-                    using(TextWriter writer = new StreamWriter(opmFile, true, System.Text.Encoding.UTF8)) {
+                    using(TextWriter writer = new StreamWriter(opmFile, false, System.Text.Encoding.UTF8)) {
                         foreach(var line in FCProRecords.DataTableToCSVFile(csvTable, false))
                             writer.WriteLine(line);
                     }
