@@ -407,7 +407,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                         {
                             // Bounds are shown with two decimals in invariant culture. The default
                             // range shows as -85.00 and 27.00.
-                            _errorMap["Reference"] = String.Format("Enter a value between {#1} and {#2}".Localize(), _powerRange.Min.ToInvariantString("f2"), _powerRange.Max.ToInvariantString("f2"));
+                            _errorMap["Reference"] = "Enter a value between {#1} and {#2}".Localize(_powerRange.Min.ToInvariantString("f2"), _powerRange.Max.ToInvariantString("f2"));
                         }
                         else { _errorMap.Remove("Reference"); }
                         NotifyPropertyChanged("Reference");
@@ -428,7 +428,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                         _limit = value;
                         if (_powerRange != null && !_powerRange.ContainsValue(_limit))
                         {
-                            _errorMap["Limit"] = String.Format("Enter a value between {#1} and {#2}".Localize(), _powerRange.Min.ToInvariantString("f2"), _powerRange.Max.ToInvariantString("f2"));
+                            _errorMap["Limit"] = "Enter a value between {#1} and {#2}".Localize(_powerRange.Min.ToInvariantString("f2"), _powerRange.Max.ToInvariantString("f2"));
                         }
                         else { _errorMap.Remove("Limit"); }
                         NotifyPropertyChanged("Limit");
