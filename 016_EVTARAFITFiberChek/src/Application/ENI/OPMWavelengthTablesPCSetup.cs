@@ -242,9 +242,8 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                 _xmlStore.SaveItem(newItem);
                 _deletedItems.RemoveAll(t => t.Name == newItem.Name);
                 _availableItems.Add(newItem);
-                // Sets the field directly, so no change notice is raised and the view does not
-                // move to the copy, unlike the New and Edit commands.
-                _selectedItem = newItem;
+                // Selects the copy through the property, like the New and Edit commands.
+                this.SelectedPCItem = newItem; // will ensure the new item is visible
             }
         }
 
