@@ -270,8 +270,9 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 		}
 
 		/// <summary>
-		/// Device writes are driven by the difference between the names read at Load and the
-		/// current right list; a set whose name never changed is written only when it is listed in
+		/// Device writes are driven by the difference between the names read at Load (plus those on
+		/// the device at commit, for deletions) and the current right list; a set whose name never
+		/// changed is written only when it is listed in
 		/// _rightPendingOverwrite. Nothing is written unless a delete or copy set the flag, and a
 		/// commit before Load does nothing.
 		/// </summary>
@@ -282,8 +283,8 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 				IEnumerable<string> originalNames = _initialNames;
 				var newNames = _chooser.RightItems.Select(t => t.Name);
 
-				// Removed items (existed originally in _initialNames, but not in current Right chooser)
-				var removedNames = originalNames.Except(newNames).ToList();
+				// Removed items (existed in _initialNames or on the device now, but not in current Right chooser)
+				var removedNames = originalNames.Union(_deviceStore.GetThresholdSets().Select(t => t.Name)).Except(newNames).ToList();
 
 				// Added items (existed in Right chooser now, but not in _initialNames)
 				var addedNames = newNames.Except(originalNames).ToList();
@@ -375,14 +376,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 			if (p != null)
 			{
 				string msg = "OverwriteDeviceThresholdSetWarning".Localize(source.Name);
-				if (_msgBoxSvc.Show(msg, MessageBoxResponse.Yes | MessageBoxResponse.No, MessageBoxType.Question) == MessageBoxResponse.Yes)
-				{
-					_chooser.RemoveRightItem(p);
-
-					// Keep track of names that overwrite originals so CommitChanges saves them again.
-					_rightPendingOverwrite.Add(source.Name);
-				}
-				else
+				if (_msgBoxSvc.Show(msg, MessageBoxResponse.Yes | MessageBoxResponse.No, MessageBoxType.Question) != MessageBoxResponse.Yes)
 					return null;
 			}
 
@@ -390,6 +384,14 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 
 			var copyWithProperNames = new PONThresholdSet(source.Name, source.Thresholds);
 			copyWithProperNames = Validate(copyWithProperNames);
+
+			if (copyWithProperNames != null && p != null)
+			{
+				_chooser.RemoveRightItem(p);
+
+				// Keep track of names that overwrite originals so CommitChanges saves them again.
+				_rightPendingOverwrite.Add(source.Name);
+			}
 
 			return copyWithProperNames;
 		}
@@ -420,8 +422,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 				}
 				else // Cancel pressed after editing, or pressed on the Edit window without making any change.
 				{
-					// A null result cancels the copy, even though the clashing right item may
-					// already have been removed.
+					// A null result cancels the copy, and the clashing right item is kept.
 					item = null;
 				}
 			}
