@@ -169,6 +169,10 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                 // New, duplicated and edited items are saved right away; only deletions wait for
                 // CommitChanges.
                 this._xmlStore.SaveThresholdSet(newItem);
+                foreach (PONThresholdSet item in (from t in this._deletedItems
+                                                  where t.Name == newItem.Name
+                                                  select t).ToList())
+                    this._deletedItems.Remove(item);
                 this._availableItems.Add(newItem);
                 this.SelectedItem = newItem;
             }
@@ -190,6 +194,10 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
             {
                 PONThresholdSet newItem = editModel.ToThresholdSet();
                 this._xmlStore.SaveThresholdSet(newItem);
+                foreach (PONThresholdSet item in (from t in this._deletedItems
+                                                  where t.Name == newItem.Name
+                                                  select t).ToList())
+                    this._deletedItems.Remove(item);
                 this._availableItems.Add(newItem);
                 this.SelectedItem = newItem;
             }
@@ -260,6 +268,8 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
                 {
                     this._xmlStore.DeleteThresholdSet(item);
                 }
+                this._deletedItems.Clear();
+                this._shouldCommitChanges = false;
             }
         }
 
