@@ -375,6 +375,13 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
 				catch (System.Runtime.InteropServices.COMException ce)
 				{
 					Logger.Error(String.Format(@"Error writing file ""{0}\{1}"" to device ""{2}""", _profilesFolder.Path, fileName, _device.FriendlyName), ce);
+					WpdFileInfo partialFile = _profilesFolder.TryGetFile(fileName);
+					if (partialFile != null)
+					{
+						partialFile.Delete();
+					}
+					file.Rename(fileName);
+					throw;
 				}
 			}
 		}
