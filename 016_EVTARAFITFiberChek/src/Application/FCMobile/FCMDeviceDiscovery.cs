@@ -86,6 +86,8 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
             // One lock for all searches, so devices are walked one at a time.
             lock (_lock)
             {
+              try
+              {
 			    String deviceId = (String)obj;
 			    WpdDevice device = new WpdDevice(deviceId);
 			    Queue<WpdFolderInfo> searchQueue = new Queue<WpdFolderInfo>();
@@ -140,6 +142,12 @@ namespace EVTARA.FIT.FiberChek.Application.FCMobile
 					    }
 				    }
 			    }
+              }
+              catch (Exception ex)
+              {
+                  // The device may be disconnected while its folders are being read.
+                  Logger.Debug("FCMobile device search stopped: \"{0}\"", ex.Message);
+              }
             }
 		}
 
