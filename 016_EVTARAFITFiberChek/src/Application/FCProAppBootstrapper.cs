@@ -699,10 +699,9 @@ namespace EVTARA.FIT.FiberChek.Application
 			}
 			else
 			{
-				// Uses the working directory, not the executable's folder. Starting the program
-				// from another directory changes InstallDirectory, and with it the log4net config
-				// path.
-				FCProEnvironment.InstallDirectory = Environment.CurrentDirectory;
+				// Uses the executable's folder, so the working directory the program is started
+				// from does not change InstallDirectory or the log4net config path.
+				FCProEnvironment.InstallDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			}
 
 			// The BT edition keeps its data in a separate folder, so the two editions never share
