@@ -99,8 +99,8 @@ namespace EVTARA.FIT.FiberChek.Application
         public const string ReportFiles = HTMLFiles + "|" + PDFFiles;
         public const string Reports = "Reports (*.htm, *.html, *.pdf)|*.html;*.htm;*.pdf";
         /// <summary>
-        /// This value has a label and no pattern. Inside AllFilters it therefore pairs with the
-        /// next label as its pattern, which shifts every entry after it.
+        /// This value has a label and no pattern. Inside AllFilters its pattern is appended
+        /// right after it, so every entry stays a label|pattern pair.
         /// </summary>
         public const string OPMRecorts = "OPM Records (*.opm)";
         public const string AllFiles = "All Files (*.*)|*.*";
@@ -108,7 +108,7 @@ namespace EVTARA.FIT.FiberChek.Application
         /// Built from the other constants at compile time, so the order here is the order shown in
         /// the dialog.
         /// </summary>
-        public const string AllFilters = Reports + "|" + Images + "|" + OPMRecorts + "|" + AllFiles;
+        public const string AllFilters = Reports + "|" + Images + "|" + OPMRecorts + "|*.opm|" + AllFiles;
         public const string FCProImages = "FCProImage Files (*.fcpi)|*.fcpi";
         public const string CIRFiles = "CombinedInspectionResult Files (*.fcir)|*.fcir";
         public const string XmlFiles = "Xml Files (*.xml)|*.xml";
