@@ -294,11 +294,14 @@ namespace EVTARA.FIT.FiberChek.Application.Import
 
         private void OnSelectedWorkflowChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Selecting a workflow adopts its device, or clears the device when no workflow is
-            // selected.
+            // Selecting a workflow adopts its device unless the current device already belongs to
+            // it, or clears the device when no workflow is selected.
             if (SelectedWorkflow != null)
             {
-                _selectedDeviceProp.Value = SelectedWorkflow.SelectedDevice;
+                if (SelectedDevice == null || SelectedDevice.SpecificDeviceTypeKey != SelectedWorkflow.SpecificDeviceTypeKey)
+                {
+                    _selectedDeviceProp.Value = SelectedWorkflow.SelectedDevice;
+                }
             }
             else
             {
