@@ -1233,7 +1233,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 			{
 				// Gain was raised with "GAIN 16" when applied, so "GAIN 8" returns the device to
 				// its normal setting.
-				if (_applyGain)
+				if (_applyGain && m_microscope is SCFMicroscope)
 				{
 					((SCFMicroscope)m_microscope).SendCommand("GAIN 8");
 				}
@@ -1246,17 +1246,16 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
 				// reachable.
 				var restoreOriginalName = m_microscope.Calibration.Metadata.OriginalName == _micsOriginalCal.Name;
 				m_microscope.Calibration = _micsOriginalCal;
-				if (restoreOriginalName)
+				if (restoreOriginalName && m_microscope is SCFMicroscope)
 				{
-					// These calls cast to SCFMicroscope without a type check, so this path assumes
-					// the connected microscope is one whenever the names match.
 					var storedCal = ((SCFMicroscope)m_microscope).FindStoredCalibration(m_microscope.Calibration.Name);
 					if (storedCal != null)
 					{
 						((SCFMicroscope)m_microscope).SendCommand("SEL " + storedCal.MemorySlot.ToInvariantString());
 					}
 				}
-                ((SCFMicroscope) m_microscope).StillImageCapture = _initialCapType;
+                if (m_microscope is SCFMicroscope)
+                    ((SCFMicroscope) m_microscope).StillImageCapture = _initialCapType;
 
 			}
 			StatusText = null;
