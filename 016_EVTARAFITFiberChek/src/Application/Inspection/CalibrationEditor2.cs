@@ -625,6 +625,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             catch (Exception ex)
             {
                 Logger.Error("Exception in BeginManualSizingCal", ex); //swallow exceptions
+                result = CalibrationResult.GeneralError;
             }
 
             IsBusy = false;
