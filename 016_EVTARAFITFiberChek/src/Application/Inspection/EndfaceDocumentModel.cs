@@ -673,8 +673,12 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                                 ShowScratchView = _showScratchView_Preferred;
                             }
                         }
-                        // With no scratch image, the previous ShowScratchView is kept. Coming from
-                        // Low it is null, which selects the high-mag image.
+                        else
+                        {
+                            SetShowScratchView(null);
+                        }
+                        // With no scratch image, ShowScratchView is cleared to null, which selects
+                        // the high-mag image.
                         if (ShowScratchView == true)
                         {
                             SelectedImage = _scratchViewImage;
