@@ -124,15 +124,16 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             //skip the first several frames to let exposure settling occur
             if (_frameCount++ > _settlingFrameCount)
             {
-                if (_curHistogram == null)
+                Histogram total = _curHistogram;
+                if (total == null)
                 {
                     _curHistogram = histogram;
                 }
-                else
+                else if (_histogramCount < _histogramsToAve)
                 {
                     // No copy is made, so the first histogram object received is itself the
-                    // accumulator, and the later frames are added into it bin by bin.
-                    Histogram total = _curHistogram;
+                    // accumulator, and the later frames are added into it bin by bin until
+                    // enough have been gathered.
                     for (int i = 0; i < 256; i++)
                     {
                         total.Bins[i] += histogram.Bins[i];
@@ -407,6 +408,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                         _frameCount = 0;
                         _histogramCount = 0;
                         _curHistogram = null;
+                        _frameWaitHandle.Reset();
                     }
                 }
                 else
