@@ -28,12 +28,12 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
         }
 
         /// <summary>
-        /// Defaults are FixedRoiAndIgnoreMask, Keep and 0.0; when skipDefaultValues is set, values
+        /// Defaults are Disabled, Keep and 0.0; when skipDefaultValues is set, values
         /// equal to these are left unset.
         /// </summary>
         public void CopyFrom(IHistogramCalculator histogramCalculator, bool skipDefaultValues = true)
         {
-            if (!skipDefaultValues || histogramCalculator.ROIType != RegionOfInterestType.FixedRoiAndIgnoreMask)
+            if (!skipDefaultValues || histogramCalculator.ROIType != RegionOfInterestType.Disabled)
             {
                 ROIType = histogramCalculator.ROIType;
             }
