@@ -40,6 +40,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                     {
                         _buffer[_bufferIndex++] = input;
                         _bufferIndex %= _bufferLength;
+                        int filled = Array.FindAll(_buffer, x => x != null).Length;
 
                         uint[] bins;
                         if (AverageBins)
@@ -57,10 +58,9 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                             }
                             for (int i = 0; i < 256; i++)
                             {
-                                // Dividing by the full buffer length rather than the number of
-                                // filled slots makes the first averages low. For example, one
-                                // frame in a buffer of 10 gives a tenth of its counts.
-                                bins[i] = (uint)Math.Round((double)bins[i] / _bufferLength);
+                                // Dividing by the number of filled slots keeps the first
+                                // averages correct while the buffer is still filling.
+                                bins[i] = (uint)Math.Round((double)bins[i] / filled);
                             }
                         }
                         else
@@ -86,11 +86,11 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                                 }
                             }
 
-                            retVal.Mean = mean / _bufferLength;
-                            retVal.Median = median / _bufferLength;
+                            retVal.Mean = mean / filled;
+                            retVal.Median = median / filled;
                             // The averaged mode goes into Mode_Aux, which ExposureFinder prefers
                             // whenever it is positive.
-                            retVal.Mode_Aux = mode / _bufferLength;
+                            retVal.Mode_Aux = mode / filled;
                         }
 
                         if (EnableOtsuMode) 
