@@ -405,11 +405,11 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 {
                     // scratchView can be true here only when a scratch image exists, because it
                     // was cleared above otherwise.
-                    if (scratchView && this._scratchViewImage.Overlay == null)
+                    if ((scratchView || this._highMagImage == null) && this._scratchViewImage.Overlay == null)
                     {
                         overlays = false;
                     }
-                    else if (this._highMagImage.Overlay == null)
+                    else if (this._highMagImage != null && this._highMagImage.Overlay == null)
                     {
                         overlays = false;
                     }
