@@ -28,9 +28,12 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             _container = container;
             _mpcSelector = mpcSelector;
             _applyCmd = new CATActionCommand(this, "Apply", ApplyImpl, loggerFactory.CreateLogger("NTSCSetup.Command"));
-            // Evaluated once at construction. ApplyImpl checks the same selections again before
-            // writing.
-            _applyCmd.CanExecuteStrategy.BaseValue = _mpcSelector != null && _mpcSelector.SelectedProfile != null && _mpcSelector.SelectedCalibration != null;
+            // Re-evaluated whenever the profile or calibration selection changes. ApplyImpl checks
+            // the same selections again before writing.
+            var canApplyEval = new PropertyEvaluator<bool> { EvaluateFunction = () => _mpcSelector.SelectedProfile != null && _mpcSelector.SelectedCalibration != null };
+            canApplyEval.AddPropertyTrigger(_mpcSelector, "SelectedProfile");
+            canApplyEval.AddPropertyTrigger(_mpcSelector, "SelectedCalibration");
+            _applyCmd.ConfigureCanExecuteStrategy(canApplyEval);
         }
 
         private void microscope_PropertyChanged(object sender, PropertyChangedEventArgs e)
