@@ -234,6 +234,8 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 			FileStream fileStream;
 			IJobDefinition jobDef;
             TryLoadFromFile(filePath, out jobDef, out fileStream, FileAccess.Read);
+            if (fileStream != null)
+                fileStream.Close();
             return jobDef;
         }
 
@@ -269,7 +271,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
             {
                 // The renamed definition is written back into its own file, so the next launch
                 // loads it under the new name.
-                var betterName = DuplicateNameFixer.FixSingleName(name, 1);
+                var betterName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                 Logger.Warn("New job definition added {0} has the same name as an existing one. The new one will be renamed to {1}.", 
                     name, betterName);
                 info.Job = JobDefinition.ChangeName(info.Job, betterName);
@@ -320,6 +322,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
             if (_uidMap.ContainsKey(uid))
 			{
                 var def = _uidMap[uid];
+				name = def.Job.Name;
 				if(File.Exists(def.File))
 				{
 					if (def.Stream != null)
@@ -360,7 +363,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 				// We must be sure to keep the mapping by UID tho!!!!
                 if (_nameMap.ContainsKey(name))
                 {
-                    var betterName = DuplicateNameFixer.FixSingleName(name, 1);
+                    var betterName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                     Logger.Warn("Saved job definition {0} has the same name as an existing one. It will be renamed to {1}.",
                         name, betterName);
                     jobDef = JobDefinition.ChangeName(jobDef, betterName);
@@ -392,7 +395,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
                     // since the name changed, need to post check it:
                     if (_nameMap.ContainsKey(name))
                     {
-                        var betterName = DuplicateNameFixer.FixSingleName(name, 1);
+                        var betterName = DuplicateNameFixer.FixSingleName(name, 1, _nameMap.Keys);
                         Logger.Warn("Saved job definition {0} has the same name as an existing one. It will be renamed to {1}.",
                             name, betterName);
                         jobDef = JobDefinition.ChangeName(jobDef, betterName);
@@ -462,17 +465,17 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 				// Too long a path, shorten the conflicts. These two paths 
 				//  will not have conflicts, due to the loop below:
 				fileName = fileName.Substring(0, fileName.Length - dif);
-
-				int retry = 0;
-				// Hex suffixes are appended until the name is unique, and they add up over
-				// retries. Example: "abc" becomes "abc0", then "abc01".
-				var existingNames = _fileMap.Keys.Select(s => Path.GetFileNameWithoutExtension(s)).ToList();
-				while (existingNames.Contains(fileName))
-				{
-					fileName = fileName + retry++.ToString("X");
-				}
-				path = Path.Combine(SourceFolder.FullName, fileName + ".fcjob");
 			}
+
+			int retry = 0;
+			// Hex suffixes are appended until the name is unique, and they add up over
+			// retries. Example: "abc" becomes "abc0", then "abc01".
+			var existingNames = _fileMap.Keys.Select(s => Path.GetFileNameWithoutExtension(s)).ToList();
+			while (existingNames.Contains(fileName, StringComparer.OrdinalIgnoreCase))
+			{
+				fileName = fileName + retry++.ToString("X");
+			}
+			path = Path.Combine(SourceFolder.FullName, fileName + ".fcjob");
 
 			return path;
 		}
