@@ -230,8 +230,11 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
                             {
                                 int column, row;
                                 FromIndex(_workflow.CurrentFiberIndex, out column, out row);
-                                _cells[column, row].TestResult = _workflow.CurrentTestResult;
-                                SaveTestResults();
+                                if ((column >= 0) && (row >= 0))
+                                {
+                                    _cells[column, row].TestResult = _workflow.CurrentTestResult;
+                                    SaveTestResults();
+                                }
                             }
                         }));
                         break;
