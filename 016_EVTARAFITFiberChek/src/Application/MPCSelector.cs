@@ -493,13 +493,13 @@ namespace EVTARA.FIT.FiberChek.Application
                     // are pumped instead until the flag clears.
                     if (MainThread.IsCurrentThread)
                     {
-                        while(_inRefilterCals == 1)
+                        while (Interlocked.Exchange(ref _inRefilterCals, 1) == 1)
                             System.Windows.Forms.Application.DoEvents();
                     }
                     else
                     {
                         // Sleep for small amount and check again
-                        while (_inRefilterCals == 1)
+                        while (Interlocked.Exchange(ref _inRefilterCals, 1) == 1)
                             Thread.Sleep(SLEEP_TIME);
                     }
                 }
@@ -513,18 +513,22 @@ namespace EVTARA.FIT.FiberChek.Application
                     fiberType = SelectedProfile.FiberType;
                 }
 
-                // Filter by profile installed fiber type.
-                var filterdCals = from c in _allActiveCalibrations
-                                  where c.Metadata.FiberType == fiberType
-                                  select c;
+                try
+                {
+                    // Filter by profile installed fiber type.
+                    var filterdCals = from c in _allActiveCalibrations
+                                      where c.Metadata.FiberType == fiberType
+                                      select c;
 
-                Logger.Debug("All active cal count: {0}. Filtered to fiber type {1}: {2}", _allActiveCalibrations.Count, fiberType, filterdCals.Count());
-                // If the filter throws here the flag is never reset, and every later call waits in
-                // the loop above for good.
-                _availableCalibrations.TransformCollection(filterdCals);
-
-                // Done, now we can handle recursive calls again.
-                Interlocked.Exchange(ref _inRefilterCals, 0);
+                    Logger.Debug("All active cal count: {0}. Filtered to fiber type {1}: {2}", _allActiveCalibrations.Count, fiberType, filterdCals.Count());
+                    // If the filter throws here the flag is still reset in the finally block below.
+                    _availableCalibrations.TransformCollection(filterdCals);
+                }
+                finally
+                {
+                    // Done, now we can handle recursive calls again.
+                    Interlocked.Exchange(ref _inRefilterCals, 0);
+                }
             }
 
             private void AutoSelectCalibration()
