@@ -43,6 +43,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
         private static ILogger CommandLogger;
 
         private TextWriter _writer;
+        private readonly object _writerLock = new object();
 
         private CATActionCommand _logCurrentReading;
         private CATActionCommand _logCurrentReading_Auto;
@@ -274,6 +275,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
             // lets log it...
             Logger.Debug("OPM Reading Logged: Reading = {0:f3}, Notes = {1}", formattedReadings.Reading, cln);
 
+            lock (_writerLock) {
             if (OpenLogging()) {
                 // Columns are date YYYYMMDD, time HH:MM:SS, reading to 3 decimals (-12.34567 gives
                 // -12.346), units, wavelength, frequency and quoted notes. Where the decimal
@@ -297,6 +299,7 @@ namespace EVTARA.FIT.FiberChek.Application.OPM
                 _writer.Flush();
 
                 CloseLogging();
+            }
             }
 
             // Now raise an event to alert or AspectDispatch system.  We want notes and all in the events.
