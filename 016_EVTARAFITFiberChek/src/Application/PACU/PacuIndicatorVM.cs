@@ -12,7 +12,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
 	/// View model for the power unit battery indicator. It always follows the first available
 	/// device; with none it shows zero bars, an empty name and disconnected.
 	/// </summary>
-	public class PacuIndicatorVM
+	public class PacuIndicatorVM : INotifyPropertyChanged
 	{
 		private IPacuDeviceManager _deviceMgr;
 		
