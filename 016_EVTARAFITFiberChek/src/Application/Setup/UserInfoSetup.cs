@@ -135,7 +135,7 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                 InfoField removedField = CustomUserField1;
                 customUserFields.RemoveAt(0);
                 CustomUserField1 = CustomUserField2;
-                CustomUserField2 = null;
+                CustomUserField2 = customUserFields.Count >= 2 ? customUserFields[1] : null;
                 NotifyPropertyChanged("CustomUserField1");
                 NotifyPropertyChanged("CustomUserField2");
                 _customFieldRemovedEvent.RaiseEvent<InfoField>(removedField);
