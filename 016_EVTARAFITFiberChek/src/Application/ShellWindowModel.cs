@@ -279,6 +279,10 @@ namespace EVTARA.FIT.FiberChek.Application
 
         private void OnDeviceSetupOpened(CATEventArgs<ISetupGroup> e)
         {
+            // The device events can outlive this window; a closed window ignores them.
+            if (_disposed)
+                return;
+
             // Set before raising so listeners already see the setup as open.
             IsDeviceSetupOpen = true;
 
@@ -298,9 +302,11 @@ namespace EVTARA.FIT.FiberChek.Application
             // make all the workflows not active so they don't take input during setup
             foreach (IWorkflow w in _windowContainer.Instances<IWorkflow>().Where(w => w.WorkflowManager == null))
             {
-                // If two setups open without closing, the second pass records false for workflows
-                // the first pass paused, so their earlier active state is overwritten.
-                _wasActiveMap[w] = w.IsActive;
+                // If two setups open without closing, the state recorded by the first pass is kept.
+                if (!_wasActiveMap.ContainsKey(w))
+                {
+                    _wasActiveMap[w] = w.IsActive;
+                }
                 w.IsActive = false;
             }
         }
