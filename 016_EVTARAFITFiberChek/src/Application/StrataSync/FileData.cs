@@ -2,6 +2,7 @@ using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.SST;
 using log4net;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -43,9 +44,8 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
             FileStream fileStream = null;
             try
             {
-                // OpenOrCreate creates an empty file when the path does not exist, instead of
-                // failing.
-                fileStream = new FileStream(_fullPath, FileMode.OpenOrCreate);
+                // The file is opened for reading only and must already exist.
+                fileStream = new FileStream(_fullPath, FileMode.Open, FileAccess.Read);
                 _contents = new byte[_length];
                 // A single Read may return fewer bytes than requested; the count is not checked,
                 // so the rest of _contents can stay zero.
@@ -287,12 +287,12 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                 if (!tokens[0].Equals("NA"))
                 {
                     // Degrees are stored as micro-degrees, so 45.123456 becomes 45123456.
-                    double d = (Double.Parse(tokens[0]) * 1000000.0);
+                    double d = (Double.Parse(tokens[0], CultureInfo.InvariantCulture) * 1000000.0);
                     _latitude = Convert.ToInt64(d);
                 }
                 if (tokens.Length > 1 && !tokens[1].Equals("NA"))
                 {
-                    double d = (Double.Parse(tokens[1]) * 1000000.0);
+                    double d = (Double.Parse(tokens[1], CultureInfo.InvariantCulture) * 1000000.0);
                     _longitude = Convert.ToInt64(d);
                 }
             }
