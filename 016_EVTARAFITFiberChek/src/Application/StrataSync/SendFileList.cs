@@ -54,9 +54,10 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
         }
 
         /// <summary>
-        /// Appends matching files to the list, recursing into subdirectories first. Any exception,
-        /// such as a missing directory or a parser failure, ends this directory's scan silently and
-        /// keeps what was already added.
+        /// Appends matching files to the list, recursing into subdirectories first. A failure on one
+        /// file, such as a parser failure, is logged and skips only that file. Any other exception,
+        /// such as a missing directory, ends this directory's scan silently and keeps what was
+        /// already added.
         /// </summary>
         public void findModifiedFiles(StrataSyncDevice device, string dirPath, DateTimeOffset lastSuccessfulSync, DateTime startOfSync, bool sendAllFiles)
         {
@@ -77,6 +78,8 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                 }
                 foreach (FileInfo fi in dirFileArray)
                 {
+                    try
+                    {
                     Console.WriteLine("SendFileList.findModifiedFiles: file = {0}", fi.FullName);
                     // The window is lastSuccessfulSync < write time < startOfSync; sendAllFiles
                     // drops only the lower bound, so files written during this sync wait for the
@@ -105,7 +108,11 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                             }
                         }
                     }
-
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Console.WriteLine("SendFileList.findModifiedFiles: skipped file = {0}: {1}", fi.FullName, ex.Message);
+                    }
                 }
             }
             catch (System.Exception)
