@@ -208,13 +208,24 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                 // _syncStatus here is the last state reported by StateChangeCallback, not a status
                 // computed from the result.
                 NotifyStatusUpdated(_syncStatus, strataSyncResult);
-
-                result = NativeMethods.tscDestroy();
-                Logger.Debug("tscDestroy: result = {0}", result);
             }
             catch (Exception exception)
             {
                 Logger.Debug("{0}: {1}, {2}", exception.GetType().Name, exception.Message, exception.StackTrace);
+            }
+            finally
+            {
+                // A failed tscInit (e.g. the native library missing) fails here too; the method
+                // still does not throw.
+                try
+                {
+                    result = NativeMethods.tscDestroy();
+                    Logger.Debug("tscDestroy: result = {0}", result);
+                }
+                catch (Exception exception)
+                {
+                    Logger.Debug("{0}: {1}", exception.GetType().Name, exception.Message);
+                }
             }
             return strataSyncResult;
         }
@@ -540,13 +551,6 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                 Logger.Debug("{0}: Ignoring file outside base directory: {1}", desc, name);
                 return rv;
             }
-            // An existing file is deleted first because File.Move fails when the destination
-            // exists.
-            if (File.Exists(pathName))
-            {
-                File.Delete(pathName);
-            }
-
             if (tempPathName == null)
             {
                 Logger.Debug("{0}: Saving file: {1}", desc, pathName);
@@ -567,7 +571,17 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
 
                 try
                 {
-                    File.Move(tempPathName, pathName);
+                    // File.Move fails when the destination exists, so an existing file is
+                    // overwritten by a copy and the temp file is removed afterwards.
+                    if (File.Exists(pathName))
+                    {
+                        File.Copy(tempPathName, pathName, true);
+                        File.Delete(tempPathName);
+                    }
+                    else
+                    {
+                        File.Move(tempPathName, pathName);
+                    }
                 }
                 catch (Exception exception)
                 {
