@@ -502,7 +502,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 catch (ArgumentException argEx)
                 {
                     if (argEx.Data.Contains("extension"))
-                        _msgBoxService.Show(string.Format("{N} is not a supported image file format.".Localize(), argEx.Data["extension"].ToString().ToUpperInvariant()), MessageBoxResponse.OK, MessageBoxType.Information);
+                        _msgBoxService.Show(string.Format("{N} is not a supported image file format.".Localize().Replace("{N}", "{0}"), argEx.Data["extension"].ToString().ToUpperInvariant()), MessageBoxResponse.OK, MessageBoxType.Information);
                     else
                         throw;
                     return;
