@@ -1094,8 +1094,9 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
             {
                 microscopeModel = SCFUtils.GetDisplayName(mic.DeviceFamily);
                 microscopeSerial = mic.Label;
-                // This assumes firmware info is present on the microscope.
-                microscopeFirmwareVersion = mic.CurrentFirmware.ToString();
+                // Firmware info is recorded only when the microscope has reported it.
+                if (mic.CurrentFirmware != null)
+                    microscopeFirmwareVersion = mic.CurrentFirmware.ToString();
             }
 
             uiOpmCal = _mpcSelector.SelectedCalibration.TryToString();
@@ -1553,10 +1554,15 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     if (_curSCFMic != null)
                         _curSCFMic.IsHostBusy = true;
 
-                    FCProCore.App.SaveInspectionReport(_reportingEngine, filePath, format, saveSupportFiles);
-
-                    if (_curSCFMic != null)
-                        _curSCFMic.IsHostBusy = false;
+                    try
+                    {
+                        FCProCore.App.SaveInspectionReport(_reportingEngine, filePath, format, saveSupportFiles);
+                    }
+                    finally
+                    {
+                        if (_curSCFMic != null)
+                            _curSCFMic.IsHostBusy = false;
+                    }
                 });
 
                 _reportSaved = true;
@@ -1566,14 +1572,14 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 // The job UID is added so that the report event can be tied to its job.
                 propsMap.Add("jobUID", _jobInfo.UID.ToString());
                 TrackSaveReport(TestedFiberCount, _opmReadingCount, latestResult, propsMap);
+            }
+            finally
+            {
                 if (isContinuousVideoOn)
                 {
                     // Turn continuous video mode back on - ENAB-14817
                     ((IMicroscopeSelector)this.MPCSelector).SelectedMicroscope.StartVideo();
                 }
-            }
-            finally
-            {
                 // The busy notification is dismissed even when report generation throws.
                 this._noteSvc.TryDismissItem(ref _groupReportBusyItem);
             }
@@ -1953,7 +1959,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 
                 PropertyMap metadata = new PropertyMap();
                 AppUtils.WriteCommonMetadata("TESTDATA.Job Status Report",
-                    _jobUserInfo, lastModTime, "NA,NA,NA", "", syncDevice, metadata);
+                    uInfo, lastModTime, "NA,NA,NA", "", syncDevice, metadata);
                 metadata.SetString("JobStatus",
                     string.Format(CultureInfo.InvariantCulture, "{0:f0}% Complete", percentDone * 100d));
 
