@@ -979,9 +979,16 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 
 		void TryUpdateOldJobs()
 		{
-			// Converting old jobs touches the disk and may show a message, so it runs off the
-			// calling thread.
-			ThreadPool.QueueUserWorkItem(unused => TryUpdateOldJobsBackground());
+			// Converting old jobs touches the disk and may show a message, so it runs on the
+			// calling thread, and a failure is logged rather than ending the application.
+			try
+			{
+				TryUpdateOldJobsBackground();
+			}
+			catch (Exception ex)
+			{
+				Logger.Error("Failed to convert old job in progress.", ex);
+			}
 		}
 
 		void TryUpdateOldJobsBackground()
