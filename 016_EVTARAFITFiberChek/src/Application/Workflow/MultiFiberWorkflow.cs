@@ -770,8 +770,8 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     // thread rather than shown on top of setup.
                     if (_container.Resolve<IShellWindowModel>().IsSetupOpen)
                         _threadMarshaller.InvokeAsync(new Action(ConfirmResume));
-                    else
-                        ConfirmResume(TestedFiberCount, _configuration.GetTestName(lastIndex + 1));
+                    else if (!ConfirmResume(TestedFiberCount, _configuration.GetTestName(lastIndex + 1)))
+                        return;
                 }
             }
 
@@ -1209,11 +1209,11 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 
         protected override void OnFiberInserted(CATEventArgs args)
         {
-            // The handler also runs when the microscope does not autofocus on insert by itself,
-            // even if this workflow is not active.
-            if ((IsActive && this.MPCSelector.SelectedMicroscope != null &&
-                this.MPCSelector.SelectedMicroscope.SupportsAutoFocus && _microscopeSettings.AutoFocus.RunOnInsert)
-                || !_mpcSelector.SelectedMicroscope.SupportsAutoFocusOnInsert)
+            // While this workflow is active, the handler also runs when the microscope does not
+            // autofocus on insert by itself.
+            if (IsActive && this.MPCSelector.SelectedMicroscope != null &&
+                ((this.MPCSelector.SelectedMicroscope.SupportsAutoFocus && _microscopeSettings.AutoFocus.RunOnInsert)
+                || !_mpcSelector.SelectedMicroscope.SupportsAutoFocusOnInsert))
             {
                 args.Handled = true;
                 if (!IsLive)
