@@ -394,15 +394,15 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                             }
                         }
                         
-                        // This is not an else-if, so ".fcir" also reaches the else branch and
-                        // replaces what was loaded above with a model built from the file path.
+                        // This is not an else-if, so ".fcir" also reaches the last branch, which
+                        // builds a model from the file path only when nothing was loaded above.
                         if (extension == ".fcpi")
                         {
                             //open FCPI file
                             measurement = new FiberInspection(FCProImage.DeserializeFromFile(filePath));
                             model = new EndfaceDocumentModel(measurement, null);
                         }
-                        else
+                        else if (model == null)
                         {                           
                             model = new EndfaceDocumentModel(filePath);
                             measurement = model.Source;
@@ -717,7 +717,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     // ArgumentException is rethrown.
                     if (ex.Data.Contains("extension"))
                     {
-                        _msgBoxService.Show(string.Format("{N} is not a supported image file format.".Localize(), ex.Data["extension"].ToString().ToUpperInvariant()), MessageBoxResponse.OK, MessageBoxType.Error);
+                        _msgBoxService.Show(string.Format("{N} is not a supported image file format.".Localize().Replace("{N}", "{0}"), ex.Data["extension"].ToString().ToUpperInvariant()), MessageBoxResponse.OK, MessageBoxType.Error);
                         return;
                     }
                     else
