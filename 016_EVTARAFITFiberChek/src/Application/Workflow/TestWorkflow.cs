@@ -605,7 +605,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
 			{
 				format = ReportFormat.Html;
 			}
-			else
+			else if (layout != ReportLayout.AlmeTra)
 			{
 				fileExt = _reportingSettings.Format == ReportFormat.Html ? ".html" : ".pdf";
 				filePath = Path.ChangeExtension(filePath, fileExt);
@@ -956,7 +956,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                         }
 
                         LastInspectionResult = inspectionResult;
-                        if (InspectionDocumentModel == null && inspDocModel != null)
+                        if ((inspectionResult == null || InspectionDocumentModel == null) && inspDocModel != null)
                         {
                             InspectionDocumentModel = inspDocModel;
                         }
