@@ -74,6 +74,7 @@ namespace EVTARA.FIT.FiberChek.Automation.Firmware
 			if (_updateStarted && !_updateFinished) {
 				return false;
 			}
+			_wizardClosed = true;
 			if (_updateFinished) {
 				// A finished wizard is confirmed with OK; an unstarted one is closed through its
 				// parent's Close command.
@@ -179,17 +180,25 @@ namespace EVTARA.FIT.FiberChek.Automation.Firmware
 			}
 		}
 		private void wizard_Closed(object sender, EventArgs e) {
+			if (_wizardClosed)
+				return;
 			_wizardClosed = true;
-			// When the wizard itself closes, _wizardClosed is set first, so this Close returns
-			// false without touching the wizard; Closed is then not raised.
-			Close();
+			// When the wizard itself closes, the handlers are detached here without touching the
+			// wizard, and Closed is raised.
+			if (_wizard != null) {
+				_wizard.PropertyChanged -= wizard_PropertyChanged;
+				_wizard.Closed -= wizard_Closed;
+				_wizard = null;
+			}
+			if (Closed != null)
+				Closed.Invoke(this, EventArgs.Empty);
 		}
 
 		private void AdvanceWizard() {
 			_advanceDispatched = false;
 			// The enabled state is read again when the queued call runs, because it may have
 			// changed since the call was queued.
-			if (_wizard.IsNextButtonEnabled) {
+			if (_wizard != null && _wizard.IsNextButtonEnabled) {
 				_wizard.Next();
 			}
 		}
