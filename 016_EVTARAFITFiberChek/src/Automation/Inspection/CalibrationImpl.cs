@@ -25,6 +25,8 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
             // construction.
             _initialSortIndex = source.Metadata.SortIndex;
             _initialActive = source.Metadata.IsActive;
+            _sortIndex = _initialSortIndex;
+            _isActive = _initialActive;
         }
 
         #region ICalibration Members
