@@ -122,8 +122,8 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
         }
 
         /// <summary>
-        /// Only overlay, scratch view and magnification changes are followed; the Has*Image flags
-        /// and focus quality are refreshed only when a document is attached.
+        /// Overlay, scratch view, magnification, Has*Image flag and focus quality changes are
+        /// followed.
         /// </summary>
         private void docModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -143,6 +143,20 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
                             this.Magnification = mag.Value.Convert();
                         else
                             this.Magnification = null;
+                        break;
+                    case "HasHighMagImage":
+                        HasHighMagImage = _docModel2.HasHighMagImage;
+                        break;
+                    case "HasLowMagImage":
+                        HasLowMagImage = _docModel2.HasLowMagImage;
+                        break;
+                    case "HasScratchViewImage":
+                        HasScratchViewImage = _docModel2.HasScratchViewImage;
+                        break;
+                    case "CurrentFocusQuality":
+                        var fqs = _docModel2 as IFocusMetricsSource;
+                        if (fqs != null)
+                            ImageFocusQuality = fqs.CurrentFocusQuality;
                         break;
                 }
             }
