@@ -275,6 +275,9 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
                 if (_inspectedImageControls == null)
                 {
                     _inspectedImageControls = new InspectedImageControlsImpl();
+                    // Create both workflow wrappers so their change handlers are subscribed.
+                    var quickTestWorkflow = TestWorkflow;
+                    var multiFiberWorkflow = MultiFiberTestWorkflow;
                     // The document model is taken from whichever workflow is selected when the
                     // controls are first created. Later changes arrive through the workflow
                     // PropertyChanged handlers.
