@@ -208,9 +208,9 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 
             // Profiles are only examined when ProfilesOnDevice was read; additions or removals
             // alone still trigger a commit through _profileChanges.
-            if (ProfileSetup != null && _rightProfiles!=null)
+            if (ProfileSetup != null && (_rightProfiles != null || _profileChanges))
             {
-                if ((from ProfileImpl p in _rightProfiles
+                if ((from ProfileImpl p in ProfilesOnDevice
                      where p.HasChanges
                      select p).Any() || _profileChanges)
                 {
