@@ -348,9 +348,9 @@ namespace EVTARA.FIT.FiberChek.Automation.Inspection
 			}
 			else // Capture
 			{
-				// In capture mode, State is only Live or Frozen, yet it is taken from the test
-				// workflow's IsLive here.
-				if (_testWorkflow.IsLive)
+				// In capture mode, State is only Live or Frozen, taken from the capture
+				// workflow's IsLive.
+				if (_captureWorkflow.IsLive)
 					State = TestWorkflowState.Live;
 				else
 					State = TestWorkflowState.Frozen;
