@@ -1531,9 +1531,18 @@ namespace EVTARA.FIT.FiberChek.Automation.Legacy
         {
             Logger.Trace("{0}, {1}", path, baseName);
 
+            if (IsInvokeRequired)
+            {
+                Dispatcher.Invoke(new Action<string, string>(ArchiveInspectionFiles), path, baseName);
+                return;
+            }
+
             // spec: New methods for getting Image information (see requirements)
 
-            var result = _inspModule.TestWorkflow.LastInspectionResult.Cast<InspectionResultImpl>().Source;
+            var lastResult = _inspModule.TestWorkflow.LastInspectionResult;
+            if (lastResult == null)
+                return;
+            var result = lastResult.Cast<InspectionResultImpl>().Source;
 
             if (result != null)
             {
