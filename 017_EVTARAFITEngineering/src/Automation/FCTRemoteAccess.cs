@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Serialization.Formatters;
+using System.Security.Principal;
 
 namespace EVTARA.FIT.Engineering.Automation
 {
@@ -51,6 +52,7 @@ namespace EVTARA.FIT.Engineering.Automation
             var channelProp = new Hashtable();
             channelProp["port"] = remotePort;
             channelProp["typeFilterLevel"] = TypeFilterLevel.Full;
+            channelProp["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
             channelProp["name"] = "FITCommTest";
             channelProp["portName"] = "localhost:" + remotePort;
 
@@ -79,6 +81,7 @@ namespace EVTARA.FIT.Engineering.Automation
                 channelProp["name"] = "remotingClient";
                 channelProp["port"] = 0; // any port
                 channelProp["portName"] = string.Concat("localhost:", Guid.NewGuid().GetHashCode().ToString("X"));
+                channelProp["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
 
                 var serverProvider = new BinaryServerFormatterSinkProvider();
                 serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
