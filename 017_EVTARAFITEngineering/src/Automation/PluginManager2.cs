@@ -442,8 +442,8 @@ namespace EVTARA.FIT.Engineering.Automation
         {
             List<Type> pluginTypes = new List<Type>();
 
-            // A null entry from ReflectionTypeLoadException.Types would throw here.
-            foreach (Type type in types.Where(t => t.IsClass && t.IsPublic))
+            // Null entries from ReflectionTypeLoadException.Types are skipped here.
+            foreach (Type type in types.Where(t => t != null && t.IsClass && t.IsPublic))
             {
                 //Check if it contains the interface
                 if (type.GetInterfaces().Contains(typeof(T)) && pluginTypes.Contains(type) == false)
