@@ -192,8 +192,8 @@ namespace CommandLineParser
 
             if (ignoreCase)
             {
-                // With ignoreCase, keys differing only in case collide. The Add call below would
-                // then throw for "-a x -A y".
+                // With ignoreCase, keys differing only in case collide. The later one then
+                // replaces the earlier, as a repeated option does, for "-a x -A y".
                 _optionsMap =
                     new Dictionary<string, string[]>(new CaseInsensitiveStringComparer());
             }
@@ -204,7 +204,7 @@ namespace CommandLineParser
             }
             foreach (KeyValuePair<string, List<string>> kv in optMap)
             {
-                _optionsMap.Add(kv.Key, kv.Value.ToArray());
+                _optionsMap[kv.Key] = kv.Value.ToArray();
             }
         }
 
