@@ -308,6 +308,7 @@ namespace EVTARA.FIT.Engineering
                 _usbComPortDisco.ItemRemoved -= usbComPortDisco_ItemRemoved;
                 _usbComPortDisco.Dispose();
             }
+            _usbComPorts.Clear();
 
             var hardwareIDs = new List<HardwareID>();
 
@@ -1022,6 +1023,8 @@ namespace EVTARA.FIT.Engineering
             {
                 _usbComPortDisco.Dispose();
             }
+            Disconnect();
+            _tcpBridge.Stop();
             if (_device != null)
             {
                 _device.Dispose();
