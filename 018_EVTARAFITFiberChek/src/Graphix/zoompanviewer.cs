@@ -285,6 +285,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             clickEventArgs.Location = location;
 
             RaiseEvent(clickEventArgs);
+            lastClickHandled = clickEventArgs.Handled;
         }
 
         #endregion event LeftClick
@@ -326,6 +327,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             clickEventArgs.Location = location;
 
             RaiseEvent(clickEventArgs);
+            lastClickHandled = clickEventArgs.Handled;
         }
 
         #endregion event RightClick
@@ -647,7 +649,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                     RaiseLeftClickEvent(mouseUpPoint);
 
                     // A LeftClick handler that marks the event handled suppresses the click-zoom.
-                    if (!e.Handled && IsUserPanAndZoomEnabled)
+                    if (!lastClickHandled && IsUserPanAndZoomEnabled)
                     {
                         DoZoom(MouseClickDeltaFactor, mouseUpPoint);
                     }
@@ -669,7 +671,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                     RaiseRightClickEvent(mouseUpPoint);
 
                     // A handled RightClick likewise suppresses the click-zoom-out.
-                    if (!e.Handled && IsUserPanAndZoomEnabled)
+                    if (!lastClickHandled && IsUserPanAndZoomEnabled)
                     {
                         DoZoom(1.0 / MouseClickDeltaFactor, mouseUpPoint);
                     }
@@ -777,5 +779,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         double _dragDeltaSum = 0.0;
 
         bool coercePan = true;
+
+        bool lastClickHandled = false;
     }
 }
