@@ -79,7 +79,8 @@ namespace EVTARA.FIT.FiberChek.UI
             {
                 if (value != null && value.Length > 0)
                 {
-                    using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(value)))
+                    // The stream must stay open for the lifetime of the image created from it.
+                    MemoryStream ms = new MemoryStream(Convert.FromBase64String(value));
                     {
                         this.wpfElementHost.BackgroundImageLayout = ImageLayout.None;
                         this.wpfElementHost.BackgroundImage = System.Drawing.Image.FromStream(ms);
