@@ -855,13 +855,25 @@ namespace EVTARA.FIT.FiberChek.UI
 					{
 						tType = typeof(List<>).MakeGenericType(tType);
 					}
-					return tType;
+					if (tType != null)
+					{
+						return tType;
+					}
+				}
+				else
+				{
+					Type fType = Type.GetType(typeName + ", " + assemblyName);
+					if (fType != null && (fType.IsValueType || fType == typeof(string)
+						|| fType.Assembly == typeof(GraphicOverlay).Assembly))
+					{
+						return isList ? typeof(List<>).MakeGenericType(fType) : fType;
+					}
 				}
 			} catch (Exception ex)
 			{
 				Trace.WriteLine(ex.ToString());
 			}	
-			return null;
+			throw new SerializationException("Type not permitted: " + typeName);
 		}
 	}
 }
