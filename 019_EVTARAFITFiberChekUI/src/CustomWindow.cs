@@ -432,14 +432,19 @@ namespace EVTARA.FIT.FiberChek.UI
             window.MaxWidth = Int32.MaxValue;
             window.MaxHeight = Int32.MaxValue;
             // The handle and the screen are only known once the source exists, so the fit to the
-            // working area is deferred to SourceInitialized. Unlike the other paths, there is no
-            // check for a zero DPI scale here.
+            // working area is deferred to SourceInitialized. A zero DPI scale skips the fit, as in
+            // the other paths.
             window.SourceInitialized += (o, _) =>
                                             {
                                                 var w = (System.Windows.Window) o;
                                                 IntPtr hwnd = w.GetHandle();
                                                 double dx, dy;
                                                 w.GetScreenDPIScale(out dx, out dy);
+                                                if (dx <= 0 || dy <= 0)
+                                                {
+                                                    Logger.Warn("Failed to get screen dpi. Cannot re-fit window to screen.");
+                                                    return;
+                                                }
                                                 Screen screen = Screen.FromHandle(hwnd);
                                                 w.Left = screen.WorkingArea.Left / dx;
                                                 w.Top = screen.WorkingArea.Top / dy;
