@@ -133,12 +133,16 @@ namespace EVTARA.FIT.FiberChek.Application.Setup
                     var sysCulture = _runtimeProperties.GetProperty<CultureInfo>("PCDefault");
                     if (sysCulture != null)
                         dataMap.Add("sysLang", sysCulture.EnglishName);
-                    // CurrentLanguage is never updated here, so later commits still compare
-                    // against the language at construction.
+                    // CurrentLanguage is updated after tracking, so later commits compare
+                    // against the active language.
                     dataMap.Add("oldLang", CurrentLanguage.Name);
                     dataMap.Add("newLang", newLang.Name);
                     ActivityMonitor.Instance.TrackEvent("Software Setup", "Change Language", dataMap, false);
+                    CurrentLanguage = newLang;
                 }
+
+                _initSelectedLang = _selectedLang;
+                _initUsePCDefault = _usePCDefault;
 
             }
         }
