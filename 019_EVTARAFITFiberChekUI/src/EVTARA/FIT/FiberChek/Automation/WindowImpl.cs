@@ -456,7 +456,10 @@ namespace EVTARA.FIT.FiberChek.Automation
                 {
                     _uiWindow.WindowState = WindowState.Normal;
                 }
-                CustomWindowHelper.maximizeBtn_Click(_uiWindow, null);
+                if (!CustomWindowHelper.GetIsMaximized(_uiWindow))
+                {
+                    CustomWindowHelper.maximizeBtn_Click(_uiWindow, null);
+                }
             }
         }
         
