@@ -32,7 +32,7 @@ namespace EVTARA.FIT.FiberChek.UI
                 else if (e.Text == NumberFormatInfo.CurrentInfo.NegativeSign)
                     e.Handled = !(TextBox.CaretIndex == 0 && !currentTextBoxText.Contains(NumberFormatInfo.CurrentInfo.NegativeSign)) || Minimum >= 0;
                 else                
-                    e.Handled = !NumberFormatInfo.CurrentInfo.NativeDigits.Contains(e.Text);                
+                    e.Handled = !(e.Text[0] >= '0' && e.Text[0] <= '9');                
             }
 
             base.OnPreviewTextInput(e);
