@@ -1559,7 +1559,7 @@ namespace EVTARA.FIT.FiberChek.UI
 				catch { }
 			}
 
-			if (userInfoDbDoc != null)
+			if (userInfoDbDoc != null && createdUserInfo != null)
 			{
 				foreach (InfoField field in createdUserInfo.Fields)
 				{
