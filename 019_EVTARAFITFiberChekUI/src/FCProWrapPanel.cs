@@ -68,6 +68,7 @@ namespace EVTARA.FIT.FiberChek.UI
                 foreach (UIElement element in e.NewItems.OfType<UIElement>())
                 {
                     row0.Children.Add(element);
+                    _row0Count++;
                 }
             }
 
@@ -88,6 +89,19 @@ namespace EVTARA.FIT.FiberChek.UI
                         row1.Children.Remove(element);
                     }
                 }
+            }
+
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                if (row0 != null)
+                {
+                    row0.Children.Clear();
+                }
+                if (row1 != null)
+                {
+                    row1.Children.Clear();
+                }
+                _row0Count = 0;
             }
         }
 
