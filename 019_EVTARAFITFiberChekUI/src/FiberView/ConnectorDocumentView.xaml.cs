@@ -358,8 +358,10 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
 					// SetCurrentPosition runs on a pool thread. Its CurrentIndex change comes back
 					// through OnCurrentIndexChanged, which marshals to the UI thread. The column
 					// and row are captured here because the grid must not be read from that
-					// thread.
-					System.Threading.ThreadPool.QueueUserWorkItem(_ => _currentDocument.SetCurrentPosition(col, row));
+					// thread; the document is captured so the position goes to this document, and
+					// locked so that queued updates do not interleave.
+					var document = _currentDocument;
+					System.Threading.ThreadPool.QueueUserWorkItem(_ => { lock (document) document.SetCurrentPosition(col, row); });
 				}
 			}
 		}
