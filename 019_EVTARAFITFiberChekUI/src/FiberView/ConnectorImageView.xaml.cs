@@ -230,6 +230,10 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
                 _rectY = _rectCoords[index, 1];
                 _rectW = _rectW0;
                 UpdateRectUI();
+                if (_zoomPanViewer != null && ZoomPanViewerChildActualWidth > 0)
+                {
+                    UpdateZoomPanFromRect();
+                }
             }
         }
 
