@@ -69,7 +69,7 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
                 _magChangeNotify.AddPropertyPath("SelectedMicroscope.VideoState");
                 _magChangeNotify.AddPropertyPath("SelectedCalibration");
                 _magChangeNotify.AddPropertyPath("SelectedProfile");
-                _magChangeNotify.PropertyChanged += (s, o) => UpdateCentrationLimitOverlay();
+                _magChangeNotify.PropertyChanged += magChangeNotify_Changed;
             }
         }
 
@@ -79,6 +79,11 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
         /// </summary>
         void mpcSelector_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+        }
+
+        private void magChangeNotify_Changed(string propertyPath, object value)
+        {
+            UpdateCentrationLimitOverlay();
         }
 
         #region Public Properties
@@ -161,6 +166,11 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
             if (_mpcSelector != null)
             {
                 _mpcSelector.PropertyChanged -= mpcSelector_PropertyChanged;
+            }
+
+            if (_magChangeNotify != null)
+            {
+                _magChangeNotify.PropertyChanged -= magChangeNotify_Changed;
             }
 
             // Clearing the video source detaches the live view from the capture stream.
