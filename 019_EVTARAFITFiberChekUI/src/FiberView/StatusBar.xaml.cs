@@ -117,12 +117,15 @@ namespace EVTARA.FIT.FiberChek.UI.FiberView
             else
             {
                 // New text during a fade: removing the animation clock raises no Completed, so the
-                // border keeps its base opacity and the old text stays in the text block.
+                // new text, full opacity and visibility are applied here.
                 if (animationRunning)
                 {
                     currentStatusText = StatusText;
                     statusTextBorder.BeginAnimation(OpacityProperty, null);
                     animationRunning = false;
+                    statusTextBlock.Text = StatusText;
+                    statusTextBorder.Opacity = 1.0;
+                    Visibility = Visibility.Visible;
                 }
                 else
                 {
