@@ -74,11 +74,15 @@ namespace EVTARA.FIT.FiberChek.UI.Firmware
                 _dialog.Owner = this.VisualAncestors().OfType<Window>().FirstOrDefault();
                 // ShowDialog is deferred so this handler returns at once instead of blocking the
                 // caller that raised DownloadStarted.
+                DownloadProgressDialog dialog = _dialog;
                 Dispatcher.BeginInvoke(
                     new Action(
                         () =>
                         {
-                            _dialog.ShowDialog();
+                            if (_dialog == dialog && !dialog.DownloadFinished)
+                            {
+                                dialog.ShowDialog();
+                            }
                         }));
             }
         }
