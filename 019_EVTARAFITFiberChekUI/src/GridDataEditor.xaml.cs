@@ -1190,6 +1190,8 @@ namespace EVTARA.FIT.FiberChek.UI
 
 		private void OnColumnHeaderDataChanged ()
 		{
+			if (HideHeaders)
+				return;
 			int count = 0;
 			if (_columnHeaderData != null && !HideHeaders)
 				count = _columnHeaderData.Length;
@@ -1211,6 +1213,8 @@ namespace EVTARA.FIT.FiberChek.UI
 
 		private void OnRowHeaderDataChanged ()
 		{
+			if (HideHeaders)
+				return;
 			int count = 0;
 			if (_rowHeaderData != null && !HideHeaders)
 				count = _rowHeaderData.Length;
