@@ -113,7 +113,7 @@ namespace EVTARA.FIT.FiberChek.UI.Import
             var project = _projectNames[_curProjIndex];
             if (_projectNames.Count > 1)
             {
-                _xOfyLbl.Text = string.Format("Importing project {#1} of {#2}".Localize(), _curProjIndex + 1, _projectNames.Count);
+                _xOfyLbl.Text = "Importing project {#1} of {#2}".Localize(_curProjIndex + 1, _projectNames.Count);
             }
             else
             {
