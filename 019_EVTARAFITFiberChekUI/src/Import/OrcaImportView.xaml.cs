@@ -230,8 +230,9 @@ namespace EVTARA.FIT.FiberChek.UI.Import
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.ShowNewFolderButton = true;
             // Opens the browser at the parent of the current destination. GetParent returns null
-            // for a root path, and FullName would then throw.
-            string pth = System.IO.Directory.GetParent(_orcaModel.ImportDestinationPath).FullName;
+            // for a root path, and the root itself is then used.
+            System.IO.DirectoryInfo parentDir = System.IO.Directory.GetParent(_orcaModel.ImportDestinationPath);
+            string pth = parentDir != null ? parentDir.FullName : _orcaModel.ImportDestinationPath;
             if (System.IO.Directory.Exists(pth))
             {
                 dialog.SelectedPath = pth;
