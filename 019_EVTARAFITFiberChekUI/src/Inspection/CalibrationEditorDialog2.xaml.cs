@@ -91,8 +91,8 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 			_micView.LiveView.AuxiliaryChild = _liveOverlayView;
 
 			_spatialCalLines = new SpatialCalLines();
-			_stillOverlayView = new OverlayView();
 			_stillOverlay = new GraphicOverlay();
+			_stillOverlayView = new OverlayView() { CurrentOverlay = _stillOverlay };
 
 			var layoutGrid = new System.Windows.Controls.Grid();
 			layoutGrid.Children.Add(_stillOverlayView);
