@@ -108,7 +108,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 
         public IFocusMetricsSource Model
         {
-            get { return (IFocusMetricsSource)DataContext; }
+            get { return DataContext as IFocusMetricsSource; }
             set { DataContext = value; }
         }
 
