@@ -52,7 +52,9 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 		{
 			// The bitmap gets a new one built from the updated palette, since WriteableBitmap is
 			// given its palette only at creation.
-			this.colorPalette.Colors[1] = this.Color;
+			var colors = new System.Collections.Generic.List<System.Windows.Media.Color>(this.colorPalette.Colors);
+			colors[1] = this.Color;
+			this.colorPalette = new System.Windows.Media.Imaging.BitmapPalette(colors);
 			this.bmpSource = new WriteableBitmap(256, 256, 96, 96, System.Windows.Media.PixelFormats.Indexed8, this.colorPalette);
 			this.image.Source = this.bmpSource;
 
