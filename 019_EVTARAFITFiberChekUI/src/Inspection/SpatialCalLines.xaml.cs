@@ -91,6 +91,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             if (this.focusedCalLine == null)
             {
                 Keyboard.Focus(this.leftVLine);
+                if (!this.leftVLine.IsKeyboardFocusWithin) return;
                 this.Dispatcher.BeginInvoke(
                     new Action(() =>
                         {
@@ -118,6 +119,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             if (this.focusedCalLine == null)
             {
                 Keyboard.Focus(this.leftVLine);
+                if (!this.leftVLine.IsKeyboardFocusWithin) return;
                 this.Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
@@ -141,6 +143,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             if (this.focusedCalLine == null)
             {
                 Keyboard.Focus(this.topHLine);
+                if (!this.topHLine.IsKeyboardFocusWithin) return;
                 this.Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
@@ -165,6 +168,7 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
             if (this.focusedCalLine == null)
             {
                 Keyboard.Focus(this.topHLine);
+                if (!this.topHLine.IsKeyboardFocusWithin) return;
                 this.Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
