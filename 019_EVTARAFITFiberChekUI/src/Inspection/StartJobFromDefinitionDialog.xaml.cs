@@ -74,12 +74,11 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
         }
 
         /// <summary>
-        /// Double-clicking a definition accepts the dialog without the email check done by OK.
+        /// Double-clicking a definition accepts the dialog with the same email check done by OK.
         /// </summary>
         private void listBoxItem_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            DialogResult = true;
-            Close();
+            okayBtn_Click(sender, e);
         }
 
         private void jobNameTxtBx_KeyDown(object sender, KeyEventArgs e)
