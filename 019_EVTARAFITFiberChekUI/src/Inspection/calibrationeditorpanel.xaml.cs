@@ -59,6 +59,25 @@ namespace EVTARA.FIT.FiberChek.UI.Inspection
 
         void this_Loaded(object sender, RoutedEventArgs e)
         {
+            // Re-adds the handlers removed on Unloaded; removing first keeps each handler added only once.
+            CalibrationEditor editor = CalibrationEditor;
+            if (editor != null)
+            {
+                this_Unloaded(sender, e);
+                editor.PropertyChanged += new PropertyChangedEventHandler(calibrator_PropertyChanged);
+                editor.AutoCalibrationFinished += new EventHandler<EVTARA.FIT.DotNetCommons.EventArgs<EVTARA.FIT.FiberChek.Calibrations.Calibrator.LightingCalibrator.LightingResult>>(calibrator_AutoCalFinished);
+
+                if (editor.Microscope != null)
+                {
+                    editor.Microscope.NewVideoFrame += new Action<MicroscopeFrameData>(microscope_NewVideoFrame);
+                    editor.Microscope.PropertyChanged += new PropertyChangedEventHandler(microscope_PropertyChanged);
+
+                    if (editor.LightingCalibrator != null)
+                    {
+                        editor.LightingCalibrator.ProgressUpdated += new Action<LightingCalibrator.ProgressEventArgs>(lightingCal_ProgressUpdated);
+                    }
+                }
+            }
         }
 
         /// <summary>
