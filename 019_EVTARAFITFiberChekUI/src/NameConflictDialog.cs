@@ -67,7 +67,7 @@ namespace EVTARA.FIT.FiberChek.UI
         {
             // Unlike the other texts, this one is localized; it is used as a string.Format
             // template with the remaining count.
-            get { return "Do this for the next {#} conflicts.".Localize(); }
+            get { return "Do this for the next {#} conflicts.".Localize().Replace("{#}", "{0}"); }
         }
 
         private string _fileName;
