@@ -63,6 +63,8 @@ namespace EVTARA.FIT.FiberChek.UI.OPM
                 Dispatcher.BeginInvoke(new Action<string>(model_UpdateStatus), status);
                 return;
             }
+            if (_model == null)
+                return;
             if (status == "Status_BootComplete")
             {
                 StatusLbl.Text = "Writing Firmware".Localize();
