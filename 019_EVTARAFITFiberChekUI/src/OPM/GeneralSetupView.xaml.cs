@@ -330,7 +330,7 @@ namespace EVTARA.FIT.FiberChek.UI.OPM
             if(e.Key == Key.Escape)
             {
                 var wav = listBox.ItemContainerGenerator.ItemFromContainer(sender as DependencyObject) as WavelengthVM;
-                if (wav != null)
+                if (wav != null && wav == EditingItem)
                 {
                     wav.UndoEdit();
                     EditingItem = null;
