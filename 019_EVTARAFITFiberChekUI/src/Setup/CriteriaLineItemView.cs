@@ -65,6 +65,8 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
                 if (itemEx == null)
                 {
                     secondTxtBx.Text = item.SecondText;
+                    ShowRadioButtons = false;
+                    BindingOperations.ClearBinding(radBtnGroup, RadioButtonGroup.SelectedItemProperty);
                 }
                 else
                 {
