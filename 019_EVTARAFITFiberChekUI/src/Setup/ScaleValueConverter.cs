@@ -64,6 +64,8 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
         {
             if (values.Length == 0)
                 return null;
+            if (values[0] == DependencyProperty.UnsetValue)
+                return DependencyProperty.UnsetValue;
             double scale = 1.0;
             if (IsScaleEnabled)
             {
