@@ -170,7 +170,7 @@ namespace EVTARA.FIT.FiberChek.UI.Setup
 				case "OuterDiameterColor":
 				case "EnableExclusionZone":
 				case "ExclusionZoneInnerDiameter":
-				case "ExclusionZoneOuterDiamter":
+				case "ExclusionZoneOuterDiameter":
 					InvalidateVisual();
 					break;
 			}
