@@ -248,7 +248,7 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
                     types = e.Types;
                 }
                 
-                var type = types.FirstOrDefault(t => t.Name == "Updater");
+                var type = types.FirstOrDefault(t => t != null && t.Name == "Updater");
                 if (type != null)
                 {
                     runMethod = type.GetMethod("Run", BindingFlags.Public | BindingFlags.Static, null, new Type[] { typeof(IUnityContainer) }, null);
