@@ -39,7 +39,11 @@ namespace EVTARA.FIT.FiberChek.UI.SoftwareUpdate
             get 
             {
                 Version ver = new Version();
-                Version.TryParse(_data.GetString("SWVersion"), out ver);
+                Version parsed;
+                if (Version.TryParse(_data.GetString("SWVersion"), out parsed))
+                {
+                    ver = parsed;
+                }
                 return ver;
             }
         }
