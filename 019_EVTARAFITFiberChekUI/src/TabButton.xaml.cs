@@ -95,6 +95,7 @@ namespace EVTARA.FIT.FiberChek.UI
                 if (_ownersRegion == null)
                 {
                     // region not available yet, wait for it
+                    _ownersRegionMgr.Regions.CollectionChanged -= regions_CollectionChanged;
                     _ownersRegionMgr.Regions.CollectionChanged += regions_CollectionChanged;
                 }
                 else
