@@ -161,12 +161,6 @@ namespace EVTARA.FIT.FiberChek.UI
 
 			_shouldShowImportTabProp = new ObservableProperty<bool>(this, "ShouldShowImportTab", NotifyPropertyChanged, propLogger);
 
-			//
-			// When the module views region has been registered, save a reference to it so that we
-			// can monitor additions and removals of tab views.
-			//
-			RegionExtensions.FindRegion(regionMgr, "ModuleViews", OnTabViewsRegionArrived);
-
             //
             // Save a reference to the ORCA device map (if available) so that we can use it to
             // determine physical device objects from the selected view.
@@ -314,9 +308,15 @@ namespace EVTARA.FIT.FiberChek.UI
             container.ResolveExistingOrCallBack<IInspectionWorkflowManager>(
                 m => _inspectionWorkflowMgr = m);
 
-			// This must stay last. Until now NotifyPropertyChanged drops every change, including
-			// those raised by the Evaluate calls above.
+			// This must follow the evaluators above. Until now NotifyPropertyChanged drops every
+			// change, including those raised by the Evaluate calls above.
 			_isInitialized = true;
+
+			//
+			// When the module views region has been registered, save a reference to it so that we
+			// can monitor additions and removals of tab views.
+			//
+			RegionExtensions.FindRegion(regionMgr, "ModuleViews", OnTabViewsRegionArrived);
 		}
 
         //-------------------------------------------------------------------
@@ -1037,7 +1037,15 @@ namespace EVTARA.FIT.FiberChek.UI
 			_isDisposed = true;
 
 			if (_tabViewsRegion != null)
+			{
 				_tabViewsRegion.Views.CollectionChanged -= tabViews_CollectionChanged;
+				_tabViewsRegion.ActiveViews.CollectionChanged -= activeViews_CollectionChanged;
+			}
+
+			_tabsViewModel.PropertyChanged -= tabsViewModel_PropertyChanged;
+
+			if (_prevPhysicalOrcaDevice != null)
+				_prevPhysicalOrcaDevice.PropertyChanged -= physicalOrcaDevice_PropertyChanged;
 
 			_tabViewsRegion = null;
 			_inspectionTabProp.Value = null;
