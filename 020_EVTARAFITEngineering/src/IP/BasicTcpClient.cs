@@ -57,12 +57,13 @@ namespace EVTARA.FIT.Engineering.IP
 
         private void BeginAsyncRead()
         {
-            if (_networkStream != null)
+            var stream = _networkStream;
+            if (stream != null)
             {
                 // A fresh buffer per read lets the copy in ReadCompleted stay valid while the next
                 // read fills another array.
                 var recBuf = new byte[_readBufferSize];
-                _networkStream.BeginRead(recBuf, 0, _readBufferSize, ReadCompleted, recBuf);
+                stream.BeginRead(recBuf, 0, _readBufferSize, ReadCompleted, recBuf);
             }
         }
 
@@ -70,9 +71,10 @@ namespace EVTARA.FIT.Engineering.IP
         {
             try
             {
-                if (_networkStream != null)
+                var stream = _networkStream;
+                if (stream != null)
                 {
-                    int numReadBytes = _networkStream.EndRead(iResult);
+                    int numReadBytes = stream.EndRead(iResult);
                     // Zero bytes means the peer closed the connection gracefully.
                     if (numReadBytes == 0)
                     {
@@ -96,6 +98,10 @@ namespace EVTARA.FIT.Engineering.IP
             catch (System.IO.IOException)
             {
                 Stop();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The stream was closed by Stop; there is nothing left to read.
             }
         }
 
