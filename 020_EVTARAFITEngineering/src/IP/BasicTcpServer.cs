@@ -33,22 +33,24 @@ namespace EVTARA.FIT.Engineering.IP
 
             // Accept blocks, so it runs on the thread pool; IsRunning is true before any client
             // connects.
-            ThreadPool.QueueUserWorkItem(o => Connect());
-
             IsRunning = true;
+
+            ThreadPool.QueueUserWorkItem(o => Connect());
         }
 
         #region Private/Protected Methods
 
         protected void Connect()
         {
+            TcpListener listener = null;
             try
             {
-                _tcpListener = new TcpListener(System.Net.IPAddress.Parse(_ipAddress), _port);
-                _tcpListener.Start();
+                listener = new TcpListener(System.Net.IPAddress.Parse(_ipAddress), _port);
+                _tcpListener = listener;
+                listener.Start();
                 // Only one client is accepted; later connection attempts are not accepted by this
                 // code.
-                _tcpClient = _tcpListener.AcceptTcpClient(); //blocked until connected
+                _tcpClient = listener.AcceptTcpClient(); //blocked until connected
 
                 _tcpClient.ReceiveBufferSize = _readBufferSize;
                 _tcpClient.SendBufferSize = _writeBufferSize;
@@ -57,18 +59,22 @@ namespace EVTARA.FIT.Engineering.IP
 
                 BeginAsyncRead();
             }
-            catch (SocketException)
+            catch (SocketException ex)
             {
+                Logger.Debug("Server listen failed: " + ex.Message);
+                if (_tcpListener == listener)
+                    Stop();
             }
         }
 
         private void BeginAsyncRead()
         {
-            if (_networkStream != null)
+            var stream = _networkStream;
+            if (stream != null)
             {
                 // A fresh buffer per read keeps each received copy independent of the next read.
                 var recBuf = new byte[_readBufferSize];
-                _networkStream.BeginRead(recBuf, 0, _readBufferSize, ReadCompleted, recBuf);
+                stream.BeginRead(recBuf, 0, _readBufferSize, ReadCompleted, recBuf);
             }
         }
 
@@ -76,9 +82,10 @@ namespace EVTARA.FIT.Engineering.IP
         {
             try
             {
-                if (_networkStream != null)
+                var stream = _networkStream;
+                if (stream != null)
                 {
-                    int numReadBytes = _networkStream.EndRead(iResult);
+                    int numReadBytes = stream.EndRead(iResult);
                     // Zero bytes means the client closed the connection.
                     if (numReadBytes == 0)
                     {
@@ -100,6 +107,9 @@ namespace EVTARA.FIT.Engineering.IP
             catch (System.IO.IOException)
             {
                 Stop();
+            }
+            catch (ObjectDisposedException)
+            {
             }
         }
 
