@@ -93,6 +93,8 @@ namespace EVTARA.FIT.Engineering.IP
         {
             base.OnClosed(e);
 
+            _isSendLoopRunning = false;
+
             if (_stream != null)
             {
                 // Disposing the stream ends the connection; the window owns the stream it was
@@ -173,12 +175,14 @@ namespace EVTARA.FIT.Engineering.IP
 
         private void chunkSizeBox_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            _chunkSize = _chunkSizeBox.Value.Value;
+            if (_chunkSizeBox.Value.HasValue)
+                _chunkSize = _chunkSizeBox.Value.Value;
         }
 
         private void loopDelayBox_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            _sendLoopDelay = _loopDelayBox.Value.Value;
+            if (_loopDelayBox.Value.HasValue)
+                _sendLoopDelay = _loopDelayBox.Value.Value;
         }
     }
 }
