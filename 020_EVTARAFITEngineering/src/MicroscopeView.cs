@@ -165,10 +165,9 @@ namespace EVTARA.FIT.Engineering
                 firstRun = true;
             }
 
-            int rowStride = image.BytesPerPixel * image.Width;
-            // For Bgr32 the stride is already a multiple of 4, so nothing is added. For Gray8 at
-            // width 640 it stays 640.
-            rowStride += rowStride % 4;
+            // Rows are padded to a multiple of 4 pixels, as SCFMessageProcessor.CreateVideoFrame
+            // lays them out. For Gray8 at width 640 it stays 640.
+            int rowStride = (image.Width + 3) / 4 * 4 * image.BytesPerPixel;
 
             // Time is measured only between frames that pass the filters above. A 0 ms interval
             // gives float Infinity rather than an exception.
