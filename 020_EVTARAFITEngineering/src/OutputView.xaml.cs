@@ -34,6 +34,7 @@ namespace EVTARA.FIT.Engineering
             }
             else
             {
+                this.Loaded -= this_Loaded;
 
                 _settingsFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "OutputViewSettings.json");
 
