@@ -759,7 +759,16 @@ namespace EVTARA.FIT.Engineering
 					dlg.Title = "Save Image";
 					if (dlg.ShowDialog() == WinForms.DialogResult.OK)
 					{
-						var format = GetImageFormat(dlg.FileName);
+						ImageFormat format;
+						try
+						{
+							format = GetImageFormat(dlg.FileName);
+						}
+						catch (ArgumentException ex)
+						{
+							MessageBox.Show(ex.Message);
+							return;
+						}
 						// The .bin choice maps to Unknown and saves the device's original bytes
 						// unchanged. Other formats save a copy of the pixel data.
 						if (format == ImageFormat.Unknown)
