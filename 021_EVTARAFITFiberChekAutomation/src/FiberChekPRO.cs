@@ -9,6 +9,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
+using System.Security.Principal;
 using System.Threading;
 using System.Windows.Threading;
 using EVTARA.FIT.FiberChek.Automation.Remoting;
@@ -400,6 +401,8 @@ namespace EVTARA.FIT.FiberChek.Automation
                 properties["name"] = "remotingClient";
                 properties["port"] = 0;
                 properties["portName"] = "localhost:" + Guid.NewGuid().GetHashCode().ToString("X");
+                // only the current user's processes may deliver call backs on this channel
+                properties["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
                 BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
                 provider.TypeFilterLevel = TypeFilterLevel.Full;
                 BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
