@@ -172,11 +172,13 @@ namespace EVTARA.FIT.FiberChek.Automation.Remoting
         }
 
         /// <summary>
-        /// Raised by both the remote event and the local process exit; Disconnect makes the second
-        /// call harmless.
+        /// Raised by both the remote event and the local process exit; only a call made while
+        /// still connected raises Exited and disconnects.
         /// </summary>
         public void remote_Exited(object sender, EventArgs e)
         {
+            if (!IsConnected)
+                return;
             if (Exited != null)
             {
                 Exited.Invoke(this, EventArgs.Empty);
