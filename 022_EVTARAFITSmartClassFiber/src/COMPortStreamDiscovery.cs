@@ -202,8 +202,8 @@ namespace EVTARA.FIT.SmartClassFiber
             lock (_SLock)
             {
                 // Returns a snapshot array built under the lock; ports missing from the cache get
-                // new streams with a default hardware ID.
-                return _usbComPortDisco.GetAvailableItems().Select<COMPortInfo, COMPortStream>(info => GetStream(info.PortName)).Where(s => s != null).ToArray();
+                // new streams with their reported hardware ID.
+                return _usbComPortDisco.GetAvailableItems().Select<COMPortInfo, COMPortStream>(info => GetStream(info.PortName, info.HardwareID)).Where(s => s != null).ToArray();
             }
         }
 
