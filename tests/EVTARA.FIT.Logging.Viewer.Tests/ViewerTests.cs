@@ -142,6 +142,37 @@ namespace EVTARA.FIT.Logging.Viewer.Tests
         }
 
         [Fact]
+        public void Query_LeavesQuotedTextAsTyped()
+        {
+            var events = new[] { new LoggingEventVM(Event(Level.Info, "Thread = 3 done!", 1)), new LoggingEventVM(Event(Level.Info, "Thread 3", 2)) };
+            var query = new LoggingEventQuery("Message == \"Thread = 3 done!\"") { MatchAnyText = false };
+            Assert.Equal(new[] { "Thread = 3 done!" }, events.Where(query.Matches).Select(e => e.Message));
+        }
+
+        [Fact]
+        public void UdpBinary_SkipsADatagramThatIsNoEvent()
+        {
+            int port = FreePort();
+            var vm = NewModel();
+            vm.ConnectRealTime(ConnectionType.UdpBinary, port.ToString(), false);
+            try
+            {
+                using (var udp = new UdpClient())
+                {
+                    byte[] text = Encoding.UTF8.GetBytes("INFO plain text line");
+                    udp.Send(text, text.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    byte[] evt = Serialize(Event(Level.Info, "after", 1));
+                    udp.Send(evt, evt.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    WaitFor(() => vm.DataSource.Count == 1);
+                }
+            }
+            finally
+            {
+                vm.DisconnectRealTime();
+            }
+        }
+
+        [Fact]
         public void UdpBinary_ReceivesEvents_AndClearsOnFirstLoggingEvent()
         {
             int port = FreePort();
