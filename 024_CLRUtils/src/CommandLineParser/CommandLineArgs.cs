@@ -115,7 +115,9 @@ namespace CommandLineParser {
             Params = paramsList.ToArray();
 
             // Maps to store options and flags
-            Dictionary<string, List<string>> optionsMap = new Dictionary<string, List<string>>();
+            Dictionary<string, List<string>> optionsMap = ignoreCase
+                ? new Dictionary<string, List<string>>(new CaseInsensitiveStringComparer())
+                : new Dictionary<string, List<string>>();
 
             // Gather up any options and flags
             if (i < args.Length) {
@@ -139,8 +141,8 @@ namespace CommandLineParser {
             }
 
             if (ignoreCase) {
-                // The working map is built case-sensitively and copied in afterwards, so with
-                // ignoreCase, options that differ only by case make Add throw ArgumentException.
+                // The working map uses the same comparer, so with ignoreCase, options that differ
+                // only by case are one option, and the last occurrence's arguments survive.
                 _optionsMap = new Dictionary<string, string[]>(new CaseInsensitiveStringComparer());
             } else {
                 _optionsMap = new Dictionary<string, string[]>();
