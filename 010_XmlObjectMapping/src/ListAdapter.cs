@@ -5,7 +5,7 @@ namespace XmlObjectMapping
     using System.Xml.Linq;
 
     /// <summary>
-    /// Items are stored as child elements. A T without IXOMObject and without a parameterless
+    /// Items are stored as child elements. A T without IXOMObject or without a parameterless
     /// constructor is stored as element text.
     /// </summary>
     public class ListAdapter<T> : CollectionAdapter<IList<T>, T>
@@ -19,7 +19,7 @@ namespace XmlObjectMapping
             XElement xobject = base.ToXObject() as XElement;
             // Only the static helper is used. Touching DictionaryAdapter<string,string> also runs
             // its static constructor, which registers a converter for IDictionary<string,string>.
-            xobject.Add(new XAttribute("Type", DictionaryAdapter<string, string>.GetXmlSafeGenericTypeName(typeof(IList<T>))));
+            xobject.SetAttributeValue("Type", DictionaryAdapter<string, string>.GetXmlSafeGenericTypeName(typeof(IList<T>)));
             return xobject;
         }
 
