@@ -19,7 +19,7 @@ namespace XmlObjectMapping
         public override XObject ToXObject()
         {
             XElement xobject = base.ToXObject() as XElement;
-            xobject.Add(new XAttribute("Type", DictionaryAdapter<string, string>.GetXmlSafeGenericTypeName(typeof(ReadOnlyCollection<T>))));
+            xobject.SetAttributeValue("Type", DictionaryAdapter<string, string>.GetXmlSafeGenericTypeName(typeof(ReadOnlyCollection<T>)));
             return xobject;
         }
 
