@@ -201,8 +201,8 @@ namespace XmlObjectMapping.CodeGen
                 {
                     foreach (XElement dvi in dvnode.Elements())
                     {
-                        // The XML text goes unescaped into a C# string literal below, so generated
-                        // code builds only if it has no quotes or backslashes.
+                        // The XML text goes into a verbatim C# string literal below, with its quotes
+                        // doubled.
                         defs.Add(dvi.ToString());
                     }
                 }
@@ -211,7 +211,7 @@ namespace XmlObjectMapping.CodeGen
                 statements.Add(string.Format("{0} = new {1}(\"{2}\");", _fieldName, _fieldTypeString, XSourceName));
                 foreach (string defi in defs)
                 {
-                    statements.Add(string.Format("{0}.AddValueAsXml(\"{1}\");", _fieldName, defi));
+                    statements.Add(string.Format("{0}.AddValueAsXml(@\"{1}\");", _fieldName, defi.Replace("\"", "\"\"")));
                 }
             }
             else
@@ -219,8 +219,7 @@ namespace XmlObjectMapping.CodeGen
                 string def = InternalUtils.MetaProperty(_xobject, "DefaultValue");
                 if (def != null)
                 {
-                    // The default text is pasted unescaped into a C# string literal, the same as
-                    // the collection defaults.
+                    // The default text is pasted unescaped into a C# string literal.
                     statements.Add(string.Format("{0} = new {1}(\"{2}\", \"{3}\");", _fieldName, _fieldTypeString, XSourceName, def));
                 }
                 else
