@@ -138,7 +138,7 @@ namespace EVTARA.FIT.Applications.Events
 
     public class DictionaryEventScope : EventContainer
     {
-        protected IDictionary<int, object> _dictionary = new Dictionary<int, object>();
+        protected IDictionary<Tuple<Type, string>, object> _dictionary = new Dictionary<Tuple<Type, string>, object>();
 
         public DictionaryEventScope(ILoggerFactory loggerFactory)
             : base(loggerFactory)
@@ -149,29 +149,25 @@ namespace EVTARA.FIT.Applications.Events
 
         protected override bool ContainsEvent(Type t, string name)
         {
-            int hashCode = GetHashCode(t, name);
-            return _dictionary.ContainsKey(hashCode);            
+            return _dictionary.ContainsKey(GetKey(t, name));            
         }
 
 
         protected override object RetrieveEvent(Type t, string name)
         {
-            int hashCode = GetHashCode(t, name);
-            return _dictionary[hashCode];
+            return _dictionary[GetKey(t, name)];
         }
 
 
         protected override void StoreEvent(IEvent evt, string name)
         {
-            int hashCode = GetHashCode(null, name);
-            _dictionary[hashCode] = evt;
+            _dictionary[GetKey(null, name)] = evt;
         }
 
 
         protected override void StoreEvent<T>(IEvent<T> evt, string name)
         {
-            int hashCode = GetHashCode(typeof(T), name);
-            _dictionary[hashCode] = evt;
+            _dictionary[GetKey(typeof(T), name)] = evt;
         }
 
 
@@ -182,16 +178,12 @@ namespace EVTARA.FIT.Applications.Events
 
 
         /// <summary>
-        /// With no type, the key is just the name hash, so an untyped event and a typed one can
-        /// collide only through hash equality.
+        /// With no type, the key holds a null type, so an untyped event and a typed one never
+        /// share a key.
         /// </summary>
-        protected static int GetHashCode(Type t, string name)
+        protected static Tuple<Type, string> GetKey(Type t, string name)
         {
-            if (t != null)
-            {
-                return t.GetHashCode() ^ name.GetHashCode();
-            }
-            return name.GetHashCode();
+            return Tuple.Create(t, name);
         }
     }
 
