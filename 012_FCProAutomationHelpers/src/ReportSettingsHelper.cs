@@ -33,9 +33,12 @@ namespace FCPro.Automation.Helpers
         /// <param name="win">The IWindow to use.</param>
         public void Connect(EVTARA.FIT.FiberChek.Automation.IWindow win)
         {
-            // Only the window is replaced. A snapshot from the earlier window, with any pending
-            // edits, is kept and would be committed to the new window.
+            // The snapshot from an earlier window is dropped with any pending edits, so the next
+            // use reads this window's and a commit never writes another window's settings here.
             _win = win;
+            _fcproConfig = null;
+            _userInfo = null;
+            _userInfoChanged = false;
         }
 
         /// <summary>
