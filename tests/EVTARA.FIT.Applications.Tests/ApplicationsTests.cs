@@ -5,6 +5,7 @@ using EVTARA.FIT.Applications.Commanding;
 using EVTARA.FIT.Applications.Events;
 using EVTARA.FIT.Applications.Setup;
 using EVTARA.FIT.Applications.Unity;
+using EVTARA.FIT.Applications.Utils;
 using EVTARA.FIT.DotNetCommons;
 using EVTARA.FIT.Logging;
 using Microsoft.Practices.Unity;
@@ -172,6 +173,29 @@ namespace EVTARA.FIT.Applications.Tests
             Assert.Equal(new IService[] { a }, root.Instances<IService>().ToArray());
             Assert.Equal(new IService[] { b }, child.Instances<IService>().ToArray());
             Assert.Same(resolved, child.Resolve<IService>());
+        }
+
+        class Model : System.ComponentModel.INotifyPropertyChanged
+        {
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+            public int Seen;
+            public void OnName(object sender, System.ComponentModel.PropertyChangedEventArgs e) { Seen++; }
+            public void Raise() { PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("Name")); }
+        }
+
+        [Fact]
+        public void SelfSubscribedHandlersOfTwoObjectsStayApart()
+        {
+            var a = new Model();
+            var b = new Model();
+            a.AddPropertyChangedHandler(a.OnName, "Name");
+            b.AddPropertyChangedHandler(b.OnName, "Name");
+            a.RemovePropertyChangedHandler(a.OnName, "Name");
+
+            a.Raise();
+            b.Raise();
+            Assert.Equal(0, a.Seen);
+            Assert.Equal(1, b.Seen);
         }
     }
 }

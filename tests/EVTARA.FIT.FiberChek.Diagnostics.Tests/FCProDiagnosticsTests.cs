@@ -97,5 +97,19 @@ namespace EVTARA.FIT.FiberChek.Diagnostics.Tests
 				Assert.Contains("ERROR - Error copying installer logs.", log);
 			}
 		}
+
+		[Fact]
+		public void FullDiag_WithoutSystemInfoTool_StillZips()
+		{
+			var zipPath = Path.Combine(_root, "full.zip");
+			var done = new System.Threading.ManualResetEvent(false);
+			DiagCompletedEventArgs completed = null;
+			var diag = FCProDiagnostics.Create(Path.Combine(_root, "NotInstalled"));
+			diag.Completed += (s, e) => { completed = e; done.Set(); };
+			diag.RunFullDiagnostics(zipPath);
+			Assert.True(done.WaitOne(TimeSpan.FromSeconds(120)));
+			Assert.True(completed.Success, completed.ErrorMsg);
+			Assert.True(File.Exists(zipPath));
+		}
 	}
 }

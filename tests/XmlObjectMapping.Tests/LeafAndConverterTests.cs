@@ -45,6 +45,15 @@ namespace XmlObjectMapping.Tests
         }
 
         [Fact]
+        public void DictionaryAdapter_WritesAgainAfterAChange()
+        {
+            var adapter = new DictionaryAdapter<string, int>("Map");
+            adapter.ToXObject();
+            adapter.Collection["a"] = 1;
+            Assert.Equal("1", ((XElement)adapter.ToXObject()).Descendants("Value").Single().Value);
+        }
+
+        [Fact]
         public void Leaves_CopyFromTheirOwnTypeOnly()
         {
             var changed = new List<string>();

@@ -31,14 +31,14 @@ namespace XmlObjectMapping.Tests
             "  <Colors x:Type='IDictionary(String, Int32)'/>" +
             "</Settings>";
 
-        static readonly Lazy<Assembly> Generated = new Lazy<Assembly>(GenerateAndCompile);
+        static readonly Lazy<Assembly> Generated = new Lazy<Assembly>(() => GenerateAndCompile(Template));
 
         static string TempFile(string ext) => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
 
-        static Assembly GenerateAndCompile()
+        static Assembly GenerateAndCompile(string template)
         {
             string templateFile = TempFile(".xml");
-            File.WriteAllText(templateFile, Template);
+            File.WriteAllText(templateFile, template);
             var code = new StringWriter();
             GeneratorBase.CreateCodeGenerator(templateFile, code).GenerateCode();
             File.Delete(templateFile);
@@ -67,6 +67,17 @@ namespace XmlObjectMapping.Tests
             dynamic settings = NewSettings();
             Assert.Equal(640, (int)settings.Ui.Width);
             Assert.Equal("Slow", settings.Ui.Mode.ToString());
+        }
+
+        [Fact]
+        public void ListDefaultsWithQuotesCompile()
+        {
+            Assembly asm = GenerateAndCompile(
+                "<Settings xmlns:x='XmlObjectMapping' x:Namespace='Gen.Quotes' x:ClassName='QuoteSettings' x:IsTreeSettingsRoot='true'>" +
+                "  <Names x:Type='IList(String)'><x:Names.DefaultValues><String>say \"hi\"</String></x:Names.DefaultValues></Names>" +
+                "</Settings>");
+            dynamic settings = Activator.CreateInstance(asm.GetType("Gen.Quotes.QuoteSettings"));
+            Assert.Equal("say \"hi\"", ((IList<string>)settings.Names).Single());
         }
 
         [Fact]
