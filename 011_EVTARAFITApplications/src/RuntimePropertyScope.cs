@@ -29,7 +29,7 @@ namespace EVTARA.FIT.Applications
         {
             // Only this scope's own values are stored here. Nothing in this class reads the
             // parent's values.
-            _properties = new Dictionary<int, object>();
+            _properties = new Dictionary<Tuple<Type, string>, object>();
             _parent = parent;
         }
 
@@ -55,11 +55,11 @@ namespace EVTARA.FIT.Applications
 
             // The key combines T and the name, so GetProperty<int>("X") does not see a value
             // stored with SetProperty<string>("X").
-            int hashCode = GetHashCode(typeof(T), propertyName);
+            var key = GetKey(typeof(T), propertyName);
             // An unset key yields default(T) without looking at the parent. A stored value of
             // another runtime type throws InvalidCastException on the cast.
-            if (_properties.ContainsKey(hashCode))
-                return (T)_properties[hashCode];
+            if (_properties.ContainsKey(key))
+                return (T)_properties[key];
             return default(T);
         }
 
@@ -74,14 +74,14 @@ namespace EVTARA.FIT.Applications
             if (propertyName == null)
                 throw new ArgumentNullException("propertyName");
 
-            int hashCode = GetHashCode(typeof(T), propertyName);
+            var key = GetKey(typeof(T), propertyName);
             // Stays null when the key is absent, so the first set of a non-null value reports an
             // old value of null.
             object oldVal;
-            _properties.TryGetValue(hashCode, out oldVal);
+            _properties.TryGetValue(key, out oldVal);
             // The value is stored before listeners are called, so a handler that reads the
             // property sees the new value.
-            _properties[hashCode] = value;
+            _properties[key] = value;
 
             // Notify any listeners that this property has been set
             NotifyPropertyChanged(typeof(T), propertyName, oldVal, value);
@@ -102,10 +102,10 @@ namespace EVTARA.FIT.Applications
 
             // Clearing reports a new value of null. Clearing a key that was never set reports
             // nothing, because old and new are both null.
-            int hashCode = GetHashCode(typeof(T), propertyName);
+            var key = GetKey(typeof(T), propertyName);
             object oldVal;
-            _properties.TryGetValue(hashCode, out oldVal);
-            _properties.Remove(hashCode);
+            _properties.TryGetValue(key, out oldVal);
+            _properties.Remove(key);
             NotifyPropertyChanged(typeof(T), propertyName, oldVal, null);
         }
         /// <summary>
@@ -124,8 +124,8 @@ namespace EVTARA.FIT.Applications
             if (propertyName == null)
                 throw new ArgumentNullException("propertyName");
 
-            int hashCode = GetHashCode(typeof(T), propertyName);
-            return _properties.ContainsKey(hashCode);
+            var key = GetKey(typeof(T), propertyName);
+            return _properties.ContainsKey(key);
         }
 
         /// <summary>
@@ -164,17 +164,17 @@ namespace EVTARA.FIT.Applications
                 PropertyChanged(this, new RuntimePropertyChangedEventArgs(type, name, oldVal, newVal));
         }
         
-        private static int GetHashCode(Type t, string s)
+        private static Tuple<Type, string> GetKey(Type t, string s)
         {
-            // Type and name hashes are XORed into one int, which is the only dictionary key.
-            return t.GetHashCode() ^ s.GetHashCode();
+            // Type and name together are the dictionary key.
+            return Tuple.Create(t, s);
         }
 
         #endregion
 
         #region Private Fields
 
-        private Dictionary<int, object> _properties;
+        private Dictionary<Tuple<Type, string>, object> _properties;
         private IRuntimePropertyScope _parent;
 
         #endregion
