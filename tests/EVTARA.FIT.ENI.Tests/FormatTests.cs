@@ -42,6 +42,34 @@ namespace EVTARA.FIT.ENI.Tests
         }
 
         [Fact]
+        public void PGMFile_ReadsHeaderWithSpacedComment_AndSingleWhitespaceEnd()
+        {
+            var header = Encoding.ASCII.GetBytes("P5\n# made by mock\n2 1\n255\n");
+            var file = new byte[header.Length + 2];
+            header.CopyTo(file, 0);
+            file[header.Length] = 7;
+            file[header.Length + 1] = 9;
+
+            var pgm = new PGMFile(file, false);
+
+            Assert.Equal(" made by mock", pgm.Comments);
+            Assert.Equal(2, pgm.Width);
+            Assert.Equal(new byte[] { 7, 9 }, pgm.Data);
+        }
+
+        [Fact]
+        public void StorageName_PartsWithSameJoinedText_AreNotEqual()
+        {
+            Assert.False(new StorageName("P1", "A.B", "C") == new StorageName("P1", "A", "B.C"));
+        }
+
+        [Fact]
+        public void StorageApp_Firmware128_IsNewStorageSystem()
+        {
+            Assert.True(StorageApp.IsNewStorageSystem("V1.28"));
+        }
+
+        [Fact]
         public void ErrorInfo_ParsesDeviceErrors_AndMalformedReplies()
         {
             var err = ErrorInfo.Parse("-113,\"Undefined header, or not\"");
