@@ -62,7 +62,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
 					{
 						// The shown number is one ahead of the completed count, capped at the
 						// total, e.g. 3 done of 5 reads "file 4 of 5" and the bar is at 60.
-						StatusText = string.Format("Uploading file {#1} of {#2}".Localize(),
+						StatusText = "Uploading file {#1} of {#2}".Localize(
 						                           Math.Min(e.TotalUploadCount, e.CurrentUploadCount + 1),
 						                           e.TotalUploadCount);
 						_progressBar.Value = 100 * ((double) e.CurrentUploadCount/e.TotalUploadCount);
