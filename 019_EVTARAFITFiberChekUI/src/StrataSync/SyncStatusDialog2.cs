@@ -69,7 +69,7 @@ namespace EVTARA.FIT.FiberChek.UI.StrataSync
                     {
                         // The shown index is one-based and capped at the total, so after the last
                         // file (Current equals Total) it reads "N of N" rather than "N+1 of N".
-                        StatusText = string.Format("Uploading file {#1} of {#2}".Localize(), Math.Min(e.TotalUploadCount, e.CurrentUploadCount + 1), e.TotalUploadCount);
+                        StatusText = "Uploading file {#1} of {#2}".Localize(Math.Min(e.TotalUploadCount, e.CurrentUploadCount + 1), e.TotalUploadCount);
                         // Progress counts finished files, e.g. 3 of 12 done gives 25%. The zero
                         // check above avoids dividing by a zero total.
                         _progressBar.Value = 100.0 * e.CurrentUploadCount / e.TotalUploadCount;
