@@ -90,6 +90,21 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
         }
 
         [Fact]
+        public void ConnectorDefinitionWithTakenNameGetsFreeNumberedName()
+        {
+            TestEnvironment.Ensure();
+            Func<string, IConnectorDefinition> def = name => ConnectorDefinition.LoadFromXElement(XElement.Parse(
+                "<ConnectorDefinition><Name>" + name + "</Name><FiberType>Ribbon</FiberType><ColumnCount>1</ColumnCount>" +
+                "<RowCount>1</RowCount><Fibers>1</Fibers></ConnectorDefinition>"));
+
+            using (var store = new PCConnectorDefinitionStore())
+            {
+                store.CommitChanges(new[] { def("LC 2"), def("LC 2 (1)"), def("LC 2") }, new IConnectorDefinition[0]);
+                Assert.Contains(store.GetConnectorDefinitions(), d => d.Name == "LC 2 (2)");
+            }
+        }
+
+        [Fact]
         public void OPMWavelengthTableIsSavedReadBackAndDeleted()
         {
             TestEnvironment.Ensure();
