@@ -771,13 +771,13 @@ namespace EVTARA.FIT.FiberChek.Application.StrataSync
                 var splitLoc = gpsLoc.Split(',');
                 // An "NA" latitude or a value with no comma is skipped. Coordinates are stored in
                 // millionths of a degree. For example, "45.5,-73.6" becomes 45500000 and
-                // -73600000. Parsing follows the current culture and throws on text that is not a
-                // number.
+                // -73600000. Parsing is invariant, as the location is written, and throws on text
+                // that is not a number.
                 if (!MiscUtils.EqualsIgnoreCase(splitLoc[0], "NA") && splitLoc.Length >= 2)
                 {
-                    var lat = double.Parse(splitLoc[0]) * 1e6;
+                    var lat = double.Parse(splitLoc[0], System.Globalization.CultureInfo.InvariantCulture) * 1e6;
                     meta.Latitude = Convert.ToInt64(lat);
-                    var lon = double.Parse(splitLoc[1]) * 1e6;
+                    var lon = double.Parse(splitLoc[1], System.Globalization.CultureInfo.InvariantCulture) * 1e6;
                     meta.Longitude = Convert.ToInt64(lon);
                 }
             }
