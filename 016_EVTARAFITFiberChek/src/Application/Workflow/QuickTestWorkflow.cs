@@ -1501,8 +1501,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                     return;
 
                 DateTime timestamp = result.InspectionTimeStamp.ToUniversalTime();
-                // This assumes CombinedEvaluation and CurrentFirmware are non-null for Comcast
-                // recording.
+                // This assumes CombinedEvaluation is non-null for Comcast recording.
                 bool pass = result.CombinedEvaluation.PassesAll;                
                 string deviceFamilyName = null, deviceLabel = null, firmware = null;
                 var mic = _mpcSelector.SelectedMicroscope as SCFMicroscope;                
@@ -1510,7 +1509,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
                 {
                     deviceFamilyName = mic.DeviceFamily.GetDisplayName();
                     deviceLabel = mic.Label;
-                    firmware = mic.CurrentFirmware.ToString();
+                    firmware = mic.CurrentFirmware.TryToString();
                 }
 
                 string calibration = MiscUtils.TryToString(_mpcSelector.SelectedCalibration);
@@ -1664,7 +1663,7 @@ namespace EVTARA.FIT.FiberChek.Application.Workflow
             {
                 deviceFamilyName = mic.DeviceFamily.GetDisplayName();
                 deviceLabel = mic.Label;
-                firmware = mic.CurrentFirmware.ToString();
+                firmware = mic.CurrentFirmware.TryToString();
             }
 
             string calibration = MiscUtils.TryToString(_mpcSelector.SelectedCalibration);
