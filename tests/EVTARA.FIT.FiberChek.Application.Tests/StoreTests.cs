@@ -70,6 +70,21 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
         }
 
         [Fact]
+        public void ThreeJobDefinitionsWithOneNameAreAllSaved()
+        {
+            // Set as the process variable it is read from: FCProEnvironment's setter takes one value per process.
+            Environment.SetEnvironmentVariable("JobDefinitionsDirectory", Path.Combine(_dir, "JobDefinitions"));
+            var map = new FiberMapDefinition(new[] { "A" }, new[] { "1" }, new string[,] { { "A1" } });
+            var jobs = Enumerable.Range(0, 3).Select(i => (IJobDefinition)new JobDefinition("Splice", map)).ToArray();
+
+            using (var store = new JobDefinitionStore(new NullLoggerFactory()))
+                store.CommitChanges(jobs, new IJobDefinition[0]);
+
+            using (var store = new JobDefinitionStore(new NullLoggerFactory()))
+                Assert.Equal(3, store.GetJobDefinitions().Select(j => j.Name).Distinct().Count());
+        }
+
+        [Fact]
         public void ConnectorDefinitionIsSavedAndReadBack()
         {
             TestEnvironment.Ensure();
