@@ -404,9 +404,10 @@ namespace EVTARA.FIT.FiberChek.UI
                 IntPtr handle = win.GetHandle();
 
                 double scaleX, scaleY;
-                // Unlike maximizeBtn_Click, there is no fallback here for a zero or negative
-                // scale.
+                // A zero or negative scale would divide to infinity, so the fit is skipped.
                 win.GetScreenDPIScale(out scaleX, out scaleY);
+                if (scaleX <= 0 || scaleY <= 0)
+                    return;
 
                 Forms.Screen scr = Forms.Screen.FromHandle(handle);
                 win.Left = scr.WorkingArea.Left / scaleX;
