@@ -345,7 +345,7 @@ namespace EVTARA.FIT.FiberChek.UI.ORCA
       if (e.Key == System.Windows.Input.Key.Escape)
       {
         var vm = listView.ItemContainerGenerator.ItemFromContainer(sender as DependencyObject) as StoredWavelengthVM;
-        if (vm != null)
+        if (vm != null && vm == EditingItem)
         {
           // Escape restores all three values saved when the edit began.
           vm.UndoEdit();
