@@ -628,7 +628,16 @@ namespace EVTARA.FIT.Engineering
 						// comes from the target buffer.
 						var image = new Image8BitGrayscale(e.Image.Width, e.Image.Height);
 						Array.Copy(e.Image.Image, image.Data, image.Data.Length);
-						var format = GetImageFormat(dialog.FileName);
+						ImageFormat format;
+						try
+						{
+							format = GetImageFormat(dialog.FileName);
+						}
+						catch (ArgumentException ex)
+						{
+							MessageBox.Show(ex.Message);
+							return;
+						}
 						GraphicsEngine.Current.Save(image, dialog.FileName, format);
 					}
 				}
