@@ -228,5 +228,16 @@ namespace EVTARA.FIT.Engineering.Tests
                 File.Delete(settings);
             }
         }
+
+        /// <summary>
+        /// The start parses its arguments ignoring case: options differing only in case do not
+        /// crash it, the later one counts as a repeated option does.
+        /// </summary>
+        [Fact]
+        public void CommandLineOptionsDifferingInCaseParse()
+        {
+            var args = CommandLineParser.CommandLineArgs.Parse(new[] { "plugin", "Name", "-v", "1", "-V", "2" });
+            Assert.Equal("2", args.GetOptionArg("v"));
+        }
     }
 }
