@@ -218,7 +218,7 @@ namespace EVTARA.FIT.SmartClassFiber
 
             // Devices whose version is below MinRSUVersion, or whose version cannot be read, are
             // accepted at their current speed.
-            if (deviceHost.GetVersion(out version) && version.MinorRevision >= DolphinDeviceHost.MinRSUVersion.MinorRevision)
+            if (deviceHost.GetVersion(out version) && version >= DolphinDeviceHost.MinRSUVersion)
             {
                 deviceHost.GetSpeed(out speed);
                 if (forceFS)
