@@ -915,6 +915,7 @@ namespace EVTARA.FIT.SmartClassFiber
             }
             set
             {
+                _lastSentCalIndex = -1; // send exposure
                 _Exposure.SetValue(DEFAULT_UNLOCK_TIMEOUT, value);
             }
         }
