@@ -502,23 +502,27 @@ namespace EVTARA.FIT.SmartClassFiber
 
         public static CultureInfo[] GetAvailableOrcaLanguages(OrcaDeviceType deviceType)
         {
-            // The list is built once and reused, whatever deviceType later calls pass in.
-            if (_OrcaLanuages == null)
+            // The list is built once and reused until a different deviceType is passed in.
+            if (_OrcaLanuages == null || _OrcaLanuagesDeviceType != deviceType)
             {
                 var languages = new System.Collections.Generic.List<CultureInfo>();
                 languages.Add(new CultureInfo("en-US"));
 
                 var names = _MyAssembly.GetManifestResourceNames();
                 string deviceFilter;
-                // Only the HD4i and OLP-82 variants use the OLP-82 packs. Every other type is
-                // filtered on the FVi resource folder.
+                // Only the HD4i and OLP-82 variants use the OLP-82 packs. Sturgeon types are
+                // filtered on the FVi resource folder, and every other type on the FiberChek folder.
                 if (deviceType == OrcaDeviceType.HD4i || deviceType == OrcaDeviceType.HD4iP || deviceType == OrcaDeviceType.OLP_82 || deviceType == OrcaDeviceType.OLP_82P)
                 {
                     deviceFilter = "OLP_82_Firmware";
                 }
-                else // FVi, Tantor and Pacu
+                else if (OrcaHandsetDevHost.IsSturgeon(deviceType)) // FVi
                 {
                     deviceFilter = "FVi";
+                }
+                else // Tantor (FiberChek) and Pacu (OLP-81)
+                {
+                    deviceFilter = "FiberChek";
                 }
                 foreach (var resource in from name in names where name.Contains("Strings.txt") && name.Contains(deviceFilter) select name)
                 {
@@ -538,6 +542,7 @@ namespace EVTARA.FIT.SmartClassFiber
                     }
                 }
                 _OrcaLanuages = languages;
+                _OrcaLanuagesDeviceType = deviceType;
             }
 
             return _OrcaLanuages.ToArray();
@@ -546,7 +551,7 @@ namespace EVTARA.FIT.SmartClassFiber
         public static OrcaLanguagePack GetOrcaLanguagePack(CultureInfo language, OrcaDeviceType deviceType)
         {
             // Populate list
-            if (_OrcaLanuages == null)
+            if (_OrcaLanuages == null || _OrcaLanuagesDeviceType != deviceType)
             {
                 GetAvailableOrcaLanguages(deviceType);
             }
@@ -621,6 +626,7 @@ namespace EVTARA.FIT.SmartClassFiber
         private static byte[] _TantorEVTARAConfig = null;
 
         private static System.Collections.Generic.List<CultureInfo> _OrcaLanuages = null;
+        private static OrcaDeviceType? _OrcaLanuagesDeviceType = null;
 
         #endregion
     }
