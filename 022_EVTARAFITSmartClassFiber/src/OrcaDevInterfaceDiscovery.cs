@@ -25,6 +25,7 @@ namespace EVTARA.FIT.SmartClassFiber {
         private IDiscovery<ISCFBinaryMsgStream> _msgStreamDisco;
         private AutoAddDictionary<string, List<object>> _portNameToDeviceMap;
         private Dictionary<string, OrcaHandsetDevHost> _orcaDevHostMap;
+        private Dictionary<string, ISCFBinaryMsgStream> _msgStreamMap = new Dictionary<string, ISCFBinaryMsgStream>();
         private IThreadMarshaller _threadMarshaller;
 
         public OrcaDevInterfaceDiscovery()
@@ -52,7 +53,7 @@ namespace EVTARA.FIT.SmartClassFiber {
 
         /// <summary>
         /// This constructor takes its streams from a message stream discovery instead of watching
-        /// COM ports; only here is _msgStreamDisco set, which the OPM property handler needs.
+        /// COM ports; only here is _msgStreamDisco set.
         /// </summary>
         public OrcaDevInterfaceDiscovery(IDiscovery<ISCFBinaryMsgStream> msgStreamDisco)
         {
@@ -118,10 +119,10 @@ namespace EVTARA.FIT.SmartClassFiber {
             {
                 OrcaHandsetDevHost physicalDevice = (OrcaHandsetDevHost) sender;
                 string cxnString = (string) physicalDevice.ConnectionPathID;
-                // Only the message-stream constructor sets _msgStreamDisco, and only that
-                // constructor's path reaches this handler through a host whose ConnectionPathID
-                // matches a stream's ConnectionString.
-                ISCFBinaryMsgStream msgStream = this._msgStreamDisco.GetAvailableItems().FirstOrDefault<ISCFBinaryMsgStream>(m => (m.ConnectionString == cxnString));
+                // The stream is looked up by the host's ConnectionPathID among the streams added
+                // by AddMsgStream, which both constructors use.
+                ISCFBinaryMsgStream msgStream;
+                this._msgStreamMap.TryGetValue(cxnString, out msgStream);
                 if (physicalDevice.IsOPMConnected)
                 {
                     Logger.Trace("Creating Orca OPM device interface...");
@@ -208,6 +209,7 @@ namespace EVTARA.FIT.SmartClassFiber {
                 // The host map entry is dropped even when no host was found in the port list,
                 // keeping both maps keyed by the same ports.
                 this._orcaDevHostMap.Remove(portName);
+                this._msgStreamMap.Remove(portName);
                 if (devHost != null)
                 {
                     devHost.Dispose();
@@ -274,6 +276,7 @@ namespace EVTARA.FIT.SmartClassFiber {
                     OrcaHandsetDevHost item = new OrcaHandsetDevHost(devInterface);
                     Logger.Trace("Orca device type = {0}", new object[] { item.DeviceType });
                     this._orcaDevHostMap[connectionString] = item;
+                    this._msgStreamMap[connectionString] = msgStream;
                     this._portNameToDeviceMap[connectionString].Add(item);
                     bool hasOPM = false;
                     bool hasPCM = false;
@@ -294,8 +297,8 @@ namespace EVTARA.FIT.SmartClassFiber {
                             break;
 
                         // For these models the OPM comes and goes at run time, so it is tracked
-                        // through PropertyChanged in physicalDevice_PropertyChanged instead of
-                        // being created here.
+                        // through PropertyChanged in physicalDevice_PropertyChanged; it is created
+                        // here only if already connected.
                         case OrcaDeviceType.FVAi_2400:
                         case OrcaDeviceType.FVAi_2400_L:
                         case OrcaDeviceType.FVAi_2200:
@@ -309,6 +312,7 @@ namespace EVTARA.FIT.SmartClassFiber {
                             item.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(this.physicalDevice_PropertyChanged);
                             if (item.IsOPMConnected)
                             {
+                                hasOPM = true;
                             }
                             break;
 
