@@ -1080,7 +1080,9 @@ namespace EVTARA.FIT.SmartClassFiber
                     Logger.Debug("Uploading language {0}...", culture.Name);
 
                     languagePack = package != null ? package.GetLanguagePack(culture) : FirmwareResources.GetOrcaLanguagePack(culture,DeviceType);
-                    ret = CommitLocalizationFiles(languagePack);
+                    FirmwareResult langResult = CommitLocalizationFiles(languagePack);
+                    if (ret == FirmwareResult.Success)
+                        ret = langResult;
 
                     //Empirically determined to keep device from freezing when transferring lots of data via wifi
                     Thread.Sleep(200);
