@@ -354,10 +354,10 @@ namespace EVTARA.FIT.SmartClassFiber
 
             string longMsgDescr = null;
 
-            // Header is compared by reference after boxing. This only matches when the header
-            // holds that exact object, for example an interned string.
-            if (msg.Header == (object)SmartFiberMessageTypes.UploadPayload ||
-                msg.Header == (object)"UploadPayload")
+            // Header is compared by value after boxing, so an equal constant or an equal string
+            // matches.
+            if (object.Equals(msg.Header, (object)SmartFiberMessageTypes.UploadPayload) ||
+                object.Equals(msg.Header, (object)"UploadPayload"))
             {
                 longMsgDescr = string.Format("[Upload: {0} bytes]", msg.Payload.Length);
             }
