@@ -164,12 +164,12 @@ namespace EVTARA.FIT.SmartClassFiber
 
         public bool IsOpen
         {
-            get { return _binaryMsgStream.IsOpen; }
+            get { return _binaryMsgStream != null && _binaryMsgStream.IsOpen; }
         }
 
         public bool IsDisposed
         {
-            get { return _binaryMsgStream.IsDisposed; }
+            get { return _binaryMsgStream == null || _binaryMsgStream.IsDisposed; }
         }
 
         public void Dispose()
@@ -217,7 +217,7 @@ namespace EVTARA.FIT.SmartClassFiber
         {
             _msgProcessor.MessageReceived -= msgProcessor_InterfaceMessageReady;
             _msgProcessor.Detach(recursive);
-            if (recursive)
+            if (recursive && _binaryMsgStream != null)
             {
                 _binaryMsgStream.Detach(true);
             }
