@@ -655,6 +655,9 @@ namespace EVTARA.FIT.SmartClassFiber
                     catch (FormatException)
                     {
                     }
+                    catch (ArgumentException)
+                    {
+                    }
                     return new InterfaceMessage(SCFMessageTypes.Language, ci);
 
                 case "RBG":
@@ -1286,8 +1289,8 @@ namespace EVTARA.FIT.SmartClassFiber
             char[] cArr = new char[] { ' ' };
             var dataAry = s.Split(cArr, 7, StringSplitOptions.RemoveEmptyEntries);
             // RTC read-back lines update one field of syncDateTime at a time. Each new DateTime is
-            // built from the current values, so an out-of-range intermediate combination such as
-            // day 31 in a 30-day month throws.
+            // built from the current values, so an out-of-range intermediate combination can
+            // throw. MONTH keeps the stored day within the new month.
             if (s.StartsWith("RTC"))
             {
                 switch (dataAry[1])
@@ -1320,7 +1323,8 @@ namespace EVTARA.FIT.SmartClassFiber
                         break;
 
                     case "MONTH":
-                        syncDateTime = new DateTime(syncDateTime.Year, MiscUtils.TryParseInt(dataAry[3], 0), syncDateTime.Day,
+                        int month = MiscUtils.TryParseInt(dataAry[3], 0);
+                        syncDateTime = new DateTime(syncDateTime.Year, month, Math.Min(syncDateTime.Day, DateTime.DaysInMonth(syncDateTime.Year, month)),
                                                     syncDateTime.Hour, syncDateTime.Minute, syncDateTime.Second);
                         break;
 
