@@ -352,7 +352,9 @@ namespace EVTARA.FIT.SmartClassFiber
                         // several DataRead events.
                         int bytesToRead = _comPort.BytesToRead;
                         byte[] receivedData = ByteArrayPool.Next(bytesToRead);
-                        _comPort.Read(receivedData, 0, bytesToRead);
+                        int bytesRead = _comPort.Read(receivedData, 0, bytesToRead);
+                        if (bytesRead < bytesToRead)
+                            Array.Resize(ref receivedData, bytesRead);
 
                         if (IsTraceLoggingEnabled && IsTraceLoggingEnabled_Global)
                         {
