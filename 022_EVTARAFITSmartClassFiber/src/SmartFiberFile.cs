@@ -205,8 +205,10 @@ namespace EVTARA.FIT.SmartClassFiber {
                         case "findscratches":
                             bool b;
 
-                            // Any text bool.TryParse does not accept stores false.
-                            bool.TryParse(matches[1].Value, out b);
+                            // "on" in any case stores true. Other text bool.TryParse does not accept
+                            // stores false.
+                            if(!bool.TryParse(matches[1].Value, out b))
+                                b = matches[1].Value.EqualsIgnoreCase("on");
                             profileDict[matches[0].Value] = b;
                             break;
                         
@@ -235,9 +237,12 @@ namespace EVTARA.FIT.SmartClassFiber {
                         case "profilekind":
                             int iProfKind;
 
-                            // Parsed as hexadecimal. Text that fails to parse leaves the key
-                            // absent.
-                            if(int.TryParse(matches[1].Value, System.Globalization.NumberStyles.HexNumber, CultureInfo.InvariantCulture, out iProfKind))
+                            // Parsed as hexadecimal, with or without a 0x prefix. Text that fails
+                            // to parse leaves the key absent.
+                            string kindText = matches[1].Value;
+                            if(kindText.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                                kindText = kindText.Substring(2);
+                            if(int.TryParse(kindText, System.Globalization.NumberStyles.HexNumber, CultureInfo.InvariantCulture, out iProfKind))
                                 profileDict[matches[0].Value] = iProfKind;
                             break;
 
