@@ -175,7 +175,7 @@ namespace EVTARA.FIT.SmartClassFiber
       protected static bool DefaultIPAddressMatch(IPAddress ip)
       {
          String ipString = ip.ToString();
-         if (ipString.StartsWith("192.168.0.1") && ipString.Length >= 13)  // between 192.168.0.10 and 192.168.0.199
+         if (ipString.StartsWith("192.168.0.1") && ipString.Length >= 12)  // between 192.168.0.10 and 192.168.0.199
          {
             return true;
          }
