@@ -67,7 +67,12 @@ namespace EVTARA.FIT.Engineering
                 return;
             }
                      
-            var address = BluetoothAddress.Parse(reply.Response);
+            BluetoothAddress address;
+            if (!BluetoothAddress.TryParse(reply.Response, out address))
+            {
+                FITCommTest.Logger.Warn("Failed to get BT address");
+                return;
+            }
             var remoteDevice = new BluetoothDeviceInfo(address);
             // TANTOR_COD is the only class-of-device value passed to the stream.
             var btStream = new BluetoothStream(remoteDevice, new [] { TANTOR_COD }, 256);
