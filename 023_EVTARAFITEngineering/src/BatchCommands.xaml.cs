@@ -209,7 +209,7 @@ namespace EVTARA.FIT.Engineering
                         //break the line up
                         string[] tokens = line.Split(new char[]{'('});
 
-                        string[] args = tokens[1].Split(new char[] { ',' });                       
+                        string[] args = tokens.Length > 1 ? tokens[1].Split(new char[] { ',' }) : new string[] { string.Empty };
                         
                         // Directive names are case-insensitive. Unknown names send nothing and get
                         // only the 200 ms pause.
@@ -228,12 +228,13 @@ namespace EVTARA.FIT.Engineering
                                 }
                                 break;
                             case "SLEEP":
-                                if (args.Length == 1)
+                                int sleepMs;
+                                if (args.Length == 1 && int.TryParse(args[0].Trim(), out sleepMs))
                                 {
                                     DateTime currTime = DateTime.Now;
                                     // The argument is in milliseconds, e.g. _SLEEP(1500) holds for
                                     // 1.5 s before the next line.
-                                    DateTime endTime = currTime.AddMilliseconds(int.Parse(args[0].Trim()));
+                                    DateTime endTime = currTime.AddMilliseconds(sleepMs);
 
                                     while (DateTime.Now.CompareTo(endTime) <= 0)
                                     {
@@ -251,7 +252,7 @@ namespace EVTARA.FIT.Engineering
                                 int zPos = 0;
                                 if (args.Length == 1 && args[0] != string.Empty)
                                 {
-                                    zPos= int.Parse(args[0].Trim());
+                                    int.TryParse(args[0].Trim(), out zPos);
                                 }
                                 try
                                 {                                    
@@ -316,6 +317,7 @@ namespace EVTARA.FIT.Engineering
                 }
             }
             Thread.Sleep(20);
+            testingThread = null;
             // Cleared last, which lets RunCommands detach the handlers and write the log.
             TestRunning = false;
         }
