@@ -180,6 +180,7 @@ namespace EVTARA.FIT.Engineering
 
 		private void wifiDisco_ItemArrived(object sender, IMessageStream<byte[]> e)
 		{
+			Disconnect();
 			var binaryMsgStream = SCFBinaryMsgStream.Get(e);
 			_binaryMsgStream = binaryMsgStream;
 			binaryMsgStream.Open();
@@ -294,6 +295,7 @@ namespace EVTARA.FIT.Engineering
 					{
 						MessageBox.Show("Failed to connect.");
 						bluetoothStream.Dispose();
+						return;
 					}
 					bluetoothStream.Open();
 
