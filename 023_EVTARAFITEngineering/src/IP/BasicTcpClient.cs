@@ -63,10 +63,11 @@ namespace EVTARA.FIT.Engineering.IP
         /// </summary>
         private void BeginAsyncRead()
         {
-            if (_networkStream != null)
+            NetworkStream stream = _networkStream;
+            if (stream != null)
             {
                 byte[] buffer = new byte[_readBufferSize];
-                _networkStream.BeginRead(buffer, 0, _readBufferSize, ReadCompleted, buffer);
+                stream.BeginRead(buffer, 0, _readBufferSize, ReadCompleted, buffer);
             }
         }
 
@@ -79,9 +80,10 @@ namespace EVTARA.FIT.Engineering.IP
         {
             try
             {
-                if (_networkStream != null)
+                NetworkStream stream = _networkStream;
+                if (stream != null)
                 {                    
-                    int bytesRead = _networkStream.EndRead(iResult);
+                    int bytesRead = stream.EndRead(iResult);
                     if (bytesRead == 0)
                     {
                         Stop();                      
@@ -99,6 +101,10 @@ namespace EVTARA.FIT.Engineering.IP
             catch (IOException)
             {
                 Stop();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The stream was closed by Stop while this read was completing.
             }
         }
 
