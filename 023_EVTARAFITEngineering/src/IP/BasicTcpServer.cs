@@ -43,23 +43,36 @@ namespace EVTARA.FIT.Engineering.IP
             
             // AcceptTcpClient blocks, so the listener runs on a pool thread; IsRunning is set
             // before any client has connected.
+            IsRunning = true;
             ThreadPool.QueueUserWorkItem((o) =>
             {
                 Connect();
             });
-
-            IsRunning = true;
         }
 
         protected void Connect()
         {
             try
             {
-                // IPAddress.Parse throws FormatException for text that is not an address, and only
-                // SocketException is caught here.
+                // IPAddress.Parse throws FormatException for text that is not an address.
                 _tcpListener = new TcpListener(IPAddress.Parse(_ipAddress), _port);
                 _tcpListener.Start();
+            }
+            catch (FormatException)
+            {
+                // The address could not be used, so the server is not running.
+                IsRunning = false;
+                return;
+            }
+            catch (SocketException)
+            {
+                // The listener could not be bound, so the server is not running.
+                IsRunning = false;
+                return;
+            }
 
+            try
+            {
                 _tcpClient = _tcpListener.AcceptTcpClient();
                 // The buffer sizes are applied to the accepted client only, after it connects.
                 _tcpClient.ReceiveBufferSize = _readBufferSize;
@@ -132,12 +145,12 @@ namespace EVTARA.FIT.Engineering.IP
         /// </summary>
         public override void Stop()
         {
-            // IsRunning is never set back to false here, so a later Start will call Stop again on
-            // the nulled fields.
+            // IsRunning is set back to false here, so a later Start does not call Stop again.
             if (!IsRunning)
             {
                 return;
             }
+            IsRunning = false;
 
             if (_tcpListener != null)
             {
