@@ -156,8 +156,7 @@ namespace EVTARA.FIT.Analytics
 				}
 			}
 
-			// When StorageFolder exists its result replaces the backlog-file entries rather than
-			// adding to them.
+			// When StorageFolder exists its result is added to the backlog-file entries.
 			if (Directory.Exists(_config.StorageFolder))
 			{
 				var infos2 = new List<ActivityInfo>();
@@ -221,11 +220,11 @@ namespace EVTARA.FIT.Analytics
 					var newInfos = new ActivityInfo[_config.QueueLengthLimit];
 					infos2.CopyTo(infos2.Count - newInfos.Length, newInfos, 0, newInfos.Length);
 
-					infos = newInfos;
+					infos = infos.Concat(newInfos).ToList();
 				}
 				else
 				{
-					infos = infos2;
+					infos = infos.Concat(infos2).ToList();
 				}
 			}
 
@@ -589,6 +588,11 @@ namespace EVTARA.FIT.Analytics
 		/// </summary>
 		private void BackgroundConfigure(object arg)
 		{
+			var httpMgr = _httpMgr;
+			var config = _config;
+
+			if (httpMgr == null || config == null) return;
+
 			if (!HttpRequestManager.CheckInternetConnection(new List<Uri>()
 					{
 						new Uri("http://www.microsoft.com"),
@@ -597,7 +601,7 @@ namespace EVTARA.FIT.Analytics
 					},
 					3000))
 			{
-				_httpMgr.IsSendEnabled = false;
+				httpMgr.IsSendEnabled = false;
 			}
 			else
 			{
@@ -607,27 +611,29 @@ namespace EVTARA.FIT.Analytics
 
 				if (endpoint != null)
 				{
-					_config.Destination = endpoint;
+					config.Destination = endpoint;
 				}
 
-				if(_config.FilterUrl != null)
+				if(config.FilterUrl != null)
                 {
-					_config.Filter = GetFilter(_config.FilterUrl);
+					config.Filter = GetFilter(config.FilterUrl);
                 }
 			}
 
 			lock (_lock)
 			{
+				if (_httpMgr != httpMgr) return;
+
 				while (_preConfigQueue.Count > 0)
 				{
 					var info = _preConfigQueue.Dequeue();
 
 					// Queued events were stamped with the destination known at creation, so they
 					// are re-pointed at the fetched one.
-					info.Endpoint = _config.Destination;
+					info.Endpoint = config.Destination;
 
 					// Written to file now, since these events were never persisted while queued.
-					_httpMgr.Enqueue(info, true);
+					httpMgr.Enqueue(info, true);
 				}
 
 				_configured = true;
