@@ -333,8 +333,8 @@ namespace EVTARA.FIT.FiberChek.Calibrations
 			XSource.Element("LowMagExposureStill").Value = LowMagExposureStill.ToString(CultureInfo.InvariantCulture);
 			XSource.Element("MicronsPerPixel").Value = Math.Round(MicronsPerPixel, 6).ToString(CultureInfo.InvariantCulture);
 
-			// Unlike DynamicMPP and AutoFocusOffset, focus values that drop to zero are left in
-			// the XML with their old value rather than removed, and Gain is never updated here.
+			// Unlike Gain, DynamicMPP and AutoFocusOffset, focus values that drop to zero are left in
+			// the XML with their old value rather than removed.
 			if (NominalRawFocus != 0)
 			{
 				var n = XSource.Element("NominalRawFocus");
@@ -355,6 +355,21 @@ namespace EVTARA.FIT.FiberChek.Calibrations
 					XSource.Add(n);
 				}
 				n.Value =  Math.Round(MinRawFocus, 6).ToString(CultureInfo.InvariantCulture);
+			}
+
+			var g = XSource.Element("Gain");
+			if (Gain != 0)
+			{
+				if (g == null)
+				{
+					g = new XElement("Gain");
+					XSource.Add(g);
+				}
+				g.Value = Math.Round(Gain, 6).ToString(CultureInfo.InvariantCulture);
+			}
+			else if (g != null)
+			{
+				g.Remove();
 			}
 
 			var e = XSource.Element("DynamicMPP");
