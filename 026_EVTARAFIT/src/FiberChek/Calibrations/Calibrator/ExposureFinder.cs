@@ -439,6 +439,7 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
 					if ((DateTime.Now - dtStart).TotalMilliseconds > EXPOSURECOMPLETE_WAIT)
 					{
 						m_Abort = true;
+						exposure = -1;
 						break;
 					}
 
