@@ -180,7 +180,7 @@ namespace EVTARA.FIT.FiberChek.Database
         // ToDictionary throws if two parsed entries share a job number.
         _wofData = WOFData.ParseFolder(SyncAgentPaths.WOFDir).ToDictionary(w => w.JobNo);
         // At load an existing cable ID is kept. Only an empty one is filled from the job data.
-        if(_wofData.ContainsKey(this.JobIDField.Value))
+        if(this.JobIDField.Value != null && _wofData.ContainsKey(this.JobIDField.Value))
         {
           if (MiscUtils.IsNullOrEmpty(this.CableIDField.Value) && !MiscUtils.IsNullOrEmpty(_wofData[this.JobIDField.Value].Telephone))
             this.CableIDField.Value = _wofData[this.JobIDField.Value].Telephone;
