@@ -60,8 +60,8 @@ namespace EVTARA.FIT.FiberChek.Evaluation
     // Parse the FC2 Inspection XML Document
     public EvaluationResult(XmlDocument document) : this()
     {
-      // Only "Passes" and "InspectionZones" are read back. The epoxy-ring and core-saturation
-      // flags written by SerializeAsFC2XML keep their constructor default of true.
+      // "Passes", the epoxy-ring and core-saturation flags and "InspectionZones" are read back.
+      // A flag missing from the document keeps its constructor default of true.
       foreach (XmlNode node in document.SelectSingleNode("/InspectionSummary/DetailedInspectionResult").ChildNodes)
       {
         switch (node.Name)
@@ -70,6 +70,14 @@ namespace EVTARA.FIT.FiberChek.Evaluation
             // bool.Parse accepts the "True"/"False" text that bool.ToString writes. Other text
             // throws a FormatException.
             PassesAll = bool.Parse(node.InnerText);
+            break;
+
+          case "PassesEpoxyRingGap":
+            PassesEpoxyRingGap = bool.Parse(node.InnerText);
+            break;
+
+          case "PassesCoreSaturation":
+            PassesCoreSaturation = bool.Parse(node.InnerText);
             break;
 
           case "InspectionZones":
