@@ -87,6 +87,10 @@ namespace EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport
         /// </summary>
         public EvaluationResult Execute(InspectionProfile profile, RawInspectionResult lowRawResults, RawInspectionResult highRawResults)
         {
+            LowMagEvalResult = null;
+            HighMagEvalResult = null;
+            CombinedEvalResult = null;
+
             if (lowRawResults != null)
             {
                 LowMagEvalResult = Execute(profile, lowRawResults);
