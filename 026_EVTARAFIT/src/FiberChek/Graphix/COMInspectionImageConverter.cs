@@ -245,13 +245,14 @@ namespace EVTARA.FIT.FiberChek.Graphix
                         {
                             otherResult = (m_lowMagOverlay as IDetailedInspectionResult).InspectionResult;
                         }
-                        if (m_highMagPic != null)
+                        IPictureEx sizePic = m_highMagPic != null ? m_highMagPic : m_highMagScratchPic;
+                        if (sizePic != null)
                         {
-                            width = m_highMagPic.Width;
+                            width = sizePic.Width;
                         }
-                        if (m_highMagPic != null)
+                        if (sizePic != null)
                         {
-                            height = m_highMagPic.Height;
+                            height = sizePic.Height;
                         }						
                         break;
                     }
@@ -668,7 +669,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 
             // Only PNG names ending in [lowmag], [highmag] or [highmag-scratchview] are treated as
             // a set. Siblings are matched by the text before the last '['. Any PNG whose name
-            // contains that prefix and has a matching suffix fills a slot; if several match, the
+            // is that prefix followed by a matching suffix fills a slot; if several match, the
             // last one wins.
             if (Path.GetExtension(filePath).ToUpperInvariant() == ".PNG")
             {
@@ -690,7 +691,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
                         foreach (string file in Directory.GetFiles(directory, "*.png"))
                         {
                             justFile = Path.GetFileNameWithoutExtension(file);
-                            if (justFile.Contains(prefix))
+                            if (justFile.StartsWith(prefix, StringComparison.Ordinal) && justFile.LastIndexOf('[') == prefix.Length)
                             {
                                 if (justFile.EndsWith("[lowmag]"))
                                 {
@@ -781,7 +782,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             m_LowMagFCP = BuildFCProImage(DocumentMagType.Low);
             m_highMagFCP = BuildFCProImage(DocumentMagType.High);
             FCProImage scratchImage = null;
-            if (m_highMagFCP != null)
+            if (m_highMagPic != null)
             {
                 // The scratch image reuses the high-mag overlay object, not a copy, and gets it
                 // only when a scratch picture exists.
