@@ -122,6 +122,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             LowMagImage = null;
             HighMagImage = null;
             HighMagScratchImage = null;
+            UndefinedMagImage = null;
 
             Magnification = DocumentMagType.Undefined;
             TestResult = Inspection.TestResult.Undefined;
