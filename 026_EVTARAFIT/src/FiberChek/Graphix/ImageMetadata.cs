@@ -21,8 +21,8 @@ namespace EVTARA.FIT.FiberChek.Graphix
         public static readonly Version CurVersion = new Version("1.4.4");
 
         /// <summary>
-        /// A deserialized instance keeps the version it was read with, and GetObjectData writes
-        /// this field rather than CurVersion.
+        /// A deserialized instance keeps the version it was read with. GetObjectData writes
+        /// CurVersion, as it always writes the current field layout.
         /// </summary>
         private Version version = CurVersion;
 
@@ -108,7 +108,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("Version", this.version);
+            info.AddValue("Version", CurVersion);
 
             info.AddValue("MicronsPerPixel", MicronsPerPixel);
             info.AddValue("MicroscopeType", (int)MicroscopeType);
