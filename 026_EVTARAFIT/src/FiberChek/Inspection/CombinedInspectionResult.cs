@@ -287,7 +287,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue("Version", version);
+			info.AddValue("Version", CurVersion);
 
 			info.AddValue("LowMagResult", LowMagResult);
 			info.AddValue("HighMagResult", HighMagResult);
@@ -467,8 +467,12 @@ namespace EVTARA.FIT.FiberChek.Inspection
 				img.Image = embeddedImage;
 				img.EmbeddedObjects["CombinedInspectionResult"] = resultToSerialize;
 				img.EmbeddedObjects["SerializationType"] = serializationType;
-				img.Save(filePath);
-
+				try
+				{
+					img.Save(filePath);
+				}
+				finally
+				{
 				switch (serializationType)
 				{
 					case SerializationType.LowMag:
@@ -482,6 +486,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 						resultToSerialize.HighMagScratchView.Image = embeddedImage;
 						break;
 
+				}
 				}
 			}
 		}
