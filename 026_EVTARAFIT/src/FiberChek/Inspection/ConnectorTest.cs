@@ -28,7 +28,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
       _fibers = new List<IFiberImage>(fibers);
       _fiberCount = fibers.Count;
       // A null result counts as pass here, so only an explicit false fiber fails the connector.
-      if(fibers.Any(f=>f.PassFailResult == false))
+      if(fibers.Any(f=>f != null && f.PassFailResult == false))
         PassFailResult = false;
       else
         PassFailResult = true;  // use true even if pass condition is not calculable
