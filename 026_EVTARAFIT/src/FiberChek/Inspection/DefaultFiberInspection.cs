@@ -139,8 +139,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
                  *  attempt to determine the focus quality - dirty pass through hack...
                  */
                 long time;
-                // The focus values stay 0.0 and NONE for an image that is missing, so with only
-                // one image present the minimum below is taken against these defaults.
+                // The focus values stay 0.0 and NONE for an image that is missing; the minimum
+                // below only takes the values of the images that are present.
                 double lowMagFocusQuality = 0.0;
                 double highMagFocusQuality = 0.0;
                 FocusRegion lowMagFocusRegion = FocusRegion.NONE;
@@ -157,11 +157,15 @@ namespace EVTARA.FIT.FiberChek.Inspection
                 }
                 // Both images are later stamped with this minimum, so a report shows the worse
                 // focus of the two. For example, low mag 0.8 and high mag 0.6 store 0.6 on both.
-                var minFocusQuality = Math.Min(lowMagFocusQuality, highMagFocusQuality);
+                var minFocusQuality = Inputs.LowMagImage == null ? highMagFocusQuality
+                    : Inputs.HighMagImage == null ? lowMagFocusQuality
+                    : Math.Min(lowMagFocusQuality, highMagFocusQuality);
                 // a focus region value of zero is used to indicate the algorithm is unable to determine
                 // the region due to excessive defect density in the center of image; in this case
                 // we take the lowest focus region of the two images
-                FocusRegion minFocusRegion = (FocusRegion)Math.Min((int)highMagFocusRegion, (int)lowMagFocusRegion);
+                FocusRegion minFocusRegion = Inputs.LowMagImage == null ? highMagFocusRegion
+                    : Inputs.HighMagImage == null ? lowMagFocusRegion
+                    : (FocusRegion)Math.Min((int)highMagFocusRegion, (int)lowMagFocusRegion);
 
                 // A region of NONE from either image fails the inspection as high mag focus too
                 // low, even when the low mag image is the one that produced it.
@@ -355,7 +359,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
                             InspectionResult.HighMagScratchView =
                                 FCProImage.CreateScratchViewImage(InspectionResult.HighMagResult.Image,
                                                                     InspectionEngine.ScratchSensitivity,
-                                                                    Inputs.Microscope.MicroscopeType)));
+                                                                    Inputs.Microscope != null ? Inputs.Microscope.MicroscopeType
+                                                                        : InspectionResult.HighMagResult.Image.Metadata.MicroscopeType)));
                     }
 
                     stopWatch.Stop();
