@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -249,17 +250,17 @@ namespace EVTARA.FIT.FiberChek.Inspection
                     switch (node.Name)
                     {
                         case "XUM":
-                            // Parsed with the current culture; a failed parse leaves the property
+                            // Parsed with the invariant culture; a failed parse leaves the property
                             // null.
-                            if (double.TryParse(node.InnerText, out value))
+                            if (double.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 EndfaceCenterX = value;
                             break;
                         case "YUM":
-                            if (double.TryParse(node.InnerText, out value))
+                            if (double.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 EndfaceCenterY = value;
                             break;
                         case "DiamUM":
-                            if (double.TryParse(node.InnerText, out value))
+                            if (double.TryParse(node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 EndfaceDiameter = value;
                             break;
                     }
@@ -418,6 +419,8 @@ namespace EVTARA.FIT.FiberChek.Inspection
         /// <param name="featureMap">The int[] array to obtain the data from.</param>
         void CopyFeatureMapFrom(Int32[] featureMap)
         {
+            if (featureMap == null)
+                return;
             //copy the image map of features
             int width = FeatureMap.GetUpperBound(0) + 1;
             int height = FeatureMap.GetUpperBound(1) + 1;
@@ -458,6 +461,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
         /// <param name="features">The array to source the data from.</param>
         void CopyFeatureListFrom(EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature[] features)
         {
+            if (features != null)
             foreach (EVTARA.FIT.FiberChek.Evaluation.PInvokeSupport.Feature feature in features)
             {
                 switch (feature.type)
