@@ -237,12 +237,12 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 							if (image.Height > image.Width) //Is profile
 							{
 								newHeight = MAX_LOGO_HEIGHT;
-								newWidth = image.Width * MAX_LOGO_WIDTH/image.Height;
+								newWidth = image.Width * MAX_LOGO_HEIGHT/image.Height;
 							}
 							else if (image.Width > image.Height) //Is landscape
 							{
-								newWidth = MAX_LOGO_WIDTH;
-								newHeight = image.Height * MAX_LOGO_HEIGHT/image.Width;
+								newWidth = Math.Min(MAX_LOGO_WIDTH, image.Width * MAX_LOGO_HEIGHT/image.Height);
+								newHeight = image.Height * newWidth/image.Width;
 							}
 							else //Is square	
 							{
