@@ -144,7 +144,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             
             if(SyncAgentPaths.WOFDir != null)
             {
-                var wofData = WOFData.ParseFolder(SyncAgentPaths.WOFDir)
+                var wofData = UserInfo == null ? null : WOFData.ParseFolder(SyncAgentPaths.WOFDir)
                     .ToDictionary(w => w.JobNo)
                         .Get(UserInfo.JobID);
                 verifiedJob = (wofData != null);
