@@ -201,7 +201,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             // Low Mag Image (PDF Only)
             if (result.LowMagResult != null)
             {
-                if ((Format == ReportFormat.PDF) || (FCProEnvironment.IsBTEdition))
+                if (((Format == ReportFormat.PDF) || (FCProEnvironment.IsBTEdition)) && result.LowMagResult.Image != null)
                 {
                     WriteImageToBase64Xml(result.LowMagResult.Image, xmlWriter, "LowMagImageBase64");
                 }
@@ -214,12 +214,12 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                     // Removed after use so the same precomputed string is not reused.
                     result.AuxInfoPersistent.Remove("LowMagImageWithOverlayBase64");
                 }
-                else
+                else if (result.LowMagResult.Image != null)
                 {
                     // Fallback renders at half the source size, e.g. 640x480 gives 320x240.
                     WriteImageToBase64Xml(result.LowMagResult.Image, result.LowMagResult.Image.Width / 2, result.LowMagResult.Image.Height / 2, xmlWriter, "LowMagImageWithOverlayBase64");
                 }
-                if (Format == ReportFormat.PDF)
+                if (Format == ReportFormat.PDF && result.LowMagResult.Image != null)
                 {
                     WriteOverlayToBase64Xml(result.LowMagResult.Image, xmlWriter, "LowMagOverlayBase64");
                 }
@@ -228,7 +228,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
             // High Mag Image - 427076 - the report template only has support for 1 high-mag
             if (result.HighMagResult != null)
             {
-                if ((Format == ReportFormat.PDF) || (FCProEnvironment.IsBTEdition))
+                if (((Format == ReportFormat.PDF) || (FCProEnvironment.IsBTEdition)) && result.HighMagResult.Image != null)
                 {
                     WriteImageToBase64Xml(result.HighMagResult.Image, xmlWriter, "HighMagImageBase64");
                 }
@@ -240,12 +240,12 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
                     xmlWriter.WriteElementString("HighMagImageWithOverlayBase64", result.AuxInfoPersistent.GetString("HighMagImageWithOverlayBase64"));
                     result.AuxInfoPersistent.Remove("HighMagImageWithOverlayBase64");
                 }
-                else
+                else if (result.HighMagResult.Image != null)
                 {
                     WriteImageToBase64Xml(result.HighMagResult.Image, result.HighMagResult.Image.Width / 2, result.HighMagResult.Image.Height / 2, xmlWriter, "HighMagImageWithOverlayBase64");
                 }
                 
-                if (Format == ReportFormat.PDF)
+                if (Format == ReportFormat.PDF && result.HighMagResult.Image != null)
                 {
                     WriteOverlayToBase64Xml(result.HighMagResult.Image, xmlWriter, "HighMagOverlayBase64");
                 }
