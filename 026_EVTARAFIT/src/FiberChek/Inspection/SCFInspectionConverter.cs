@@ -235,11 +235,11 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
                         // Timestamp priority: a corrected timestamp other than DateTime.MinValue
                         // wins over the metadata time, and the metadata time wins over the current
-                        // time. Note that the timestamp is only assigned to the result when
-                        // metadata exists.
+                        // time.
                         var ts = DateTime.Now;
                         if (package.Metadata != null) ts = package.Metadata.TimeStamp;
                         if (correctedTimestamp != DateTime.MinValue) ts = correctedTimestamp;
+                        combinedResult.InspectionTimeStamp = ts;
 
                         double fval = 0;
                         var fregion = FocusRegion.NONE;
@@ -281,11 +281,10 @@ namespace EVTARA.FIT.FiberChek.Inspection
                             combinedResult.HighMagResult.Image.Metadata.FiberCircle = new FiberCircle(hightMagXGlass, hightMagYGlass, highmagRadiusPixels);
 
                             //if we got endface in the high mag result, we should RETRANSLATE its value to account for different glass centers.
-                            if (combinedResult.HighMagResult.RawResult.EndfaceCenterX != null)
+                            if (combinedResult.HighMagResult.RawResult.EndfaceCenterX != null && lowMagImage != null)
                             {
-                                // This reads lowMagImage, so a high magnification result that has
-                                // an endface centre while the low magnification image is null
-                                // throws here, and the conversion fails.
+                                // This reads lowMagImage, so the endface centre is only
+                                // retranslated when the low magnification image exists.
                                 double highMagRatio = lowMagImage.NMPerPixel / 1000.0;
                                 double lowMagRatio = highMagImage.NMPerPixel / 1000.0;
 
