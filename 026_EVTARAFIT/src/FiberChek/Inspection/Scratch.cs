@@ -74,9 +74,9 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
         internal void CopyFrom(XmlNode scratchNode, bool invertYAxis)
         {
-            // Any Polarity other than exactly "Dark", including a different case, becomes LIGHT. A
+            // Any Polarity other than "Dark", compared ignoring case, becomes LIGHT. A
             // missing Polarity attribute throws before any child element is read.
-            ScratchType = scratchNode.Attributes["Polarity"].Value == "Dark" ?
+            ScratchType = string.Equals(scratchNode.Attributes["Polarity"].Value, "Dark", StringComparison.OrdinalIgnoreCase) ?
                 ScratchType.Dark : ScratchType.Light;
 
             foreach (XmlNode node in scratchNode.ChildNodes)
@@ -269,9 +269,9 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // Writes the version this instance was loaded with, not CurVersion. Because Label is
-            // always written, re-saving a 1.0 object keeps the 1.0 tag.
-            info.AddValue("Version", version);
+            // Writes CurVersion, because every field of the current format, Label included, is
+            // always written.
+            info.AddValue("Version", CurVersion);
 
             info.AddValue("Passes", Passes);
             info.AddValue("MinRadialExtent", MinRadialExtent);
