@@ -38,7 +38,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 
         /// <summary>
         /// Writes an element tagged as version 1.1, separate from the binary format's version.
-        /// Image.Metadata is read before the null checks below, so a null Image throws here.
+        /// The Magnification attribute is written only when the image and its metadata exist.
         /// Detailed values are written only when the raw result, the image metadata and the profile
         /// all exist; otherwise the element is left empty.
         /// </summary>
@@ -46,7 +46,10 @@ namespace EVTARA.FIT.FiberChek.Inspection
         {
             xmlWriter.WriteStartElement("RawInspectionResult");
             xmlWriter.WriteAttributeString("Version", "1.1");
-            xmlWriter.WriteAttributeString("Magnification", Image.Metadata.Magnification.ToString());
+            if (Image != null && Image.Metadata != null)
+            {
+                xmlWriter.WriteAttributeString("Magnification", Image.Metadata.Magnification.ToString());
+            }
 
             if (
                 RawResult != null &&
