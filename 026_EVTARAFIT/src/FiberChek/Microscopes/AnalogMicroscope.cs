@@ -572,7 +572,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         }
 
         /// <summary>
-        /// Removes 5 pixels from every edge and assumes one byte per pixel; 640 × 480 becomes 630 ×
+        /// Removes 5 pixels from every edge and keeps one byte per pixel; 640 × 480 becomes 630 ×
         /// 470, and the pan offset becomes 5/640 ≈ 0.0078.
         /// </summary>
         public MicroscopeFrameData ShrinkImageForFocusCalc(MicroscopeFrameData imageData)
@@ -583,13 +583,14 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 imageToReturn.Width = imageData.Width - 10;
                 imageToReturn.Height = imageData.Height - 10;
 
+                int bytesPerPixel = imageData.PixelFormat == Graphix.PixelFormat.Bgr24 ? 3 : 1;
                 imageToReturn.ImageBytes = new byte[imageToReturn.Width * imageToReturn.Height];
                 for (int row = 0; row < imageToReturn.Height; row++)
                 {
                     for (int Col = 0; Col < imageToReturn.Width; Col++)
                     {
                         imageToReturn.ImageBytes[(row * imageToReturn.Width) + Col] =
-                            imageData.ImageBytes[((row + 5) * imageData.Width) + 5 + Col];
+                            imageData.ImageBytes[(((row + 5) * imageData.Width) + 5 + Col) * bytesPerPixel];
                     }
                 }
 
