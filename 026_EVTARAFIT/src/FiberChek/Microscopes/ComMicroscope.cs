@@ -50,6 +50,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         bool m_isAutoCenterSuspended;
         DirectFiber2Lib.IHighResolutionCamera highResCamera;
         bool m_suspendCamMsgs;
+        bool m_suspendCamButtons;
         int m_CameraEventCookie;
         private bool inLightingCalMode;
         System.Timers.Timer grabStillFrameTimer;
@@ -405,7 +406,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
         /// <summary>
         /// Toggling is guarded by m_suspendCamMsgs, so repeated calls with the same value do
-        /// nothing. The same flag is shared with SuspendCameraButtons.
+        /// nothing. SuspendCameraButtons keeps its own flag.
         /// </summary>
         internal void SuspendCameraMessages(bool suspend)
         {
@@ -426,7 +427,8 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     }
                     else
                     {
-                        this.RegHandleForCamEvents(nativeWindow.Handle.ToInt32());
+                        if (this.m_suspendCamButtons == false)
+                            this.RegHandleForCamEvents(nativeWindow.Handle.ToInt32());
                         this.RegHandleForCamMessages(nativeWindow.Handle.ToInt32());
                         this.m_CameraEventCookie = DF2LibCamera.AdviseCameraEvents(this);
                     }
@@ -439,19 +441,19 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         }
 
         /// <summary>
-        /// Shares m_suspendCamMsgs with SuspendCameraMessages, so a later
-        /// SuspendCameraMessages(false) can be skipped if the flag is already false.
+        /// Uses its own flag, separate from m_suspendCamMsgs; the button drain is restored only
+        /// when camera messages are not suspended.
         /// </summary>
         internal void SuspendCameraButtons(bool suspend)
         {
-            if (this.m_suspendCamMsgs != suspend)
+            if (this.m_suspendCamButtons != suspend)
             {
-                this.m_suspendCamMsgs = suspend;
+                this.m_suspendCamButtons = suspend;
                 if (suspend == true)
                 {
                     this.RegHandleForCamEvents(0);
                 }
-                else
+                else if (this.m_suspendCamMsgs == false)
                 {
                     this.RegHandleForCamEvents(nativeWindow.Handle.ToInt32());
                 }
@@ -471,7 +473,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                 this.SuspendAutoCenter(true);
                 SensitivityInfo autoFocusSens = SensitivityUtils.GetSensitivityForAutoFocus(
                         MicroscopeUtils.GetFC2ShortName(this.MicroscopeType),
-                        FiberTypeUtils.GetName(this.Calibration.FiberType),
+                        FiberTypeUtils.GetName(this.Calibration != null ? this.Calibration.FiberType : FiberType.Simplex),
                         this.Sensor);
 
                 ErrorCode ec = ErrorCode.None;
@@ -923,9 +925,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes
 
         protected override void autoCenterTimer_Tick(object sender, ElapsedEventArgs e)
         {
-            // Ticks are skipped only while auto-center is suspended and frames are still being
-            // ignored; either condition alone does not stop the tick.
-            if (this.m_isAutoCenterSuspended == true && this.IgnoreFrames > 0) return;
+            // Ticks are skipped while auto-center is suspended or frames are still being
+            // ignored; either condition alone stops the tick.
+            if (this.m_isAutoCenterSuspended == true || this.IgnoreFrames > 0) return;
 
             if (ThreadMarshaller.IsInvokeRequired())
             {
@@ -1216,6 +1218,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
                     }
 
                     FocusValue focus = CalculateFocus(frameData, _fiberCenter.Known() ? _fiberCenter.Last(frameData) : null);
+                    this.m_CurrentCOMFocusValue = focus.Focus;
                     this.FocusQuality = focus.Focus;
                     this.FocusQualityMax = focus.FocusHW;
                     this.FocusQualityRegion = focus.Region;
