@@ -1553,18 +1553,22 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 					if (lowMagFrame != null) {
 						// Stills carry the focus values of the last live frame, because the still
 						// path skips focus calculation.
-						lowMagFrame.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
-						lowMagFrame.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
-						lowMagFrame.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+						if (liveFrame != null) {
+							lowMagFrame.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
+							lowMagFrame.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
+							lowMagFrame.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+						}
 						FiberCircle circle = lowMagFrame.Metadata.FiberCircle;
 						if (circle != null) {
 							lowMagImage = lowMagFrame;
 							SetViewCenter(circle);
 							SetupHighMagInspection();
 							highMagImage = CaptureInspectionImage();
-							highMagImage.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
-							highMagImage.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
-							highMagImage.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+							if (highMagImage != null && liveFrame != null) {
+								highMagImage.Metadata.FocusQuality = liveFrame.Metadata.FocusQuality;
+								highMagImage.Metadata.FocusHighWaterMark = liveFrame.Metadata.FocusHighWaterMark;
+								highMagImage.Metadata.FocusRegion = liveFrame.Metadata.FocusRegion;
+							}
 						} else {
 							ret = ErrorCode.Inspection_FindHole;
 						}
@@ -2364,9 +2368,9 @@ namespace EVTARA.FIT.FiberChek.Microscopes {
 
 		private void deviceHost_TestFinished(object sender, ImportedImagePackage package) {
 			this._testRunningOnDevice = false;
-			// Results are built only when someone is subscribed. A host-started test also needs a
-			// subscriber, or it waits until its timeout.
-			if ((package != null) && (this.TestFinshed != null)) {
+			// Results are built whenever a package arrives, so a host-started test is released
+			// whether or not anyone is subscribed.
+			if (package != null) {
 				this._lastInspectionResult = this.BuildInspectionResult(package);
 				if (this._testFinishedWaitEvent != null) {
 					this._testFinishedWaitEvent.Set();
