@@ -189,9 +189,10 @@ namespace EVTARA.FIT.FiberChek.Microscopes
             // Create an XML document object
             if (sensitivityDoc == null)
             {
-                sensitivityDoc = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 // Load the Sensitivity.xml file into the XML document object
-                sensitivityDoc.Load(Path.Combine(FCProCore.App.InstallDirectory, "Sensitivity.xml"));
+                doc.Load(Path.Combine(FCProCore.App.InstallDirectory, "Sensitivity.xml"));
+                sensitivityDoc = doc;
             }
             return sensitivityDoc;
         }
