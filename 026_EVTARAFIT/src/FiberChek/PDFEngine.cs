@@ -79,6 +79,7 @@ namespace EVTARA.FIT.FiberChek
                                     | Syncfusion.Pdf.Security.PdfPermissionsFlags.CopyContent | Syncfusion.Pdf.Security.PdfPermissionsFlags.FullQualityPrint;
             //Saves the document.
             doc.Save(pdfFilePath);
+            doc.Close(true);
         }
         /// <summary>
         /// Method to generate a PDF containig all HTML specified in the list
@@ -175,21 +176,9 @@ namespace EVTARA.FIT.FiberChek
 
             // The loop waits at most about 100 seconds, in 1000 waits of 100 ms each. Draining
             // stderr keeps the process from blocking on a full pipe.
+            var errorTask = proc.StandardError.ReadToEndAsync();
             for (int _sec = 0; _sec < 1000; _sec++)
             {
-                try
-                {
-                    string line;
-                    while ((line = proc.StandardError.ReadLine()) != null)
-                    {
-                        Logger.Debug("Result HTML as PDF File [{0}]", line);
-                    }
-                }
-                catch (Exception e)
-                {
-                    Logger.Error("Unable to read standard error", e);
-                }
-
                 if (proc.WaitForExit(100))
                     break;
             }
@@ -197,7 +186,8 @@ namespace EVTARA.FIT.FiberChek
             // read everything (in case there are some output while waiting) 
             try
             {
-                Logger.Debug("Result HTML as PDF File [{0}]", proc.StandardError.ReadToEnd());
+                if (proc.HasExited)
+                    Logger.Debug("Result HTML as PDF File [{0}]", errorTask.Result);
             }
             catch (Exception e)
             {
