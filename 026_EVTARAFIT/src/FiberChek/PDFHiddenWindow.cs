@@ -76,7 +76,7 @@ namespace EVTARA.FIT.FiberChek
 		void FCProImageViewAxCtrl_OnImageLoaded() {
 			// Printing waits until at least two image-loaded events have arrived and the page
 			// itself has finished loading.
-			if (++imageLoadedCount >= 2) {
+			if (++imageLoadedCount >= 2 && !printInvoked) {
 				if (reportViewer.ReadyState == WebBrowserReadyState.Complete) {
 					printInvoked = true;
 					Win32Invoke.SendMessage(this.Handle, WM_PRINTPDF, 0, 0);
