@@ -335,6 +335,7 @@ namespace EVTARA.FIT.FiberChek.Profiles.FC2Interop
                 // The value is truncated to tenths, so 0.59 gives 5 (Average) and 0.99 gives 9,
                 // which matches no case and is ignored with no change and no notification.
                 int intValue = (int)(10.0 * value);
+                var oldVal = m_wsiProfile.ScratchSensitivity;
                 switch (intValue)
                 {
                     case 0:
@@ -347,6 +348,8 @@ namespace EVTARA.FIT.FiberChek.Profiles.FC2Interop
                         m_wsiProfile.ScratchSensitivity = ScratchSensitivityType.High;
                         break;
                 }
+                if (oldVal != m_wsiProfile.ScratchSensitivity)
+                    NotifyPropertyChanged("ScratchSensitivity");
             }
         }
 
@@ -387,8 +390,11 @@ namespace EVTARA.FIT.FiberChek.Profiles.FC2Interop
             set
             {
                 IPropertyBagVB propertybag = m_wsiProfile as IPropertyBagVB;
+                var oldVal = HTMLReport;
                 object temp = value;
                 propertybag.Write("Html File", ref temp);
+                if (oldVal != value)
+                    NotifyPropertyChanged("HTMLReport");
             }
         }
         #endregion
