@@ -429,7 +429,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
         public XElement ToXElement()
         {
             XElement criteria = new XElement("InspectionCriteria");
-            criteria.Add(new XAttribute("Version", version));
+            criteria.Add(new XAttribute("Version", version ?? CurVersion));
             if (MaxCoreSaturationPercent < double.MaxValue)
                 criteria.Add(new XElement("MaxCoreSaturationPercent", MaxCoreSaturationPercent.ToInvariantString()));
 
