@@ -274,13 +274,14 @@ namespace EVTARA.FIT.FiberChek.Profiles
             // Extract built-in serializable data from the ProfilePropertyBag.
             IsReadOnly = pb.GetBool("IsReadOnly");
             Notes = pb.GetString("Notes");
-            // A file with no UID gets a random one and is marked "NewUID", so callers can tell
-            // that its identity did not come from the file.
+            // A file with no UID gets the hash-derived one when it was computed, else a random
+            // one, and is marked "NewUID", so callers can tell that its identity was not stored
+            // in the file.
             if (pb.HasProperty("UID"))
                 UID = (long)pb.Get("UID");
             else
             {
-                UID = NewUID();
+                UID = _uidIfMissing.HasValue ? _uidIfMissing.Value : NewUID();
                 pb.Set("NewUID", true);
             }
 
@@ -860,6 +861,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
         #region Legacy XML import
 
         public InspectionProfile(EvaluationResult evalResult, XmlDocument importXml)
+            : this()
         {
             CopyFrom(evalResult, importXml);
         }
@@ -1091,7 +1093,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
         public XElement ToXElement()
         {
             XElement profile = new XElement("InspectionProfile");
-            profile.Add(new XAttribute("Version", version.ToString()));
+            profile.Add(new XAttribute("Version", (version ?? CurVersion).ToString()));
             profile.Add(new XElement("Name", Name));
             // The UID is written as 16 hex digits; FromXElement parses it back as hex. An
             // unparsable or missing UID reads back as 0.
