@@ -92,9 +92,9 @@ namespace EVTARA.FIT.FiberChek.Profiles
             {
                 changed = true;
 
-                // Only digits 1 to 9 match, so a suffix such as "(10)" or "(0)" is not treated as
-                // a counter.
-                var pattern = new Regex(@"\([1-9]+\)$");
+                // Only numbers that do not start with 0 match, so a suffix such as "(0)" is not
+                // treated as a counter.
+                var pattern = new Regex(@"\([1-9][0-9]*\)$");
 
                 var newName = profile.Name;
 
@@ -116,8 +116,7 @@ namespace EVTARA.FIT.FiberChek.Profiles
                     var newNumber = currentNumber + 1;
 
                     // Changes only the digits and keeps the brackets, so "Probe (9)" becomes
-                    // "Probe (10)". After that the pattern no longer matches, so if "Probe (10)"
-                    // is also taken, matches[0] fails.
+                    // "Probe (10)", which the pattern still matches on the next pass.
                     stringBuilder.Remove(matches[0].Index + 1, matches[0].Length - 2);
                     stringBuilder.Insert(matches[0].Index + 1, newNumber);
                     
