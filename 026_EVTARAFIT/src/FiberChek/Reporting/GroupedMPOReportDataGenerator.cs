@@ -28,9 +28,9 @@ namespace EVTARA.FIT.FiberChek.Reporting
 				}
 
 				data.Strings.Add("conn_name_" + i, result.ConnectorID);
-				// PassFailResult must have a value here, although a null result is still added to
-				// PassFailResults.
-				data.Strings.Add("result_" + i, result.PassFailResult.Value ? LocalizationExtensions.Localize("PASS") : LocalizationExtensions.Localize("FAIL"));
+				// PassFailResult may be null here; an unknown result gets an empty string and is still
+				// added to PassFailResults.
+				data.Strings.Add("result_" + i, !result.PassFailResult.HasValue ? "" : result.PassFailResult.Value ? LocalizationExtensions.Localize("PASS") : LocalizationExtensions.Localize("FAIL"));
 				data.PassFailResults.Add(result.PassFailResult);
 				
 				int fiberViewableCount = (int)Math.Ceiling(result.FiberStates.Count(s => s.IsViewable())/4d) + 1;
@@ -42,7 +42,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
 			data.Strings.Add("report_name_value", "");
 			// The timestamp comes from the first connector with a result; if there is none,
 			// firstCir stays null here.
-			data.Strings.Add("timestamp_value", firstCir.InspectionTimeStamp.ToString(options.Culture));
+			data.Strings.Add("timestamp_value", firstCir != null ? firstCir.InspectionTimeStamp.ToString(options.Culture) : "");
 			data.Strings.Add("model_value", deviceInfo.Model);
 			data.Strings.Add("serial_no_value", deviceInfo.SerialNumber);
 			data.Strings.Add("firmware_ver_value", deviceInfo.FirmwareVersion.ToString());
