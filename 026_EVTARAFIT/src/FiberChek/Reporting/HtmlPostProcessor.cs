@@ -43,8 +43,8 @@ namespace EVTARA.FIT.FiberChek.Reporting {
         {
             // Input must be well-formed XML with a body element under the root.
             XElement body = XDocument.Load(inPath).Root.Element(BodyXName);
-            // Only the first "html_delete" block is removed here.
-            DoDeletions(body, 1);
+            // Every "html_delete" block is removed here.
+            DoDeletions(body);
             AddBodyEvents(body);
             bool transparentOverlayImage = false;
             if (options != null && options.AuxInfo.GetBool("TransparentOverlayImage")) {
