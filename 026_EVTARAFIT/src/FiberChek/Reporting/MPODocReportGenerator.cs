@@ -294,7 +294,8 @@ namespace EVTARA.FIT.FiberChek.Reporting {
             }
 
             // clean up end of last page if needed
-            if (connectorCount % 4 != 0 && connectorCount % 2 == 0) {
+            Int32 lastPageCount = results.Count(s => s.IsViewable()) % 4;
+            if (lastPageCount == 1 || lastPageCount == 2) {
                 WTable lastPage = pageTables.Last();
 
                 for (int i = 5; i >= 3; i--) {
@@ -321,11 +322,13 @@ namespace EVTARA.FIT.FiberChek.Reporting {
             table.ApplyHorizontalMerge(1 + offset, 2, 3);
             table.ApplyHorizontalMerge(1 + offset, 0, 1);
 
-            if (p1 != null && p2 != null) {
+            if (p1 != null) {
                 ((WTextBody)table[1 + offset, 0]).ChildEntities.Add(p1);
-                ((WTextBody)table[1 + offset, 2]).ChildEntities.Add(p2);
-
                 p1.ParagraphFormat.LeftIndent = 1.8f * 3;
+            }
+
+            if (p2 != null) {
+                ((WTextBody)table[1 + offset, 2]).ChildEntities.Add(p2);
                 p2.ParagraphFormat.LeftIndent = 1.8f * 3;
             }
         }
