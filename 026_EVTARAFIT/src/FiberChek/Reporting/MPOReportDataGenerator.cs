@@ -139,7 +139,8 @@ namespace EVTARA.FIT.FiberChek.Reporting {
                 IFiberInspection fiber = connTest.GetFiber(i) as IFiberInspection;
                 if (fiber != null) {
                     CombinedInspectionResult inspResult = fiber.Inspection;
-                    FiberImageData imgData = GetFiberImageData(inspResult.HighMagResult.Image, options);
+                    FCProImage fiberImage = inspResult.HighMagResult != null ? inspResult.HighMagResult.Image : inspResult.LowMagResult.Image;
+                    FiberImageData imgData = GetFiberImageData(fiberImage, options);
                     // A transparent overlay must keep its alpha, so it is not JPEG encoded.
                     if (jpgQuality > 0 && !transparentOverlayImage) {
                         imgData.OverlayImage = ConvertToJpg(imgData.OverlayImage, jpgQuality);
@@ -156,7 +157,7 @@ namespace EVTARA.FIT.FiberChek.Reporting {
                     }
                     // Focus quality 0..1 is shown as a whole percent, e.g. 0.875 -> 87.5 -> 88
                     // with away-from-zero rounding.
-                    string focus = Math.Round(inspResult.HighMagResult.Image.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString();
+                    string focus = Math.Round(fiberImage.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString();
                     if (fixVariableFields) {
                         focus = 88.ToString();
                     }
