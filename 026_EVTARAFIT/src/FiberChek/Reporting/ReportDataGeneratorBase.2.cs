@@ -86,7 +86,7 @@ using Analytics;
                             if (logo.Height > logo.Width)
                             {
                                 height = MAX_LOGO_HEIGHT;
-                                width = logo.Width*MAX_LOGO_WIDTH/logo.Height;
+                                width = logo.Width*MAX_LOGO_HEIGHT/logo.Height;
                             }
                             else if (logo.Width > logo.Height)
                             {
