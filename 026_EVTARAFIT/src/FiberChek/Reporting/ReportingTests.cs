@@ -85,7 +85,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
 				var infoField = new InfoField();
 				infoField.FromXElement(k);
 				return infoField;
-			});
+			}).ToList();
 
 			// need to make custom field names distinct - engine requirement
 			var nameFixer = new DuplicateNameFixer();
@@ -141,7 +141,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
 				var infoField = new InfoField();
 				infoField.FromXElement(k);
 				return infoField;
-			});
+			}).ToList();
 
 			// need to make custom field names distinct - engine requirement
 			var nameFixer = new DuplicateNameFixer();
