@@ -154,9 +154,9 @@ namespace EVTARA.FIT.FiberChek.Reporting
             //30 Inspection Result (Inspection Summary)
             data.PassFailResult = measurement.PassFailResult;
             
-            // Value throws if PassFailResult is null, although the doc generator treats a null
-            // result as possible.
-            var passFail = measurement.PassFailResult.Value ? "PASS".Localize() : "FAIL".Localize();
+            // A null PassFailResult means not evaluated, which the doc generator treats as
+            // possible; it gives an empty value.
+            var passFail = !measurement.PassFailResult.HasValue ? "" : (measurement.PassFailResult.Value ? "PASS".Localize() : "FAIL".Localize());
             data.Strings.Add("passfail", passFail);
 
             //Skipping "analysis_details" for later
