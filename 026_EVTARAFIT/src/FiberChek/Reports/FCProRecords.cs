@@ -103,7 +103,7 @@ namespace EVTARA.FIT.FiberChek.Reports {
 
                 while (lineIndex < csvFileLines.Length) {
                     // Throws if a row has more fields than there are columns.
-                    theTable.Rows.Add(csvFileLines[lineIndex++].Split(fieldSeparator));
+                    theTable.Rows.Add(SplitFields(csvFileLines[lineIndex++], fieldSeparator));
                 }
             }
             return theTable;
@@ -174,7 +174,7 @@ namespace EVTARA.FIT.FiberChek.Reports {
 
             // Data area.
             foreach (DataRow t in table.Rows) {
-                returnValue.Add(string.Join(fieldSeparator, t.ItemArray.Select(o => o.ToString()).ToArray()));
+                returnValue.Add(string.Join(fieldSeparator, t.ItemArray.Select(o => QuoteField(o.ToString(), fieldSeparator)).ToArray()));
             }
             return returnValue;
         }
@@ -220,6 +220,51 @@ namespace EVTARA.FIT.FiberChek.Reports {
             else {
                 return ";";
             }
+        }
+
+        private static string QuoteField(string value, string separator) {
+            if (value.IndexOfAny(separator.ToCharArray()) < 0 && !value.StartsWith("\"")) {
+                return value;
+            }
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
+        private static string[] SplitFields(string line, char[] separators) {
+            var fields = new List<string>();
+            var field = new StringBuilder();
+            bool inQuotes = false;
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++) {
+                char c = line[i];
+                if (inQuotes) {
+                    if (c == '"') {
+                        if (i + 1 < line.Length && line[i + 1] == '"') {
+                            field.Append('"');
+                            i++;
+                        }
+                        else {
+                            inQuotes = false;
+                        }
+                    }
+                    else {
+                        field.Append(c);
+                    }
+                }
+                else if (c == '"' && field.Length == 0 && !quoted) {
+                    inQuotes = true;
+                    quoted = true;
+                }
+                else if (Array.IndexOf(separators, c) >= 0) {
+                    fields.Add(field.ToString());
+                    field.Length = 0;
+                    quoted = false;
+                }
+                else {
+                    field.Append(c);
+                }
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
         }
     }
 }
