@@ -102,13 +102,16 @@ namespace EVTARA.FIT.FiberChek.Reports.Inspection
 
         private void WriteInspectionInfo(XmlTextWriter xmlWriter, IInspectionReportInfo info)
         {
-            // The low-mag image and its metadata are dereferenced here before hasLowMag is
-            // computed, so a result without a low-mag image fails on this line.
-            xmlWriter.WriteElementString("FocusRegion", ((int)info.Result.LowMagResult.Image.Metadata.FocusRegion).ToString());
-            // Focus quality is scaled to a percentage and rounded half away from zero, for example
-            // 0.875 becomes 87.5 and then 88.
-            xmlWriter.WriteElementString("FocusValue", Math.Round(info.Result.LowMagResult.Image.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString());
-            xmlWriter.WriteElementString("FocusBarColor", GetFocusBarColorBase64(info.Result.LowMagResult.Image.Metadata.FocusRegion));
+            // The focus elements come from the low-mag image metadata and are only written when
+            // a low-mag image exists.
+            if (info.Result.LowMagResult != null && info.Result.LowMagResult.Image != null)
+            {
+                xmlWriter.WriteElementString("FocusRegion", ((int)info.Result.LowMagResult.Image.Metadata.FocusRegion).ToString());
+                // Focus quality is scaled to a percentage and rounded half away from zero, for example
+                // 0.875 becomes 87.5 and then 88.
+                xmlWriter.WriteElementString("FocusValue", Math.Round(info.Result.LowMagResult.Image.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString());
+                xmlWriter.WriteElementString("FocusBarColor", GetFocusBarColorBase64(info.Result.LowMagResult.Image.Metadata.FocusRegion));
+            }
             xmlWriter.WriteElementString("FocusBarBackground", "iVBORw0KGgoAAAANSUhEUgAAAAEAAAAMCAIAAAAs6UAAAAAAAXNSR0IArs4c6QAAAARnQU1BAACxjwv8YQUAAAAJcEhZcwAADsMAAA7DAcdvqGQAAAAVSURBVBhXY3j27BlWfO/ePUx87x4AAd0fyejUhQkAAAAASUVORK5CYII=");
 
             bool hasLowMag = info.Result.LowMagResult != null && info.Result.LowMagResult.Image != null;
