@@ -53,6 +53,7 @@ namespace EVTARA.FIT.FiberChek.Reports
                 pdfDoc.Attachments.Add(new PdfAttachment("JSONData", Encoding.UTF8.GetBytes(jsonData)));
                 // Saves over the same path it loaded from.
                 pdfDoc.Save(finalPDFFilePath);
+                pdfDoc.Close(true);
             }
 
             // Copy to the requested location
@@ -100,15 +101,19 @@ namespace EVTARA.FIT.FiberChek.Reports
             }
             // Polls for up to 1000 rounds of 100 ms (about 100 seconds), draining standard error
             // each round so a full pipe cannot stall the child before it exits.
+            var pendingError = process.StandardError.ReadLineAsync();
             for (int i = 0; i < 1000; ++i)
             {
                 try
                 {
                     string message;
-                    // ReadLine blocks until wkhtmltopdf writes a line or closes the stream, so one
-                    // round can take longer than 100 ms while output keeps coming.
-                    while ((message = process.StandardError.ReadLine()) != null)
+                    // Only lines that have already arrived are logged, so a round never waits on
+                    // wkhtmltopdf to write or close the stream.
+                    while (pendingError.Wait(0) && (message = pendingError.Result) != null)
+                    {
                         Logger.Trace("Result HTML as PDF File [{0}]", message);
+                        pendingError = process.StandardError.ReadLineAsync();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -120,19 +125,20 @@ namespace EVTARA.FIT.FiberChek.Reports
                 if (process.WaitForExit(100))
                     break;
             }
+            // verify this process exited
+            if (!process.HasExited)
+                process.Kill();
+
             // Picks up any error text written between the last read and the exit.
             try
             {
-                Logger.Trace("Result HTML as PDF File [{0}]", process.StandardError.ReadToEnd());
+                if (pendingError.Result != null)
+                    Logger.Trace("Result HTML as PDF File [{0}]", pendingError.Result + Environment.NewLine + process.StandardError.ReadToEnd());
             }
             catch (Exception e)
             {
                 Logger.Error("Unable to read standard error", e);
             }
-
-            // verify this process exited
-            if (!process.HasExited)
-                process.Kill();
 
         }
 
@@ -271,8 +277,8 @@ namespace EVTARA.FIT.FiberChek.Reports
                         {
                             logoImageHeight = maxLogoHeight;
                             // Integer division truncates. For a 100x400 image with limits 120x90
-                            // this gives height 90 and width 100*120/400 = 30.
-                            logoImageWidth = (image.Width * maxLogoWidth) / image.Height;
+                            // this gives height 90 and width 100*90/400 = 22.
+                            logoImageWidth = (image.Width * maxLogoHeight) / image.Height;
                         }
                         else if (image.Width > image.Height)
                         {
