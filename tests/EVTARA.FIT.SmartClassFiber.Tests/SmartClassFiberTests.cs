@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -108,7 +109,9 @@ namespace EVTARA.FIT.SmartClassFiber.Tests
 
         private sealed class FeedStream : ByteStreamBase
         {
-            public override string ConnectionString { get { return "feed"; } }
+            private readonly string _name;
+            public FeedStream(string name = "feed") { _name = name; }
+            public override string ConnectionString { get { return _name; } }
             public override bool IsOpen { get { return true; } }
             public override bool Open() { return true; }
             public override void Send(byte[] msg) { }
@@ -139,6 +142,62 @@ namespace EVTARA.FIT.SmartClassFiber.Tests
             Assert.Single(messages);
             Assert.Equal((byte)'T', messages[0].Header);
             Assert.Equal("MOD=P5000i", Encoding.ASCII.GetString(messages[0].Payload, 0, 10));
+        }
+
+        [Fact]
+        public void ClockReadBackAcrossAMonthEndAndAnUnknownLanguageBecomeMessages()
+        {
+            var feed = new FeedStream("feed-replies");
+            var processor = new SCFMessageProcessor(SCFBinaryMsgStream.Get(feed));
+            var messages = new List<InterfaceMessage>();
+            var synced = new ManualResetEvent(false);
+            processor.MessageReceived += (s, m) => { lock (messages) messages.Add(m); if (m.Header == SCFMessageTypes.EchoSyncDateTimeComplete) synced.Set(); };
+
+            int seq = 0;
+            foreach (var line in new[] { "RTC YEAR = 2025", "RTC MONTH = 1", "RTC DAY = 31",     // first sync: 31 January
+                                         "RTC YEAR = 2025", "RTC MONTH = 4", "RTC DAY = 15",     // second sync: 15 April
+                                         "LANGUAGE=qq_ZZ", "ECH=SYNC_DATETIME_COMPLETE" })
+                feed.Feed(Frame((seq++).ToString("000"), 'T', line.Length, line));
+
+            Assert.True(synced.WaitOne(5000), "no sync completion");
+            lock (messages)
+            {
+                Assert.Equal(new DateTime(2025, 4, 15), messages.Single(m => m.Header == SCFMessageTypes.EchoSyncDateTimeComplete).Payload);
+                Assert.Null(messages.Single(m => m.Header == SCFMessageTypes.Language).Payload);
+            }
+        }
+
+        [Fact]
+        public void DisposedInterfaceReportsItselfClosedAndDisposesAgainQuietly()
+        {
+            var device = new SCFDeviceInterfaceBase2(new FeedStream("feed-dispose"));
+            device.Dispose();
+            Assert.True(device.IsDisposed);
+            Assert.False(device.IsOpen);
+            device.Dispose();
+        }
+
+        [Fact]
+        public void ProfileTextKeepsScratchFindingAndKindThroughARoundTrip()
+        {
+            // One key per text: the writer ends lines with Environment.NewLine, the reader splits on CR.
+            Func<string, object, object> roundTrip = (key, value) =>
+                SmartFiberFile.ParseProfileData(SmartFiberFile.UnparseProfileData(new Dictionary<string, object> { { key, value } }))[key];
+            Assert.Equal(true, roundTrip("findscratches", true));
+            Assert.Equal(0x1A, roundTrip("profilekind", 0x1A));
+        }
+
+        private sealed class IPMatch : WifiIPAddressWatcher
+        {
+            public static bool Matches(string ip) { return DefaultIPAddressMatch(System.Net.IPAddress.Parse(ip)); }
+        }
+
+        [Fact]
+        public void WifiAddressesFrom192_168_0_10Upward()
+        {
+            Assert.True(IPMatch.Matches("192.168.0.15"));
+            Assert.True(IPMatch.Matches("192.168.0.150"));
+            Assert.False(IPMatch.Matches("192.168.0.1"));
         }
     }
 }
