@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using AnalyticsCollector;
@@ -102,6 +103,34 @@ namespace EVTARA.FIT.Analytics.Tests
         Assert.Equal("appview", collector.Hits[0].Parameters["t"]);
         Assert.Equal("Home", collector.Hits[0].Parameters["cd"]);
         Assert.Empty(Directory.GetFiles(_folder, "*.txt"));
+      }
+    }
+
+    [Fact]
+    public void LegacyBacklogFileHitsAreSentAlongWithStorageFolderHits()
+    {
+      // An older version kept its hits as lines of one backlog file.
+      string backlog = Path.Combine(_folder, "ActivityBacklog.json");
+      ActivityMonitor.Instance.Startup(Config());
+      ActivityMonitor.Instance.TrackPageView("Legacy");
+      ActivityMonitor.Instance.Shutdown(500);
+      string legacyHit = Directory.GetFiles(_folder, "*.txt").Single();
+      File.WriteAllLines(backlog, new[] { File.ReadAllText(legacyHit) });
+      File.Delete(legacyHit);
+
+      ActivityMonitor.Instance.Startup(Config());
+      ActivityMonitor.Instance.TrackPageView("Home");
+      ActivityMonitor.Instance.Shutdown(500);
+
+      var config = Config();
+      config.BacklogStorageFile = backlog;
+      using (var collector = Collector())
+      {
+        ActivityMonitor.Instance.Startup(config);
+        Assert.True(collector.WaitForHits(2, 10000));
+        ActivityMonitor.Instance.Shutdown(5000);
+
+        Assert.Equal(new[] { "Home", "Legacy" }, collector.Hits.Select(h => h.Parameters["cd"]).OrderBy(n => n));
       }
     }
   }
