@@ -93,12 +93,13 @@ namespace EVTARA.FIT.Engineering.IP
         /// </summary>
         private void BeginAsyncRead()
         {
-            if (_networkStream != null)
+            NetworkStream stream = _networkStream;
+            if (stream != null)
             {
                 // Each read gets a new buffer, passed along as AsyncState, so the data handed to
                 // OnDataReceived never shares storage with the next read.
                 byte[] buffer = new byte[_readBufferSize];
-                _networkStream.BeginRead(buffer, 0, _readBufferSize, ReadCompleted, buffer);
+                stream.BeginRead(buffer, 0, _readBufferSize, ReadCompleted, buffer);
             }
         }
 
@@ -110,10 +111,11 @@ namespace EVTARA.FIT.Engineering.IP
         {
             try
             {
-                if (_networkStream != null)
+                NetworkStream stream = _networkStream;
+                if (stream != null)
                 {
                     // This is where we would read the # of bytes that were received.
-                    int bytesRead = _networkStream.EndRead(iResult);
+                    int bytesRead = stream.EndRead(iResult);
                     // A zero-byte read means the peer closed the connection; no further read is
                     // issued.
                     if (bytesRead == 0)
@@ -137,6 +139,10 @@ namespace EVTARA.FIT.Engineering.IP
             {
                 // Our client probably just went away, can't write to it.
                 Stop();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The stream was closed by Stop while this read was completing.
             }
         }
 
