@@ -59,7 +59,7 @@ namespace EVTARA.FIT.Engineering.IP
 
                 BeginAsyncRead();
             }
-            catch (SocketException ex)
+            catch (Exception ex) when (ex is SocketException || ex is FormatException)
             {
                 Logger.Debug("Server listen failed: " + ex.Message);
                 if (_tcpListener == listener)
