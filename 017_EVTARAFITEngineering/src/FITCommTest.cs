@@ -367,6 +367,7 @@ namespace EVTARA.FIT.Engineering
         /// </summary>
         void wifiDisco_ItemArrived(object sender, IMessageStream<byte[]> e)
         {
+            Disconnect();
             var scfStream = SCFBinaryMsgStream.Get(e);
             _binaryMsgStream = scfStream;
             scfStream.Open();
