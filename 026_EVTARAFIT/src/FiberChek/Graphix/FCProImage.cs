@@ -940,7 +940,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         /// <param name="context"></param>
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("Version", version);
+            info.AddValue("Version", CurVersion);
             info.AddValue("Image", Image);
             info.AddValue("Overlay", Overlay);
             info.AddValue("Metadata", Metadata);
