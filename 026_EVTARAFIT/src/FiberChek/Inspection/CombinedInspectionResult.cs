@@ -172,13 +172,13 @@ namespace EVTARA.FIT.FiberChek.Inspection
 				string microscopeName = "";
 				string microscopeType = "";
 				string microscopeSensor = "";
-				if (LowMagResult != null)
+				if (LowMagResult != null && LowMagResult.Image != null && LowMagResult.Image.Metadata != null)
 				{
 					microscopeName = LowMagResult.Image.Metadata.MicroscopeFullName;
 					microscopeType = LowMagResult.Profile.FiberType.ToString();
 					microscopeSensor = LowMagResult.Image.Metadata.MicroscopeSensor;
 				}
-				else if (HighMagResult != null)
+				else if (HighMagResult != null && HighMagResult.Image != null && HighMagResult.Image.Metadata != null)
 				{
 					microscopeName = HighMagResult.Image.Metadata.MicroscopeFullName;
 					microscopeType = HighMagResult.Profile.FiberType.ToString();
