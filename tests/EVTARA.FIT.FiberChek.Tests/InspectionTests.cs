@@ -1,4 +1,6 @@
 using System.IO;
+using System.Threading;
+using EVTARA.FIT.DotNetCommons.Threading;
 using EVTARA.FIT.FiberChek.Graphix;
 using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Microscopes;
@@ -63,6 +65,30 @@ namespace EVTARA.FIT.FiberChek.Tests
             Assert.Equal(result.Comments, copy.Comments);
             Assert.Equal(result.HighMagResult.RawResult.HoleDiameter, copy.HighMagResult.RawResult.HoleDiameter);
             Assert.Equal(result.CombinedEvaluation.PassesAll, copy.CombinedEvaluation.PassesAll);
+        }
+
+        [Fact]
+        public void HighMagOnlyInspectionPassesWithItsOwnFocusAndBuildsTheScratchView()
+        {
+            string image = FiberImage(CoreDatabaseTests.NewDataFolder());
+            FCProImage stored = FCProImage.TryGetFromFile(image);
+            stored.Metadata.FocusQuality = 0.8;
+            FCProImage.SerializeToFile(stored, image);
+            var marshaller = FCProCore.App.ThreadMarshaller;
+            FCProCore.App.ThreadMarshaller = new SynchronizationContextThreadMarshaller(new SynchronizationContext());
+            CombinedInspectionResult result;
+            try
+            {
+                result = FCProCore.App.TestFiber(new InspectionInputs(InspectionProfile.NewDefaultProfile(4), null, image) { GenerateScratchView = true });
+            }
+            finally
+            {
+                FCProCore.App.ThreadMarshaller = marshaller;
+            }
+
+            Assert.Equal(ErrorCode.None, result.InspectionCode);
+            Assert.Equal(0.8, result.HighMagResult.Image.Metadata.FocusQuality);
+            Assert.NotNull(result.HighMagScratchView);
         }
     }
 }
