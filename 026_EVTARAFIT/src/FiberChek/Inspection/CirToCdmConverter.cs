@@ -173,9 +173,9 @@ namespace EVTARA.FIT.FiberChek.Inspection
             {
                 string[] parts = gpsData.Split(',');
                 double latitude, longitude;
-                // TryParse uses the current culture, so a culture with comma decimals will not
-                // parse values like "45.5". Any parse failure gives null instead of an exception.
-                if (parts.Length >= 2 && double.TryParse(parts[0], out latitude) && double.TryParse(parts[1], out longitude))
+                // Parsed with the invariant culture, as the values use dot decimals. Any parse
+                // failure gives null instead of an exception.
+                if (parts.Length >= 2 && MiscUtils.TryParseDouble(parts[0], out latitude) && MiscUtils.TryParseDouble(parts[1], out longitude))
                 {
                     return new GeolocationInfo(latitude, longitude);
                 }
