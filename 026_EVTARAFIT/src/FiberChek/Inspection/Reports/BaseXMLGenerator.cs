@@ -543,22 +543,25 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
 				}
 
 				SingleInspectionResult sinResult = null;
-				if (result.LowMagResult != null)
+				if (result.LowMagResult != null && result.LowMagResult.Image != null)
 				{
 					sinResult = result.LowMagResult;
 				}
-				else if (result.HighMagResult != null)
+				else if (result.HighMagResult != null && result.HighMagResult.Image != null)
 				{
 					sinResult = result.HighMagResult;
 				}
 				// Low magnification is tried first here, while GetEvaluationResult tries high
 				// magnification first, so the focus data and the evaluation can come from
 				// different images when both exist.
-				xmlWriter.WriteElementString("FocusRegion", ((int)sinResult.Image.Metadata.FocusRegion).ToString());
-				// Focus quality is scaled to a percentage, e.g. 0.875 becomes 88 with midpoint
-				// rounding away from zero.
-				xmlWriter.WriteElementString("FocusValue", Math.Round(sinResult.Image.Metadata.FocusQuality * 100, MidpointRounding.AwayFromZero).ToString());
-				xmlWriter.WriteElementString("FocusBarColor", GetXMLReportFocusColor(sinResult.Image.Metadata.FocusRegion));
+				if (sinResult != null)
+				{
+					xmlWriter.WriteElementString("FocusRegion", ((int)sinResult.Image.Metadata.FocusRegion).ToString());
+					// Focus quality is scaled to a percentage, e.g. 0.875 becomes 88 with midpoint
+					// rounding away from zero.
+					xmlWriter.WriteElementString("FocusValue", Math.Round(sinResult.Image.Metadata.FocusQuality * 100, MidpointRounding.AwayFromZero).ToString());
+					xmlWriter.WriteElementString("FocusBarColor", GetXMLReportFocusColor(sinResult.Image.Metadata.FocusRegion));
+				}
 				xmlWriter.WriteElementString("FocusBarBackground", GetXMLReportFocusBackground());
 				// MinValue means no calibration date is known, so the element is left out.
 				if (CalibrationDate != DateTime.MinValue)
