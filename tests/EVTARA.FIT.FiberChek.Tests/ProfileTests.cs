@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml.Linq;
 using EVTARA.FIT.FiberChek.Profiles;
 using Xunit;
 
@@ -38,6 +39,38 @@ namespace EVTARA.FIT.FiberChek.Tests
             string xmlFile = Path.Combine(dir, "test.xml");
             profile.WriteToXmlFile(xmlFile);
             Assert.Equal(expected, InspectionProfile.FromXml(xmlFile).ToXElement().ToString());
+        }
+
+        [Fact]
+        public void ProfileXmlWithoutVersionIsWrittenBack()
+        {
+            XElement xml = NewProfile().ToXElement();
+            string expected = xml.ToString();
+            foreach (XElement e in xml.DescendantsAndSelf())
+                e.SetAttributeValue("Version", null);
+            string xmlFile = Path.Combine(CoreDatabaseTests.NewDataFolder(), "noversion.xml");
+            xml.Save(xmlFile);
+
+            Assert.Equal(expected, InspectionProfile.FromXml(xmlFile).ToXElement().ToString());
+        }
+
+        [Fact]
+        public void DuplicateNameCountedPastNineIsRenamedOnLoad()
+        {
+            string dir = CoreDatabaseTests.NewDataFolder();
+            string[] names = { "Probe (10)", "Probe (9)", "Probe (9)" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                InspectionProfile profile = NewProfile();
+                profile.Name = names[i];
+                string file = Path.Combine(dir, "p" + i + ".pro");
+                profile.WriteToFile(file);
+                // Newest first: the last file is the oldest, so it is the one renamed.
+                File.SetLastWriteTime(file, System.DateTime.Now.AddMinutes(-i));
+            }
+
+            var store = new LocalProfileStore { SourceFolder = dir };
+            Assert.Contains(store.GetProfiles(), p => p.Name == "Probe (11)");
         }
 
         [Fact]

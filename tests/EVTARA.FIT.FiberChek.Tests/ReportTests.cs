@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using EVTARA.FIT.FiberChek.Database;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
 using EVTARA.FIT.FiberChek.Reports.Inspection;
+using EVTARA.FIT.FiberChek.Reporting;
 using Xunit;
 
 namespace EVTARA.FIT.FiberChek.Tests
@@ -34,6 +35,20 @@ namespace EVTARA.FIT.FiberChek.Tests
             string html = File.ReadAllText(Path.Combine(dir, "fiber 1.html"));
             Assert.Contains("JOB-7", html);
             Assert.Contains("PASS", html);
+        }
+
+        [Fact]
+        public void HtmlReportDropsEveryMarkedBlock()
+        {
+            string inPath = Path.Combine(dir, "doc.html"), outPath = Path.Combine(dir, "report.html");
+            File.WriteAllText(inPath, "<html xmlns=\"http://www.w3.org/1999/xhtml\"><head><meta charset=\"utf-8\" /></head><body>" +
+                "<p><span>html_delete</span>first note</p><p>kept text</p><p><span>html_delete</span>second note</p></body></html>");
+
+            HtmlPostProcessor.TransformHtml(new ReportData(), inPath, outPath);
+
+            string html = File.ReadAllText(outPath);
+            Assert.Contains("kept text", html);
+            Assert.DoesNotContain("note", html);
         }
     }
 }
