@@ -68,6 +68,7 @@ namespace EVTARA.FIT.FiberChek.Reports
                                                  | Syncfusion.Pdf.Security.PdfPermissionsFlags.FullQualityPrint;
                 }
                 pdfForEncryption.Save(tempPdfFile);
+                pdfForEncryption.Close(true);
             }
         }
     }
