@@ -39,5 +39,19 @@ namespace EVTARA.FIT.FiberChek.Tests
             byte[] pdf = File.ReadAllBytes(Path.Combine(dir, "fiber 1.pdf"));
             Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
         }
+
+        [Fact]
+        public void SingleFiberReportOfAnUnevaluatedInspectionIsWritten()
+        {
+            CombinedInspectionResult result = InspectionTests.Inspect(dir);
+            result.InspectionCode = ErrorCode.Inspection_FindHole; // no pass/fail verdict
+            var engine = new SingleFiberReportEngine { Result = new FiberInspection(result), UserInfo = new UserInfo() };
+            engine.DeviceInfo = new SCFDeviceInfo { Model = "P5000i", SerialNumber = "A123", FirmwareVersion = new System.Version(1, 2) };
+            engine.Options.Format = ReportFormat.PDF;
+
+            engine.GenerateReport(Path.Combine(dir, "fiber 2.pdf"));
+
+            Assert.True(File.Exists(Path.Combine(dir, "fiber 2.pdf")));
+        }
     }
 }

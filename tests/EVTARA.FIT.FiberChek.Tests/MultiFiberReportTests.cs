@@ -15,6 +15,7 @@ using EVTARA.FIT.FiberChek.Reporting;
 using EVTARA.FIT.SmartClassFiber;
 using Xunit;
 using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace EVTARA.FIT.FiberChek.Tests
 {
@@ -26,8 +27,8 @@ namespace EVTARA.FIT.FiberChek.Tests
         // Made when the test object is, so that the install directory is set before FCProCore.App is first used.
         private readonly string dir = CoreDatabaseTests.NewDataFolder();
 
-        /// <summary>A 3-fiber connector inspected through the pipeline, each fiber a 480x640 end face.</summary>
-        private MPOReportEngine Engine(ReportFormat format)
+        /// <summary>A 3-fiber connector inspected through the pipeline, each fiber a 480x640 end face; missing fibers follow them.</summary>
+        private MPOReportEngine Engine(ReportFormat format, int missing = 0)
         {
             var fibers = Enumerable.Range(0, 3).Select(i =>
             {
@@ -44,9 +45,10 @@ namespace EVTARA.FIT.FiberChek.Tests
                 FCProImage.SerializeToFile(new FCProImage(frame), file);
                 var result = FCProCore.App.TestFiber(new InspectionInputs(InspectionProfile.NewDefaultProfile(4), file, file));
                 return (IFiberImage)new FiberInspection(result);
-            }).ToList();
-            var connector = ConnectorDefinition.LoadFromXElement(XElement.Parse(
-                "<ConnectorDefinition><Name>MPO 3x1</Name><FiberType>Ribbon</FiberType><ColumnCount>3</ColumnCount><RowCount>1</RowCount><Fibers>1,1,1</Fibers></ConnectorDefinition>"));
+            }).Concat(Enumerable.Repeat((IFiberImage)null, missing)).ToList();
+            var connector = ConnectorDefinition.LoadFromXElement(XElement.Parse(string.Format(
+                "<ConnectorDefinition><Name>MPO</Name><FiberType>Ribbon</FiberType><ColumnCount>{0}</ColumnCount><RowCount>1</RowCount><Fibers>{1}</Fibers></ConnectorDefinition>",
+                fibers.Count, string.Join(",", fibers.Select(f => "1")))));
             var userInfo = new UserInfo();
             userInfo.JobIDField.Value = "WO-5521";
             var engine = new MPOReportEngine { Result = new ConnectorTest(fibers, connector) { ConnectorID = "CONN-1" }, UserInfo = userInfo };
@@ -75,6 +77,25 @@ namespace EVTARA.FIT.FiberChek.Tests
             }
             byte[] pdf = File.ReadAllBytes(Path.Combine(dir, "connector.pdf"));
             Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
+        }
+
+        [Fact]
+        public void ConnectorReportWithMissingFibersAndLowMagOnlyResultsKeepsEachPlacedFiberAndItsFocusText()
+        {
+            // 6 fibers, 3 of them not found: the 3 found ones, inspected at low magnification only, fill 3 of the 4 slots.
+            MPOReportEngine engine = Engine(ReportFormat.PDF, 3);
+            for (int i = 0; i < 3; i++)
+                ((IFiberInspection)((IConnectorTest)engine.Result).GetFiber(i)).Inspection.HighMagResult = null;
+            engine.GenerateReport(Path.Combine(dir, "connector.pdf"));
+
+            using (WordprocessingDocument docx = WordprocessingDocument.Open(Path.Combine(dir, "connector.docx"), false))
+            {
+                Assert.Contains("3  PASS", docx.MainDocumentPart.Document.Body.InnerText);
+                // Without checkboxes each overlay row merges its two cells; a continued cell's text is not shown.
+                var shown = docx.MainDocumentPart.Document.Body.Descendants<W.TableCell>().Where(c => c.TableCellProperties == null
+                    || c.TableCellProperties.HorizontalMerge == null || c.TableCellProperties.HorizontalMerge.Val != W.MergedCellValues.Continue);
+                Assert.Equal(3, shown.Count(c => c.InnerText.StartsWith("Focus:")));
+            }
         }
 
         [Fact]

@@ -1,7 +1,11 @@
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using EVTARA.FIT.FiberChek.Database;
+using EVTARA.FIT.FiberChek.Inspection;
 using EVTARA.FIT.FiberChek.Inspection.Reports;
+using EVTARA.FIT.FiberChek.Reports;
 using EVTARA.FIT.FiberChek.Reports.Inspection;
 using EVTARA.FIT.FiberChek.Reporting;
 using Xunit;
@@ -49,6 +53,36 @@ namespace EVTARA.FIT.FiberChek.Tests
             string html = File.ReadAllText(outPath);
             Assert.Contains("kept text", html);
             Assert.DoesNotContain("note", html);
+        }
+
+        [Fact]
+        public void InspectionReportXmlOfAHighMagOnlyResultIsWritten()
+        {
+            CombinedInspectionResult result = InspectionTests.Inspect(dir);
+            result.LowMagResult = null;
+            var info = new InspectionReportInfo { Result = result, UserInfo = new UserInfo(), FCProAppVersion = FCProEnvironment.AppVersion };
+            using (MemoryStream xml = new InspectionReportXmlGenerator().GenerateXml(info))
+            {
+                XElement root = XElement.Parse(System.Text.Encoding.UTF8.GetString(xml.ToArray()));
+                Assert.Equal("0", (string)root.Element("HasLowMagImage"));
+                Assert.Equal("1", (string)root.Element("HasHighMagImage"));
+            }
+        }
+
+        [Fact]
+        public void RecordsCsvReadsBackAValueHoldingTheFieldSeparator()
+        {
+            var table = new DataTable();
+            table.ExtendedProperties["FieldSeparator"] = ",";
+            table.Columns.Add("Notes");
+            table.Columns.Add("Reading");
+            table.Rows.Add("patch panel 3, port 7", "-12.50");
+
+            DataTable read = FCProRecords.CSVToDataTable(FCProRecords.DataTableToCSVFile(table, false).ToArray());
+
+            Assert.Equal(2, read.Columns.Count);
+            Assert.Equal("patch panel 3, port 7", read.Rows[0]["Notes"]);
+            Assert.Equal("-12.50", read.Rows[0]["Reading"]);
         }
     }
 }
