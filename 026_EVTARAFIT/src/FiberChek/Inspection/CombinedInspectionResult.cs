@@ -521,7 +521,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 						foreach (string file in Directory.GetFiles(dir, "*.png"))
 						{
 							filename = Path.GetFileNameWithoutExtension(file);
-							if (filename.Contains(fileroot))
+							if (filename.StartsWith(fileroot, StringComparison.Ordinal) && filename.LastIndexOf('[') == fileroot.Length)
 							{
 								if (filename.EndsWith("[lowmag]")) lowMagPath = file;
 								if (filename.EndsWith("[highmag]")) highMagPath = file;
