@@ -16,6 +16,9 @@ namespace EVTARA.FIT.FiberChek.Tests
     /// </summary>
     public class InspectionResultFormatTests
     {
+        // Made when the test object is, so that the install directory is set before FCProCore.App is first used.
+        private readonly string dir = CoreDatabaseTests.NewDataFolder();
+
         /// <summary>Tags an object with the format version it would carry when loaded from an older file.</summary>
         private static T LoadedAs<T>(T obj, string version)
         {
