@@ -222,8 +222,8 @@ namespace EVTARA.FIT.USBPowerMeter
             // removed from Items here, whatever kind of interface is stored.
             if (_actuallyRemovedResCandidates.Contains(connPathId))
             {
-                var minDi = this.Items[connPathId];
-                this.RemoveDevice(minDi);
+                var toRemove = this.Items[connPathId];
+                this.RemoveDevice(toRemove);
                 _actuallyRemovedResCandidates.Remove(connPathId);
             }
             return _resurrectionCandidates.Remove(connectionPathID.ToString());
