@@ -723,10 +723,10 @@ namespace EVTARA.FIT.Logging.Viewer
                 }
             }
 
-            var foo1 = new LoggingEventVM(logEvt);
-            _source.Add(foo1);
+            var vm = new LoggingEventVM(logEvt);
+            _source.Add(vm);
             // Keeps the newest event in view as events stream in.
-            _dataGrid.ScrollIntoView(foo1);
+            _dataGrid.ScrollIntoView(vm);
         }
 
         private void adbDisconnectBtn_Click(object sender, RoutedEventArgs e)
