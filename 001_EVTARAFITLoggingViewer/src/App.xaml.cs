@@ -58,10 +58,10 @@ namespace EVTARA.FIT.Logging.Viewer {
         }
 
         private void Test1A() {
-            string is32 = "Hello";
+            string s = "Hello";
             var context = new Flee.PublicTypes.ExpressionContext();
             context.Imports.ImportBuiltinTypes();
-            context.Variables.Add("s", is32);
+            context.Variables.Add("s", s);
             var expression = context.CompileDynamic("s.GetType().Name.Length");
             Console.WriteLine(expression.Evaluate());
         }
