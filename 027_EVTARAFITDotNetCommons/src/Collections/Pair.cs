@@ -18,10 +18,8 @@ namespace EVTARA.FIT.DotNetCommons.Collections
         public TFirst Item1 { get; set; }
         public TSecond Item2 { get; set; }
 
-        /// <summary>Item1 under the name one caller (026 FCProEnvironment, as edited) uses.</summary>
         public TFirst First { get { return Item1; } set { Item1 = value; } }
 
-        /// <summary>Item2 under the name one caller (026 FCProEnvironment, as edited) uses.</summary>
         public TSecond Second { get { return Item2; } set { Item2 = value; } }
 
         public override bool Equals(object obj)
