@@ -22,7 +22,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
         /// The logger is static and shared by every instance; the first constructor call swaps the
         /// NullLogger for a real one.
         /// </summary>
-        private static ILogger Logger = (ILogger)new NullLogger();
+        private static ILogger Logger = new NullLogger();
         private string _storeDirectory;
         private IDictionary<string, EVTARA.FIT.ENI.OPMWavelengthTable> _nameToItemMap;
         private IDictionary<string, string> _nameToFileNameMap;

@@ -15,7 +15,7 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
     ///   </summary>
     public class PONThresholdSetXmlStore : IPONThresholdSetPCStore
     {
-        private static ILogger Logger = (ILogger)new NullLogger();
+        private static ILogger Logger = new NullLogger();
         private string _storeDirectory;
         private IDictionary<string, PONThresholdSet> _nameToItemMap = new Dictionary<string, PONThresholdSet>();
         private IDictionary<string, string> _nameToFileNameMap = new Dictionary<string, string>();
