@@ -71,7 +71,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
                 cmd.ConfigureCanExecuteStrategy(eval);
             }
 
-            _chooser.RebuildCollections(((ICalibrationStore)_microscope).GetCalibrations());
+            _chooser.RebuildCollections(_microscope.GetCalibrations());
         }
         #endregion
 
