@@ -292,8 +292,7 @@ namespace EVTARA.FIT.FiberChek.Application.Connectors
             {
                 // This returns the internal array through array covariance. Storing any other
                 // implementation of the interface into it throws ArrayTypeMismatchException.
-                IConnectorDefinitionCellEditModel[,] cells = _cells;
-                return cells;
+                return _cells;
             }
         }
 

@@ -123,8 +123,7 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
          get
          {
              // The array itself is returned, so callers see and can alter the same cells.
-             IRibbonConnectorCell[,] temp = _cells;
-             return temp;
+             return _cells;
          }
       }
 

@@ -199,8 +199,7 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs {
                 }
             }
 
-            var fimap = new FiberMapDefinition(columnLabels, rowLabels, cells, _testOrder);
-            return fimap;
+            return new FiberMapDefinition(columnLabels, rowLabels, cells, _testOrder);
         }
 
 		/// <summary>
