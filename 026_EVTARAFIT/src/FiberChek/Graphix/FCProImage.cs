@@ -714,7 +714,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             int lowMagWidth = lowMagResult.Image.Width;
             int lowMagHeight = lowMagResult.Image.Height;
 
-            double xCenter = (lowMagResult.Image.Metadata.FiberCircle.XCenter / lowMagWidth); // fiber center in pixels
+            double xCenter = (lowMagResult.Image.Metadata.FiberCircle.XCenter / lowMagWidth); // fiber center as a fraction of the image size
             double yCenter = (lowMagResult.Image.Metadata.FiberCircle.YCenter / lowMagHeight);
             int x1 = (int)Math.Max(0, (xCenter * lowMagWidth) - (lowMagWidth / 4));
             int y1 = (int)Math.Max(0, (yCenter * lowMagHeight) - (lowMagHeight / 4));
