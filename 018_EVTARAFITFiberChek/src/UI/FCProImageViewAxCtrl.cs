@@ -81,10 +81,8 @@ namespace EVTARA.FIT.FiberChek.UI
                 {
                     // The stream must stay open for the lifetime of the image created from it.
                     MemoryStream ms = new MemoryStream(Convert.FromBase64String(value));
-                    {
-                        this.wpfElementHost.BackgroundImageLayout = ImageLayout.None;
-                        this.wpfElementHost.BackgroundImage = System.Drawing.Image.FromStream(ms);
-                    }
+                    this.wpfElementHost.BackgroundImageLayout = ImageLayout.None;
+                    this.wpfElementHost.BackgroundImage = System.Drawing.Image.FromStream(ms);
                 }
             }
         }
