@@ -127,7 +127,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             {
                 FCProCore.Logger.DebugFormat("Calling {0}.Execute()...", Inputs.GetType());
                 // The pre-inspection code becomes the starting result code; every later check only
-                // runs while it is still Inspection_Success.
+                // runs while it is still ErrorCode.None.
                 InspectionResult.InspectionCode = ((PreInspectionEngine)Inputs).Execute();
                 if (Inputs.Microscope != null)
                 {
@@ -469,7 +469,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
             // high mag
             if (Inputs.MagType == InspectionMagType.Both || Inputs.MagType == InspectionMagType.High)
             {
-                // Each check runs only while the code is still Inspection_Success, so the first
+                // Each check runs only while the code is still ErrorCode.None, so the first
                 // error found, high mag before low mag, is the one that is kept.
                 if (InspectionResult.InspectionCode == ErrorCode.None)
                 {

@@ -135,7 +135,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
                             focusQuality = (0.6 * focusQuality) + (0.4 * sortedfQ[0]);
                         }
                         // The region is recomputed from the blended value, so a good live reading
-                        // can still become OutOfFocus here.
+                        // can still become RED here.
                         region = Microscope.GetFocusRegion(focusQuality);
                         if (LowMagImage != null)
                         {
