@@ -724,7 +724,7 @@ namespace EVTARA.FIT.FiberChek.Microscopes
         }
 
         /// <summary>
-        /// MTP Elite and MTP Pro are the only fiber types ruled out.
+        /// Ribbon is the only fiber type ruled out.
         /// </summary>
         protected bool IsFiberTypeValidForAutoCenter(FiberType fiberType)
         {
