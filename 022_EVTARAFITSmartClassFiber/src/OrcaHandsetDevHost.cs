@@ -1386,8 +1386,7 @@ namespace EVTARA.FIT.SmartClassFiber
                 int timeout = IMPORT_PACKAGE_TIMEOUT;
 
                 // FiberChek connections get ten times the wait: 20000 ms becomes 200000 ms.
-                // ConnectionType.FiberChek is not in EVTARA.FIT.Communication yet; 0x100 stands in for it.
-                if (this.ConnectionType == (EVTARA.FIT.Communication.ConnectionType)0x100)
+                if (this.ConnectionType == EVTARA.FIT.Communication.ConnectionType.FiberChek)
                     timeout *= 10;
 
                 bool retval = _EchoLoadImportFileComplete.ExecuteAndWait(timeout, out package, "IMPORT_FILE_COMPLETE");

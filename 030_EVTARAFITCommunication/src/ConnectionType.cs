@@ -22,6 +22,7 @@ namespace EVTARA.FIT.Communication
 		WiFi = Wifi,
 		Bluetooth = 0x40,
 		Heartbeat = 0x80,
+		FiberChek = 0x100,
 		All = USB | Serial | TCP | Network | AccessPoint | Wifi | Bluetooth | Heartbeat,
 	}
 }
