@@ -702,7 +702,7 @@ namespace EVTARA.FIT.SmartClassFiber
         public bool GetSelectedProfileHandle(ref string handle, int timeout)
         {
             string value;
-            if (!_selectedProfileHandle.GetValue((WaitTimeOut)timeout, out value))
+            if (!_selectedProfileHandle.GetValue(timeout, out value))
                 return false;
             handle = value;
             return true;

@@ -356,8 +356,8 @@ namespace EVTARA.FIT.SmartClassFiber
 
             // Header is compared by value after boxing, so an equal constant or an equal string
             // matches.
-            if (object.Equals(msg.Header, (object)SmartFiberMessageTypes.UploadPayload) ||
-                object.Equals(msg.Header, (object)"UploadPayload"))
+            if (object.Equals(msg.Header, SmartFiberMessageTypes.UploadPayload) ||
+                object.Equals(msg.Header, "UploadPayload"))
             {
                 longMsgDescr = string.Format("[Upload: {0} bytes]", msg.Payload.Length);
             }
