@@ -123,7 +123,6 @@ namespace EVTARA.FIT.SmartClassFiber
 
         #region public interface
 
-        // Separated out from constructor so it can run in the device ctor threadpool thread
         /// <summary>
         /// Buffer size (0 keeps the default) and array pooling of the two module streams.
         /// </summary>
@@ -136,6 +135,7 @@ namespace EVTARA.FIT.SmartClassFiber
             }
         }
 
+        // Separated out from constructor so it can run in the device ctor threadpool thread
         public void InitConnections()
         {
             // Unlocks before the requests below, which are sent straight after it.
