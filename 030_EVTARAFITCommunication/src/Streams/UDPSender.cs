@@ -4,8 +4,7 @@ using System.Net.Sockets;
 namespace EVTARA.FIT.Communication.Streams
 {
     /// <summary>
-    /// Sends datagrams to <see cref="DefaultEndpoint"/>. Its namespace is 030's (EVTARA.FIT.Communication),
-    /// where 017's FCTRemoteAccess names it; it is built here with its only caller.
+    /// Sends datagrams to <see cref="DefaultEndpoint"/>.
     /// </summary>
     public class UDPSender
     {
