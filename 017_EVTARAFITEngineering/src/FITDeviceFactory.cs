@@ -28,7 +28,7 @@ namespace EVTARA.FIT.Engineering
         FlashFailed = 3,
         InvalidHexFile = 4,
         Unknown = 5,
-        // The names the 020 shell uses.
+        // The names ShellWindow uses.
         Succeeded = Success,
         FailedUpload = UploadHexFailed,
         TimedOutFlashing = FlashTimedOut,

@@ -659,7 +659,7 @@ namespace EVTARA.FIT.Engineering
 		}
 
 		/// <summary>
-		/// Opens the older main window (023), whose Aux Controls, Batch Commands and Wifi Discovery
+		/// Opens the older main window, whose Aux Controls, Batch Commands and Wifi Discovery
 		/// tools are not in this shell.
 		/// </summary>
 		private void classicWindowMI_Click(object sender, RoutedEventArgs e)

@@ -32,7 +32,7 @@ using System.Net.Sockets;
 
 namespace EVTARA.FIT.Engineering
 {
-	// ConnectionType and UpdateFirmwareResult (same members) are built from 017's FITDeviceFactory.cs.
+	// ConnectionType and UpdateFirmwareResult (same members) are declared in FITDeviceFactory.cs.
 
 	/// <summary>
 	///    Interaction logic for MainWindow.xaml
