@@ -513,7 +513,7 @@ namespace EVTARA.FIT.SmartClassFiber
           if (_cmdSynchronizer == null)
           {
             IMessageStream<SCFBinaryMessage> stream = _deviceInterface is SCFDeviceInterfaceBase
-              ? (IMessageStream<SCFBinaryMessage>)((SCFDeviceInterfaceBase)_deviceInterface).BinaryMsgStream
+              ? ((SCFDeviceInterfaceBase)_deviceInterface).BinaryMsgStream
               : ((SCFDeviceInterfaceBase2)_deviceInterface).BinaryMsgStream;
             _cmdSynchronizer = new SCFStringMsgSynchronizer(new SCFStringMsgStream(stream));
           }
