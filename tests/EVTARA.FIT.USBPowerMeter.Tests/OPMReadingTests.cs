@@ -14,7 +14,7 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
     /// </summary>
     internal class MeterStream : IDeviceIOStream
     {
-        public byte[] SerialReply = { 0x78, 0, 0x44, 0x33, 0x22, 0x11 };
+        public byte[] SerialReply = { DefaultDeviceInterface.SerialNumberCommand, 0, 0x44, 0x33, 0x22, 0x11 };
         public byte[] ReadingReply;
 
         public event EventHandler<DataEventArgs> DataRead;
@@ -22,7 +22,7 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
 
         public void Write(byte[] bytes, int startIndex, int length)
         {
-            var reply = bytes[startIndex] == 0x78 ? SerialReply : bytes[startIndex] == 0x71 ? ReadingReply : null;
+            var reply = bytes[startIndex] == DefaultDeviceInterface.SerialNumberCommand ? SerialReply : bytes[startIndex] == DefaultDeviceInterface.ReadingCommand ? ReadingReply : null;
             if (reply != null && DataRead != null) DataRead(this, new DataEventArgs(reply));
         }
 
@@ -40,7 +40,7 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
         private static byte[] ReadingFrame(byte flags, int wavelength, float level, int frequency)
         {
             var frame = new byte[16];
-            frame[0] = 0x71;
+            frame[0] = DefaultDeviceInterface.ReadingCommand;
             frame[1] = flags;
             BitConverter.GetBytes((ushort)wavelength).CopyTo(frame, 2);
             BitConverter.GetBytes(level).CopyTo(frame, 4);
@@ -95,14 +95,14 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
         public void ShortFrameIsRefused()
         {
             var meter = new MeterStream { ReadingReply = new byte[12] };
-            meter.ReadingReply[0] = 0x71;
+            meter.ReadingReply[0] = DefaultDeviceInterface.ReadingCommand;
             var host = HostOn(meter);
             IReadingValues received = null;
             host.ReadingReceived += r => received = r;
 
             host.RequestReadingValues();
             Assert.Null(received);
-            Assert.Null(DefaultDeviceInterface.ParseReply(new byte[] { 0x78, 0, 1, 2 }, "PowerChek", "x"));
+            Assert.Null(DefaultDeviceInterface.ParseReply(new byte[] { DefaultDeviceInterface.SerialNumberCommand, 0, 1, 2 }, "PowerChek", "x"));
         }
 
         [Fact]

@@ -18,8 +18,8 @@ namespace EVTARA.FIT.USBPowerMeter.Tests
 
         public void Send(byte[] msg)
         {
-            if (msg[0] == 0x78 && MessageReceived != null)
-                MessageReceived(this, new byte[] { 0x78, 0, 0x44, 0x33, 0x22, 0x11 });
+            if (msg[0] == DefaultDeviceInterface.SerialNumberCommand && MessageReceived != null)
+                MessageReceived(this, new byte[] { DefaultDeviceInterface.SerialNumberCommand, 0, 0x44, 0x33, 0x22, 0x11 });
         }
 
         public string ConnectionString { get { return "hid-path"; } }
