@@ -32,7 +32,7 @@ namespace Syncfusion.DocIO.DLS
         {
         }
 
-        internal W.Paragraph P
+        internal W.Paragraph ParagraphElement
         {
             get { return (W.Paragraph)Element; }
         }
@@ -44,18 +44,18 @@ namespace Syncfusion.DocIO.DLS
 
         public EntityCollection ChildEntities
         {
-            get { return new EntityCollection(() => Items().ToList(), e => P.AppendChild(e.Element)); }
+            get { return new EntityCollection(() => Items().ToList(), e => ParagraphElement.AppendChild(e.Element)); }
         }
 
         public WParagraphFormat ParagraphFormat
         {
-            get { return new WParagraphFormat(P); }
+            get { return new WParagraphFormat(ParagraphElement); }
         }
 
         /// <summary>Whether a section ends with this paragraph (the next content starts a new page).</summary>
         public bool IsEndOfSection
         {
-            get { return P.ParagraphProperties != null && P.ParagraphProperties.GetFirstChild<W.SectionProperties>() != null; }
+            get { return ParagraphElement.ParagraphProperties != null && ParagraphElement.ParagraphProperties.GetFirstChild<W.SectionProperties>() != null; }
         }
 
         /// <summary>The text of the paragraph's text ranges. Setting it leaves one text range, formatted as the first one was.</summary>
@@ -65,7 +65,7 @@ namespace Syncfusion.DocIO.DLS
             set
             {
                 var first = Items().OfType<WTextRange>().FirstOrDefault();
-                var props = first == null ? null : first.R.RunProperties;
+                var props = first == null ? null : first.RunElement.RunProperties;
                 foreach (var item in Items().ToList())
                 {
                     if (!(item is BookmarkStart) && !(item is BookmarkEnd))
@@ -73,7 +73,7 @@ namespace Syncfusion.DocIO.DLS
                 }
                 var range = AppendText(value ?? string.Empty);
                 if (props != null)
-                    range.R.PrependChild((W.RunProperties)props.CloneNode(true));
+                    range.RunElement.PrependChild((W.RunProperties)props.CloneNode(true));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Syncfusion.DocIO.DLS
         {
             var run = new W.Run();
             WTextRange.SetRunText(run, text);
-            P.AppendChild(run);
+            ParagraphElement.AppendChild(run);
             return (WTextRange)Document.Wrap(run);
         }
 
@@ -95,13 +95,13 @@ namespace Syncfusion.DocIO.DLS
                 hyperlink.Anchor = link;
             else
                 hyperlink.Id = Document.MainPart.AddHyperlinkRelationship(new Uri(link, UriKind.RelativeOrAbsolute), true).Id;
-            P.AppendChild(hyperlink);
+            ParagraphElement.AppendChild(hyperlink);
             return (ParagraphItem)Document.Wrap(run);
         }
 
         internal IEnumerable<Entity> Items()
         {
-            return Document.InlineElements(P).Select(e => Document.Wrap(e));
+            return Document.InlineElements(ParagraphElement).Select(e => Document.Wrap(e));
         }
     }
 
@@ -254,7 +254,7 @@ namespace Syncfusion.DocIO.DLS
         {
         }
 
-        internal W.Run R
+        internal W.Run RunElement
         {
             get { return (W.Run)Element; }
         }
@@ -269,7 +269,7 @@ namespace Syncfusion.DocIO.DLS
             get
             {
                 var text = new System.Text.StringBuilder();
-                foreach (var child in R.ChildElements)
+                foreach (var child in RunElement.ChildElements)
                 {
                     if (child is W.Text)
                         text.Append(((W.Text)child).Text);
@@ -280,22 +280,22 @@ namespace Syncfusion.DocIO.DLS
                 }
                 return text.ToString();
             }
-            set { SetRunText(R, value); }
+            set { SetRunText(RunElement, value); }
         }
 
         public WCharacterFormat CharacterFormat
         {
-            get { return new WCharacterFormat(R); }
+            get { return new WCharacterFormat(RunElement); }
         }
 
         /// <summary>Gives this range the character format of another one.</summary>
         public void ApplyCharacterFormat(WCharacterFormat format)
         {
-            if (R.RunProperties != null)
-                R.RunProperties.Remove();
+            if (RunElement.RunProperties != null)
+                RunElement.RunProperties.Remove();
             var props = format.Run.RunProperties;
             if (props != null)
-                R.PrependChild((W.RunProperties)props.CloneNode(true));
+                RunElement.PrependChild((W.RunProperties)props.CloneNode(true));
         }
 
         /// <summary>Replaces the run's content by the text ('\t' a tab, '\v' or '\n' a line break).</summary>

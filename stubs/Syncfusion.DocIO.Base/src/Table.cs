@@ -28,7 +28,7 @@ namespace Syncfusion.DocIO.DLS
         {
         }
 
-        internal W.Table T
+        internal W.Table TableElement
         {
             get { return (W.Table)Element; }
         }
@@ -43,14 +43,14 @@ namespace Syncfusion.DocIO.DLS
         {
             get
             {
-                var caption = T.GetFirstChild<W.TableProperties>() == null ? null : T.GetFirstChild<W.TableProperties>().TableCaption;
+                var caption = TableElement.GetFirstChild<W.TableProperties>() == null ? null : TableElement.GetFirstChild<W.TableProperties>().TableCaption;
                 return caption == null || caption.Val == null ? null : caption.Val.Value;
             }
             set
             {
-                var props = T.GetFirstChild<W.TableProperties>();
+                var props = TableElement.GetFirstChild<W.TableProperties>();
                 if (props == null)
-                    T.PrependChild(props = new W.TableProperties());
+                    TableElement.PrependChild(props = new W.TableProperties());
                 props.TableCaption = string.IsNullOrEmpty(value) ? null : new W.TableCaption { Val = value };
             }
         }
@@ -75,7 +75,7 @@ namespace Syncfusion.DocIO.DLS
         {
             get
             {
-                var grid = T.GetFirstChild<W.TableGrid>();
+                var grid = TableElement.GetFirstChild<W.TableGrid>();
                 if (grid == null)
                     return 0;
                 float twips = 0;
@@ -107,18 +107,18 @@ namespace Syncfusion.DocIO.DLS
 
         internal void AppendRow(OpenXmlElement row)
         {
-            var last = T.Elements<W.TableRow>().LastOrDefault();
+            var last = TableElement.Elements<W.TableRow>().LastOrDefault();
             if (last != null)
                 last.InsertAfterSelf(row);
             else
-                T.AppendChild(row);
+                TableElement.AppendChild(row);
         }
     }
 
     public class WRowCollection : EntitySubCollection<WTableRow>
     {
         internal WRowCollection(WTable table)
-            : base(() => table.T.Elements<W.TableRow>().Select(r => (WTableRow)table.Document.Wrap(r)).ToList(), r => table.AppendRow(r.Element))
+            : base(() => table.TableElement.Elements<W.TableRow>().Select(r => (WTableRow)table.Document.Wrap(r)).ToList(), r => table.AppendRow(r.Element))
         {
         }
     }
