@@ -13,6 +13,7 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting;
+using System.Security.Principal;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -584,6 +585,8 @@ namespace EVTARA.FIT.FiberChek.UI
 				properties["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
 				properties["name"] = "FCPro";
 				properties["portName"] = "localhost:" + remotePort;  // Set to avoid overlapping IPC channel names
+				// only the current user's processes may connect to the channel
+				properties["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
 				BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
 				provider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
 
