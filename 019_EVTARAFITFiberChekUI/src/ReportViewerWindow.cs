@@ -143,11 +143,13 @@ namespace EVTARA.FIT.FiberChek.UI
 			bool? result = sfd.ShowDialog();
 			if (result == true)
 			{
+				// Content loaded from a string has no source; the last file is saved then.
+				string sourcePath = this.browser.Source != null ? this.browser.Source.LocalPath : this.filePath;
 				// An HTML report may be saved as HTML or converted to PDF. A PDF report can only
 				// be copied; it is never converted to HTML.
 				if (this.format == ReportFormat.HTML && Path.GetExtension(sfd.FileName).ToLower() == ".pdf")
 				{
-					PDFEngine.Current.HtmlToPdf(this.browser.Source.LocalPath, sfd.FileName);
+					PDFEngine.Current.HtmlToPdf(sourcePath, sfd.FileName);
 				}
 				else if (this.format == ReportFormat.PDF && Path.GetExtension(sfd.FileName).ToLower() == ".html")
 				{
@@ -157,10 +159,10 @@ namespace EVTARA.FIT.FiberChek.UI
 				}
 				else // Do Copy
 				{
-					// Copies whatever page the browser is showing now, which may differ from
+					// Copies whatever file the browser is showing now, which may differ from
 					// FilePath after navigating. The last argument overwrites an existing file,
 					// matching the dialog's overwrite prompt.
-					System.IO.File.Copy(this.browser.Source.LocalPath, sfd.FileName, true);
+					System.IO.File.Copy(sourcePath, sfd.FileName, true);
 				}
 
 			}
