@@ -834,6 +834,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
             using (FileStream fs = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = CombinedInspectionResult._DeserializationBinder;
                 returnImage = bf.Deserialize(fs) as FCProImage;
             }
             return returnImage;

@@ -24,7 +24,7 @@ namespace EVTARA.FIT.FiberChek.Graphix
         #region Field declarations
 
         private IDictionary<string, object> _objectData;  // these are the embedded objects
-        private SerializationBinder _serializationBinder;
+        private SerializationBinder _serializationBinder = Inspection.CombinedInspectionResult._DeserializationBinder;
 
         #endregion
 
@@ -53,7 +53,8 @@ namespace EVTARA.FIT.FiberChek.Graphix
 
         /// <summary>
         /// Get a dictionary of the object embedded in the PNG image.  Use this method to get a list
-        /// of the embedded serialized objects.
+        /// of the embedded serialized objects.  Unless Load was given a binder, only the types that saved
+        /// inspection results and images hold are read.
         /// </summary>
         /// <returns>a collection of the embedded objects.</returns>
         public IDictionary<string, object> EmbeddedObjects

@@ -350,10 +350,10 @@ namespace EVTARA.FIT.FiberChek.Inspection
 			return rs;
 		}
 
-		static readonly MappedSerializationBinder _DeserializationBinder;
+		internal static readonly MappedSerializationBinder _DeserializationBinder;
 		static CombinedInspectionResult()
 		{
-			MappedSerializationBinder binder = new MappedSerializationBinder();
+			MappedSerializationBinder binder = new SavedResultBinder();
 			binder.MapToType(typeof(CombinedInspectionResult).Assembly.GetName().Name, "SingleInspectionResult2", typeof(SingleInspectionResult));
 			binder.MapToType("FCProImageViewX", @"\.Circle$", typeof(EVTARA.FIT.FiberChek.Graphix.Circle));
 			binder.MapToType("FCProImageViewX", @"\.CircleOverlay$", typeof(EVTARA.FIT.FiberChek.Graphix.CircleOverlay));
@@ -366,6 +366,38 @@ namespace EVTARA.FIT.FiberChek.Inspection
 			binder.MapToType("mscorlib", @"System\.Collections\.Generic\.List`1.\[.*LineOverlay", typeof(List<LineOverlay>));
 
 			_DeserializationBinder = binder;
+		}
+
+		/// <summary>Binds the types that saved results and images hold, after the older names are mapped, and refuses any other.</summary>
+		sealed class SavedResultBinder : MappedSerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = base.BindToType(assemblyName, typeName);
+				if (type != null && IsSavedType(type))
+				{
+					return type;
+				}
+				throw new SerializationException("Unexpected type in saved inspection data: " + typeName);
+			}
+
+			// The program's own types, values, strings, versions, the bitmap of older images, and the
+			// framework's generic collections of these.
+			static bool IsSavedType(Type type)
+			{
+				if (type.IsArray)
+				{
+					return IsSavedType(type.GetElementType());
+				}
+				if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsSavedType))
+				{
+					return false;
+				}
+				string assembly = type.Assembly.GetName().Name;
+				return type.IsValueType || type == typeof(object) || type == typeof(string) || type == typeof(Version) || type == typeof(System.Drawing.Bitmap)
+					|| assembly.StartsWith("EVTARA.FIT.", StringComparison.Ordinal) || assembly == "USBPowerMeterLib"
+					|| (type.IsGenericType && (type.Namespace == "System.Collections.Generic" || type.Namespace == "System.Collections.ObjectModel"));
+			}
 		}
 
 		public static bool Deserialize(string filePath, out CombinedInspectionResult result, bool decompress)
@@ -641,6 +673,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 							using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(metadataItem.Metadata)))
 							{
 								BinaryFormatter decoder = new BinaryFormatter();
+								decoder.Binder = _DeserializationBinder;
 								fcPro.Metadata = decoder.Deserialize(ms) as ImageMetadata;
 							}
 						}
@@ -658,6 +691,7 @@ namespace EVTARA.FIT.FiberChek.Inspection
 							using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(metadataItem.Overlay)))
 							{
 								BinaryFormatter decoder = new BinaryFormatter();
+								decoder.Binder = _DeserializationBinder;
 								fcPro.Overlay = decoder.Deserialize(ms) as GraphicOverlay;
 							}
 						}

@@ -608,6 +608,7 @@ namespace EVTARA.FIT.FiberChek.Inspection.Reports
         {
             MemoryStream mem = MiscUtils.Decompress(new MemoryStream(System.Convert.FromBase64String(base64)));
             BinaryFormatter fmt = new BinaryFormatter();
+            fmt.Binder = CombinedInspectionResult._DeserializationBinder;
             return fmt.Deserialize(mem) as GraphicOverlay;
         }
         #endregion
