@@ -39,5 +39,18 @@ namespace EVTARA.FIT.FiberChek.Application.Tests
             Assert.Equal("MOCKENI2", left.Device.ConnectionPathID);
             Assert.Equal("ENI-MOCK", left.DisplayName);
         }
+
+        [Fact]
+        public void SetSelectedDeviceSelectsTheDevice()
+        {
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var disco = (MockENIDeviceHostDiscovery)TestEnvironment.Container.Resolve<IENIDeviceHostDiscovery2>();
+            var manager = new ENIDeviceManager2(disco, new UnityContainer(), TestEnvironment.Container.Resolve<IEventScope>());
+            Assert.Null(manager.SelectedDevice);
+
+            var device = manager.AvailableDevices.First();
+            manager.SetSelectedDevice.ExecuteNow(device);
+            Assert.Same(device, manager.SelectedDevice);
+        }
     }
 }

@@ -39,6 +39,8 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
             }
             _devHostDisco.ItemArrived += devHostDisco_DeviceArrived;
             _devHostDisco.ItemRemoved += devHostDisco_DeviceRemoved;
+            _selectedDeviceProp = new ObservableProperty<IENIDevice2>(this, "SelectedDevice", delegate { });
+            _setSelectedDeviceCmd = new CATActionCommand<IENIDevice2>(this, "SetSelectedDevice", d => _selectedDeviceProp.Value = d);
             _setupDeviceCmd = new CATActionCommand<IENIDevice2>(this, "SetupDevice", SetupDeviceImpl);
 
             _deviceSetupEvent = eventScope.Register<DeviceSetup>(this.GetType(), EventIDs.Window.DeviceSetupOpened);
@@ -123,10 +125,6 @@ namespace EVTARA.FIT.FiberChek.Application.ENI
 
         #region Members
 
-        /// <summary>
-        /// _selectedDeviceProp and _setSelectedDeviceCmd are never assigned in this class, so
-        /// SelectedDevice and SetSelectedDevice depend on that.
-        /// </summary>
         private ObservableProperty<IENIDevice2> _selectedDeviceProp;
         private CATActionCommand<IENIDevice2> _setSelectedDeviceCmd;
         private CATActionCommand<IENIDevice2> _setupDeviceCmd;

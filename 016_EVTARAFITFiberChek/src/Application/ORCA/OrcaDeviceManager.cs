@@ -76,6 +76,8 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             _lock = new object();
 
             // Create actions
+            _selectedDeviceProp = new ObservableProperty<IOrcaDevice>(this, "SelectedDevice", delegate { });
+            _setSelectedDeviceCmd = new CATActionCommand<IOrcaDevice>(this, "SetSelectedDevice", SetSelectedDeviceImpl);
             _setupDeviceCmd = new CATActionCommand<IOrcaDevice>(this, "SetupDevice", SetupDeviceImpl);
 
             // Attach event handlers
@@ -644,6 +646,7 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 
         void SetSelectedDeviceImpl(IOrcaDevice device)
         {
+            _selectedDeviceProp.Value = device;
         }
 
         public ReadOnlyObservableCollection<IOrcaDevice> AvailableDevices { get; private set; }
