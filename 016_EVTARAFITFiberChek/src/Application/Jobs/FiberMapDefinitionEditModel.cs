@@ -97,11 +97,8 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs {
                         throw new ArgumentOutOfRangeException("value", "RowCount cannot be less than zero.");
                     }
                     else {
-                        // The field is set before resizing, so PrivateSetRowCount sees no change
-                        // and RowCount is never notified from this setter. If PrivateSetSize bumps
-                        // the value (0 to 1), the field ends up holding the adjusted count.
-                        _rowCount = value;
-
+                        // PrivateSetSize may adjust the requested value, so setting 0 on a 3x2
+                        // grid leaves RowCount at 1.
 						PrivateSetSize(_columnCount, value);
                     }
                 }
