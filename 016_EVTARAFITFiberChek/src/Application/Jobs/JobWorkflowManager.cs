@@ -51,13 +51,13 @@ namespace EVTARA.FIT.FiberChek.Application.Jobs
 			_container = container;
 			_store = store;
 			_multiFiberWorklow = multiFiberWorkflow;
+			_runtimeProperties = container.Resolve<IRuntimePropertyScope>().Root;
 			_multiFiberWorklow.PropertyChanged += multiFiberWorklow_PropertyChanged;
 			// Runs the handler once by hand so a job file already in the data directory at
 			// construction time is picked up for resuming; without it only later directory changes
 			// would trigger a resume.
 			multiFiberWorklow_PropertyChanged(null, new PropertyChangedEventArgs("DataDirectory"));
 
-			_runtimeProperties = container.Resolve<IRuntimePropertyScope>().Root;
 			// May be null when the workflow does not implement the extended interface; StartJob
 			// then skips forcing the test to start.
 			_workflowEx = _multiFiberWorklow as IMultiFiberWorkflowEx;
