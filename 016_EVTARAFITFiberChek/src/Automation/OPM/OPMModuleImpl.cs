@@ -206,14 +206,14 @@ namespace EVTARA.FIT.FiberChek.Automation.OPM
                             {
                                 case USBPowerMeter.ReadingValueType.Reading:
                                 {
-                                    // In log mode, the dBm reading is converted to linear power.
+                                    // In mW mode, the dBm reading is converted to linear power.
                                     double reading = readingValues.Reading;
-                                    // Readings in dBm are turned into linear power unless the
-                                    // meter is in reference mode, where the raw value is passed
-                                    // on. For example, -10 dBm gives 10^(-10/10) = 0.1 and 3 dBm
-                                    // gives about 1.995. In every other unit the value is passed
-                                    // through unchanged.
-                                    if (Units == OPMPowerUnits.dBm && !readingValues.IsRefMode)
+                                    // Raw readings are in dBm; with mW units they are turned into
+                                    // linear power unless the meter is in reference mode, where
+                                    // the raw value is passed on. For example, -10 dBm gives
+                                    // 10^(-10/10) = 0.1 mW and 3 dBm gives about 1.995 mW. In
+                                    // every other unit the value is passed through unchanged.
+                                    if (Units == OPMPowerUnits.mW && !readingValues.IsRefMode)
                                         reading = Math.Pow(10, reading/10);
                                     CurrentReading = reading;
                                     CurrentReadingType = OPMReadingValueType.Value;
