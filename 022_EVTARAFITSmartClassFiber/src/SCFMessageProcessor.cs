@@ -2201,10 +2201,12 @@ namespace EVTARA.FIT.SmartClassFiber
         /// <summary>
         /// Sends all commands, then waits until ProcessStringMessage has removed each echoed key
         /// from _profileCmds. Commands that are still unconfirmed after the timeout are resent
-        /// through recursion, which has no retry limit.
+        /// through recursion, up to four sends in all; after the last one the unconfirmed
+        /// commands stay logged as a warning.
         /// </summary>
-        private void SendCommands(IDictionary<string, string> cmds)
+        private void SendCommands(IDictionary<string, string> cmds, int attempt = 1)
         {
+            const int MAX_ATTEMPTS = 4;
             lock (_profileCmdsLock)
             {
                 _profileCmds = cmds;
@@ -2247,9 +2249,9 @@ namespace EVTARA.FIT.SmartClassFiber
                     Logger.Warn(errors.ToString());
                 }
             }
-            if (!sent)
+            if (!sent && attempt < MAX_ATTEMPTS)
             {
-                SendCommands(_profileCmds);
+                SendCommands(_profileCmds, attempt + 1);
             }
         }
 

@@ -168,6 +168,17 @@ namespace EVTARA.FIT.SmartClassFiber.Tests
         }
 
         [Fact]
+        public void ProfileTheDeviceNeverConfirmsIsSentAFewTimesThenGivenUp()
+        {
+            var processor = new SCFMessageProcessor(SCFBinaryMsgStream.Get(new FeedStream("feed-profile")));
+            var profile = new SCFInspectionProfile { FiberType = "SM" };
+            profile.Criteria.Zones.Add(new SCFInspectionZone { Name = "Core", OuterDiameter = 25 });
+            var sender = new Thread(() => processor.Send(new InterfaceMessage(SCFMessageTypes.ProfileSet, profile))) { IsBackground = true };
+            sender.Start();
+            Assert.True(sender.Join(15000), "profile sending did not end");
+        }
+
+        [Fact]
         public void DisposedInterfaceReportsItselfClosedAndDisposesAgainQuietly()
         {
             var device = new SCFDeviceInterfaceBase2(new FeedStream("feed-dispose"));
