@@ -99,9 +99,6 @@ namespace EVTARA.FIT.SmartClassFiber
             if (SSIDMatches(ap.SSID))
             {
                AddAvailableSSID(ap.SSID);
-               // Only the first matching access point is added at startup; the others arrive
-               // through discovery events.
-               break;
             }
          }
 
