@@ -53,13 +53,13 @@ namespace EVTARA.FIT.Engineering
             // used for grooming the display in the UI
             var LongestSSID = (uint)0;
 
-            // Networks are numbered from zero for each interface. With two adapters the second one
-            // reuses key 0, and Dictionary.Add throws ArgumentException.
+            // Networks are numbered from zero across all interfaces, so a network that two
+            // adapters both see is listed once per adapter.
             WlanClient client = new WlanClient();
+            int counter = 0;
             foreach (WlanClient.WlanInterface wlanInterface in client.Interfaces)
             {
                 Wlan.WlanAvailableNetwork[] networks = wlanInterface.GetAvailableNetworkList(0);
-                int counter = 0;
                 foreach (Wlan.WlanAvailableNetwork network in networks)
                 {
                     var localNetwork = network;
