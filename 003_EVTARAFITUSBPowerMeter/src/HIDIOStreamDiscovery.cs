@@ -112,7 +112,6 @@ namespace EVTARA.FIT.USBPowerMeter
             {
                 foreach (var path in addedPaths)
                 {
-                    _actualOpenPaths.Add(path);
                     // New path
                     HardwareID.TryParse(path, out hardwareId);
                     HIDIOStream stream = null;
@@ -127,6 +126,7 @@ namespace EVTARA.FIT.USBPowerMeter
                         // Disposal of a stream removes its path and item, so a later scan can
                         // re-add the device.
                         stream.Disposed += new EventHandler(stream_Disposed);
+                        _actualOpenPaths.Add(path);
                         AddItem(stream);
                     }
                     catch (HIDDeviceException ex)

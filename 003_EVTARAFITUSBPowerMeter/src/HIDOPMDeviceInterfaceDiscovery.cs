@@ -143,7 +143,6 @@ namespace EVTARA.FIT.USBPowerMeter
 
             foreach (var path in newPaths)
             {
-                _actualOpenPaths.Add(path);
                 if (!_resurrectionCandidates.Contains(path))
                 {
 					// Paths carrying the PowerChek HID ids get a PowerChek interface; every other
@@ -156,9 +155,11 @@ namespace EVTARA.FIT.USBPowerMeter
 					{
 						this.AddDevice(new MinnowDeviceInterface(new MinnowStream(path, this), this));
 					}
+                    _actualOpenPaths.Add(path);
                 }
                 else
                 {
+                    _actualOpenPaths.Add(path);
                     // A candidate kept its interface in Items when it was removed, so it gets a
                     // fresh stream instead of being added again. This requires Items to still hold
                     // the path key.
