@@ -273,8 +273,9 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             Bitmap bmPhotoOut = new Bitmap(destWidth, destHeight);
             bmPhotoOut.SetResolution(srcImage.HorizontalResolution, srcImage.VerticalResolution);
 
-            PdfImage pdfImage = GetPdfImage(bmPhotoOut);
-            PDFGraphics.DrawImage(pdfImage, new Rectangle(destX, destY, destWidth, destHeight));
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmPhotoOut);
+            graphics.DrawImage(srcImage, new Rectangle(destX, destY, destWidth, destHeight));
+            graphics.Dispose();
             return bmPhotoOut;
         }
 
