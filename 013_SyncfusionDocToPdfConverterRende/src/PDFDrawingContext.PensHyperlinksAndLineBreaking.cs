@@ -309,13 +309,13 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             switch (hyperlink.Type)
             {
                 case HyperlinkType.WebLink:
-                    hyperlinkValue = hyperlink.FilePath + localReference;
+                    hyperlinkValue = hyperlink.Uri + localReference;
                     break;
                 case HyperlinkType.EMailLink:
                     hyperlinkValue = hyperlink.Uri;
                     break;
                 case HyperlinkType.FileLink:
-                    hyperlinkValue = hyperlink.Uri + localReference;
+                    hyperlinkValue = hyperlink.FilePath + localReference;
                     break;
                 case HyperlinkType.Bookmark:
                     Dictionary<string, BookmarkHyperlink> SourcePageNumber_HyperlinkInfo = new Dictionary<string, BookmarkHyperlink>();
