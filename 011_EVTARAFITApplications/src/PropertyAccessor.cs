@@ -75,7 +75,9 @@ namespace EVTARA.FIT.Applications
         public void Dispose()
         {
             // After Dispose, Value no longer follows the source and ValueChanged has no
-            // subscribers.
+            // subscribers. They are dropped first, so that clearing the binding below does not
+            // hand them the default value.
+            this.ValueChanged = null;
             if (_source != null)
             {
                 var binding = new Binding(_propertyPath);
@@ -84,7 +86,6 @@ namespace EVTARA.FIT.Applications
                 _source = null;
             }
             BindingOperations.ClearBinding(this, ValueProperty);
-            this.ValueChanged = null;
         }
 
         /// <summary>
