@@ -113,11 +113,8 @@ namespace EVTARA.FIT.FiberChek.Reporting
                     attachments.Add("DebugInfo.txt", System.Text.Encoding.UTF8.GetBytes(debugInfo));
                 }
 
-                PerfTimer.Start("Add pdf attachment");
-                AddPdfAttachmentAndPassword(pdfPath, attachments, Options.PDFPassword);
-                PerfTimer.Stop("Add pdf attachment");
-
-                // Blank-page removal runs after the attachment and password step.
+                // Blank-page removal runs before the attachment and password step, so it never
+                // reopens a password-protected file.
                 if (!Options.AuxInfo.GetBool("DontRemoveBlankPage"))
                 {
                     //Remove the blank page at the end of the report
@@ -125,6 +122,10 @@ namespace EVTARA.FIT.FiberChek.Reporting
                     DocIOUtils.RemovePdfBlankLastPage(pdfPath);
                     PerfTimer.Stop("Remove pdf blank page");
                 }
+
+                PerfTimer.Start("Add pdf attachment");
+                AddPdfAttachmentAndPassword(pdfPath, attachments, Options.PDFPassword);
+                PerfTimer.Stop("Add pdf attachment");
             }
 
             //Cleanup residual files
