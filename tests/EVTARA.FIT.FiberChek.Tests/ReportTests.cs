@@ -70,6 +70,24 @@ namespace EVTARA.FIT.FiberChek.Tests
         }
 
         [Fact]
+        public void Tier1ReportXmlGivesTheReferenceOfEachDirectionAsAbsolutePowerPlusLoss()
+        {
+            var fields = new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "/TEST_STP_LIST", "{\"Direction\",\"Uni\"},{\"MeasType\",\"Standard\"}" },
+                { "/POW_DB_LR_FIB1_WLEN", "1.25,1" }, { "/POW_DBM_LR_FIB1_WLEN", "-20.50,1" }, { "/POW_THRS_EVAL_MRGN_LR_FIB1_WLEN", "1.75,1" },
+                { "/POW_DB_RL_FIB2_WLEN", "0.75,1" }, { "/POW_DBM_RL_FIB2_WLEN", "-20.00,1" }, { "/POW_THRS_EVAL_MRGN_RL_FIB2_WLEN", "2.25,1" },
+            };
+            var info = new Reports.ENI.Tier1ReportInfo { Measurement = new ENI.Tier1Measurement(new ENI.TIER1.WavelengthResult(fields, "Fiber1")), UserInfo = new UserInfo(), DeviceInfo = new Devices.DeviceInfo() };
+            using (MemoryStream xml = new Reports.ENI.Tier1ReportXmlGenerator().GenerateXml(info))
+            {
+                XElement wave = XElement.Parse(System.Text.Encoding.UTF8.GetString(xml.ToArray())).Element("Tier1Wavelengths").Element("Wave1");
+                Assert.Equal("-19.25", (string)wave.Element("F1").Element("LR").Element("Reference"));
+                Assert.Equal("-19.25", (string)wave.Element("F2").Element("RL").Element("Reference"));
+            }
+        }
+
+        [Fact]
         public void RecordsCsvReadsBackAValueHoldingTheFieldSeparator()
         {
             var table = new DataTable();

@@ -121,8 +121,8 @@ namespace EVTARA.FIT.FiberChek.Reports.ENI {
                 xmlWriter.WriteElementString("Limit", passFailThreshold.ToInvariantString("f2"));
                 xmlWriter.WriteElementString("Margin", fiberResult.LR.PowerMRGN.Power.ToInvariantString("f2"));
                 xmlWriter.WriteElementString("Absolute", fiberResult.LR.PowerdBm.Power.ToInvariantString("f2"));
-                // The LR Reference is absolute power plus loss, e.g. -20.50 dBm + 1.25 dB gives
-                // -19.25. The RL Reference below is the absolute power alone.
+                // The Reference is absolute power plus loss, e.g. -20.50 dBm + 1.25 dB gives
+                // -19.25; RL below takes its own direction's values the same way.
                 xmlWriter.WriteElementString("Reference", (fiberResult.LR.PowerdBm.Power + fiberResult.LR.PowerdB.Power).ToInvariantString("f2"));
                 xmlWriter.WriteEndElement();
             }
@@ -134,7 +134,7 @@ namespace EVTARA.FIT.FiberChek.Reports.ENI {
                 xmlWriter.WriteElementString("Limit", passFailThreshold.ToInvariantString("f2"));
                 xmlWriter.WriteElementString("Margin", fiberResult.RL.PowerMRGN.Power.ToInvariantString("f2"));
                 xmlWriter.WriteElementString("Absolute", fiberResult.RL.PowerdBm.Power.ToInvariantString("f2"));
-                xmlWriter.WriteElementString("Reference", fiberResult.RL.PowerdBm.Power.ToInvariantString("f2"));
+                xmlWriter.WriteElementString("Reference", (fiberResult.RL.PowerdBm.Power + fiberResult.RL.PowerdB.Power).ToInvariantString("f2"));
                 xmlWriter.WriteEndElement();
             }
             xmlWriter.WriteEndElement();
