@@ -483,7 +483,7 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
                     FCProCore.Logger.Debug( "WRONG THREAD" );
 
                 // The ring is first found at Low and the view centered on it, so the fiber is in
-                // the field once the capture runs again.
+                // the field once the capture runs again at High.
                 this.Microscope.Magnification = MagnificationType.Low;
                 var captured = this.Microscope.Capture();
                 this.Microscope.StartVideo();
@@ -494,6 +494,7 @@ namespace EVTARA.FIT.FiberChek.Calibrations.Calibrator
                 {
                     result = LightingResult.Success;
                     Microscope.SetViewCenter( fiberCenter );
+                    this.Microscope.Magnification = MagnificationType.High;
 
                     captured = this.Microscope.Capture();
                     this.Microscope.StartVideo();
