@@ -263,17 +263,17 @@ namespace EVTARA.FIT.FiberChek.UI
             [Out]out int pdwSupportedOptions, [Out]out int pdwEnabledOptions)
         {
             int Rslt = S_OK;
-            pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER |
-                INTERFACESAFE_FOR_UNTRUSTED_DATA;
-            pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER |
-                INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            // The properties hand their strings to the image and overlay readers, so the control
+            // is safe neither for untrusted callers nor for untrusted data on any interface.
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
             return Rslt;
         }
 
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask,
             int dwEnabledOptions)
         {
-            return S_OK;
+            return (dwOptionSetMask & dwEnabledOptions) == 0 ? S_OK : E_FAIL;
         }
 
         #endregion
@@ -284,6 +284,8 @@ namespace EVTARA.FIT.FiberChek.UI
         private const int INTERFACESAFE_FOR_UNTRUSTED_DATA = 0x00000002;
 
         private const int S_OK = 0;
+
+        private const int E_FAIL = unchecked((int)0x80004005);
 
         #endregion
 
