@@ -81,6 +81,19 @@ namespace XmlObjectMapping.Tests
         }
 
         [Fact]
+        public void ScalarDefaultsWithQuotesAndBackslashesKeepTheirText()
+        {
+            const string path = "C:\\new \"a\"";
+            Assembly asm = GenerateAndCompile(
+                "<Settings xmlns:x='XmlObjectMapping' x:Namespace='Gen.Scalar'>" +
+                "  <Tree x:ClassName='TreeSettings' x:IsTreeSettingsRoot='true'><Path x:Type='String' x:DefaultValue='" + path + "'/></Tree>" +
+                "  <Plain x:ClassName='PlainSettings' x:ImplicitPropDef='true'><Path x:Type='String' x:XOMAdapterType='ElementAttribute' x:DefaultValue='" + path + "'/></Plain>" +
+                "</Settings>");
+            Assert.Equal(path, (string)((dynamic)Activator.CreateInstance(asm.GetType("Gen.Scalar.TreeSettings"))).Path);
+            Assert.Equal(path, (string)((dynamic)Activator.CreateInstance(asm.GetType("Gen.Scalar.PlainSettings"))).Path);
+        }
+
+        [Fact]
         public void SettingsTree_LoadsChangesSavesAndClones()
         {
             string file = TempFile(".xml");

@@ -219,8 +219,8 @@ namespace XmlObjectMapping.CodeGen
                 string def = InternalUtils.MetaProperty(_xobject, "DefaultValue");
                 if (def != null)
                 {
-                    // The default text is pasted unescaped into a C# string literal.
-                    statements.Add(string.Format("{0} = new {1}(\"{2}\", \"{3}\");", _fieldName, _fieldTypeString, XSourceName, def));
+                    // The default text goes into a verbatim C# string literal, with its quotes doubled.
+                    statements.Add(string.Format("{0} = new {1}(\"{2}\", @\"{3}\");", _fieldName, _fieldTypeString, XSourceName, def.Replace("\"", "\"\"")));
                 }
                 else
                 {

@@ -40,13 +40,13 @@ namespace XmlObjectMapping.TreeSettings.CodeGen
 			// here and never reach ancestors.
 			String propChangedEventSpecifier = _skipPropChangeNotification ? "null" : "base.leaf_PropertyChanged";
 
-         // DefaultValue text goes into a string literal as is. Arguments {4} then {3} follow the
-         // leaf constructor's order: handler before default.
+         // DefaultValue text goes into a verbatim string literal, with its quotes doubled.
+         // Arguments {4} then {3} follow the leaf constructor's order: handler before default.
          if (defaultValueXmlString != null)
 			{
             // TreeSettingsLeaf(string name, EventHandler<PropertyChangedEventArgs> eventHandler, string defaultValue)
-				statementList.Add(String.Format("{0} = new {1}(\"{2}\", {4}, \"{3}\");",
-					_fieldName, _fieldTypeString, XSourceName, defaultValueXmlString, propChangedEventSpecifier));
+				statementList.Add(String.Format("{0} = new {1}(\"{2}\", {4}, @\"{3}\");",
+					_fieldName, _fieldTypeString, XSourceName, defaultValueXmlString.Replace("\"", "\"\""), propChangedEventSpecifier));
 			}
 			else
 			{
