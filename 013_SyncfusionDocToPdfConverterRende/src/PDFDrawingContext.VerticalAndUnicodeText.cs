@@ -245,15 +245,21 @@ namespace Syncfusion.DocToPdfConverter.Rendering
         /// <summary>
         /// Intersects the clip with the owner's clip, but in rotated space. The owner's Width is
         /// compared against Y and its Height against X, because for vertical text the two axes are
-        /// swapped. Negative sizes are clamped to zero so an empty intersection becomes a zero-size
-        /// clip.
+        /// swapped. Height and Width are reduced before X and Y move, so the far edges stay fixed.
+        /// Negative sizes are clamped to zero so an empty intersection becomes a zero-size clip.
         /// </summary>
         private RectangleF UpdateClipBounds(RectangleF clipBounds, RectangleF ownerClipBounds)
         {
             if (ownerClipBounds.X > clipBounds.X)
+            {
+                clipBounds.Height -= ownerClipBounds.X - clipBounds.X;
                 clipBounds.X = ownerClipBounds.X;
+            }
             if (ownerClipBounds.Y > clipBounds.Y)
+            {
+                clipBounds.Width -= ownerClipBounds.Y - clipBounds.Y;
                 clipBounds.Y = ownerClipBounds.Y;
+            }
             if (ownerClipBounds.Y + ownerClipBounds.Width < clipBounds.Y + clipBounds.Width)
                 clipBounds.Width = (ownerClipBounds.Y + ownerClipBounds.Width) - clipBounds.Y;
             if (ownerClipBounds.X + ownerClipBounds.Height < clipBounds.X + clipBounds.Height)
@@ -264,14 +270,17 @@ namespace Syncfusion.DocToPdfConverter.Rendering
         }
         
         /// <summary>
-        /// Plain axis-aligned intersection of clipBounds with the owner clip. The height is reduced
-        /// before Y moves, so that the bottom edge stays fixed when only the top is clipped. Empty
-        /// results come back with zero size, not negative size.
+        /// Plain axis-aligned intersection of clipBounds with the owner clip. The width and height
+        /// are reduced before X and Y move, so that the right and bottom edges stay fixed when only
+        /// the left or top is clipped. Empty results come back with zero size, not negative size.
         /// </summary>
         internal RectangleF UpdateClipBoundsBasedOnOwner(RectangleF clipBounds, RectangleF ownerClipBounds)
         {
             if (ownerClipBounds.X > clipBounds.X)
+            {
+                clipBounds.Width -= ownerClipBounds.X - clipBounds.X;
                 clipBounds.X = ownerClipBounds.X;
+            }
             if (ownerClipBounds.Right < clipBounds.Right)
                 clipBounds.Width = ownerClipBounds.Right - clipBounds.X;
             if (ownerClipBounds.Y > clipBounds.Y)
