@@ -423,11 +423,11 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                 while ((curLength = this.GetWordLength(text, startIndex)) > -1)
                 {
                     SizeF size = measurer.Measure(text.Substring(startIndex, curLength));
-                    // The first word that overflows resets startIndex to 0, so resIndex becomes -1
-                    // and UpdateResIndex falls back to the character search.
+                    // The first word that overflows ends the search at the start of that word. If it
+                    // is the first word, resIndex becomes -1 and UpdateResIndex falls back to the
+                    // character search.
                     if (size.Width + curOffset > offset)
                     {
-                        startIndex = 0;
                         break;
                     }
                     curOffset += size.Width;
@@ -699,7 +699,7 @@ namespace Syncfusion.DocToPdfConverter.Rendering
                 {
                     if (i == totalLength - 1)
                     {
-                        length = 1;
+                        length = i - startIndex + 1;
                         break;
                     }
                     else if (text[i] == ' ' && text[i + 1] != ' ')
