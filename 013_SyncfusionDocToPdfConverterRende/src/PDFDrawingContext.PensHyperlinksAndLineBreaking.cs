@@ -65,17 +65,14 @@ namespace Syncfusion.DocToPdfConverter.Rendering
             }
             catch
             {
-                // When the requested style is rejected, the retry adds every style the family
-                // reports as available.
+                // When the requested style is rejected, the retry adds bold and italic where the
+                // family reports them as available. Underline and strikeout are lines drawn over
+                // the face, so they stay as requested.
                 FontFamily fontFamily = new FontFamily(fontName);
                 if (fontFamily.IsStyleAvailable(FontStyle.Bold))
                     fontStyle |= FontStyle.Bold;
                 if (fontFamily.IsStyleAvailable(FontStyle.Italic))
                     fontStyle |= FontStyle.Italic;
-                if (fontFamily.IsStyleAvailable(FontStyle.Underline))
-                    fontStyle |= FontStyle.Underline;
-                if (fontFamily.IsStyleAvailable(FontStyle.Strikeout))
-                    fontStyle |= FontStyle.Strikeout;
 
                 return new Font(fontName, fontSize, fontStyle);
             }
