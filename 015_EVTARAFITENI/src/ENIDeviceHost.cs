@@ -567,14 +567,14 @@ namespace EVTARA.FIT.ENI
         _deviceInfo.SerialNumber = this.SerialNumber;
         
         // The version is read once and cached. A leading 'V', 'v' or space is removed, and "0.0"
-        // is used when no value is read. new Version throws on any text that is not in numeric
-        // dotted form, for example "1.2b".
+        // is used when no value is read. Text that is not in numeric dotted form, for example
+        // "1.2b" or "5", leaves the version null, which the reports show as "NA".
         string fwString = "0.0";
         if(this.FirmwareVersion != null)
         {
           fwString = this.FirmwareVersion.TrimStart('V', 'v', ' ');
         }
-        _deviceInfo.FirmwareVersion = new Version(fwString);
+        _deviceInfo.FirmwareVersion = fwString.TryParseVersion();
 
         _deviceInfo.CalibrationDate = this.CalibrationDate;
         _deviceInfo.HardwareAssembly = this.HardwareAssembly;

@@ -69,6 +69,24 @@ namespace EVTARA.FIT.ENI.Tests
         }
 
         [Fact]
+        public void DeviceInfo_IsBuilt_WhenFirmwareVersionHasSuffix()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+            File.WriteAllText(file, "{ \"Model\": \"ENI-MOCK\", \"FirmwareVersion\": \"1.0.0b\", \"DeviceAppNames\": [] }");
+            try
+            {
+                var device = new MockENIDeviceHost();
+                device.LoadDeviceConfig(file);
+                Assert.Equal("ENI-MOCK", device.GetDeviceInfo().Model);
+                Assert.Null(device.GetDeviceInfo().FirmwareVersion);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Tier1Collate_PairsOnlyTheOtherWavelengthOfTheSameFiber()
         {
             Func<string, int, TIER1.WavelengthResult> result = (fiber, suffix) =>

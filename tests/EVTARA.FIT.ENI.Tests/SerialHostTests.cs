@@ -13,10 +13,10 @@ namespace EVTARA.FIT.ENI.Tests
     /// </summary>
     public class SerialHostTests
     {
-        private static string Answer(string line)
+        private static string Answer(string line, string firmware)
         {
             if (line == ":SYSTEM:DEV:DATA:INST:NAME?") return "ENI-TEST";
-            if (line == ":SYSTEM:SW:VER:NUMB?") return "1.30";
+            if (line == ":SYSTEM:SW:VER:NUMB?") return firmware;
             if (line == ":APPM:LIST?") return "LOSS, TIER1";
             if (line == ":SYST:ERR?") return "0,\"No error\"";
             if (line.StartsWith(":LOSS:STOR:RD? \"P1\",\"Fiber7\",\"DATA_0001\""))
@@ -26,12 +26,11 @@ namespace EVTARA.FIT.ENI.Tests
             return line.EndsWith("?") ? "0" : null;
         }
 
-        [Fact]
-        public void Host_QueriesInstrument_AndParsesReadings()
+        /// <summary>Plays the instrument on a loopback port; returns the listener.</summary>
+        private static TcpListener StartInstrument(string firmware)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var instrument = new Thread(() =>
             {
                 try
@@ -44,7 +43,7 @@ namespace EVTARA.FIT.ENI.Tests
                         string line;
                         while ((line = reader.ReadLine()) != null)
                         {
-                            var reply = Answer(line.Trim());
+                            var reply = Answer(line.Trim(), firmware);
                             if (reply != null) writer.WriteLine(reply);
                         }
                     }
@@ -52,8 +51,19 @@ namespace EVTARA.FIT.ENI.Tests
                 catch (Exception) { }
             }) { IsBackground = true };
             instrument.Start();
+            return listener;
+        }
 
-            var host = new ENIDeviceHost(new ENIDeviceInterface(new TCPClientStream("127.0.0.1", port)));
+        private static ENIDeviceInterface Connect(TcpListener listener)
+        {
+            return new ENIDeviceInterface(new TCPClientStream("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+        }
+
+        [Fact]
+        public void Host_QueriesInstrument_AndParsesReadings()
+        {
+            var listener = StartInstrument("1.30");
+            var host = new ENIDeviceHost(Connect(listener));
             try
             {
                 Assert.True(host.IsConnected);
@@ -71,6 +81,24 @@ namespace EVTARA.FIT.ENI.Tests
                 Assert.Equal(152.4, tier1.FiberLength);
                 Assert.True(tier1.OverallPassFail);
                 Assert.Contains("/FIB_LNGT,152.4", tier1.OriginalString);
+            }
+            finally
+            {
+                host.Dispose();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Host_BuildsDeviceInfo_WhenFirmwareVersionHasSuffix()
+        {
+            var listener = StartInstrument("1.30b");
+            var host = new ENIDeviceHost(Connect(listener));
+            try
+            {
+                var info = host.GetDeviceInfo();
+                Assert.Equal("ENI-TEST", info.Model);
+                Assert.Null(info.FirmwareVersion);
             }
             finally
             {

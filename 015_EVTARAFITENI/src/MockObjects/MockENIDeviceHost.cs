@@ -330,8 +330,8 @@ namespace EVTARA.FIT.ENI.MockObjects
         }
 
         /// <summary>
-        /// Built once and cached, so later config reloads are not reflected. System.Version throws
-        /// if FirmwareVersion is null or not a dotted number.
+        /// Built once and cached, so later config reloads are not reflected. The firmware version is
+        /// null if FirmwareVersion is null or not a dotted number.
         /// </summary>
         public IENIDeviceInfo GetDeviceInfo()
         {
@@ -340,7 +340,7 @@ namespace EVTARA.FIT.ENI.MockObjects
                 _deviceInfo = new ENIDeviceInfo();
                 _deviceInfo.Model = Model;
                 _deviceInfo.SerialNumber = SerialNumber;
-                _deviceInfo.FirmwareVersion = new System.Version(FirmwareVersion);
+                _deviceInfo.FirmwareVersion = DotNetCommons.MiscUtils.TryParseVersion(FirmwareVersion);
                 _deviceInfo.CalibrationDate = CalibrationDate;
                 _deviceInfo.HardwareAssembly = HardwareAssembly;
                 _deviceInfo.HardwareVersion = HardwareVersion;
