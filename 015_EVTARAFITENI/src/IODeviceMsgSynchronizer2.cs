@@ -125,8 +125,9 @@ namespace EVTARA.FIT.ENI
             if(!Asynchronous && msgExpectsResponse)
             {
                 // A synchronous query blocks the send thread for up to 30 seconds, so later
-                // messages wait behind it.
+                // messages wait behind it. A query left unanswered by then passes no reply on.
                 byte[] responseMsg = _completeInMsgQueue.Dequeue(30000);
+                if(responseMsg == null) return true;
 
                 if(Logger.IsTraceEnabled)
                 {
@@ -233,9 +234,8 @@ namespace EVTARA.FIT.ENI
 
             public T Dequeue(int timeout)
             {
-                // After a timeout the event may still be unset; Dequeue then runs on an empty
-                // queue.
-                _queueReadyEvent.WaitOne(timeout); // NOTE: assumes one consumer, does not dequeue spuriously
+                // A wait that times out found nothing queued, so the default value is returned.
+                if(!_queueReadyEvent.WaitOne(timeout)) return default(T); // NOTE: assumes one consumer, does not dequeue spuriously
 
                 T val;
                 lock(_queueLock)

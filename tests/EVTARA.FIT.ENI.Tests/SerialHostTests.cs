@@ -17,6 +17,7 @@ namespace EVTARA.FIT.ENI.Tests
         {
             if (line == ":SYSTEM:DEV:DATA:INST:NAME?") return "ENI-TEST";
             if (line == ":SYSTEM:SW:VER:NUMB?") return firmware;
+            if (line == ":TEST:SILENT?") return null;
             if (line == ":APPM:LIST?") return "LOSS, TIER1";
             if (line == ":SYST:ERR?") return "0,\"No error\"";
             if (line.StartsWith(":LOSS:STOR:RD? \"P1\",\"Fiber7\",\"DATA_0001\""))
@@ -39,7 +40,7 @@ namespace EVTARA.FIT.ENI.Tests
                     using (var reader = new StreamReader(client.GetStream()))
                     using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
                     {
-                        client.ReceiveTimeout = 10000;
+                        client.ReceiveTimeout = 60000;
                         string line;
                         while ((line = reader.ReadLine()) != null)
                         {
@@ -99,6 +100,28 @@ namespace EVTARA.FIT.ENI.Tests
                 var info = host.GetDeviceInfo();
                 Assert.Equal("ENI-TEST", info.Model);
                 Assert.Null(info.FirmwareVersion);
+            }
+            finally
+            {
+                host.Dispose();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Host_GoesOn_AfterAnUnansweredQuery()
+        {
+            var listener = StartInstrument("1.30");
+            var eni = Connect(listener);
+            var host = new ENIDeviceHost(eni);
+            var errors = new System.Collections.Generic.List<Exception>();
+            eni.InputProcException += (s, e) => errors.Add(e.Exception);
+            try
+            {
+                // The instrument never answers this query; the send thread waits its 30 s and goes on.
+                host.SendQuery(":TEST:SILENT?", 100);
+                Assert.Equal("ENI-TEST", host.SendQuery(":SYSTEM:DEV:DATA:INST:NAME?", 40000));
+                Assert.Empty(errors);
             }
             finally
             {
