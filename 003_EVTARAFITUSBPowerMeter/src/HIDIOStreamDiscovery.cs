@@ -99,17 +99,18 @@ namespace EVTARA.FIT.USBPowerMeter
                 }
                 else Logger.Debug("Found expected device path on retry # {0}", i);                
             }
-            // Snapshot taken so the set differences are not computed against a set modified inside
-            // the loops below.
-            var oldPaths = _actualOpenPaths.ToArray();
-
-            var addedPaths = pathsNow.Except(oldPaths);
-            var removedPaths = oldPaths.Except(pathsNow);
-
             HardwareID hardwareId;
 
             lock (_lock)
             {
+                // Snapshot taken inside the lock, so a concurrent scan sees the paths this one
+                // opened, and the set differences are not computed against a set modified inside
+                // the loops below.
+                var oldPaths = _actualOpenPaths.ToArray();
+
+                var addedPaths = pathsNow.Except(oldPaths);
+                var removedPaths = oldPaths.Except(pathsNow);
+
                 foreach (var path in addedPaths)
                 {
                     // New path
