@@ -79,9 +79,9 @@ namespace EVTARA.FIT.Engineering
             _device.Send("USBAPP PCM");
             _device.Send("CAP");  
 
-            // This blocks the UI thread until device_NewStillImage signals, so the window does not
-            // respond during the transfer and the wait cursor may not repaint.
-            _stillImageWait.WaitOne();
+            // The UI thread keeps processing messages while it waits for device_NewStillImage to
+            // signal, for at most the 15 seconds the main program allows a still image.
+            bool received = _stillImageWait.WaitOne(15000);
             // Measured from just before the two commands, so a result of 3.2 covers sending,
             // capturing and transferring.
             double t = (DateTime.Now - start).TotalSeconds;
@@ -93,7 +93,7 @@ namespace EVTARA.FIT.Engineering
             _device.NewStillImage -= device_NewStillImage;
 
 
-            MessageBox.Show(string.Format("Transfer time = {0:f1} ", t));
+            MessageBox.Show(received ? string.Format("Transfer time = {0:f1} ", t) : "No image received");
         }
 
         void device_NewStillImage(object sender, VideoImageEventArgs e)
