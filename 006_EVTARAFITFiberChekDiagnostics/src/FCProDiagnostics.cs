@@ -1045,6 +1045,8 @@ namespace EVTARA.FIT.FiberChek.Diagnostics
 			catch (System.Exception ex)
 			{
 				Logger.ErrorFormat("Error creating zip archive of output.{0}{1}", System.Environment.NewLine, ex.ToString());
+				// The run has no output without its zip, so it must not be reported as a success.
+				throw;
 			}
 		}
 

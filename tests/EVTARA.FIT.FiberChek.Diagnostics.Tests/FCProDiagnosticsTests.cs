@@ -99,6 +99,19 @@ namespace EVTARA.FIT.FiberChek.Diagnostics.Tests
 		}
 
 		[Fact]
+		public void QuickDiag_ZipInMissingFolder_IsNotReportedAsSuccess()
+		{
+			DiagCompletedEventArgs completed = null;
+			using (var diag = FCProDiagnostics.Create(Path.Combine(_root, "NotInstalled")))
+			{
+				diag.Completed += (s, e) => completed = e;
+				Assert.True(diag.RunQuickDiag(Path.Combine(_root, "NoSuchFolder", "out.zip"), DateTime.Today).WaitOne(TimeSpan.FromSeconds(60)));
+			}
+			Assert.False(completed.Success);
+			Assert.NotNull(completed.ErrorMsg);
+		}
+
+		[Fact]
 		public void FullDiag_WithoutSystemInfoTool_StillZips()
 		{
 			var zipPath = Path.Combine(_root, "full.zip");
