@@ -63,10 +63,10 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             RaiseStatusUpdate(Status_Started);
             // Starts as Aborted, so an exception or a false result never reports Complete.
             UpdateResult = FirmwareResult.Aborted;
-            // Focus limits are cleared before flashing.
-            ResetFocusLimits();
             try
             {
+                // Focus limits are cleared before flashing.
+                ResetFocusLimits();
                 var result = _microscope.UpgradeFirmware();
                 if (result)
                 {

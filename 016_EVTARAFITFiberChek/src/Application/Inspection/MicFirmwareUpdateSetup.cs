@@ -128,11 +128,11 @@ namespace EVTARA.FIT.FiberChek.Application.Inspection
             RaiseUpdateProgressEvent(FirmwareUpdateState.Started, null, FirmwareUpdateResult.Unknown);
 
 			FirmwareResult result = FirmwareResult.NoFirmware;
-            // Focus limits are cleared before flashing, so even a failed or thrown update leaves
-            // them at zero on older scopes.
-            ResetFocusLimits();
 			try
 			{
+                // Focus limits are cleared before flashing, so even a failed or thrown update leaves
+                // them at zero on older scopes.
+                ResetFocusLimits();
                 // find the device firmware, if there is any
 				IP5000iFirmwarePackage fwPkg = _catalogMgr.MasterCatalog.GetPackage(FirmwareFamily.IP5000i) as IP5000iFirmwarePackage;
 				// With no package in the catalog, the result stays NoFirmware and is reported as
