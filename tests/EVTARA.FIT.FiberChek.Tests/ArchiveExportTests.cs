@@ -34,5 +34,26 @@ namespace EVTARA.FIT.FiberChek.Tests
                 Assert.Equal("", sheet.Cells[3, 1].Text);
             }
         }
+
+        [Fact]
+        public void CompleteExportThatCannotBeSavedFails()
+        {
+            string dir = CoreDatabaseTests.NewDataFolder();
+            WriteReport(dir, "fiber 1", "<RawInspectionResult><Scratches /><Particles /></RawInspectionResult>");
+
+            Assert.ThrowsAny<System.Exception>(() => ArchiveExtractor.ExtractArchives(ExtractArchiveType.EA_CompleteData, dir, Path.Combine(dir, "missing", "export.xlsx")));
+        }
+
+        /// <summary>
+        /// A report page whose data island holds a passing inspection with no zones and the given raw result.
+        /// </summary>
+        private static void WriteReport(string dir, string name, string rawResult)
+        {
+            File.WriteAllLines(Path.Combine(dir, name + ".html"), new[]
+            {
+                "var sXmlDataIsland = '<InspectionSummary><InspectionResult>PASS</InspectionResult>"
+                    + "<DetailedInspectionResult><InspectionZones /></DetailedInspectionResult>" + rawResult + "</InspectionSummary>';"
+            });
+        }
     }
 }

@@ -280,7 +280,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                 AutoColumnsSize( worksheet, nColIndex, nRow);
             }
 
-            // Any error during save is swallowed, so the caller cannot tell that no file was
+            // Any error during save is passed on, so the caller can tell that no file was
             // written.
             try
             {
@@ -288,7 +288,7 @@ namespace EVTARA.FIT.FiberChek.Archive
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -620,7 +620,7 @@ namespace EVTARA.FIT.FiberChek.Archive
                 }
             }
 
-            // Unlike the complete export, an error on save reaches the caller.
+            // As in the complete export, an error on save reaches the caller.
             xlsxPackage.Save();
         }
 
