@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using EVTARA.FIT.FiberChek.Archive;
 using OfficeOpenXml;
 using Xunit;
@@ -42,6 +43,23 @@ namespace EVTARA.FIT.FiberChek.Tests
             WriteReport(dir, "fiber 1", "<RawInspectionResult><Scratches /><Particles /></RawInspectionResult>");
 
             Assert.ThrowsAny<System.Exception>(() => ArchiveExtractor.ExtractArchives(ExtractArchiveType.EA_CompleteData, dir, Path.Combine(dir, "missing", "export.xlsx")));
+        }
+
+        [Fact]
+        public void ReportExportGivesEachReportWithoutZonesItsOwnRow()
+        {
+            string dir = CoreDatabaseTests.NewDataFolder();
+            WriteReport(dir, "fiber 1", "<RawInspectionResult><CoreDiameterUM>9</CoreDiameterUM></RawInspectionResult>");
+            WriteReport(dir, "fiber 2", "<RawInspectionResult><CoreDiameterUM>9</CoreDiameterUM></RawInspectionResult>");
+            string xlsx = Path.Combine(dir, "export.xlsx");
+
+            ArchiveExtractor.ExtractArchives(ExtractArchiveType.EA_ReportData, dir, xlsx);
+
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets[1];
+                Assert.Equal(new[] { "fiber 1", "fiber 2" }, new[] { sheet.Cells[2, 1].Text, sheet.Cells[3, 1].Text }.OrderBy(name => name));
+            }
         }
 
         /// <summary>

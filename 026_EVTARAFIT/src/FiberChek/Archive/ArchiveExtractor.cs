@@ -606,11 +606,10 @@ namespace EVTARA.FIT.FiberChek.Archive
                                     AutoColumnsSize( worksheet, nColOffset + nIter, nRow);
                                 }
                             }
-
-                            // The row only moves down when the report has zones. A report without
-                            // zones is overwritten by the next one.
-                            nRow ++;
                         }
+
+                        // Every report gets its own row, with or without zones.
+                        nRow ++;
 
                         for (int nIter = 1; nIter < 13; nIter++)
                         {
