@@ -37,6 +37,28 @@ namespace EVTARA.FIT.FiberChek.Tests
         }
 
         [Fact]
+        public void CompleteExportGivesMeanAndSdOfParticleDiametersAndScratchWidths()
+        {
+            string dir = CoreDatabaseTests.NewDataFolder();
+            WriteReport(dir, "fiber 1", "<RawInspectionResult>"
+                + "<Scratches><Scratch><WidthUM>1</WidthUM></Scratch><Scratch><WidthUM>3</WidthUM></Scratch></Scratches>"
+                + "<Particles><Particle><DiameterUM>2</DiameterUM></Particle><Particle><DiameterUM>4</DiameterUM></Particle></Particles>"
+                + "</RawInspectionResult>");
+            string xlsx = Path.Combine(dir, "export.xlsx");
+
+            ArchiveExtractor.ExtractArchives(ExtractArchiveType.EA_CompleteData, dir, xlsx);
+
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets[1];
+                Assert.Equal(3.0, sheet.Cells[2, 6].Value); // Particle Diameter (Mean)
+                Assert.Equal(1.0, sheet.Cells[2, 7].Value); // Particle Diameter (SD)
+                Assert.Equal(2.0, sheet.Cells[2, 10].Value); // Scratch Width (Mean)
+                Assert.Equal(1.0, sheet.Cells[2, 11].Value); // Scratch Width (SD)
+            }
+        }
+
+        [Fact]
         public void CompleteExportThatCannotBeSavedFails()
         {
             string dir = CoreDatabaseTests.NewDataFolder();

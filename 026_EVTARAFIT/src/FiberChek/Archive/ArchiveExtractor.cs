@@ -93,8 +93,8 @@ namespace EVTARA.FIT.FiberChek.Archive
         private static double dScratchCountSum2 = 0;
         private static Int64 lTotalNumberOfScratches = 0;
         /// <summary>
-        /// The diameter and width sums are only read when the means are computed, so those means
-        /// stay 0 unless something else adds to these sums.
+        /// The diameter and width sums cover the same particles and scratches as the totals that
+        /// divide them: those of the first raw result of each report.
         /// </summary>
         private static double dScratchWidthSum = 0;
         private static double dScratchWidthSum2 = 0;
@@ -168,9 +168,9 @@ namespace EVTARA.FIT.FiberChek.Archive
                             lTotalNumberOfFailures ++;
                         }
 
-                        // Counts come from the first raw result only. XmlToXLSXComplete writes
-                        // rows for every raw result, so the counts in row 2 can differ from the
-                        // number of detail rows.
+                        // Counts, diameters and widths come from the first raw result only.
+                        // XmlToXLSXComplete writes rows for every raw result, so the counts in row 2
+                        // can differ from the number of detail rows.
                         Int64 nParticles = inspection.RawInspectionResult[0].Particles.Length;
                         dParticleCountSum += nParticles;
                         // Both factors are Int64, so the square is exact before it is widened to
@@ -183,6 +183,18 @@ namespace EVTARA.FIT.FiberChek.Archive
 
                         lTotalNumberOfScratches += inspection.RawInspectionResult[0].Scratches.Length;
                         lTotalNumberOfParticles += inspection.RawInspectionResult[0].Particles.Length;
+
+                        foreach (Particle particle in inspection.RawInspectionResult[0].Particles)
+                        {
+                            dParticleDiameterSum += particle.DiameterUM;
+                            dParticleDiameterSum2 += particle.DiameterUM * particle.DiameterUM;
+                        }
+
+                        foreach (Scratch scratch in inspection.RawInspectionResult[0].Scratches)
+                        {
+                            dScratchWidthSum += scratch.WidthUM;
+                            dScratchWidthSum2 += scratch.WidthUM * scratch.WidthUM;
+                        }
 
                         break;
                     }
