@@ -70,6 +70,28 @@ namespace EVTARA.FIT.FiberChek.Tests
         }
 
         [Fact]
+        public void SingleFiberReportOfAnInspectionAtOneMagnificationIsWritten()
+        {
+            CombinedInspectionResult highOnly = InspectionTests.Inspect(dir), lowOnly = InspectionTests.Inspect(dir);
+            highOnly.LowMagResult = null;
+            lowOnly.HighMagResult = null;
+            var device = new SmartClassFiber.SCFDeviceInfo { Model = "P5000i", SerialNumber = "A123", FirmwareVersion = new System.Version(1, 2) };
+
+            var engine = new SingleFiberReportEngine { Result = new FiberInspection(highOnly), UserInfo = new UserInfo(), DeviceInfo = device };
+            engine.Options.Format = ReportFormat.PDF;
+            engine.GenerateReport(Path.Combine(dir, "high.pdf"));
+            engine = new SingleFiberReportEngine { Result = new FiberInspection(lowOnly), UserInfo = new UserInfo(), DeviceInfo = device };
+            engine.Options.Format = ReportFormat.HTML;
+            engine.Options.Language = engine.Options.Culture = new System.Globalization.CultureInfo("en-US");
+            engine.GenerateReport(Path.Combine(dir, "low.html"));
+
+            Assert.True(File.Exists(Path.Combine(dir, "high.pdf")));
+            string html = File.ReadAllText(Path.Combine(dir, "low.html"));
+            Assert.Contains("id=\"Image_0\"", html);
+            Assert.DoesNotContain("id=\"Image_1\"", html);
+        }
+
+        [Fact]
         public void Tier1ReportXmlGivesTheReferenceOfEachDirectionAsAbsolutePowerPlusLoss()
         {
             var fields = new System.Collections.Generic.Dictionary<string, string>

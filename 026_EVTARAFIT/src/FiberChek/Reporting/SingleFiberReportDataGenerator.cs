@@ -189,8 +189,10 @@ namespace EVTARA.FIT.FiberChek.Reporting
 
             bool transparentOverlayImage = options.AuxInfo.GetBool("TransparentOverlayImage");
 
-            var lowMagData = GetFiberImageData(inspection.LowMagResult.Image, options);
-            var highMagData = GetFiberImageData(inspection.HighMagResult.Image, options);
+            // An inspection may hold only one of the two results: the missing one's slot takes the
+            // other image, and its picture is removed from the report below.
+            var lowMagData = GetFiberImageData((inspection.LowMagResult ?? inspection.HighMagResult).Image, options);
+            var highMagData = GetFiberImageData((inspection.HighMagResult ?? inspection.LowMagResult).Image, options);
 
             // Overlay images stay in their original format when a transparent overlay is wanted,
             // since JPEG cannot hold transparency.
@@ -222,7 +224,8 @@ namespace EVTARA.FIT.FiberChek.Reporting
 
 
             // Default size is 240×180 in landscape. Portrait swaps it to 180×240, and the
-            // high-magnification image's ratio decides it for both.
+            // high-magnification image's ratio (the low one's when there is none) decides it for
+            // both.
             var fiberImageInfo = new ImageInfo(lowMagData.OverlayImage, 240.0f, 180.0f);
             var fiberImageInfo2 = new ImageInfo(highMagData.OverlayImage, 240.0f, 180.0f);
             if (highMagData.AspectRatio == ImageAspectRatio.Portrait)
@@ -240,8 +243,8 @@ namespace EVTARA.FIT.FiberChek.Reporting
                 fiberImageInfo2.ImageData = new byte[] { };
             }
 
-            data.Images.Add("Image_0", fiberImageInfo);
-            data.Images.Add("Image_1", fiberImageInfo2);
+            data.Images.Add("Image_0", inspection.LowMagResult != null ? fiberImageInfo : null);
+            data.Images.Add("Image_1", inspection.HighMagResult != null ? fiberImageInfo2 : null);
 
             PerfTimer.Stop("Gen image data");
 
@@ -249,7 +252,7 @@ namespace EVTARA.FIT.FiberChek.Reporting
 
 
             //25 Focus Quality
-            var focus = Math.Round(inspection.LowMagResult.Image.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString();
+            var focus = Math.Round((inspection.LowMagResult ?? inspection.HighMagResult).Image.Metadata.FocusQuality * 100.0, MidpointRounding.AwayFromZero).ToString();
             // Focus quality is scaled to a percentage and rounded half away from zero. For
             // example, 0.875 gives 87.5, which rounds to 88.
             if (fixVariableFields)
