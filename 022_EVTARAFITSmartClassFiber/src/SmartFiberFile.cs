@@ -50,7 +50,8 @@ namespace EVTARA.FIT.SmartClassFiber {
         public static byte[] UnparseProfileData(Dictionary<string, object> profileDict) {
             var value = (byte[])null;
 
-            using(StringWriter outputWriter = new StringWriter()) {
+            // Numbers are written in the invariant culture, as ParseProfileData reads them.
+            using(StringWriter outputWriter = new StringWriter(CultureInfo.InvariantCulture)) {
                 foreach(string key in profileDict.Keys) {
                     Dictionary<string, object> zoneDict;
                     object zoneParamValue;
@@ -221,9 +222,8 @@ namespace EVTARA.FIT.SmartClassFiber {
                         case "maxcoresaturation":
                             double dblVal;
 
-                            // Uses the current culture, unlike the zone values below, which are
-                            // parsed with the invariant culture.
-                            if(double.TryParse(matches[1].Value, out dblVal))
+                            // Uses the invariant culture, as the zone values below do.
+                            if(double.TryParse(matches[1].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dblVal))
                                 profileDict[matches[0].Value] = dblVal;
                             break;
                         

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -196,6 +197,28 @@ namespace EVTARA.FIT.SmartClassFiber.Tests
                 SmartFiberFile.ParseProfileData(SmartFiberFile.UnparseProfileData(new Dictionary<string, object> { { key, value } }))[key];
             Assert.Equal(true, roundTrip("findscratches", true));
             Assert.Equal(0x1A, roundTrip("profilekind", 0x1A));
+        }
+
+        [Fact]
+        public void ProfileTextKeepsFractionalValuesOnACommaDecimalMachine()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // One key per text, as in the round trip above.
+                var zones = new Dictionary<int, Dictionary<string, object>> { { 0, new Dictionary<string, object> { { "od", 12.5 } } } };
+                byte[] zoneText = SmartFiberFile.UnparseProfileData(new Dictionary<string, object> { { "zones", zones } });
+                byte[] coreText = SmartFiberFile.UnparseProfileData(new Dictionary<string, object> { { "corediam", 9.5 } });
+
+                Assert.StartsWith("zon 0 od 12.5", Encoding.UTF8.GetString(zoneText));
+                Assert.Equal(12.5, ((Dictionary<int, Dictionary<string, object>>)SmartFiberFile.ParseProfileData(zoneText)["Zones"])[0]["od"]);
+                Assert.Equal(9.5, SmartFiberFile.ParseProfileData(coreText)["corediam"]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         private sealed class IPMatch : WifiIPAddressWatcher
