@@ -79,8 +79,9 @@ namespace EVTARA.FIT.Engineering
             _device.Send("USBAPP PCM");
             _device.Send("CAP");  
 
-            // The UI thread keeps processing messages while it waits for device_NewStillImage to
-            // signal, for at most the 15 seconds the main program allows a still image.
+            // This blocks the UI thread until device_NewStillImage signals, for at most the 15
+            // seconds the main program allows a still image, so the window does not respond
+            // during the transfer and the wait cursor may not repaint.
             bool received = _stillImageWait.WaitOne(15000);
             // Measured from just before the two commands, so a result of 3.2 covers sending,
             // capturing and transferring.

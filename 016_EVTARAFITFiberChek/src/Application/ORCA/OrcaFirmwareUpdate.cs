@@ -111,10 +111,10 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
 			// Starts as RecoverableError so an exception from UpdateFirmware leaves a failure
 			// result instead of Success for the finally block.
 			UpdateResult = SmartClassFiber.FirmwareResult.RecoverableError;
-			// Runs before the update because the check reads the pre-update firmware version.
-			ResetFocusLimits();
 			try
 			{
+				// Runs before the update because the check reads the pre-update firmware version.
+				ResetFocusLimits();
 
 				// Progress arrives as a double and is forwarded as an invariant-culture string, so
 				// listeners tell it apart from Status_Started and Status_Finished by content.

@@ -171,12 +171,12 @@ namespace EVTARA.FIT.FiberChek.Application.ORCA
             RaiseUpdateProgressEvent(FirmwareUpdateState.Started, default(double?), FirmwareUpdateResult.Unknown);
 
             FirmwareResult res = FirmwareResult.Error;
-            // Focus limits are reset and video is switched off before flashing. Video is switched
-            // back on in DoFinalClose only if the update did not succeed.
-            ResetFocusLimits();
-            SendVidOff();
             try
             {
+                // Focus limits are reset and video is switched off before flashing. Video is switched
+                // back on in DoFinalClose only if the update did not succeed.
+                ResetFocusLimits();
+                SendVidOff();
                 Action<double> updateProgressCallback = (double p) =>
                 {
                     RaiseUpdateProgressEvent(FirmwareUpdateState.Running, p, FirmwareUpdateResult.Unknown);
