@@ -29,7 +29,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
             : base(eventScope, msgBoxSvc, appStatus, loggerFactory, device.ConnectionType)
         {
             _device = device;
-            LatestAvailableVersion = _device.LatestFirmwareVersion;
+            LatestAvailableVersion = SmartClassFiber.FirmwareResources.Pacu.Version;
             _curFirmwareVerProp.Value = _device.CurrentFirmwareVersion;
             _threadMarshaller = ThreadMarshallerService.GetThreadMarshaller() as WPFThreadMarshaller;
         }
@@ -70,7 +70,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
             try
             {
 
-                UpdateResult = _device.UpdateFirmware();
+                UpdateResult = _device.UpdateFirmware(SmartClassFiber.FirmwareResources.Pacu.Data);
                 Logger.Debug("Update Firmware result: {0}", UpdateResult);
 				var props = new Dictionary<string, string>();
 				props.Add("name", _device.DisplayName);
@@ -87,7 +87,7 @@ namespace EVTARA.FIT.FiberChek.Application.PACU
                 RaiseStatusUpdate(Status_Finished);
                 // Unlike ORCA, the busy flag stays cleared during the close and reset, and Parent
                 // must be non-null on success.
-                if (UpdateResult == SmartClassFiber.FirmwareResult.Success)
+                if ((SmartClassFiber.FirmwareResult)UpdateResult == SmartClassFiber.FirmwareResult.Success)
                 {
                     Parent.Close.ExecuteNow(false);
                     if (_threadMarshaller != null)
